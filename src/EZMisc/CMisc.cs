@@ -1,0 +1,28 @@
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace EZMisc
+{
+    /// <summary>
+    /// Small helpers the screens share.
+    /// </summary>
+    public static class CMisc
+    {
+        /// <summary>
+        /// Switches the keyboard to the language a page field asks for: "Heb..." Hebrew,
+        /// "Eng..." English (the first ';' part of the field's name).
+        /// </summary>
+        public static void InputLang(string sLang)
+        {
+            string sCulture = sLang.StartsWith("Heb") ? "he" : sLang.StartsWith("Eng") ? "en" : null;
+            if (sCulture == null)
+                return;
+            foreach (InputLanguage lang in InputLanguage.InstalledInputLanguages)
+                if (lang.Culture.TwoLetterISOLanguageName == sCulture)
+                {
+                    InputLanguage.CurrentInputLanguage = lang;
+                    return;
+                }
+        }
+    }
+}

@@ -1,0 +1,152 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Text.RegularExpressions;
+using EZCommon;
+using Mono.Data.Sqlite;
+
+namespace EZdb
+{
+    /// <summary>
+    /// The installation's own database: a SQLite file, created from the Db folder (Schema.sql,
+    /// Seed.sql) when it is missing. Db/Queries holds the named queries, their parts split by '~'.
+    /// </summary>
+    public class CMdb
+    {
+        private SqliteConnection _conn;
+        private string _sDbDir;
+
+        /// <summary>
+        /// The connection stays open for the life of the object, so this only keeps the callers' wish.
+        /// </summary>
+        public bool bKeepConnOpen { get; set; }
+
+        static CMdb()
+        {
+            CSqlFunctions.Register();
+        }
+
+        public CMdb(string a_sDbFile, string a_sDbDir)
+        {
+            _sDbDir = a_sDbDir;
+            bool bNew = !File.Exists(a_sDbFile);
+            _conn = new SqliteConnection("Data Source=" + a_sDbFile);
+            _conn.Open();
+            if (bNew)
+            {
+                ExecuteSQL(File.ReadAllText(Path.Combine(_sDbDir, "Schema.sql")));
+                ExecuteSQL(File.ReadAllText(Path.Combine(_sDbDir, "Seed.sql")));
+            }
+        }
+
+        private SqliteCommand Command(string sSql, object[] args)
+        {
+            SqliteCommand cmd = new SqliteCommand(sSql, _conn);
+            for (int i = 0; i < args.Length; i++)
+                cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
+            return cmd;
+        }
+
+        /// <summary>
+        /// Runs new SQL whose values come as parameters @p0, @p1, ...
+        /// </summary>
+        public object Scalar(string sSql, params object[] args)
+        {
+            using (SqliteCommand cmd = Command(sSql, args))
+                return cmd.ExecuteScalar();
+        }
+
+        public int Execute(string sSql, params object[] args)
+        {
+            using (SqliteCommand cmd = Command(sSql, args))
+                return cmd.ExecuteNonQuery();
+        }
+
+        public DataSet ds(string sSql)
+        {
+            DataSet ds = new DataSet();
+            using (SqliteDataAdapter da = new SqliteDataAdapter(sSql, _conn))
+                da.Fill(ds);
+            return ds;
+        }
+
+        public string ExecuteScaler(string sSql)
+        {
+            object o = Scalar(sSql);
+            return o == null || o == DBNull.Value ? "" : o.ToString();
+        }
+
+        public int ExecuteIntScalar(string sSql)
+        {
+            object o = Scalar(sSql);
+            return o == null || o == DBNull.Value ? 0 : Convert.ToInt32(o);
+        }
+
+        public bool ExecuteSQL(string sSql)
+        {
+            Execute(sSql);
+            return true;
+        }
+
+        /// <summary>
+        /// A global parameter, "" when it is not set.
+        /// </summary>
+        public string GetParam(string sName)
+        {
+            return GetParam(0, sName);
+        }
+
+        /// <summary>
+        /// A parameter of a business item (item 0 holds the global ones), "" when it is not set.
+        /// </summary>
+        public string GetParam(int iItemId, string sName)
+        {
+            object o = Scalar("SELECT sValue FROM Params WHERE iItemId = @p0 AND sName = @p1", iItemId, sName);
+            return o == null || o == DBNull.Value ? "" : o.ToString();
+        }
+
+        public void SetParam(string sName, string sValue)
+        {
+            SetParam(0, sName, sValue);
+        }
+
+        public void SetParam(short iItemId, string sName, string sValue)
+        {
+            Execute("INSERT OR REPLACE INTO Params (iItemId, sName, sValue) VALUES (@p0, @p1, @p2)", (int)iItemId, sName, sValue);
+        }
+
+        /// <summary>
+        /// The text of a message number in the language, else in any language, else the number.
+        /// </summary>
+        public string Msg(int iMsgId, eLang_t eLang)
+        {
+            object o = Scalar("SELECT sMsg FROM Messages WHERE iMsgId = @p0 ORDER BY iLang = @p1 DESC LIMIT 1", iMsgId, (int)eLang);
+            return o == null || o == DBNull.Value ? iMsgId.ToString() : o.ToString();
+        }
+
+        /// <summary>
+        /// A word in the language; the word itself when the dictionary lacks it.
+        /// </summary>
+        public string Translate(string sKey, eLang_t eLang)
+        {
+            object o = Scalar("SELECT sText FROM Dictionary WHERE sKey = @p0 AND iLang = @p1", sKey, (int)eLang);
+            return o == null || o == DBNull.Value ? sKey : o.ToString();
+        }
+
+        /// <summary>
+        /// The text of a named query (Db/Queries/name.sql); its parts are split by '~'.
+        /// </summary>
+        public string SQLQuery(string sName)
+        {
+            return File.ReadAllText(Path.Combine(_sDbDir, "Queries", sName + ".sql"));
+        }
+
+        /// <summary>
+        /// Removes the "--" remarks, to the end of their lines, from a query.
+        /// </summary>
+        public string RemoveRemarks(string sSql)
+        {
+            return Regex.Replace(sSql, "--[^\r\n]*", "");
+        }
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for replication to the central server (EZdb.CDoRepl). The server can't be had, so
+// a replication request is only logged.
+using System;
+using EZCommon;
+using EZMisc;
+
+namespace EZdb
+{
+    public static class CDoRepl
+    {
+        public static void ReplOnDiferentThread(CInfoToken a_Token)
+        {
+            CLogger.LogErr("CDoRepl.ReplOnDiferentThread", new InvalidOperationException("no replication server; item " + a_Token.iItemId));
+        }
+    }
+}

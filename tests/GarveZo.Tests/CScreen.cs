@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Windows.Forms;
+using EZdb;
+using EZMisc;
+using GarveZo;
+
+namespace GarveZo.Tests
+{
+    /// <summary>
+    /// A screen as the start builds it, on a new database made from src/Db, shown and pumped
+    /// until its page is loaded. Tests act on the page through Document.
+    /// </summary>
+    public class CScreen : IDisposable
+    {
+        public CMdb mdb;
+        public CInfoToken Token;
+        public Form form;
+        public string sDbFile;
+
+        public CScreen(params string[] args) : this(null, args) { }
+
+        /// <summary>
+        /// sDbFile: an existing database to reuse (a second start), null for a new one.
+        /// </summary>
+        public CScreen(string a_sDbFile, params string[] args)
+        {
+            sDbFile = a_sDbFile ?? Path.Combine(Path.GetTempPath(), "GarveZo_" + Guid.NewGuid().ToString("N") + ".db");
+            NameValueCollection settings = new NameValueCollection
+            {
+                { "DbFile", sDbFile }, { "DataDir", Path.Combine(Path.GetTempPath(), "GarveZoData") }, { "HtmlDir", "Html" },
+                { "ItemId", "1" }, { "ClerkId", "1" }, { "Lang", "Hebrew" }
+            };
+            Token = Program.Start(settings, out mdb);
+            if (args.Length > 0)
+                form = Program.Screen(args, Token, mdb);
+        }
+
+        public WebBrowser Browser
+        {
+            get { return (WebBrowser)FindControl(form, c => c is WebBrowser); }
+        }
+
+        public HtmlDocument Doc { get { return Browser.Document; } }
+
+        public static Control FindControl(Control parent, Func<Control, bool> match)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (match(c))
+                    return c;
+                Control found = FindControl(c, match);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Shows the form modeless and pumps messages until the page has loaded and the form's
+        /// DocumentCompleted handlers have run.
+        /// </summary>
+        public CScreen Show()
+        {
+            bool bLoaded = false;
+            form.Show();
+            Browser.DocumentCompleted += (s, e) => bLoaded = true;
+            Pump(() => bLoaded);
+            Pump(() => false, 200);
+            return this;
+        }
+
+        public static void Pump(Func<bool> done, int iMs = 10000)
+        {
+            DateTime dtEnd = DateTime.Now.AddMilliseconds(iMs);
+            while (!done() && DateTime.Now < dtEnd)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>
+        /// Answers the next message box (CMsg) with its button of that result, when it shows.
+        /// </summary>
+        public static void Answer(DialogResult eResult)
+        {
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is EZMiscForms.CMsg)
+                    {
+                        t.Stop();
+                        f.DialogResult = eResult;
+                        return;
+                    }
+            };
+            t.Start();
+        }
+
+        public void Dispose()
+        {
+            if (form != null && !form.IsDisposed)
+                form.Dispose();
+        }
+    }
+}
