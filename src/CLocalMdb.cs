@@ -232,7 +232,6 @@ namespace GarveZo
                                 sbRpt.Append("<iCurrency>");sbRpt.Append(dvIncome[iRowIncome]["iCurrency"].ToString());sbRpt.Append("</iCurrency>");
                                 sbRpt.Append("<cExchangeRate>");sbRpt.Append(dvIncome[iRowIncome]["cExchangeRate"].ToString());sbRpt.Append("</cExchangeRate>");
                                 sbRpt.Append("<cAmount>");sbRpt.Append(dvIncome[iRowIncome]["cAmount"].ToString());sbRpt.Append("</cAmount>");
-                                sbRpt.Append("<cAmount>");sbRpt.Append(dvIncome[iRowIncome]["cAmount"].ToString());sbRpt.Append("</cAmount>");
                                 sbRpt.Append("<cAmountNoVat>");sbRpt.Append(dvIncome[iRowIncome]["cAmountNoVat"].ToString());sbRpt.Append("</cAmountNoVat>");
                                 sbRpt.Append("");
                                 sbRpt.Append("");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using EZCommon;
@@ -47,6 +48,15 @@ namespace GarveZo
             {
                 case "ExpensesTypes":
                     return new Forms.ExpensesTypes(token, mdb);
+                case "BillsRpt":
+                    return new Reports.BillsRpt(token, mdb);
+                case "RptBySubItem":
+                    {
+                        // RptBySubItem [year month]: income and expenses per room for that month, else this month.
+                        DateTime dtStart = args.Length > 2 ? new DateTime(Convert.ToInt32(args[1]), Convert.ToInt32(args[2]), 1) : new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+                        string sMonth = CultureInfo.GetCultureInfo(token.eLang == eLang_t.Hebrew ? "he-IL" : "en-US").DateTimeFormat.GetMonthName(dtStart.Month);
+                        return new Reports.RptBySubItem(token, mdb, "RptInExRoom", sMonth, dtStart.Year, dtStart, dtStart.AddMonths(1)) { bIsNotDialog = true };
+                    }
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

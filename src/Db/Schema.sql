@@ -26,7 +26,8 @@ CREATE TABLE Items (
     iParentItemId smallint,
     sBusinessName nvarchar(100),
     sHPNumber nvarchar(20),
-    iHPIndex smallint);
+    iHPIndex smallint,
+    bHeadOffice bit NOT NULL DEFAULT 0);
 
 CREATE TABLE Users (
     iUserId int PRIMARY KEY,
@@ -52,3 +53,94 @@ CREATE TABLE ExpensesTypes (
     cPropOwner money,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iExpenseId));
+
+-- BillsRpt
+CREATE TABLE BillsTypes (
+    iItemId smallint NOT NULL,
+    iBillId smallint NOT NULL,
+    sDesc nvarchar(100),
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iBillId));
+
+CREATE TABLE bills (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iBillId smallint NOT NULL,         -- BillsTypes
+    iOrderId int,                      -- the reservation (order) billed
+    dtBill datetime,
+    sBillNo nvarchar(50),
+    sDesc nvarchar(200),
+    cAmount money,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iLineId));
+
+CREATE TABLE SubItems (
+    iItemId smallint NOT NULL,
+    iSubItemId int PRIMARY KEY,        -- a room (unit) of the business item
+    sName nvarchar(100));
+
+CREATE TABLE Reservations (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iOrderId int NOT NULL,
+    iLineType smallint NOT NULL,       -- eOrderLineType_t: 0 reservation
+    iResLineId int,                    -- the reservation line the row belongs to (Adds.iResLineId)
+    iSubItemId int,
+    iRoomId smallint,
+    iClientId int,
+    dtStart datetime,
+    dtEnd datetime,
+    iLineStatus smallint,              -- 1: the current row
+    iStatus smallint,                  -- 1: active
+    PRIMARY KEY (iItemId, iLineId));
+
+-- RptBySubItem
+CREATE TABLE Adds (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iOrderId int NOT NULL,
+    iLineType smallint NOT NULL,
+    iResLineId int,                    -- the reservation line the extra is charged to
+    sDesc nvarchar(200),
+    PRIMARY KEY (iItemId, iLineId));
+
+CREATE TABLE InvoiceHeader (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iInvoiceId int,
+    iInvoiceType smallint,             -- 0 invoice, 1 receipt, 2 invoice-receipt, 3 credit invoice
+    iResItemId smallint,
+    iOrderId int,
+    dtCreated datetime,
+    PRIMARY KEY (iItemId, iInvoiceInternalKey));
+
+CREATE TABLE InvoiceLines (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iLineId int NOT NULL,
+    iRefType smallint,                 -- 1 reservation room line (Reservations.iLineId), 2 extra (Adds.iLineId)
+    iRefId int,
+    sDesc nvarchar(200),
+    iCurrency smallint,
+    cExchangeRate money,
+    cAmount money,                     -- VAT included
+    cVat money,                        -- VAT percent
+    PRIMARY KEY (iItemId, iInvoiceInternalKey, iLineId));
+
+CREATE TABLE tblExpenses (
+    iItemId smallint NOT NULL,
+    iHPIndex smallint NOT NULL,
+    iLineId int NOT NULL,
+    iSubItemId int,
+    iRoomId smallint,
+    iParentLineId int,
+    iExpenseId smallint,
+    dtCreated datetime,
+    dtValue datetime,
+    cInputAmount money,
+    cAmountNoVat money,
+    cVat money,
+    cAmount money,
+    bHasChilds bit,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iHPIndex, iLineId));

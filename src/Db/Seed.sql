@@ -29,3 +29,27 @@ INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
     (1, 2, 'טלפון', 1, 50, 0, 50, 100),
     (1, 3, 'ריהוט', 2, 100, 10, 100, 100);
+
+-- BillsRpt, RptBySubItem
+INSERT INTO BillsTypes (iItemId, iBillId, sDesc) VALUES
+    (1, 1, 'חשמל'),
+    (1, 2, 'מים'),
+    (1, 3, 'גז');
+
+INSERT INTO SubItems (iItemId, iSubItemId, sName) VALUES
+    (1, 1, 'חדר 101'),
+    (1, 2, 'חדר 102'),
+    (1, 3, 'סוויטה 201');
+
+INSERT INTO Dictionary (sKey, iLang, sText) VALUES
+    ('BillsRpt', 1, 'דוח חשבונות'),
+    ('Bills', 1, 'חשבונות'),
+    ('RptBySubItem', 1, 'הכנסות והוצאות לפי חדר'),
+    ('RptInExRoom', 1, 'הכנסות והוצאות לפי חדר'),
+    ('Choose', 1, 'בחר'),
+    ('OK', 1, 'אישור'),
+    ('Order', 1, 'הזמנה'),
+    ('iLineId', 1, 'שורה'),
+    ('sSubItemName', 1, 'חדר'),
+    ('dtStart', 1, 'מתאריך'),
+    ('dtEnd', 1, 'עד תאריך');

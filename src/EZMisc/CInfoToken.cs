@@ -23,6 +23,10 @@ namespace EZMisc
         public string sDataDir { get; private set; }
         public string sCssDir { get; private set; }
         public string sImagesDir { get; private set; }
+        /// <summary>The business item is a head office that sees all items' data (Items.bHeadOffice).</summary>
+        public bool bHeadOffice { get; private set; }
+        /// <summary>This station stands at the head office (global param bHeadOfficeStation = 1).</summary>
+        public bool bHeadOfficeStation { get; private set; }
         /// <summary>The database the token was built from (the web-service stand-in writes there).</summary>
         internal CMdb mdb { get; private set; }
 
@@ -40,6 +44,8 @@ namespace EZMisc
             Dictionary = new BCDictionary(a_mdb, a_eLang);
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
+            bHeadOffice = Convert.ToBoolean(drItem["bHeadOffice"]);
+            bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
         }
     }
 }

@@ -70,6 +70,18 @@ namespace EZdb
             return ds;
         }
 
+        /// <summary>
+        /// The rows of new SQL whose values come as parameters @p0, @p1, ...
+        /// </summary>
+        public DataSet ds(string sSql, params object[] args)
+        {
+            DataSet ds = new DataSet();
+            using (SqliteCommand cmd = Command(sSql, args))
+            using (SqliteDataAdapter da = new SqliteDataAdapter(cmd))
+                da.Fill(ds);
+            return ds;
+        }
+
         public string ExecuteScaler(string sSql)
         {
             object o = Scalar(sSql);
@@ -139,6 +151,24 @@ namespace EZdb
         public string SQLQuery(string sName)
         {
             return File.ReadAllText(Path.Combine(_sDbDir, "Queries", sName + ".sql"));
+        }
+
+        /// <summary>
+        /// The business item's name (Items.sItemName).
+        /// </summary>
+        public string ItemName(short iItemId, eLang_t eLang)
+        {
+            object o = Scalar("SELECT sItemName FROM Items WHERE iItemId = @p0", (int)iItemId);
+            return o == null || o == DBNull.Value ? "" : o.ToString();
+        }
+
+        /// <summary>
+        /// A sub-item's (room's) name (SubItems.sName), "" when there is none.
+        /// </summary>
+        public string SubItemName(int iSubItemId)
+        {
+            object o = Scalar("SELECT sName FROM SubItems WHERE iSubItemId = @p0", iSubItemId);
+            return o == null || o == DBNull.Value ? "" : o.ToString();
         }
 
         /// <summary>

@@ -151,7 +151,7 @@ namespace GarveZo.Reports
                     sQuery = sQuery.Replace("@dtStart", dStart.ToString("yyyy-MM-dd"));
                     sQuery = sQuery.Replace("@dtEnd", dtEnd.ToString("yyyy-MM-dd"));
                     DataSet ds = _mdb.ds(sQuery);
-                    String sTitle = _mdb.Translate("Bills", _Token.eLang) + " " + dtEnd.ToShortDateString() + " - " + dStart.ToShortDateString();
+                    String sTitle = _mdb.Translate("Bills", _Token.eLang) + " " + dtEnd.AddDays(-1).ToShortDateString() + " - " + dStart.ToShortDateString();
                     sb.Append("<NewDataSet><iLang>" + _Token.iLang.ToString() + "</iLang>");
                     // The title is inserted without escaping, so a translation containing '<' or
                     // '&' would make LoadXml throw.
@@ -181,7 +181,7 @@ namespace GarveZo.Reports
                 case "btPrint":
                     // Prints the report browser only, without the header with its dates and bill
                     // type.
-                    this.webBrowser1.Print();
+                    CHtmlPrinter.Print(this.webBrowser1, _Token);
                     break;
                 case "btdtStart":
                     {

@@ -266,7 +266,7 @@ namespace GarveZo.Reports
                     this.DialogResult = DialogResult.Cancel;
                     break;
                 case "btPrint":
-                    webBrowser1.Print();
+                    EZMiscForms.CHtmlPrinter.Print(webBrowser1, _Token);
                     break;
                 case "btExit":
                     if (_bIsNotDialog)

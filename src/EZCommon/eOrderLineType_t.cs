@@ -1,0 +1,10 @@
+namespace EZCommon
+{
+    /// <summary>
+    /// The kind of an order line (Orders/Reservations.iLineType); 0 is a reservation.
+    /// </summary>
+    public enum eOrderLineType_t
+    {
+        Reservation = 0
+    }
+}
