@@ -16,7 +16,7 @@ namespace GarveZo.Tests
         /// </summary>
         static CScreen Start()
         {
-            CScreen s = new CScreen("BillsRpt");
+            CScreen s = new CScreen(null, "BillsRpt");
             s.mdb.Execute("INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iResLineId, iSubItemId, iLineStatus, iStatus, dtStart, dtEnd) VALUES (1, 1, 10, 0, 1, 1, 1, 1, @p0, @p0)", dtToday);
             s.mdb.Execute("INSERT INTO bills (iItemId, iLineId, iBillId, iOrderId, dtBill, sDesc, cAmount) VALUES (1, 1, 1, 10, @p0, 'a', 100), (1, 2, 1, 10, @p0, 'b', 50), (1, 3, 1, 10, @p1, 'c', 70), (1, 4, 2, 10, @p0, 'd', 30)",
                 dtToday.ToString("yyyy-MM-dd"), dtToday.AddDays(-10).ToString("yyyy-MM-dd"));
@@ -28,6 +28,11 @@ namespace GarveZo.Tests
         static HtmlDocument Body(CScreen s)
         {
             return ((WebBrowser)CScreen.FindControl(s.form, c => c.Name == "webBrowser1")).Document;
+        }
+
+        static HtmlDocument Header(CScreen s)
+        {
+            return ((WebBrowser)CScreen.FindControl(s.form, c => c.Name == "webBrowser_Header")).Document;
         }
 
         static bool[] Listed(CScreen s)
@@ -69,7 +74,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Start())
             {
-                HtmlElement ddl = s.Doc.GetElementById("ddlBillType");
+                HtmlElement ddl = Header(s).GetElementById("ddlBillType");
                 ddl.SetAttribute("value", "2");
                 ddl.RaiseEvent("onchange");
                 Assert.Equal(new[] { false, false, false, true }, Listed(s));
@@ -82,17 +87,17 @@ namespace GarveZo.Tests
             using (CScreen s = Start())
             {
                 Answer<EZMiscForms.frmCalendar1>(f => f.dt = dtToday.AddDays(-10), DialogResult.OK);
-                s.Doc.GetElementById("btdtStart").InvokeMember("click");
-                Assert.Equal(dtToday.AddDays(-10).ToShortDateString(), s.Doc.GetElementById("tbdtStart").GetAttribute("value"));
+                Header(s).GetElementById("btdtStart").InvokeMember("click");
+                Assert.Equal(dtToday.AddDays(-10).ToShortDateString(), Header(s).GetElementById("tbdtStart").GetAttribute("value"));
                 Assert.Equal(new[] { true, true, true, false }, Listed(s));
 
                 Answer<EZMiscForms.frmCalendar1>(f => f.dt = dtToday.AddDays(-1), DialogResult.OK);
-                s.Doc.GetElementById("btdtEnd").InvokeMember("click");
+                Header(s).GetElementById("btdtEnd").InvokeMember("click");
                 Assert.Equal(new[] { false, false, true, false }, Listed(s));
 
                 Answer<EZMiscForms.frmCalendar1>(f => f.dt = dtToday.AddDays(5), DialogResult.OK);
-                s.Doc.GetElementById("btdtStart").InvokeMember("click");
-                Assert.Equal(dtToday.AddDays(5).ToShortDateString(), s.Doc.GetElementById("tbdtEnd").GetAttribute("value"));
+                Header(s).GetElementById("btdtStart").InvokeMember("click");
+                Assert.Equal(dtToday.AddDays(5).ToShortDateString(), Header(s).GetElementById("tbdtEnd").GetAttribute("value"));
             }
         }
 
@@ -102,7 +107,7 @@ namespace GarveZo.Tests
             using (CScreen s = Start())
             {
                 DateTime dtBefore = DateTime.Now.AddSeconds(-1);
-                s.Doc.GetElementById("btPrint").InvokeMember("click");
+                Header(s).GetElementById("btPrint").InvokeMember("click");
                 string sFile = Directory.GetFiles(s.Token.sDataDir, "Print_BillsRpt_*.htm").Single(f => File.GetLastWriteTime(f) >= dtBefore);
                 Assert.Contains("trBill;2", File.ReadAllText(sFile));
             }
@@ -127,7 +132,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Start())
             {
-                s.Doc.GetElementById("btCancel").InvokeMember("click");
+                Header(s).GetElementById("btCancel").InvokeMember("click");
                 Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
             }
         }

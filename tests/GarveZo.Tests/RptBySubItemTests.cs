@@ -32,7 +32,7 @@ namespace GarveZo.Tests
 
         static CScreen Start()
         {
-            CScreen s = new CScreen("RptBySubItem", "2024", "3");
+            CScreen s = new CScreen(null, "RptBySubItem", "2024", "3");
             Seed(s.mdb);
             s.Show();
             CScreen.Pump(() => Body(s).GetElementById("lblRptName") != null);
@@ -42,6 +42,11 @@ namespace GarveZo.Tests
         static HtmlDocument Body(CScreen s)
         {
             return ((WebBrowser)CScreen.FindControl(s.form, c => c.Name == "webBrowser1")).Document;
+        }
+
+        static HtmlDocument Header(CScreen s)
+        {
+            return ((WebBrowser)CScreen.FindControl(s.form, c => c.Name == "webBrowser_Header")).Document;
         }
 
         [Fact]
@@ -68,7 +73,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Start())
             {
-                HtmlElement ddl = s.Doc.GetElementById("ddlSubItems");
+                HtmlElement ddl = Header(s).GetElementById("ddlSubItems");
                 ddl.SetAttribute("value", "2");
                 ddl.RaiseEvent("onchange");
                 CScreen.Pump(() => Body(s).GetElementById("tblRoom;1") == null);
@@ -84,7 +89,7 @@ namespace GarveZo.Tests
             using (CScreen s = Start())
             {
                 DateTime dtBefore = DateTime.Now.AddSeconds(-1);
-                s.Doc.GetElementById("btPrint").InvokeMember("click");
+                Header(s).GetElementById("btPrint").InvokeMember("click");
                 string sFile = Directory.GetFiles(s.Token.sDataDir, "Print_RptBySubItem_*.htm").Single(f => File.GetLastWriteTime(f) >= dtBefore);
                 Assert.Contains("trExpense;2;1", File.ReadAllText(sFile));
             }
@@ -95,7 +100,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Start())
             {
-                s.Doc.GetElementById("btExit").InvokeMember("click");
+                Header(s).GetElementById("btExit").InvokeMember("click");
                 CScreen.Pump(() => s.form.IsDisposed, 2000);
                 Assert.True(s.form.IsDisposed);
             }
