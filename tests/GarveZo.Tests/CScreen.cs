@@ -22,9 +22,14 @@ namespace GarveZo.Tests
         public CScreen(params string[] args) : this(null, args) { }
 
         /// <summary>
-        /// sDbFile: an existing database to reuse (a second start), null for a new one.
+        /// A second start on the database of an earlier one.
         /// </summary>
-        public CScreen(string a_sDbFile, params string[] args)
+        public static CScreen Again(string a_sDbFile, params string[] args)
+        {
+            return new CScreen(a_sDbFile, args);
+        }
+
+        private CScreen(string a_sDbFile, string[] args)
         {
             sDbFile = a_sDbFile ?? Path.Combine(Path.GetTempPath(), "GarveZo_" + Guid.NewGuid().ToString("N") + ".db");
             NameValueCollection settings = new NameValueCollection
