@@ -92,6 +92,12 @@ namespace Mono.WebKit
             BeginLoad(Page.Html, Page.Url);
         }
 
+        internal void KeepPage()
+        {
+            typeof(WebBrowserBase).GetField("documentReady", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(control, true);
+        }
+
         internal void Post(Action action)
         {
             if (control != null && control.IsHandleCreated && !control.IsDisposed)
@@ -178,7 +184,16 @@ namespace Mono.WebKit
         public bool Forward() { return false; }
         public void Home() { browser.Navigate("about:blank"); }
         public void Reload() { browser.Reload(); }
-        public void Reload(ReloadOption option) { browser.Reload(); }
+        // Mono's WebBrowser.Refresh() asks ReloadOption.None (refresh if expired), and Mono calls it
+        // from Control.OnEnabledChanged whenever a modal dialog disables or enables the form. A page
+        // in memory never expires: it is kept, and the "not ready" mark Refresh() set is undone.
+        public void Reload(ReloadOption option)
+        {
+            if (option == ReloadOption.None)
+                browser.KeepPage();
+            else
+                browser.Reload();
+        }
         public void Stop() { }
         public void Go(int index) { }
         public void Go(int index, bool relative) { }
