@@ -16,7 +16,7 @@ namespace GarveZo.Tests
         /// </summary>
         static CScreen Start()
         {
-            CScreen s = new CScreen(null, "BillsRpt");
+            CScreen s = new CScreen("BillsRpt");
             s.mdb.Execute("INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iResLineId, iSubItemId, iLineStatus, iStatus, dtStart, dtEnd) VALUES (1, 1, 10, 0, 1, 1, 1, 1, @p0, @p0)", dtToday);
             s.mdb.Execute("INSERT INTO bills (iItemId, iLineId, iBillId, iOrderId, dtBill, sDesc, cAmount) VALUES (1, 1, 1, 10, @p0, 'a', 100), (1, 2, 1, 10, @p0, 'b', 50), (1, 3, 1, 10, @p1, 'c', 70), (1, 4, 2, 10, @p0, 'd', 30)",
                 dtToday.ToString("yyyy-MM-dd"), dtToday.AddDays(-10).ToString("yyyy-MM-dd"));

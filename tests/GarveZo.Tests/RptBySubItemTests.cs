@@ -32,7 +32,7 @@ namespace GarveZo.Tests
 
         static CScreen Start()
         {
-            CScreen s = new CScreen(null, "RptBySubItem", "2024", "3");
+            CScreen s = new CScreen("RptBySubItem", "2024", "3");
             Seed(s.mdb);
             s.Show();
             CScreen.Pump(() => Body(s).GetElementById("lblRptName") != null);
