@@ -22,7 +22,8 @@ namespace GarveZo
             Application.EnableVisualStyles();
             CMdb mdb;
             CInfoToken token = Start(ConfigurationManager.AppSettings, out mdb);
-            Application.Run(Screen(args, token, mdb));
+            // Shown modal, as the screens are dialogs that close by setting DialogResult.
+            Screen(args, token, mdb).ShowDialog();
         }
 
         /// <summary>
