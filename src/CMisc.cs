@@ -70,6 +70,8 @@ namespace GarveZo
         {
             return xmlInvoiceJoinReciepts(ds, sRptName, 0);
         }
+        /// <summary>Switches the keyboard input language (EZMisc.CMisc.InputLang).</summary>
+        public static void InputLang(string sLang) => EZMisc.CMisc.InputLang(sLang);
         /// <summary>
         /// Builds three sections in one document: Invoices, Reciepts and InvoiceCredit. iClientId 0
         /// means all clients and filters only Reciepts and InvoiceCredit; Invoices are never

@@ -52,3 +52,29 @@ CREATE TABLE ExpensesTypes (
     cPropOwner money,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iExpenseId));
+
+-- ClientOpenningCredit
+CREATE TABLE Clients (
+    iItemId smallint NOT NULL,
+    iClientId int NOT NULL,
+    sFullName nvarchar(100),
+    PRIMARY KEY (iItemId, iClientId));
+
+CREATE TABLE Orders (
+    iItemId smallint NOT NULL,
+    iOrderId int NOT NULL,
+    iStatus smallint,                  -- 1: open
+    iClientId int,
+    iPayClientId int,
+    PRIMARY KEY (iItemId, iOrderId));
+
+CREATE TABLE ClientOpeningCredits (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iClientId int,
+    iOrderId int,
+    dtValue datetime,
+    cInvoice money,
+    cReciept money,
+    sRemark nvarchar(200),
+    PRIMARY KEY (iItemId, iLineId));

@@ -29,3 +29,19 @@ INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
     (1, 2, 'טלפון', 1, 50, 0, 50, 100),
     (1, 3, 'ריהוט', 2, 100, 10, 100, 100);
+
+-- ClientOpenningCredit: clients with open orders (one paid by another client), and the screen's words.
+INSERT INTO Clients (iItemId, iClientId, sFullName) VALUES
+    (1, 1, 'ישראל כהן'),
+    (1, 2, 'דנה לוי'),
+    (1, 3, 'חברת הגליל בע"מ');
+
+INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId) VALUES
+    (1, 101, 1, 1, 1),
+    (1, 102, 1, 2, 3),
+    (1, 103, 0, 1, 1);
+
+INSERT INTO Dictionary (sKey, iLang, sText) VALUES
+    ('OpeningCredits', 1, 'יתרות פתיחה ללקוחות'),
+    ('ClientsList', 1, 'רשימת לקוחות'),
+    ('OK', 1, 'אישור');

@@ -9,12 +9,12 @@ namespace EZMisc
     public static class CMisc
     {
         /// <summary>
-        /// Switches the keyboard to the language a page field asks for: "Heb..." Hebrew,
-        /// "Eng..." English (the first ';' part of the field's name).
+        /// Switches the keyboard to the language a page field asks for: "Heb..." or "he" Hebrew,
+        /// "Eng..." or "en" English (the first ';' part of the field's name).
         /// </summary>
         public static void InputLang(string sLang)
         {
-            string sCulture = sLang.StartsWith("Heb") ? "he" : sLang.StartsWith("Eng") ? "en" : null;
+            string sCulture = sLang.StartsWith("Heb") || sLang == "he" ? "he" : sLang.StartsWith("Eng") || sLang == "en" ? "en" : null;
             if (sCulture == null)
                 return;
             foreach (InputLanguage lang in InputLanguage.InstalledInputLanguages)

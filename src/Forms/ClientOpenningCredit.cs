@@ -416,7 +416,7 @@ namespace GarveZo.Forms
             }
         }
         /// <summary>
-        /// Only the ids tbcAmount, tbsRemark and tbcReciept mark their row for saving here. Other
+        /// Only the ids tbcInvoice, tbsRemark and tbcReciept mark their row for saving here. Other
         /// ids are ignored.
         /// </summary>
         public void OnBlur(string sId, string sValue)
@@ -424,7 +424,7 @@ namespace GarveZo.Forms
             string[] aParams = sId.Split(Convert.ToChar(";"));
             sId = aParams[0];
 
-            if (aParams[0] == "tbcAmount" || aParams[0] == "tbsRemark" || aParams[0] == "tbcReciept")
+            if (aParams[0] == "tbcInvoice" || aParams[0] == "tbsRemark" || aParams[0] == "tbcReciept")
             {
                 int iRow = Convert.ToInt32(aParams[1]);
                 webBrowser1.Document.GetElementById("tbsClientName;" + iRow.ToString()).SetAttribute("bNeedUpdate", true.ToString());

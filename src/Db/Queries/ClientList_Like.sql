@@ -1,0 +1,1 @@
+SELECT iClientId AS iId, sFullName AS sValue FROM Clients WHERE iItemId = @iItemId AND sFullName LIKE '%@sFindWord%' ORDER BY sFullName

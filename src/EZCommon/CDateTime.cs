@@ -1,0 +1,9 @@
+namespace EZCommon
+{
+    /// <summary>
+    /// Date helper of the screens' date pickers.
+    /// </summary>
+    public class CDateTime
+    {
+    }
+}
