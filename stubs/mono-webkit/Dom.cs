@@ -255,7 +255,7 @@ namespace Mono.WebKit
             if (n == "innertext")
                 return InnerText;
             if (n == "innerhtml")
-                return InnerHTML;
+                return InnerHTML ?? "";
             if (n == "tagname")
                 return TagName;
             return El.GetAttribute(n) ?? "";
@@ -364,9 +364,10 @@ namespace Mono.WebKit
             set { El.TextContent = value; }
         }
 
+        // As Internet Explorer: an empty element's innerHTML reads null (the files test "== null").
         public string InnerHTML
         {
-            get { return El.InnerHtml; }
+            get { return El.InnerHtml.Length == 0 ? null : El.InnerHtml; }
             set { El.InnerHtml = value ?? ""; }
         }
 

@@ -5,6 +5,7 @@
 
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -90,6 +91,15 @@ namespace Mono.WebKit
         internal void Reload()
         {
             BeginLoad(Page.Html, Page.Url);
+        }
+
+        // Mono's WebBrowser.Refresh() drops the control's document and asks for a reload, and
+        // Mono calls it on every enable change (a modal dialog disables and re-enables its
+        // owner form). IE only repaints there: the page, with what was typed into it, is kept
+        // and the control gets its document back, with no new DocumentCompleted.
+        internal void KeepPage()
+        {
+            typeof(WebBrowserBase).GetField("documentReady", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(control, true);
         }
 
         internal void Post(Action action)
@@ -178,7 +188,7 @@ namespace Mono.WebKit
         public bool Forward() { return false; }
         public void Home() { browser.Navigate("about:blank"); }
         public void Reload() { browser.Reload(); }
-        public void Reload(ReloadOption option) { browser.Reload(); }
+        public void Reload(ReloadOption option) { browser.KeepPage(); }
         public void Stop() { }
         public void Go(int index) { }
         public void Go(int index, bool relative) { }
