@@ -58,6 +58,8 @@ namespace GarveZo
                         string sMonth = CultureInfo.GetCultureInfo(token.eLang == eLang_t.Hebrew ? "he-IL" : "en-US").DateTimeFormat.GetMonthName(dtStart.Month);
                         return new Reports.RptBySubItem(token, mdb, "RptInExRoom", sMonth, dtStart.Year, dtStart, dtStart.AddMonths(1)) { bIsNotDialog = true };
                     }
+                case "ClientOpenningCredit":
+                    return new Forms.ClientOpenningCredit(token, mdb);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }
