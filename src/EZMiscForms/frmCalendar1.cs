@@ -1,48 +1,61 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using EZCommon;
 using EZdb;
 using EZMisc;
 
 namespace EZMiscForms
 {
     /// <summary>
-    /// A date picker shown at a screen position: picking a date (or OK) answers OK with it in dt.
+    /// The date picker: a month calendar opened at a screen point. A click on a day, or OK,
+    /// sets dt and answers OK; days before MinDt can't be picked.
     /// </summary>
     public class frmCalendar1 : Form
     {
-        private MonthCalendar _Calendar;
+        private MonthCalendar calMain;
+        private Button btOK;
+        private Button btCancel;
+
+        public DateTime dt { get; set; }
+        public DateTime MinDt { get; set; }
 
         public frmCalendar1(CInfoToken a_Token, CMdb a_mdb, int iX, int iY)
         {
-            _Calendar = new MonthCalendar { MaxSelectionCount = 1, Location = new Point(0, 0) };
-            _Calendar.DateSelected += (s, e) => DialogResult = DialogResult.OK;
-            Button btOK = new Button { Text = a_mdb.Translate("OK", a_Token.eLang), DialogResult = DialogResult.OK };
-            Button btCancel = new Button { Text = a_mdb.Translate("Cancel", a_Token.eLang), DialogResult = DialogResult.Cancel };
-            btOK.Location = new Point(0, _Calendar.Height + 4);
-            btCancel.Location = new Point(btOK.Width + 4, _Calendar.Height + 4);
-            Controls.AddRange(new Control[] { _Calendar, btOK, btCancel });
-            AcceptButton = btOK;
-            CancelButton = btCancel;
+            dt = DateTime.Now;
+            MinDt = DateTimePicker.MinimumDateTime;
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
             Location = new Point(iX, iY);
-            ClientSize = new Size(Math.Max(_Calendar.Width, btCancel.Right), btOK.Bottom + 4);
+            ShowInTaskbar = false;
+            if (a_Token.eLang == eLang_t.Hebrew)
+                RightToLeft = RightToLeft.Yes;
+            calMain = new MonthCalendar { Name = "calMain", MaxSelectionCount = 1, Location = new Point(5, 5) };
+            calMain.DateSelected += (s, e) => Pick();
+            btOK = new Button { Name = "btOK", Text = a_Token.Dictionary.Translate("OK"), DialogResult = DialogResult.OK };
+            btOK.Click += (s, e) => Pick();
+            btCancel = new Button { Name = "btCancel", Text = a_Token.Dictionary.Translate("Cancel"), DialogResult = DialogResult.Cancel };
+            FlowLayoutPanel pnl = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32 };
+            pnl.Controls.Add(btOK);
+            pnl.Controls.Add(btCancel);
+            Controls.Add(calMain);
+            Controls.Add(pnl);
+            AcceptButton = btOK;
+            CancelButton = btCancel;
+            ClientSize = new Size(calMain.Width + 10, calMain.Height + 42);
+            Load += frmCalendar1_Load;
         }
 
-        /// <summary>The date shown and, after OK, the date picked.</summary>
-        public DateTime dt
+        private void frmCalendar1_Load(object sender, EventArgs e)
         {
-            get { return _Calendar.SelectionStart.Date; }
-            set { _Calendar.SetDate(value < _Calendar.MinDate ? _Calendar.MinDate : value); }
+            calMain.MinDate = MinDt.Date;
+            calMain.SetDate(dt < MinDt ? MinDt.Date : dt.Date);
         }
 
-        /// <summary>The earliest date that can be picked.</summary>
-        public DateTime MinDt
+        private void Pick()
         {
-            get { return _Calendar.MinDate; }
-            set { _Calendar.MinDate = value.Date; }
+            dt = calMain.SelectionStart;
+            DialogResult = DialogResult.OK;
         }
     }
 }
