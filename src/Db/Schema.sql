@@ -26,7 +26,10 @@ CREATE TABLE Items (
     iParentItemId smallint,
     sBusinessName nvarchar(100),
     sHPNumber nvarchar(20),
-    iHPIndex smallint);
+    iHPIndex smallint,
+    bHeadOffice bit DEFAULT 0,         -- a head office
+    bHeadOfficeStation bit DEFAULT 0,  -- a station at the head office's location
+    iHeadOfficeType smallint DEFAULT 0);  -- eHeadOffice_t; 0 none
 
 CREATE TABLE Users (
     iUserId int PRIMARY KEY,
@@ -35,11 +38,13 @@ CREATE TABLE Users (
     sFullName nvarchar(100));
 
 CREATE TABLE Currencies (
-    iCurrency smallint PRIMARY KEY,
+    iItemId smallint NOT NULL,
+    iCurrencyId smallint NOT NULL,
     sCurrencySymbol nvarchar(5),
     sShortDesc nvarchar(10),
     sDesc nvarchar(50),
-    cExchangeRate money);
+    cExchangeRate money,
+    PRIMARY KEY (iItemId, iCurrencyId));
 
 CREATE TABLE ExpensesTypes (
     iItemId smallint NOT NULL,
@@ -52,3 +57,49 @@ CREATE TABLE ExpensesTypes (
     cPropOwner money,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iExpenseId));
+
+-- Deposit_Create
+-- Issued documents (stored under the invoice item) and their payment lines.
+CREATE TABLE InvoiceHeader (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iInvoiceType smallint,
+    iInvoiceId int,
+    iResItemId smallint,               -- the business item the document was issued for
+    iHPIndex smallint,
+    bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
+    dtInvoice datetime,
+    PRIMARY KEY (iItemId, iInvoiceInternalKey));
+
+CREATE TABLE InvoiceTender (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iLineId int NOT NULL,              -- the payment line's id in the item
+    iTenderId int,                     -- 1 cash, 2 cheque, 3 credit card, ...
+    cAmount money,                     -- in the country's currency
+    iCurrency smallint,
+    cExchangeRate money,
+    sDetails nvarchar(200),            -- cheque: bank, branch, account, number
+    dtValue datetime,                  -- cheque: its date
+    PRIMARY KEY (iItemId, iLineId));
+
+-- Bank deposits of the invoice item, and the payment lines in each.
+CREATE TABLE DepositHeader (
+    iItemId smallint NOT NULL,
+    iDepositId int NOT NULL,
+    iResItemId smallint,
+    iHPIndex smallint,
+    dtDate datetime,
+    iCreatedBy int,
+    dtUpdate datetime,
+    iUpdateBy int,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iDepositId));
+
+CREATE TABLE DepositLines (
+    iItemId smallint NOT NULL,
+    iDepositId int NOT NULL,
+    iLineId int NOT NULL,
+    iInvoiceTenderLineId int,          -- InvoiceTender.iLineId
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iDepositId, iLineId));

@@ -5,10 +5,10 @@ INSERT INTO Items (iItemId, sItemName, iInvoiceItemId, iParentItemId, sBusinessN
 
 INSERT INTO Users (iUserId, iItemId, sUserName, sFullName) VALUES (1, 1, 'clerk', 'פקיד קבלה');
 
-INSERT INTO Currencies (iCurrency, sCurrencySymbol, sShortDesc, sDesc, cExchangeRate) VALUES
-    (1, '₪', 'NIS', 'שקל חדש', 1),
-    (2, '$', 'USD', 'דולר ארה"ב', 3.7),
-    (3, '€', 'EUR', 'אירו', 4.0);
+INSERT INTO Currencies (iItemId, iCurrencyId, sCurrencySymbol, sShortDesc, sDesc, cExchangeRate) VALUES
+    (1, 1, '₪', 'NIS', 'שקל חדש', 1),
+    (1, 2, '$', 'USD', 'דולר ארה"ב', 3.7),
+    (1, 3, '€', 'EUR', 'אירו', 4.0);
 
 INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'cVat', '17'),
@@ -20,7 +20,8 @@ INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('depreciation', 1, 'פחת'),
     ('Yes', 1, 'כן'),
     ('No', 1, 'לא'),
-    ('Cancel', 1, 'ביטול');
+    ('Cancel', 1, 'ביטול'),
+    ('Deposit_Create', 1, 'הפקדה לבנק');
 
 INSERT INTO Messages (iMsgId, iLang, sMsg) VALUES
     (6, 1, 'הנתונים נשמרו');
@@ -29,3 +30,11 @@ INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
     (1, 2, 'טלפון', 1, 50, 0, 50, 100),
     (1, 3, 'ריהוט', 2, 100, 10, 100, 100);
+
+-- Deposit_Create: a receipt paid with cash and two cheques, not deposited yet.
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, bLocationHeadOffice, dtInvoice) VALUES
+    (1, 1, 2, 1, 1, 0, 0, '2025-01-15 10:00:00');
+INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails, dtValue) VALUES
+    (1, 1, 1, 1, 500, 1, 1, '', NULL),
+    (1, 1, 2, 2, 1200, 1, 1, 'בנק 12 סניף 600 חשבון 123456 שיק 1001', '2025-01-20'),
+    (1, 1, 3, 2, 800, 1, 1, 'בנק 10 סניף 912 חשבון 654321 שיק 2002', '2025-01-25');

@@ -23,6 +23,18 @@ namespace EZMisc
         public string sDataDir { get; private set; }
         public string sCssDir { get; private set; }
         public string sImagesDir { get; private set; }
+        public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LeftRight : eDir_t.RTL; } }
+        /// <summary>The item is a head office (Items.bHeadOffice).</summary>
+        public bool bHeadOffice { get; private set; }
+        /// <summary>The station works at the head office's location (Items.bHeadOfficeStation).</summary>
+        public bool bHeadOfficeStation { get; private set; }
+        public eHeadOffice_t eHeadOfficeType { get; private set; }
+        /// <summary>The country's currency (global parameter iCountryCurrency).</summary>
+        public short iCountryCurrency { get; set; }
+        public CLstCurrencyInfo lstCurrencyInfo { get; private set; }
+        public string sCurrencySymbol { get { return lstCurrencyInfo.GetCurrencyInfo(iCountryCurrency).sCurrencySymbol; } }
+        /// <summary>Events the screens raise to the host.</summary>
+        public CGeneralEvent GeneralEvent { get; private set; }
         /// <summary>The database the token was built from (the web-service stand-in writes there).</summary>
         internal CMdb mdb { get; private set; }
 
@@ -40,6 +52,16 @@ namespace EZMisc
             Dictionary = new BCDictionary(a_mdb, a_eLang);
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
+            bHeadOffice = Convert.ToBoolean(drItem["bHeadOffice"]);
+            bHeadOfficeStation = Convert.ToBoolean(drItem["bHeadOfficeStation"]);
+            eHeadOfficeType = (eHeadOffice_t)Convert.ToInt16(drItem["iHeadOfficeType"]);
+            short iCurrency;
+            short.TryParse(a_mdb.GetParam("iCountryCurrency"), out iCurrency);
+            iCountryCurrency = iCurrency;
+            lstCurrencyInfo = new CLstCurrencyInfo();
+            foreach (DataRow dr in a_mdb.ds("SELECT iCurrencyId, sCurrencySymbol, sShortDesc FROM Currencies WHERE iItemId = " + a_iItemId).Tables[0].Rows)
+                lstCurrencyInfo.Add(new CCurrencyInfo { iCurrency = Convert.ToInt16(dr["iCurrencyId"]), sCurrencySymbol = dr["sCurrencySymbol"].ToString(), sShortDesc = dr["sShortDesc"].ToString() });
+            GeneralEvent = new CGeneralEvent();
         }
     }
 }
