@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Xunit;
+
+namespace GarveZo.Tests
+{
+    /// <summary>
+    /// The bank deposit screen, started as "GarveZo.exe Deposit_Create" on the seed: a receipt
+    /// paid with cash (line 1, 500) and two cheques (lines 2 and 3, 1200 and 800).
+    /// </summary>
+    public class Deposit_CreateTests
+    {
+        private static List<string> Events(CScreen s)
+        {
+            List<string> lst = new List<string>();
+            s.Token.GeneralEvent.Raised += (sEvent, sParams) => lst.Add(sEvent + ":" + sParams);
+            return lst;
+        }
+
+        private static void Click(CScreen s, string sId)
+        {
+            s.Doc.GetElementById(sId).InvokeMember("click");
+        }
+
+        private static string Lines(CScreen s, int iDepositId)
+        {
+            return s.mdb.ExecuteScaler("select group_concat(iInvoiceTenderLineId) from (select iInvoiceTenderLineId from DepositLines where iItemId = 1 and iDepositId = " + iDepositId + " order by iInvoiceTenderLineId)");
+        }
+
+        [Fact]
+        public void ListsLinesTicked_PostDatedChequeUnticked()
+        {
+            using (CScreen s = new CScreen("Deposit_Create"))
+            {
+                s.mdb.Execute("insert into InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails, dtValue) values (1, 1, 4, 2, 300, 1, 1, 'שיק 3003', @p0)", System.DateTime.Today.AddDays(30));
+                s.Show();
+                Assert.Equal("1", s.Doc.GetElementById("chk;1;1;0").GetAttribute("name"));
+                Assert.Equal("True", s.Doc.GetElementById("chk;2;1;0").GetAttribute("checked"));
+                Assert.Equal("True", s.Doc.GetElementById("chk;2;1;1").GetAttribute("checked"));
+                Assert.Equal("4", s.Doc.GetElementById("chk;2;1;2").GetAttribute("name"));
+                Assert.Equal("False", s.Doc.GetElementById("chk;2;1;2").GetAttribute("checked"));
+                Assert.Equal("₪2,000.00", s.Doc.GetElementById("SumcAmount;2;1").InnerText);
+                Assert.Equal("₪500.00", s.Doc.GetElementById("SumcAmount;1;1").InnerText);
+            }
+        }
+
+        [Fact]
+        public void TickAllAndOne_Sums()
+        {
+            using (CScreen s = new CScreen("Deposit_Create").Show())
+            {
+                Click(s, "chkAll;2;1");
+                Assert.Equal("False", s.Doc.GetElementById("chk;2;1;0").GetAttribute("checked"));
+                Assert.Equal("₪0.00", s.Doc.GetElementById("SumcAmount;2;1").InnerText);
+                Click(s, "chk;2;1;1");
+                Assert.Equal("₪800.00", s.Doc.GetElementById("SumcAmount;2;1").InnerText);
+            }
+        }
+
+        [Fact]
+        public void DepositOfTheTickedCheques_GoneOnNextStart()
+        {
+            string sDbFile;
+            using (CScreen s = new CScreen("Deposit_Create").Show())
+            {
+                List<string> lstEvents = Events(s);
+                sDbFile = s.sDbFile;
+                Click(s, "chkAll;1;1");
+                Click(s, "chkAll;2;1");
+                Click(s, "chk;2;1;0");
+                Click(s, "chk;2;1;1");
+                Click(s, "btPrint");
+                Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
+                Assert.Equal("2,3", Lines(s, 1));
+                Assert.Equal(new[] { "btShowDeposit:1" }, lstEvents);
+                Assert.Equal(DialogResult.OK, s.form.DialogResult);
+            }
+            using (CScreen s = new CScreen(sDbFile, "Deposit_Create").Show())
+            {
+                Assert.NotNull(s.Doc.GetElementById("chk;1;1;0"));
+                Assert.Null(s.Doc.GetElementById("chk;2;1;0"));
+            }
+        }
+
+        [Fact]
+        public void SeparateDeposits_CashThenCheques_OnlyWhenBothTicked()
+        {
+            using (CScreen s = new CScreen("Deposit_Create").Show())
+            {
+                List<string> lstEvents = Events(s);
+                s.Doc.GetElementById("bSeparateDeposits").SetAttribute("checked", "checked");
+                Click(s, "btPrint");
+                Assert.Equal("1", Lines(s, 1));
+                Assert.Equal("2,3", Lines(s, 2));
+                Assert.Equal(new[] { "btShowDeposit:1", "btShowDeposit:2" }, lstEvents);
+                Assert.Equal("True", s.mdb.GetParam("bSeparateDeposits"));
+            }
+            using (CScreen s = new CScreen("Deposit_Create"))
+            {
+                s.mdb.SetParam("bSeparateDeposits", "True");
+                s.Show();
+                Assert.Equal("True", s.Doc.GetElementById("bSeparateDeposits").GetAttribute("checked"));
+                Click(s, "chkAll;1;1");
+                Click(s, "btPrint");
+                Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
+                Assert.Equal("2,3", Lines(s, 1));
+            }
+        }
+
+        [Fact]
+        public void NothingTicked_NoDeposit_CloseCancels()
+        {
+            using (CScreen s = new CScreen("Deposit_Create").Show())
+            {
+                Click(s, "chkAll;1;1");
+                Click(s, "chkAll;2;1");
+                Click(s, "btPrint");
+                Assert.Equal("0", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
+                Click(s, "btClose");
+                Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
+            }
+        }
+    }
+}
