@@ -27,9 +27,8 @@ CREATE TABLE Items (
     sBusinessName nvarchar(100),
     sHPNumber nvarchar(20),
     iHPIndex smallint,
-    bHeadOffice bit DEFAULT 0,         -- a head office
-    bHeadOfficeStation bit DEFAULT 0,  -- a station at the head office's location
-    iHeadOfficeType smallint DEFAULT 0);  -- eHeadOffice_t; 0 none
+    bHeadOffice bit NOT NULL DEFAULT 0,
+    iHeadOfficeType smallint NOT NULL DEFAULT 0);  -- eHeadOffice_t; 0 none
 
 CREATE TABLE Users (
     iUserId int PRIMARY KEY,
@@ -58,19 +57,126 @@ CREATE TABLE ExpensesTypes (
     dtRepl datetime,
     PRIMARY KEY (iItemId, iExpenseId));
 
--- Deposit_Create
--- Issued documents (stored under the invoice item) and their payment lines.
+-- BillsRpt
+CREATE TABLE BillsTypes (
+    iItemId smallint NOT NULL,
+    iBillId smallint NOT NULL,
+    sDesc nvarchar(100),
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iBillId));
+
+CREATE TABLE bills (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iBillId smallint NOT NULL,         -- BillsTypes
+    iOrderId int,                      -- the reservation (order) billed
+    dtBill datetime,
+    sBillNo nvarchar(50),
+    sDesc nvarchar(200),
+    cAmount money,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iLineId));
+
+CREATE TABLE SubItems (
+    iItemId smallint NOT NULL,
+    iSubItemId int PRIMARY KEY,        -- a room (unit) of the business item
+    sName nvarchar(100));
+
+CREATE TABLE Reservations (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iOrderId int NOT NULL,
+    iLineType smallint NOT NULL,       -- eOrderLineType_t: 0 reservation
+    iResLineId int,                    -- the reservation line the row belongs to (Adds.iResLineId)
+    iSubItemId int,
+    iRoomId smallint,
+    iClientId int,
+    dtStart datetime,
+    dtEnd datetime,
+    iLineStatus smallint,              -- 1: the current row
+    iStatus smallint,                  -- 1: active
+    PRIMARY KEY (iItemId, iLineId));
+
+-- RptBySubItem
+CREATE TABLE Adds (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iOrderId int NOT NULL,
+    iLineType smallint NOT NULL,
+    iResLineId int,                    -- the reservation line the extra is charged to
+    sDesc nvarchar(200),
+    PRIMARY KEY (iItemId, iLineId));
+
 CREATE TABLE InvoiceHeader (
     iItemId smallint NOT NULL,
     iInvoiceInternalKey int NOT NULL,
-    iInvoiceType smallint,
     iInvoiceId int,
-    iResItemId smallint,               -- the business item the document was issued for
-    iHPIndex smallint,
+    iInvoiceType smallint,             -- 0 invoice, 1 receipt, 2 invoice-receipt, 3 credit invoice
+    iResItemId smallint,
+    iOrderId int,
+    dtCreated datetime,
+    iHPIndex smallint DEFAULT 0,
     bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
-    dtInvoice datetime,
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
+CREATE TABLE InvoiceLines (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iLineId int NOT NULL,
+    iRefType smallint,                 -- 1 reservation room line (Reservations.iLineId), 2 extra (Adds.iLineId)
+    iRefId int,
+    sDesc nvarchar(200),
+    iCurrency smallint,
+    cExchangeRate money,
+    cAmount money,                     -- VAT included
+    cVat money,                        -- VAT percent
+    PRIMARY KEY (iItemId, iInvoiceInternalKey, iLineId));
+
+CREATE TABLE tblExpenses (
+    iItemId smallint NOT NULL,
+    iHPIndex smallint NOT NULL,
+    iLineId int NOT NULL,
+    iSubItemId int,
+    iRoomId smallint,
+    iParentLineId int,
+    iExpenseId smallint,
+    dtCreated datetime,
+    dtValue datetime,
+    cInputAmount money,
+    cAmountNoVat money,
+    cVat money,
+    cAmount money,
+    bHasChilds bit,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iHPIndex, iLineId));
+-- ClientOpenningCredit
+CREATE TABLE Clients (
+    iItemId smallint NOT NULL,
+    iClientId int NOT NULL,
+    sFullName nvarchar(100),
+    PRIMARY KEY (iItemId, iClientId));
+
+CREATE TABLE Orders (
+    iItemId smallint NOT NULL,
+    iOrderId int NOT NULL,
+    iStatus smallint,                  -- 1: open
+    iClientId int,
+    iPayClientId int,
+    PRIMARY KEY (iItemId, iOrderId));
+
+CREATE TABLE ClientOpeningCredits (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iClientId int,
+    iOrderId int,
+    dtValue datetime,
+    cInvoice money,
+    cReciept money,
+    sRemark nvarchar(200),
+    PRIMARY KEY (iItemId, iLineId));
+
+-- Deposit_Create
+-- Payment lines of the issued documents (InvoiceHeader).
 CREATE TABLE InvoiceTender (
     iItemId smallint NOT NULL,
     iInvoiceInternalKey int NOT NULL,

@@ -24,10 +24,6 @@ namespace EZMisc
         public string sCssDir { get; private set; }
         public string sImagesDir { get; private set; }
         public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LeftRight : eDir_t.RTL; } }
-        /// <summary>The item is a head office (Items.bHeadOffice).</summary>
-        public bool bHeadOffice { get; private set; }
-        /// <summary>The station works at the head office's location (Items.bHeadOfficeStation).</summary>
-        public bool bHeadOfficeStation { get; private set; }
         public eHeadOffice_t eHeadOfficeType { get; private set; }
         /// <summary>The country's currency (global parameter iCountryCurrency).</summary>
         public short iCountryCurrency { get; set; }
@@ -35,6 +31,10 @@ namespace EZMisc
         public string sCurrencySymbol { get { return lstCurrencyInfo.GetCurrencyInfo(iCountryCurrency).sCurrencySymbol; } }
         /// <summary>Events the screens raise to the host.</summary>
         public CGeneralEvent GeneralEvent { get; private set; }
+        /// <summary>The business item is a head office that sees all items' data (Items.bHeadOffice).</summary>
+        public bool bHeadOffice { get; private set; }
+        /// <summary>This station stands at the head office (global param bHeadOfficeStation = 1).</summary>
+        public bool bHeadOfficeStation { get; private set; }
         /// <summary>The database the token was built from (the web-service stand-in writes there).</summary>
         internal CMdb mdb { get; private set; }
 
@@ -53,7 +53,7 @@ namespace EZMisc
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
             bHeadOffice = Convert.ToBoolean(drItem["bHeadOffice"]);
-            bHeadOfficeStation = Convert.ToBoolean(drItem["bHeadOfficeStation"]);
+            bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
             eHeadOfficeType = (eHeadOffice_t)Convert.ToInt16(drItem["iHeadOfficeType"]);
             short iCurrency;
             short.TryParse(a_mdb.GetParam("iCountryCurrency"), out iCurrency);

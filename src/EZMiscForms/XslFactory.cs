@@ -6,12 +6,12 @@ using EZMisc;
 namespace EZMiscForms
 {
     /// <summary>
-    /// The report pages' XSL transforms, kept beside the pages in the html folder.
+    /// Where the reports' stylesheets are.
     /// </summary>
     public static class XslFactory
     {
         /// <summary>
-        /// The path of an XSL transform (e.g. "Deposit.xsl") for XslCompiledTransform.Load.
+        /// The full path of a report's stylesheet (.xsl) in the html folder.
         /// </summary>
         public static string XmlXslPath(CInfoToken a_Token, CMdb a_mdb, eLang_t a_eLang, string sXslName)
         {

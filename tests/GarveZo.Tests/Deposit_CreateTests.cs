@@ -6,7 +6,7 @@ namespace GarveZo.Tests
 {
     /// <summary>
     /// The bank deposit screen, started as "GarveZo.exe Deposit_Create" on the seed: a receipt
-    /// paid with cash (line 1, 500) and two cheques (lines 2 and 3, 1200 and 800).
+    /// paid with cash (line 101, 500) and two cheques (lines 102 and 103, 1200 and 800).
     /// </summary>
     public class Deposit_CreateTests
     {
@@ -32,12 +32,12 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("Deposit_Create"))
             {
-                s.mdb.Execute("insert into InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails, dtValue) values (1, 1, 4, 2, 300, 1, 1, 'שיק 3003', @p0)", System.DateTime.Today.AddDays(30));
+                s.mdb.Execute("insert into InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails, dtValue) values (1, 100, 104, 2, 300, 1, 1, 'שיק 3003', @p0)", System.DateTime.Today.AddDays(30));
                 s.Show();
-                Assert.Equal("1", s.Doc.GetElementById("chk;1;1;0").GetAttribute("name"));
+                Assert.Equal("101", s.Doc.GetElementById("chk;1;1;0").GetAttribute("name"));
                 Assert.Equal("True", s.Doc.GetElementById("chk;2;1;0").GetAttribute("checked"));
                 Assert.Equal("True", s.Doc.GetElementById("chk;2;1;1").GetAttribute("checked"));
-                Assert.Equal("4", s.Doc.GetElementById("chk;2;1;2").GetAttribute("name"));
+                Assert.Equal("104", s.Doc.GetElementById("chk;2;1;2").GetAttribute("name"));
                 Assert.Equal("False", s.Doc.GetElementById("chk;2;1;2").GetAttribute("checked"));
                 Assert.Equal("₪2,000.00", s.Doc.GetElementById("SumcAmount;2;1").InnerText);
                 Assert.Equal("₪500.00", s.Doc.GetElementById("SumcAmount;1;1").InnerText);
@@ -71,7 +71,7 @@ namespace GarveZo.Tests
                 Click(s, "chk;2;1;1");
                 Click(s, "btPrint");
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
-                Assert.Equal("2,3", Lines(s, 1));
+                Assert.Equal("102,103", Lines(s, 1));
                 Assert.Equal(new[] { "btShowDeposit:1" }, lstEvents);
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
             }
@@ -90,8 +90,8 @@ namespace GarveZo.Tests
                 List<string> lstEvents = Events(s);
                 s.Doc.GetElementById("bSeparateDeposits").SetAttribute("checked", "checked");
                 Click(s, "btPrint");
-                Assert.Equal("1", Lines(s, 1));
-                Assert.Equal("2,3", Lines(s, 2));
+                Assert.Equal("101", Lines(s, 1));
+                Assert.Equal("102,103", Lines(s, 2));
                 Assert.Equal(new[] { "btShowDeposit:1", "btShowDeposit:2" }, lstEvents);
                 Assert.Equal("True", s.mdb.GetParam("bSeparateDeposits"));
             }
@@ -103,7 +103,7 @@ namespace GarveZo.Tests
                 Click(s, "chkAll;1;1");
                 Click(s, "btPrint");
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
-                Assert.Equal("2,3", Lines(s, 1));
+                Assert.Equal("102,103", Lines(s, 1));
             }
         }
 

@@ -9,7 +9,7 @@ order by DL.iLineId
 -- Part 1: cash (1) and cheque (2) payment lines of the invoice item not deposited yet, by tender and currency.
 -- The business item's own documents, or all items' for a head office or self bookkeeping; issued up to today.
 select IT.iLineId, IT.iTenderId, IT.iCurrency, round(IT.cAmount * 1.0 / IT.cExchangeRate, 2) as cAmount, IT.sDetails,
-    coalesce(IT.dtValue, IH.dtInvoice) as dtValue, IH.iInvoiceType, IH.iInvoiceId,
+    coalesce(IT.dtValue, IH.dtCreated) as dtValue, IH.iInvoiceType, IH.iInvoiceId,
     C.sCurrencySymbol, C.sShortDesc as sCurrencyShortDesc
 from InvoiceTender IT
 inner join InvoiceHeader IH on IH.iItemId = IT.iItemId and IH.iInvoiceInternalKey = IT.iInvoiceInternalKey
@@ -19,6 +19,6 @@ where IT.iItemId = @iInvoiceItemId
     and IH.iHPIndex = @iHPIndex
     and IH.bLocationHeadOffice = @bLocationHeadOffice
     and (@bHeadOffice = 1 or @bSelfBookkeeping = 1 or IH.iResItemId = @iItemId)
-    and date(IH.dtInvoice) <= '@dtToday'
+    and date(IH.dtCreated) <= '@dtToday'
     and not exists (select 1 from DepositLines DL where DL.iItemId = IT.iItemId and DL.iInvoiceTenderLineId = IT.iLineId)
-order by IT.iTenderId, IT.iCurrency, coalesce(IT.dtValue, IH.dtInvoice), IT.iLineId
+order by IT.iTenderId, IT.iCurrency, coalesce(IT.dtValue, IH.dtCreated), IT.iLineId
