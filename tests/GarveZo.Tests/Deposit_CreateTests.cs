@@ -75,7 +75,7 @@ namespace GarveZo.Tests
                 Assert.Equal(new[] { "btShowDeposit:1" }, lstEvents);
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
             }
-            using (CScreen s = new CScreen(sDbFile, "Deposit_Create").Show())
+            using (CScreen s = CScreen.Again(sDbFile, "Deposit_Create").Show())
             {
                 Assert.NotNull(s.Doc.GetElementById("chk;1;1;0"));
                 Assert.Null(s.Doc.GetElementById("chk;2;1;0"));
