@@ -60,6 +60,8 @@ namespace GarveZo
                     }
                 case "ClientOpenningCredit":
                     return new Forms.ClientOpenningCredit(token, mdb);
+                case "Deposit_Create":
+                    return new Forms.Deposit_Create(token, mdb);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

@@ -27,7 +27,8 @@ CREATE TABLE Items (
     sBusinessName nvarchar(100),
     sHPNumber nvarchar(20),
     iHPIndex smallint,
-    bHeadOffice bit NOT NULL DEFAULT 0);
+    bHeadOffice bit NOT NULL DEFAULT 0,
+    iHeadOfficeType smallint NOT NULL DEFAULT 0);  -- eHeadOffice_t; 0 none
 
 CREATE TABLE Users (
     iUserId int PRIMARY KEY,
@@ -36,11 +37,13 @@ CREATE TABLE Users (
     sFullName nvarchar(100));
 
 CREATE TABLE Currencies (
-    iCurrency smallint PRIMARY KEY,
+    iItemId smallint NOT NULL,
+    iCurrencyId smallint NOT NULL,
     sCurrencySymbol nvarchar(5),
     sShortDesc nvarchar(10),
     sDesc nvarchar(50),
-    cExchangeRate money);
+    cExchangeRate money,
+    PRIMARY KEY (iItemId, iCurrencyId));
 
 CREATE TABLE ExpensesTypes (
     iItemId smallint NOT NULL,
@@ -112,6 +115,8 @@ CREATE TABLE InvoiceHeader (
     iResItemId smallint,
     iOrderId int,
     dtCreated datetime,
+    iHPIndex smallint DEFAULT 0,
+    bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
 CREATE TABLE InvoiceLines (
@@ -169,3 +174,38 @@ CREATE TABLE ClientOpeningCredits (
     cReciept money,
     sRemark nvarchar(200),
     PRIMARY KEY (iItemId, iLineId));
+
+-- Deposit_Create
+-- Payment lines of the issued documents (InvoiceHeader).
+CREATE TABLE InvoiceTender (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iLineId int NOT NULL,              -- the payment line's id in the item
+    iTenderId int,                     -- 1 cash, 2 cheque, 3 credit card, ...
+    cAmount money,                     -- in the country's currency
+    iCurrency smallint,
+    cExchangeRate money,
+    sDetails nvarchar(200),            -- cheque: bank, branch, account, number
+    dtValue datetime,                  -- cheque: its date
+    PRIMARY KEY (iItemId, iLineId));
+
+-- Bank deposits of the invoice item, and the payment lines in each.
+CREATE TABLE DepositHeader (
+    iItemId smallint NOT NULL,
+    iDepositId int NOT NULL,
+    iResItemId smallint,
+    iHPIndex smallint,
+    dtDate datetime,
+    iCreatedBy int,
+    dtUpdate datetime,
+    iUpdateBy int,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iDepositId));
+
+CREATE TABLE DepositLines (
+    iItemId smallint NOT NULL,
+    iDepositId int NOT NULL,
+    iLineId int NOT NULL,
+    iInvoiceTenderLineId int,          -- InvoiceTender.iLineId
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iDepositId, iLineId));
