@@ -87,7 +87,7 @@ namespace GarveZo
 				}
 				catch {}
 				sb.Append( "<dtValue>" + dtCreated.ToShortDateString() + "</dtValue>" );
-				sb.Append( "<idtValue>" + CMisc.ToInt32(dtCreated).ToString() + "</idtValue>" );
+				sb.Append( "<idtValue>" + EZMisc.CMisc.ToInt32(dtCreated).ToString() + "</idtValue>" );
 				sb.Append( "</Table>" );
 			}
 			// The last open Tender is closed only when at least one row was written.

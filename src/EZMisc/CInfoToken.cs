@@ -23,6 +23,19 @@ namespace EZMisc
         public string sDataDir { get; private set; }
         public string sCssDir { get; private set; }
         public string sImagesDir { get; private set; }
+        public CItem Item { get; private set; }
+        /// <summary>The item's parent, whose users and clients the item shares.</summary>
+        public int iRealParentItemId { get { return Item.iParentItemId; } }
+        /// <summary>The installation is the head office (Items.bHeadOffice).</summary>
+        public bool bHeadOffice { get; private set; }
+        /// <summary>This station works at the head office (global parameter bHeadOfficeStation).</summary>
+        public bool bHeadOfficeStation { get; private set; }
+        public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LTR : eDir_t.RTL; } }
+        public CGeneralEvent GeneralEvent { get; private set; }
+        /// <summary>The country's currency (global parameter iCountryCurrency).</summary>
+        public short iCountryCurrency { get; set; }
+        public CLstCurrencyInfo lstCurrencyInfo { get; private set; }
+        public string sCurrencySymbol { get { return GetCurrencySymbol(iCountryCurrency); } }
         /// <summary>The database the token was built from (the web-service stand-in writes there).</summary>
         internal CMdb mdb { get; private set; }
 
@@ -40,6 +53,30 @@ namespace EZMisc
             Dictionary = new BCDictionary(a_mdb, a_eLang);
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
+            Item = new CItem(drItem);
+            bHeadOffice = Convert.ToBoolean(drItem["bHeadOffice"]);
+            bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == true.ToString();
+            GeneralEvent = new CGeneralEvent();
+            iCountryCurrency = Convert.ToInt16(a_mdb.GetParam("iCountryCurrency"));
+            lstCurrencyInfo = new CLstCurrencyInfo(a_mdb, a_iItemId);
+        }
+
+        /// <summary>
+        /// A business item (Items row).
+        /// </summary>
+        public CItem GetItem(int a_iItemId)
+        {
+            return new CItem(mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0]);
+        }
+
+        public string GetCurrencySymbol(short iCurrency)
+        {
+            return lstCurrencyInfo.GetCurrencyInfo(iCurrency).sCurrencySymbol;
+        }
+
+        public string GetCurrencyShortDesc(short iCurrency)
+        {
+            return lstCurrencyInfo.GetCurrencyInfo(iCurrency).sShortDesc;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Windows.Forms;
 
@@ -23,6 +24,14 @@ namespace EZMisc
                     InputLanguage.CurrentInputLanguage = lang;
                     return;
                 }
+        }
+
+        /// <summary>
+        /// A date as the number yyyyMMdd (2024-03-05 gives 20240305), for sorting by date.
+        /// </summary>
+        public static int ToInt32(DateTime dt)
+        {
+            return dt.Year * 10000 + dt.Month * 100 + dt.Day;
         }
     }
 }

@@ -116,6 +116,51 @@ namespace EZdb
         }
 
         /// <summary>
+        /// A global date parameter, stored as yyyy-MM-dd HH:mm:ss; 2001-01-01 when it is not set.
+        /// </summary>
+        public DateTime GetdtParam(string sName)
+        {
+            string s = GetParam(sName);
+            return s == "" ? new DateTime(2001, 1, 1) : Convert.ToDateTime(s);
+        }
+
+        public void SetParam(string sName, DateTime dtValue)
+        {
+            SetParam(sName, dtValue.ToString("yyyy-MM-dd HH:mm:ss"));
+        }
+
+        /// <summary>
+        /// A client's name (Clients.sFullName), "" when there is none.
+        /// </summary>
+        public string sClientName(short iItemId, int iClientId)
+        {
+            object o = Scalar("SELECT sFullName FROM Clients WHERE iItemId = @p0 AND iClientId = @p1", (int)iItemId, iClientId);
+            return o == null || o == DBNull.Value ? "" : o.ToString();
+        }
+
+        /// <summary>
+        /// The item's details for a report's XML: InvoiceBusinessName, HPNumber. The item keeps one
+        /// business name and number, whatever the HP index.
+        /// </summary>
+        public string xmlItemInfo(short iItemId, short iHPIndex)
+        {
+            DataSet dsItem = ds("SELECT sBusinessName, sHPNumber FROM Items WHERE iItemId = " + iItemId);
+            if (dsItem.Tables[0].Rows.Count == 0)
+                return "";
+            DataRow dr = dsItem.Tables[0].Rows[0];
+            return "<InvoiceBusinessName>" + CStr.ParseXmlCompitible(dr["sBusinessName"].ToString()) + "</InvoiceBusinessName>" +
+                "<HPNumber>" + CStr.ParseXmlCompitible(dr["sHPNumber"].ToString()) + "</HPNumber>";
+        }
+
+        /// <summary>
+        /// As xmlItemInfo; the item's details are kept in one language.
+        /// </summary>
+        public string xmlItemInfo(short iItemId, short iHPIndex, eLang_t eLang)
+        {
+            return xmlItemInfo(iItemId, iHPIndex);
+        }
+
+        /// <summary>
         /// The text of a message number in the language, else in any language, else the number.
         /// </summary>
         public string Msg(int iMsgId, eLang_t eLang)

@@ -4,7 +4,7 @@ using EZMisc;
 
 namespace EZdb
 {
-    public class CWebService
+    public partial class CWebService
     {
         internal CMdb mdb { get; private set; }
 

@@ -1,0 +1,22 @@
+using System;
+using System.Data;
+
+namespace EZCommon
+{
+    /// <summary>
+    /// A business item (Items row): its invoice item and its parent.
+    /// </summary>
+    public class CItem
+    {
+        public short iItemId { get; private set; }
+        public short iInvoiceItemId { get; private set; }
+        public short iParentItemId { get; private set; }
+
+        public CItem(DataRow dr)
+        {
+            iItemId = Convert.ToInt16(dr["iItemId"]);
+            iInvoiceItemId = Convert.ToInt16(dr["iInvoiceItemId"]);
+            iParentItemId = Convert.ToInt16(dr["iParentItemId"]);
+        }
+    }
+}
