@@ -47,6 +47,8 @@ namespace GarveZo
             {
                 case "ExpensesTypes":
                     return new Forms.ExpensesTypes(token, mdb);
+                case "KupaRpt_Create":
+                    return new Forms.KupaRpt_Create(token, mdb);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

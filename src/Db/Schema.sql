@@ -26,7 +26,8 @@ CREATE TABLE Items (
     iParentItemId smallint,
     sBusinessName nvarchar(100),
     sHPNumber nvarchar(20),
-    iHPIndex smallint);
+    iHPIndex smallint,
+    bHeadOffice bit NOT NULL DEFAULT 0);
 
 CREATE TABLE Users (
     iUserId int PRIMARY KEY,
@@ -36,6 +37,8 @@ CREATE TABLE Users (
 
 CREATE TABLE Currencies (
     iCurrency smallint PRIMARY KEY,
+    iItemId smallint,
+    iCurrencyId smallint,
     sCurrencySymbol nvarchar(5),
     sShortDesc nvarchar(10),
     sDesc nvarchar(50),
@@ -52,3 +55,62 @@ CREATE TABLE ExpensesTypes (
     cPropOwner money,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iExpenseId));
+
+-- KupaRpt_Create
+CREATE TABLE InvoiceHeader (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iInvoiceType smallint,
+    iInvoiceId int,
+    iHPIndex smallint,
+    iClerkId int,
+    dtCreated datetime,
+    bLocationHeadOffice bit,
+    PRIMARY KEY (iItemId, iInvoiceInternalKey));
+
+CREATE TABLE InvoiceTender (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iLineId int NOT NULL,
+    iTenderId smallint,
+    iCurrency smallint,
+    cAmount money,
+    PRIMARY KEY (iItemId, iLineId));
+
+CREATE TABLE KupaRptHeader (
+    iItemId smallint NOT NULL,
+    iKupaId smallint NOT NULL,
+    iClerkId int,
+    dtCreated datetime,
+    bActive bit,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iKupaId));
+
+CREATE TABLE KupaRptLines (
+    iItemId smallint NOT NULL,
+    iKupaId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iInvoiceTenderLineId int,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iLineId));
+
+CREATE TABLE tblStatus (
+    iItemId smallint NOT NULL,
+    sTblName nvarchar(50) NOT NULL,
+    iStatusId smallint NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, sTblName, iStatusId));
+
+CREATE TABLE Clients (
+    iItemId smallint NOT NULL,
+    iClientId int NOT NULL,
+    sFullName nvarchar(100),
+    PRIMARY KEY (iItemId, iClientId));
+
+CREATE TABLE CashRegisterHistory (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iCashRegisterNo smallint,
+    iActionType smallint,
+    dtCreated datetime,
+    PRIMARY KEY (iItemId, iLineId));

@@ -5,10 +5,10 @@ INSERT INTO Items (iItemId, sItemName, iInvoiceItemId, iParentItemId, sBusinessN
 
 INSERT INTO Users (iUserId, iItemId, sUserName, sFullName) VALUES (1, 1, 'clerk', 'פקיד קבלה');
 
-INSERT INTO Currencies (iCurrency, sCurrencySymbol, sShortDesc, sDesc, cExchangeRate) VALUES
-    (1, '₪', 'NIS', 'שקל חדש', 1),
-    (2, '$', 'USD', 'דולר ארה"ב', 3.7),
-    (3, '€', 'EUR', 'אירו', 4.0);
+INSERT INTO Currencies (iCurrency, iItemId, iCurrencyId, sCurrencySymbol, sShortDesc, sDesc, cExchangeRate) VALUES
+    (1, 1, 1, '₪', 'NIS', 'שקל חדש', 1),
+    (2, 1, 2, '$', 'USD', 'דולר ארה"ב', 3.7),
+    (3, 1, 3, '€', 'EUR', 'אירו', 4.0);
 
 INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'cVat', '17'),
@@ -20,10 +20,13 @@ INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('depreciation', 1, 'פחת'),
     ('Yes', 1, 'כן'),
     ('No', 1, 'לא'),
-    ('Cancel', 1, 'ביטול');
+    ('Cancel', 1, 'ביטול'),
+    ('KupaRpt', 1, 'דוח סגירת קופה');
 
 INSERT INTO Messages (iMsgId, iLang, sMsg) VALUES
-    (6, 1, 'הנתונים נשמרו');
+    (6, 1, 'הנתונים נשמרו'),
+    (45, 1, 'השמירה נכשלה'),
+    (235, 1, 'ליצור דוח סגירת קופה מהשורות המסומנות?');
 
 INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality, cDepreciation, cVatPartiality, cPropOwner) VALUES
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
