@@ -48,6 +48,7 @@ namespace EZMisc
             eAppMode = a_eAppMode;
             sHtmlDir = a_sHtmlDir;
             sDataDir = a_sDataDir;
+            EZMiscForms.CWebBrowser.sPrintDir = a_sDataDir;
             sCssDir = Path.Combine(a_sHtmlDir, "Css") + Path.DirectorySeparatorChar;
             sImagesDir = Path.Combine(a_sHtmlDir, "Images") + Path.DirectorySeparatorChar;
             Dictionary = new BCDictionary(a_mdb, a_eLang);

@@ -403,7 +403,7 @@ namespace GarveZo.Forms
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(KupaRpt_Create));
-            this.webBrowser1 = new System.Windows.Forms.WebBrowser();
+            this.webBrowser1 = new EZMiscForms.CWebBrowser();
             this.SuspendLayout();
             // 
             // webBrowser1
@@ -435,6 +435,6 @@ namespace GarveZo.Forms
 
         #endregion
         private System.ComponentModel.IContainer components = null;
-        private System.Windows.Forms.WebBrowser webBrowser1;
+        private EZMiscForms.CWebBrowser webBrowser1;
     }
 }
