@@ -27,13 +27,13 @@ namespace EZdb
         }
 
         /// <summary>
-        /// Inserts a report line; a line id of 0 gets the next id of the item.
+        /// Inserts or replaces a report line; a line id of 0 gets the next id of the item.
         /// </summary>
         public void InsUpdKupaRptLine(short iItemId, short iKupaId, int iLineId, int iInvoiceTenderLineId)
         {
             if (iLineId == 0)
                 iLineId = Convert.ToInt32(mdb.Scalar("SELECT ifnull(max(iLineId), 0) FROM KupaRptLines WHERE iItemId = @p0", (int)iItemId)) + 1;
-            mdb.Execute("INSERT INTO KupaRptLines (iItemId, iKupaId, iLineId, iInvoiceTenderLineId, dtRepl) VALUES (@p0, @p1, @p2, @p3, @p4)",
+            mdb.Execute("INSERT OR REPLACE INTO KupaRptLines (iItemId, iKupaId, iLineId, iInvoiceTenderLineId, dtRepl) VALUES (@p0, @p1, @p2, @p3, @p4)",
                 (int)iItemId, (int)iKupaId, iLineId, iInvoiceTenderLineId, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
         }
     }
