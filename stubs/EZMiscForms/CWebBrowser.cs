@@ -1,6 +1,9 @@
-// Stand-in for the browser's printing (WebBrowser.Print, which Mono's WebBrowser does not
-// implement: it throws NotImplementedException). The screens' browser prints the page as it now
-// stands to an HTML file in the data folder (Print_yyyyMMdd_HHmmssfff.htm).
+// Stand-in for two things Mono's WebBrowser lacks, used as the screens' browser control:
+// - printing: Mono's WebBrowser.Print() throws NotImplementedException; here the page as it now
+//   stands is printed to an HTML file in the data folder (Print_yyyyMMdd_HHmmssfff.htm);
+// - repainting: Mono's Control.OnEnabledChanged calls Refresh(), which on a WebBrowser reloads the
+//   page, so every modal dialog (the form is disabled meanwhile) would reload the screen and lose
+//   what was entered; here Refresh repaints, as a Control's does.
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -15,6 +18,12 @@ namespace EZMiscForms
         public new void Print()
         {
             File.WriteAllText(Path.Combine(sPrintDir, "Print_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".htm"), DocumentText);
+        }
+
+        public override void Refresh()
+        {
+            Invalidate(true);
+            Update();
         }
     }
 }

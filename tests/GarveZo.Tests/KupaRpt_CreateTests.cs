@@ -18,8 +18,8 @@ namespace GarveZo.Tests
         static string Db()
         {
             CScreen s = new CScreen();
-            Add(s.mdb, 1, 1, 100m, 1, 1);
-            Add(s.mdb, 2, 1, 50m, 2, 1);
+            Add(s.mdb, 1, 1, 100m, 2, 1);
+            Add(s.mdb, 2, 1, 50m, 1, 1);
             Add(s.mdb, 3, 2, 300m, 3, 1);
             Add(s.mdb, 4, 1, 70m, 120, 1);
             Add(s.mdb, 5, 1, 80m, 1, 2);
@@ -36,7 +36,7 @@ namespace GarveZo.Tests
 
         static CScreen Start(string sDb)
         {
-            return new CScreen(sDb, "KupaRpt_Create").Show();
+            return CScreen.Again(sDb, "KupaRpt_Create").Show();
         }
 
         static void Click(CScreen s, string sId)
