@@ -14,7 +14,7 @@ INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'cVat', '17'),
     (0, 'iCountryCurrency', '1');
 
-INSERT INTO Dictionary (sKey, iLang, sText) VALUES
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('full', 1, 'מלא'),
     ('partial', 1, 'חלקי'),
     ('depreciation', 1, 'פחת'),
@@ -23,7 +23,7 @@ INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('Cancel', 1, 'ביטול'),
     ('KupaRpt', 1, 'דוח סגירת קופה');
 
-INSERT INTO Messages (iMsgId, iLang, sMsg) VALUES
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (6, 1, 'הנתונים נשמרו'),
     (45, 1, 'השמירה נכשלה'),
     (235, 1, 'ליצור דוח סגירת קופה מהשורות המסומנות?');
@@ -32,3 +32,42 @@ INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
     (1, 2, 'טלפון', 1, 50, 0, 50, 100),
     (1, 3, 'ריהוט', 2, 100, 10, 100, 100);
+
+-- BillsRpt, RptBySubItem
+INSERT INTO BillsTypes (iItemId, iBillId, sDesc) VALUES
+    (1, 1, 'חשמל'),
+    (1, 2, 'מים'),
+    (1, 3, 'גז');
+
+INSERT INTO SubItems (iItemId, iSubItemId, sName) VALUES
+    (1, 1, 'חדר 101'),
+    (1, 2, 'חדר 102'),
+    (1, 3, 'סוויטה 201');
+
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('BillsRpt', 1, 'דוח חשבונות'),
+    ('Bills', 1, 'חשבונות'),
+    ('RptBySubItem', 1, 'הכנסות והוצאות לפי חדר'),
+    ('RptInExRoom', 1, 'הכנסות והוצאות לפי חדר'),
+    ('Choose', 1, 'בחר'),
+    ('OK', 1, 'אישור'),
+    ('Order', 1, 'הזמנה'),
+    ('iLineId', 1, 'שורה'),
+    ('sSubItemName', 1, 'חדר'),
+    ('dtStart', 1, 'מתאריך'),
+    ('dtEnd', 1, 'עד תאריך');
+-- ClientOpenningCredit: clients with open orders (one paid by another client), and the screen's words.
+INSERT INTO Clients (iItemId, iClientId, sFullName) VALUES
+    (1, 1, 'ישראל כהן'),
+    (1, 2, 'דנה לוי'),
+    (1, 3, 'חברת הגליל בע"מ');
+
+INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId) VALUES
+    (1, 101, 1, 1, 1),
+    (1, 102, 1, 2, 3),
+    (1, 103, 0, 1, 1);
+
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('OpeningCredits', 1, 'יתרות פתיחה ללקוחות'),
+    ('ClientsList', 1, 'רשימת לקוחות'),
+    ('OK', 1, 'אישור');

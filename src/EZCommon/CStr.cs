@@ -1,5 +1,3 @@
-using System.Security;
-
 namespace EZCommon
 {
     /// <summary>
@@ -8,11 +6,11 @@ namespace EZCommon
     public static class CStr
     {
         /// <summary>
-        /// The text with the XML markup characters escaped, ready to sit in an element.
+        /// The text made fit for an XML element's content: &amp; &lt; &gt; and quotes escaped.
         /// </summary>
         public static string ParseXmlCompitible(string s)
         {
-            return s == null ? "" : SecurityElement.Escape(s);
+            return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
         }
     }
 }

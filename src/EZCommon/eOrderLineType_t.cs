@@ -1,13 +1,10 @@
 namespace EZCommon
 {
     /// <summary>
-    /// The kind of an order's lines.
+    /// The kind of an order line (Orders/Reservations.iLineType); 0 is a reservation.
     /// </summary>
     public enum eOrderLineType_t
     {
-        MainLine = 0,
-        Reservation = 1,
-        Rooms = 2,
-        eApp = 3
+        Reservation = 0
     }
 }

@@ -26,16 +26,16 @@ namespace EZMisc
         public CItem Item { get; private set; }
         /// <summary>The item's parent, whose users and clients the item shares.</summary>
         public int iRealParentItemId { get { return Item.iParentItemId; } }
-        /// <summary>The installation is the head office (Items.bHeadOffice).</summary>
-        public bool bHeadOffice { get; private set; }
-        /// <summary>This station works at the head office (global parameter bHeadOfficeStation).</summary>
-        public bool bHeadOfficeStation { get; private set; }
         public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LTR : eDir_t.RTL; } }
         public CGeneralEvent GeneralEvent { get; private set; }
         /// <summary>The country's currency (global parameter iCountryCurrency).</summary>
         public short iCountryCurrency { get; set; }
         public CLstCurrencyInfo lstCurrencyInfo { get; private set; }
         public string sCurrencySymbol { get { return GetCurrencySymbol(iCountryCurrency); } }
+        /// <summary>The business item is a head office that sees all items' data (Items.bHeadOffice).</summary>
+        public bool bHeadOffice { get; private set; }
+        /// <summary>This station stands at the head office (global param bHeadOfficeStation = 1).</summary>
+        public bool bHeadOfficeStation { get; private set; }
         /// <summary>The database the token was built from (the web-service stand-in writes there).</summary>
         internal CMdb mdb { get; private set; }
 
@@ -48,7 +48,6 @@ namespace EZMisc
             eAppMode = a_eAppMode;
             sHtmlDir = a_sHtmlDir;
             sDataDir = a_sDataDir;
-            EZMiscForms.CWebBrowser.sPrintDir = a_sDataDir;
             sCssDir = Path.Combine(a_sHtmlDir, "Css") + Path.DirectorySeparatorChar;
             sImagesDir = Path.Combine(a_sHtmlDir, "Images") + Path.DirectorySeparatorChar;
             Dictionary = new BCDictionary(a_mdb, a_eLang);
@@ -56,7 +55,7 @@ namespace EZMisc
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
             Item = new CItem(drItem);
             bHeadOffice = Convert.ToBoolean(drItem["bHeadOffice"]);
-            bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == true.ToString();
+            bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
             GeneralEvent = new CGeneralEvent();
             iCountryCurrency = Convert.ToInt16(a_mdb.GetParam("iCountryCurrency"));
             lstCurrencyInfo = new CLstCurrencyInfo(a_mdb, a_iItemId);

@@ -11,7 +11,7 @@ namespace EZMiscForms
     public static class XslFactory
     {
         /// <summary>
-        /// The path of a report's stylesheet in the html folder.
+        /// The full path of a report's stylesheet (.xsl) in the html folder.
         /// </summary>
         public static string XmlXslPath(CInfoToken a_Token, CMdb a_mdb, eLang_t a_eLang, string sXslName)
         {

@@ -175,7 +175,7 @@ namespace GarveZo.Forms
             switch (lst[0])
             {
                 case "btPrint2":
-                    webBrowser1.Print();
+                    CHtmlPrinter.Print(webBrowser1, _Token);
                     Close();
                     break;
                 case "chk":
@@ -403,7 +403,7 @@ namespace GarveZo.Forms
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(KupaRpt_Create));
-            this.webBrowser1 = new EZMiscForms.CWebBrowser();
+            this.webBrowser1 = new System.Windows.Forms.WebBrowser();
             this.SuspendLayout();
             // 
             // webBrowser1
@@ -435,6 +435,6 @@ namespace GarveZo.Forms
 
         #endregion
         private System.ComponentModel.IContainer components = null;
-        private EZMiscForms.CWebBrowser webBrowser1;
+        private System.Windows.Forms.WebBrowser webBrowser1;
     }
 }

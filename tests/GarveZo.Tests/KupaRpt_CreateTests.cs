@@ -126,7 +126,7 @@ namespace GarveZo.Tests
                 DateTime dtStart = DateTime.Now.AddSeconds(-1);
                 Click(s, "btPrint2");
 
-                string sFile = Directory.GetFiles(s.Token.sDataDir, "Print_*.htm").Single(f => File.GetLastWriteTime(f) >= dtStart);
+                string sFile = Directory.GetFiles(s.Token.sDataDir, "Print_KupaRpt_Create_*.htm").Single(f => File.GetLastWriteTime(f) >= dtStart);
                 Assert.Contains("chk;2;1;0", File.ReadAllText(sFile));
                 Assert.False(s.form.Visible);
             }
