@@ -49,6 +49,8 @@ namespace GarveZo
             {
                 case "ExpensesTypes":
                     return new Forms.ExpensesTypes(token, mdb);
+                case "KupaRpt_Create":
+                    return new Forms.KupaRpt_Create(token, mdb);
                 case "BillsRpt":
                     return new Reports.BillsRpt(token, mdb);
                 case "RptBySubItem":

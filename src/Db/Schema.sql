@@ -116,6 +116,7 @@ CREATE TABLE InvoiceHeader (
     iOrderId int,
     dtCreated datetime,
     iHPIndex smallint DEFAULT 0,
+    iClerkId int,
     bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
@@ -209,3 +210,36 @@ CREATE TABLE DepositLines (
     iInvoiceTenderLineId int,          -- InvoiceTender.iLineId
     dtRepl datetime,
     PRIMARY KEY (iItemId, iDepositId, iLineId));
+
+-- KupaRpt_Create
+CREATE TABLE KupaRptHeader (
+    iItemId smallint NOT NULL,
+    iKupaId smallint NOT NULL,
+    iClerkId int,
+    dtCreated datetime,
+    bActive bit,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iKupaId));
+
+CREATE TABLE KupaRptLines (
+    iItemId smallint NOT NULL,
+    iKupaId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iInvoiceTenderLineId int,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iLineId));
+
+CREATE TABLE tblStatus (
+    iItemId smallint NOT NULL,
+    sTblName nvarchar(50) NOT NULL,
+    iStatusId smallint NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, sTblName, iStatusId));
+
+CREATE TABLE CashRegisterHistory (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iCashRegisterNo smallint,
+    iActionType smallint,
+    dtCreated datetime,
+    PRIMARY KEY (iItemId, iLineId));

@@ -21,10 +21,13 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Yes', 1, 'כן'),
     ('No', 1, 'לא'),
     ('Cancel', 1, 'ביטול'),
-    ('Deposit_Create', 1, 'הפקדה לבנק');
+    ('Deposit_Create', 1, 'הפקדה לבנק'),
+    ('KupaRpt', 1, 'דוח סגירת קופה');
 
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
-    (6, 1, 'הנתונים נשמרו');
+    (6, 1, 'הנתונים נשמרו'),
+    (45, 1, 'השמירה נכשלה'),
+    (235, 1, 'ליצור דוח סגירת קופה מהשורות המסומנות?');
 
 INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality, cDepreciation, cVatPartiality, cPropOwner) VALUES
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),

@@ -1,11 +1,10 @@
 namespace EZMisc
 {
     /// <summary>
-    /// One currency of the business item (Currencies table).
+    /// A currency's symbol and short name.
     /// </summary>
     public class CCurrencyInfo
     {
-        public short iCurrency { get; set; }
         public string sCurrencySymbol { get; set; }
         public string sShortDesc { get; set; }
     }

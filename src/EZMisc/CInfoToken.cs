@@ -23,14 +23,16 @@ namespace EZMisc
         public string sDataDir { get; private set; }
         public string sCssDir { get; private set; }
         public string sImagesDir { get; private set; }
-        public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LeftRight : eDir_t.RTL; } }
-        public eHeadOffice_t eHeadOfficeType { get; private set; }
+        public CItem Item { get; private set; }
+        /// <summary>The item's parent, whose users and clients the item shares.</summary>
+        public int iRealParentItemId { get { return Item.iParentItemId; } }
+        public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LTR : eDir_t.RTL; } }
+        public CGeneralEvent GeneralEvent { get; private set; }
         /// <summary>The country's currency (global parameter iCountryCurrency).</summary>
         public short iCountryCurrency { get; set; }
         public CLstCurrencyInfo lstCurrencyInfo { get; private set; }
-        public string sCurrencySymbol { get { return lstCurrencyInfo.GetCurrencyInfo(iCountryCurrency).sCurrencySymbol; } }
-        /// <summary>Events the screens raise to the host.</summary>
-        public CGeneralEvent GeneralEvent { get; private set; }
+        public string sCurrencySymbol { get { return GetCurrencySymbol(iCountryCurrency); } }
+        public eHeadOffice_t eHeadOfficeType { get; private set; }
         /// <summary>The business item is a head office that sees all items' data (Items.bHeadOffice).</summary>
         public bool bHeadOffice { get; private set; }
         /// <summary>This station stands at the head office (global param bHeadOfficeStation = 1).</summary>
@@ -52,16 +54,31 @@ namespace EZMisc
             Dictionary = new BCDictionary(a_mdb, a_eLang);
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
+            Item = new CItem(drItem);
             bHeadOffice = Convert.ToBoolean(drItem["bHeadOffice"]);
             bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
             eHeadOfficeType = (eHeadOffice_t)Convert.ToInt16(drItem["iHeadOfficeType"]);
-            short iCurrency;
-            short.TryParse(a_mdb.GetParam("iCountryCurrency"), out iCurrency);
-            iCountryCurrency = iCurrency;
-            lstCurrencyInfo = new CLstCurrencyInfo();
-            foreach (DataRow dr in a_mdb.ds("SELECT iCurrencyId, sCurrencySymbol, sShortDesc FROM Currencies WHERE iItemId = " + a_iItemId).Tables[0].Rows)
-                lstCurrencyInfo.Add(new CCurrencyInfo { iCurrency = Convert.ToInt16(dr["iCurrencyId"]), sCurrencySymbol = dr["sCurrencySymbol"].ToString(), sShortDesc = dr["sShortDesc"].ToString() });
             GeneralEvent = new CGeneralEvent();
+            iCountryCurrency = Convert.ToInt16(a_mdb.GetParam("iCountryCurrency"));
+            lstCurrencyInfo = new CLstCurrencyInfo(a_mdb, a_iItemId);
+        }
+
+        /// <summary>
+        /// A business item (Items row).
+        /// </summary>
+        public CItem GetItem(int a_iItemId)
+        {
+            return new CItem(mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0]);
+        }
+
+        public string GetCurrencySymbol(short iCurrency)
+        {
+            return lstCurrencyInfo.GetCurrencyInfo(iCurrency).sCurrencySymbol;
+        }
+
+        public string GetCurrencyShortDesc(short iCurrency)
+        {
+            return lstCurrencyInfo.GetCurrencyInfo(iCurrency).sShortDesc;
         }
     }
 }

@@ -1,19 +1,30 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
+using EZdb;
 
 namespace EZMisc
 {
     /// <summary>
-    /// The currencies of the business item.
+    /// The currencies of the item (Currencies table).
     /// </summary>
-    public class CLstCurrencyInfo : List<CCurrencyInfo>
+    public class CLstCurrencyInfo
     {
+        private Dictionary<short, CCurrencyInfo> _dic = new Dictionary<short, CCurrencyInfo>();
+
+        public CLstCurrencyInfo(CMdb a_mdb, short iItemId)
+        {
+            foreach (DataRow dr in a_mdb.ds("SELECT * FROM Currencies WHERE iItemId = " + iItemId).Tables[0].Rows)
+                _dic[Convert.ToInt16(dr["iCurrencyId"])] = new CCurrencyInfo { sCurrencySymbol = dr["sCurrencySymbol"].ToString(), sShortDesc = dr["sShortDesc"].ToString() };
+        }
+
         /// <summary>
-        /// The currency of that id; one with empty texts when the item has no such currency.
+        /// The currency's symbol and short name; both empty for a currency the item does not have.
         /// </summary>
         public CCurrencyInfo GetCurrencyInfo(short iCurrency)
         {
-            CCurrencyInfo info = Find(c => c.iCurrency == iCurrency);
-            return info ?? new CCurrencyInfo { iCurrency = iCurrency, sCurrencySymbol = "", sShortDesc = "" };
+            CCurrencyInfo info;
+            return _dic.TryGetValue(iCurrency, out info) ? info : new CCurrencyInfo { sCurrencySymbol = "", sShortDesc = "" };
         }
     }
 }

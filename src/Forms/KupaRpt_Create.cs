@@ -175,7 +175,7 @@ namespace GarveZo.Forms
             switch (lst[0])
             {
                 case "btPrint2":
-                    webBrowser1.Print();
+                    CHtmlPrinter.Print(webBrowser1, _Token);
                     Close();
                     break;
                 case "chk":
