@@ -47,6 +47,10 @@ namespace GarveZo
             {
                 case "ExpensesTypes":
                     return new Forms.ExpensesTypes(token, mdb);
+                case "HashExport_Settings":
+                    return new Forms.HashExport_Settings(token, mdb);
+                case "frmHashExport_AccClient":
+                    return new Forms.frmHashExport_AccClient(token, mdb);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

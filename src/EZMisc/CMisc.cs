@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Windows.Forms;
 
@@ -9,12 +10,12 @@ namespace EZMisc
     public static class CMisc
     {
         /// <summary>
-        /// Switches the keyboard to the language a page field asks for: "Heb..." Hebrew,
-        /// "Eng..." English (the first ';' part of the field's name).
+        /// Switches the keyboard to the language a page field asks for: "Heb..."/"he" Hebrew,
+        /// "Eng..."/"en" English (the first ';' part of the field's name).
         /// </summary>
         public static void InputLang(string sLang)
         {
-            string sCulture = sLang.StartsWith("Heb") ? "he" : sLang.StartsWith("Eng") ? "en" : null;
+            string sCulture = sLang.StartsWith("he", StringComparison.OrdinalIgnoreCase) ? "he" : sLang.StartsWith("en", StringComparison.OrdinalIgnoreCase) ? "en" : null;
             if (sCulture == null)
                 return;
             foreach (InputLanguage lang in InputLanguage.InstalledInputLanguages)

@@ -61,5 +61,34 @@ namespace EZMiscForms
                 return dlg.ShowDialog();
             }
         }
+
+        /// <summary>
+        /// Offers two options; answers 1 for the first (its button answers DialogResult.OK),
+        /// 2 for the second (DialogResult.No), 0 when the dialog is cancelled or closed.
+        /// </summary>
+        public static int ShowOptions(IWin32Window owner, CInfoToken a_Token, string sOption1, string sOption2)
+        {
+            using (CMsg dlg = new CMsg(a_Token, ""))
+            {
+                BCDictionary dic = a_Token?.Dictionary;
+                dlg.lblText.Visible = false;
+                dlg.pnlButtons.Dock = DockStyle.Fill;
+                dlg.pnlButtons.FlowDirection = FlowDirection.TopDown;
+                dlg.AcceptButton = dlg.AddButton(sOption1, DialogResult.OK);
+                dlg.AddButton(sOption2, DialogResult.No);
+                dlg.CancelButton = dlg.AddButton(dic != null ? dic.Translate("Cancel") : "Cancel", DialogResult.Cancel);
+                foreach (Control bt in dlg.pnlButtons.Controls)
+                    bt.Width = 340;
+                switch (dlg.ShowDialog(owner))
+                {
+                    case DialogResult.OK:
+                        return 1;
+                    case DialogResult.No:
+                        return 2;
+                    default:
+                        return 0;
+                }
+            }
+        }
     }
 }

@@ -12,5 +12,22 @@ namespace EZdb
         {
             mdb = a_Token.mdb;
         }
+
+        /// <summary>The installation's own database stands for the server, so it is always reached.</summary>
+        public bool IsOnLine { get { return true; } }
+
+        public bool LoopConnect()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Writes a parameter of a business item.
+        /// </summary>
+        public bool InsUpdItemParam(short iItemId, string sName, string sValue)
+        {
+            mdb.SetParam(iItemId, sName, sValue);
+            return true;
+        }
     }
 }
