@@ -22,6 +22,7 @@ CREATE TABLE Dictionary (
 CREATE TABLE Items (
     iItemId smallint PRIMARY KEY,
     sItemName nvarchar(100),
+    sName nvarchar(100),
     iInvoiceItemId smallint,
     iParentItemId smallint,
     sBusinessName nvarchar(100),
@@ -52,3 +53,11 @@ CREATE TABLE ExpensesTypes (
     cPropOwner money,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iExpenseId));
+
+-- HashExport_Settings, frmHashExport_AccClient
+CREATE TABLE tblStatus (
+    iItemId smallint NOT NULL,
+    sTblName nvarchar(50) NOT NULL,    -- the list: SalesSegment, CashRegName, ...
+    iStatusId smallint NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, sTblName, iStatusId));

@@ -1,7 +1,9 @@
 -- Seed: one business item with its clerk, the currencies, VAT and the messages the screens show.
 
-INSERT INTO Items (iItemId, sItemName, iInvoiceItemId, iParentItemId, sBusinessName, sHPNumber, iHPIndex)
-    VALUES (1, 'מלון הים', 1, 1, 'מלון הים בע"מ', '512345678', 0);
+-- Item 1 is the head office; item 2 is its branch, invoicing under the head office.
+INSERT INTO Items (iItemId, sItemName, sName, iInvoiceItemId, iParentItemId, sBusinessName, sHPNumber, iHPIndex) VALUES
+    (1, 'מלון הים', 'מלון הים', 1, 1, 'מלון הים בע"מ', '512345678', 0),
+    (2, 'מלון הים - אילת', 'מלון הים - אילת', 1, 1, 'מלון הים בע"מ', '512345678', 0);
 
 INSERT INTO Users (iUserId, iItemId, sUserName, sFullName) VALUES (1, 1, 'clerk', 'פקיד קבלה');
 
@@ -20,7 +22,13 @@ INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('depreciation', 1, 'פחת'),
     ('Yes', 1, 'כן'),
     ('No', 1, 'לא'),
-    ('Cancel', 1, 'ביטול');
+    ('Cancel', 1, 'ביטול'),
+    ('Hashavshevet', 1, 'חשבשבת'),
+    ('ExportSettings', 1, 'הגדרות ייצוא'),
+    ('level', 1, 'רמה'),
+    ('Item', 1, 'עסק'),
+    ('HeadOffice', 1, 'הנהלה ראשית'),
+    ('frmHashExport_AccClient', 1, 'חשבונות לקוח לפי מגזר וסניף');
 
 INSERT INTO Messages (iMsgId, iLang, sMsg) VALUES
     (6, 1, 'הנתונים נשמרו');
@@ -29,3 +37,8 @@ INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
     (1, 2, 'טלפון', 1, 50, 0, 50, 100),
     (1, 3, 'ריהוט', 2, 100, 10, 100, 100);
+
+-- HashExport_Settings, frmHashExport_AccClient: the head office's sales segments.
+INSERT INTO tblStatus (iItemId, sTblName, iStatusId, sDesc) VALUES
+    (1, 'SalesSegment', 1, 'לקוחות פרטיים'),
+    (1, 'SalesSegment', 2, 'חברות וקבוצות');

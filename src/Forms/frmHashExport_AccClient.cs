@@ -163,14 +163,14 @@ namespace GarveZo.Forms
                     element1.SetAttribute("iBranch", iBranch.ToString());
 
                     //Value needed VAT
-                    sParam = "HashAcc_0";
-                    sVal = _mdb.GetParam(iBranch, sParam);
+                    sParam = "HashAccClient_Branch_MustVat_" + iBranch.ToString();
+                    sVal = _mdb.GetParam(_Token.iInvoiceItemId, sParam);
                     if (sVal == null) { sVal = ""; }
                     webBrowser1.Document.GetElementById("tbsBrBarcode;" + iBranches.ToString()).SetAttribute("value", sVal);
 
                     //VAT NOT needed
-                    sParam = "HashAcc_1";
-                    sVal = _mdb.GetParam(iBranch, sParam);
+                    sParam = "HashAccClient_Branch_NoNeedVat_" + iBranch.ToString();
+                    sVal = _mdb.GetParam(_Token.iInvoiceItemId, sParam);
                     if (sVal == null) { sVal = ""; }
                     webBrowser1.Document.GetElementById("tbsBrBarcode2;" + iBranches.ToString()).SetAttribute("value", sVal);
 
