@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using EZCommon;
+using EZMisc;
+using Xunit;
+
+namespace GarveZo.Tests
+{
+    public class HashExport_SettingsTests
+    {
+        static void Click(CScreen s, string sId)
+        {
+            s.Doc.GetElementById(sId).InvokeMember("click");
+        }
+
+        static string Attr(CScreen s, string sId, string sAttr)
+        {
+            return s.Doc.GetElementById(sId).GetAttribute(sAttr);
+        }
+
+        /// <summary>The screen as the branch's clerk (item 2, invoicing under the head office) starts it.</summary>
+        static CScreen BranchScreen(DialogResult eAnswer)
+        {
+            CScreen s = new CScreen();
+            s.Token = new CInfoToken(s.mdb, 2, 1, eLang_t.Hebrew, AppMode.Local,
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Html"), Path.GetTempPath());
+            s.form = Program.Screen(new[] { "HashExport_Settings" }, s.Token, s.mdb);
+            CScreen.Answer(eAnswer);
+            return s.Show();
+        }
+
+        [Fact]
+        public void SavedFolderAndBoxesShowOnNextStart()
+        {
+            string sDb;
+            using (CScreen s = new CScreen("HashExport_Settings").Show())
+            {
+                sDb = s.sDbFile;
+                Assert.Equal("True", Attr(s, "bReverseHeb", "checked"));
+                s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", "/tmp/HashOut");
+                Click(s, "bArdani");
+                Click(s, "bReverseHeb");
+                Click(s, "btUpdate");
+                Assert.Equal(DialogResult.OK, s.form.DialogResult);
+                Assert.Equal("True", s.mdb.GetParam(1, "bArdani"));
+            }
+            using (CScreen s = new CScreen(sDb, "HashExport_Settings").Show())
+            {
+                Assert.Equal("/tmp/HashOut", Attr(s, "tbsHashExportDir", "value"));
+                Assert.Equal("True", Attr(s, "bArdani", "checked"));
+                Assert.Equal("False", Attr(s, "bReverseHeb", "checked"));
+            }
+        }
+
+        [Fact]
+        public void BranchClerkChoosesTheLevel()
+        {
+            using (CScreen s = BranchScreen(DialogResult.OK))
+            {
+                Assert.Equal("none", s.Doc.GetElementById("divParams").Style.Replace(" ", "").Replace(";", "").Replace("display:", ""));
+                s.Doc.GetElementById("tbsAcc;0").SetAttribute("value", "4001");
+                Click(s, "btUpdate");
+                Assert.Equal("4001", s.mdb.GetParam(2, "HashAcc_0"));
+                Assert.Equal("", s.mdb.GetParam(1, "HashAcc_0"));
+            }
+            using (CScreen s = BranchScreen(DialogResult.No))
+            {
+                s.Doc.GetElementById("tbsAcc;0").SetAttribute("value", "4002");
+                Click(s, "btUpdate");
+                Assert.Equal("4002", s.mdb.GetParam(1, "HashAcc_0"));
+            }
+            using (CScreen s = BranchScreen(DialogResult.Cancel))
+                Assert.True(s.form.IsDisposed || !s.form.Visible);
+        }
+
+        [Fact]
+        public void BrowseSetsTheExportFolder()
+        {
+            using (CScreen s = new CScreen("HashExport_Settings").Show())
+            {
+                string sDir = Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
+                s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", sDir);
+                Timer t = new Timer { Interval = 100 };
+                t.Tick += (o, e) =>
+                {
+                    foreach (Form f in Application.OpenForms)
+                        if (f != s.form && f.Visible)
+                        {
+                            t.Stop();
+                            ((IButtonControl)f.AcceptButton).PerformClick();
+                            return;
+                        }
+                };
+                t.Start();
+                Click(s, "btSearchExportDir");
+                Assert.Equal(sDir, Attr(s, "tbsHashExportDir", "value"));
+            }
+        }
+
+        [Fact]
+        public void BulkSizeDefaultsTo50OnlyWhenEmpty()
+        {
+            using (CScreen s = new CScreen("HashExport_Settings").Show())
+            {
+                Click(s, "bEachBulkInFile");
+                Assert.Equal("50", Attr(s, "tbiBulkSize", "value"));
+                s.Doc.GetElementById("tbiBulkSize").SetAttribute("value", "20");
+                Click(s, "bEachBulkInFile");
+                Assert.Equal("20", Attr(s, "tbiBulkSize", "value"));
+            }
+        }
+
+        [Fact]
+        public void AccountPerClientLocksTheSharedAccounts()
+        {
+            string sDb;
+            using (CScreen s = new CScreen("HashExport_Settings").Show())
+            {
+                sDb = s.sDbFile;
+                Assert.Equal("True", Attr(s, "tbsHashExport_iClientId_Additional", "disabled"));
+                Click(s, "rdAccForEveryClient");
+                Assert.Equal("True", Attr(s, "tbsAcc;0", "disabled"));
+                Assert.Equal("True", Attr(s, "bOpenAccForCompanies", "disabled"));
+                Assert.Equal("False", Attr(s, "tbsHashExport_iClientId_Additional", "disabled"));
+                Click(s, "btUpdate");
+                Assert.Equal("True", s.mdb.GetParam(1, "bExportClientsList"));
+            }
+            using (CScreen s = new CScreen(sDb, "HashExport_Settings").Show())
+            {
+                Assert.Equal("True", Attr(s, "rdAccForEveryClient", "checked"));
+                Assert.Equal("True", Attr(s, "tbsAcc;1", "disabled"));
+                Click(s, "rdOneAcc");
+                Assert.Equal("False", Attr(s, "tbsAcc;1", "disabled"));
+                Assert.Equal("True", Attr(s, "tbsHashExport_iClientId_Additional", "disabled"));
+            }
+        }
+
+        [Fact]
+        public void CancelSavesNothing()
+        {
+            using (CScreen s = new CScreen("HashExport_Settings").Show())
+            {
+                Click(s, "bArdani");
+                Click(s, "btCancel");
+                Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
+                Assert.Equal("", s.mdb.GetParam(1, "bArdani"));
+            }
+        }
+    }
+}
