@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using EZCommon;
@@ -21,7 +22,8 @@ namespace GarveZo
             Application.EnableVisualStyles();
             CMdb mdb;
             CInfoToken token = Start(ConfigurationManager.AppSettings, out mdb);
-            Application.Run(Screen(args, token, mdb));
+            // Shown modal, as the screens are dialogs that close by setting DialogResult.
+            Screen(args, token, mdb).ShowDialog();
         }
 
         /// <summary>
@@ -51,6 +53,17 @@ namespace GarveZo
                     return new Forms.HashExport_Settings(token, mdb);
                 case "frmHashExport_AccClient":
                     return new Forms.frmHashExport_AccClient(token, mdb);
+                case "BillsRpt":
+                    return new Reports.BillsRpt(token, mdb);
+                case "RptBySubItem":
+                    {
+                        // RptBySubItem [year month]: income and expenses per room for that month, else this month.
+                        DateTime dtStart = args.Length > 2 ? new DateTime(Convert.ToInt32(args[1]), Convert.ToInt32(args[2]), 1) : new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+                        string sMonth = CultureInfo.GetCultureInfo(token.eLang == eLang_t.Hebrew ? "he-IL" : "en-US").DateTimeFormat.GetMonthName(dtStart.Month);
+                        return new Reports.RptBySubItem(token, mdb, "RptInExRoom", sMonth, dtStart.Year, dtStart, dtStart.AddMonths(1)) { bIsNotDialog = true };
+                    }
+                case "ClientOpenningCredit":
+                    return new Forms.ClientOpenningCredit(token, mdb);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }
