@@ -45,7 +45,7 @@ namespace GarveZo.Tests
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
                 Assert.Equal("True", s.mdb.GetParam(1, "bArdani"));
             }
-            using (CScreen s = new CScreen(sDb, "HashExport_Settings").Show())
+            using (CScreen s = CScreen.Again(sDb, "HashExport_Settings").Show())
             {
                 Assert.Equal("/tmp/HashOut", Attr(s, "tbsHashExportDir", "value"));
                 Assert.Equal("True", Attr(s, "bArdani", "checked"));
@@ -58,7 +58,8 @@ namespace GarveZo.Tests
         {
             using (CScreen s = BranchScreen(DialogResult.OK))
             {
-                Assert.Equal("none", s.Doc.GetElementById("divParams").Style.Replace(" ", "").Replace(";", "").Replace("display:", ""));
+                Assert.Equal("display:none", s.Doc.GetElementById("divParams").Style);
+                Assert.Equal("display:none", s.Doc.GetElementById("ChainOnly;2").Style);
                 s.Doc.GetElementById("tbsAcc;0").SetAttribute("value", "4001");
                 Click(s, "btUpdate");
                 Assert.Equal("4001", s.mdb.GetParam(2, "HashAcc_0"));
@@ -126,7 +127,7 @@ namespace GarveZo.Tests
                 Click(s, "btUpdate");
                 Assert.Equal("True", s.mdb.GetParam(1, "bExportClientsList"));
             }
-            using (CScreen s = new CScreen(sDb, "HashExport_Settings").Show())
+            using (CScreen s = CScreen.Again(sDb, "HashExport_Settings").Show())
             {
                 Assert.Equal("True", Attr(s, "rdAccForEveryClient", "checked"));
                 Assert.Equal("True", Attr(s, "tbsAcc;1", "disabled"));

@@ -41,7 +41,7 @@ namespace GarveZo.Tests
                 Assert.Equal("30002", s.mdb.GetParam(1, "HashAccClient_SaleSeg_MustVat_2"));
                 Assert.Equal("40012", s.mdb.GetParam(1, "HashAccClient_Branch_NoNeedVat_2"));
             }
-            using (CScreen s = new CScreen(sDb, "frmHashExport_AccClient").Show())
+            using (CScreen s = CScreen.Again(sDb, "frmHashExport_AccClient").Show())
             {
                 Assert.Equal("30002", Value(s, "tbsBarcode;1"));
                 Assert.Equal("40012", Value(s, "tbsBrBarcode2;0"));
