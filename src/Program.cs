@@ -51,6 +51,10 @@ namespace GarveZo
                     return new Forms.ExpensesTypes(token, mdb);
                 case "KupaRpt_Create":
                     return new Forms.KupaRpt_Create(token, mdb);
+                case "HashExport_Settings":
+                    return new Forms.HashExport_Settings(token, mdb);
+                case "frmHashExport_AccClient":
+                    return new Forms.frmHashExport_AccClient(token, mdb);
                 case "BillsRpt":
                     return new Reports.BillsRpt(token, mdb);
                 case "RptBySubItem":

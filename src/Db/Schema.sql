@@ -22,6 +22,7 @@ CREATE TABLE Dictionary (
 CREATE TABLE Items (
     iItemId smallint PRIMARY KEY,
     sItemName nvarchar(100),
+    sName nvarchar(100),
     iInvoiceItemId smallint,
     iParentItemId smallint,
     sBusinessName nvarchar(100),

@@ -1,7 +1,9 @@
 -- Seed: one business item with its clerk, the currencies, VAT and the messages the screens show.
 
-INSERT INTO Items (iItemId, sItemName, iInvoiceItemId, iParentItemId, sBusinessName, sHPNumber, iHPIndex)
-    VALUES (1, 'מלון הים', 1, 1, 'מלון הים בע"מ', '512345678', 0);
+-- Item 1 is the head office; item 2 is its branch, invoicing under the head office.
+INSERT INTO Items (iItemId, sItemName, sName, iInvoiceItemId, iParentItemId, sBusinessName, sHPNumber, iHPIndex) VALUES
+    (1, 'מלון הים', 'מלון הים', 1, 1, 'מלון הים בע"מ', '512345678', 0),
+    (2, 'מלון הים - אילת', 'מלון הים - אילת', 1, 1, 'מלון הים בע"מ', '512345678', 0);
 
 INSERT INTO Users (iUserId, iItemId, sUserName, sFullName) VALUES (1, 1, 'clerk', 'פקיד קבלה');
 
@@ -22,7 +24,13 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('No', 1, 'לא'),
     ('Cancel', 1, 'ביטול'),
     ('Deposit_Create', 1, 'הפקדה לבנק'),
-    ('KupaRpt', 1, 'דוח סגירת קופה');
+    ('KupaRpt', 1, 'דוח סגירת קופה'),
+    ('Hashavshevet', 1, 'חשבשבת'),
+    ('ExportSettings', 1, 'הגדרות ייצוא'),
+    ('level', 1, 'רמה'),
+    ('Item', 1, 'עסק'),
+    ('HeadOffice', 1, 'הנהלה ראשית'),
+    ('frmHashExport_AccClient', 1, 'חשבונות לקוח לפי מגזר וסניף');
 
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (6, 1, 'הנתונים נשמרו'),
@@ -81,3 +89,7 @@ INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAm
     (1, 100, 102, 2, 1200, 1, 1, 'בנק 12 סניף 600 חשבון 123456 שיק 1001', '2025-01-20'),
     (1, 100, 103, 2, 800, 1, 1, 'בנק 10 סניף 912 חשבון 654321 שיק 2002', '2025-01-25');
 
+-- HashExport_Settings, frmHashExport_AccClient: the head office's sales segments.
+INSERT INTO tblStatus (iItemId, sTblName, iStatusId, sDesc) VALUES
+    (1, 'SalesSegment', 1, 'לקוחות פרטיים'),
+    (1, 'SalesSegment', 2, 'חברות וקבוצות');
