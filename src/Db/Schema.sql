@@ -52,3 +52,38 @@ CREATE TABLE ExpensesTypes (
     cPropOwner money,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iExpenseId));
+
+-- frmItemBarcodes
+CREATE TABLE SubItems (
+    iItemId smallint NOT NULL,
+    iSubItemId int NOT NULL,           -- a room
+    sName nvarchar(100),
+    PRIMARY KEY (iItemId, iSubItemId));
+
+CREATE TABLE Extras (
+    iItemId smallint NOT NULL,
+    iExtraId int NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, iExtraId));
+
+CREATE TABLE Departments (
+    iItemId smallint NOT NULL,
+    iDepartmentId int NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, iDepartmentId));
+
+CREATE TABLE tblStatus (
+    sTblName nvarchar(50) NOT NULL,
+    iItemId smallint NOT NULL,
+    iStatusId int NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (sTblName, iItemId, iStatusId));
+
+CREATE TABLE ItemBarcodes (
+    iItemId smallint NOT NULL,
+    sItemInternalCode nvarchar(50) NOT NULL,  -- "type-key[-room]"
+    iSalesSegment smallint NOT NULL,          -- 0: general
+    sBarcode nvarchar(50),
+    sBarcode2 nvarchar(50),
+    sProfitCenter nvarchar(50),
+    PRIMARY KEY (iItemId, sItemInternalCode, iSalesSegment));

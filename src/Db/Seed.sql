@@ -29,3 +29,29 @@ INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
     (1, 2, 'טלפון', 1, 50, 0, 50, 100),
     (1, 3, 'ריהוט', 2, 100, 10, 100, 100);
+
+-- frmItemBarcodes: rooms, extras, a department and the sales segments of the item.
+INSERT INTO SubItems (iItemId, iSubItemId, sName) VALUES
+    (1, 101, 'חדר 101'),
+    (1, 102, 'חדר 102'),
+    (1, 201, 'סוויטה 201');
+INSERT INTO Extras (iItemId, iExtraId, sDesc) VALUES
+    (1, 1, 'ארוחת בוקר'),
+    (1, 2, 'חניה');
+INSERT INTO Departments (iItemId, iDepartmentId, sDesc) VALUES
+    (1, 1, 'מסעדה');
+INSERT INTO tblStatus (sTblName, iItemId, iStatusId, sDesc) VALUES
+    ('SalesSegment', 1, 1, 'פרטיים'),
+    ('SalesSegment', 1, 2, 'קבוצות');
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('frmItemBarcodes', 1, 'קודים לפריטים'),
+    ('General', 1, 'כללי'),
+    ('Room', 1, 'חדר'),
+    ('Extras', 1, 'תוספות'),
+    ('Dept', 1, 'מחלקה'),
+    ('SubDepartment', 1, 'תת מחלקה'),
+    ('SalesSegment', 1, 'פלח מכירות'),
+    ('Tamhir', 1, 'תמחיר'),
+    ('Item', 1, 'פריט');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (45, 1, 'השמירה נכשלה');

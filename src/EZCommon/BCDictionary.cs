@@ -20,5 +20,10 @@ namespace EZCommon
         {
             return _mdb.Translate(sKey, _eLang);
         }
+
+        public string Translate(string sKey, eLang_t a_eLang)
+        {
+            return _mdb.Translate(sKey, a_eLang);
+        }
     }
 }

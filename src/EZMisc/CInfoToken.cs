@@ -14,6 +14,9 @@ namespace EZMisc
     {
         public short iItemId { get; private set; }
         public short iInvoiceItemId { get; private set; }
+        public short iParentItemId { get; private set; }
+        /// <summary>The session's business item.</summary>
+        public CItem Item { get { return GetItem(iItemId); } }
         public int iCurrUserId { get; private set; }
         public eLang_t eLang { get; private set; }
         public int iLang { get { return (int)eLang; } }
@@ -40,6 +43,15 @@ namespace EZMisc
             Dictionary = new BCDictionary(a_mdb, a_eLang);
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
+            iParentItemId = Convert.ToInt16(drItem["iParentItemId"]);
+        }
+
+        /// <summary>
+        /// A business item from the Items table.
+        /// </summary>
+        public CItem GetItem(int a_iItemId)
+        {
+            return new CItem(mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0]);
         }
     }
 }

@@ -410,7 +410,7 @@ namespace GarveZo.Forms
                         }
                         else
                         {
-                            _mdb.SetParam(iKeyParam, s);
+                            _mdb.SetParam(_Token.iInvoiceItemId, iKeyParam, s);
                         }
                     }
                     iKeyParam = "sAccIncome_NoNeedVat"; tb = webBrowser1.Document.GetElementById("tbsAccIncome_NoNeedVat");
@@ -424,7 +424,7 @@ namespace GarveZo.Forms
                         }
                         else
                         {
-                            _mdb.SetParam(iKeyParam, s);
+                            _mdb.SetParam(_Token.iInvoiceItemId, iKeyParam, s);
                         }
                     }
 

@@ -12,5 +12,19 @@ namespace EZdb
         {
             mdb = a_Token.mdb;
         }
+
+        /// <summary>The stand-in's database is always at hand.</summary>
+        public bool IsOnLine { get { return true; } }
+
+        public bool LoopConnect()
+        {
+            return true;
+        }
+
+        public bool InsUpdItemParam(short iItemId, string sName, string sValue)
+        {
+            mdb.SetParam(iItemId, sName, sValue);
+            return true;
+        }
     }
 }
