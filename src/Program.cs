@@ -49,6 +49,9 @@ namespace GarveZo
                     return new Forms.ExpensesTypes(token, mdb);
                 case "frmItemBarcodes":
                     return new Forms.frmItemBarcodes(token, mdb);
+                case "JoinInvoiceOrder":
+                    return new Forms.JoinInvoiceOrder(token, mdb,
+                        args.Length > 1 ? (Forms.eAddDelete_e)Convert.ToInt32(args[1]) : Forms.eAddDelete_e.ADD);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

@@ -87,3 +87,22 @@ CREATE TABLE ItemBarcodes (
     sBarcode2 nvarchar(50),
     sProfitCenter nvarchar(50),
     PRIMARY KEY (iItemId, sItemInternalCode, iSalesSegment));
+
+-- JoinInvoiceOrder
+CREATE TABLE InvoiceHeader (
+    iItemId smallint NOT NULL,         -- the invoice item
+    iInvoiceInternalKey int NOT NULL,
+    iInvoiceType smallint,             -- 0 invoice, 1 receipt, 2 invoice-receipt, 3 credit invoice
+    iInvoiceId int,                    -- the document number
+    iHPIndex smallint,
+    iOrderId int DEFAULT 0,            -- the reservation order it is joined to, 0: none
+    cAmount money,
+    PRIMARY KEY (iItemId, iInvoiceInternalKey));
+
+CREATE TABLE Orders (
+    iItemId smallint NOT NULL,
+    iOrderId int NOT NULL,
+    iLineType smallint NOT NULL,       -- 0: the order itself
+    cPrice money,
+    cPaid money DEFAULT 0,
+    bPaid bit DEFAULT 0);

@@ -55,3 +55,19 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Item', 1, 'פריט');
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (45, 1, 'השמירה נכשלה');
+
+-- JoinInvoiceOrder: an invoice-receipt not joined to an order, and order 5.
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iHPIndex, iOrderId, cAmount) VALUES
+    (1, 1, 2, 1, 0, 0, 800);
+INSERT INTO Orders (iItemId, iOrderId, iLineType, cPrice, cPaid, bPaid) VALUES
+    (1, 5, 0, 800, 0, 0);
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('Invoice', 1, 'חשבונית'),
+    ('Receipt', 1, 'קבלה'),
+    ('Credit Invoice', 1, 'חשבונית זיכוי'),
+    ('Reservation', 1, 'הזמנה'),
+    ('Join', 1, 'שייך'),
+    ('Delete', 1, 'מחק'),
+    ('Not Exists', 1, 'לא קיים');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (349, 1, 'המסמך כבר משויך להזמנה @2');

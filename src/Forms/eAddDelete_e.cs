@@ -4,6 +4,7 @@ namespace GarveZo.Forms {
     /// </summary>
     public enum eAddDelete_e {
         ADD,
+        eAdd = ADD,
         DELETE
     }
 }

@@ -1,0 +1,34 @@
+using System;
+using EZCommon;
+using EZdb;
+
+namespace EZBrain
+{
+    /// <summary>
+    /// The paid marks of reservation orders.
+    /// </summary>
+    public static class CPaidProcs
+    {
+        /// <summary>
+        /// Sets the order's cPaid to the sum of the receipts and invoice-receipts joined to it (the
+        /// documents of iInvoiceItemId), and bPaid when that covers the order's price.
+        /// </summary>
+        public static bool Upd_Paid_Marks(CDBInterface a_db, short iInvoiceItemId, int iItemId, int iOrderId, eResPaidMark_WhatChanged_t eWhatChanged)
+        {
+            try
+            {
+                CMdb mdb = a_db.Service != null ? a_db.Service.mdb : a_db.mdb;
+                mdb.Execute("UPDATE Orders SET cPaid = (SELECT ifnull(sum(cAmount), 0) FROM InvoiceHeader WHERE iItemId = @p0 AND iOrderId = @p2 AND iInvoiceType IN (1, 2))" +
+                    " WHERE iItemId = @p1 AND iOrderId = @p2 AND iLineType = 0", (int)iInvoiceItemId, iItemId, iOrderId);
+                mdb.Execute("UPDATE Orders SET bPaid = (cPaid > 0 AND cPaid >= ifnull(cPrice, 0))" +
+                    " WHERE iItemId = @p0 AND iOrderId = @p1 AND iLineType = 0", iItemId, iOrderId);
+                return true;
+            }
+            catch (Exception e)
+            {
+                CLogger.LogErr("CPaidProcs.Upd_Paid_Marks", e);
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using EZCommon;
+
+namespace EZdb
+{
+    /// <summary>
+    /// The installation's database and, when there is one, the central web service.
+    /// </summary>
+    public class CDBInterface : BCDBInterface
+    {
+        public CMdb mdb { get; private set; }
+        public CWebService Service { get; private set; }
+
+        public CDBInterface(CMdb a_mdb, CWebService a_Service)
+        {
+            mdb = a_mdb;
+            Service = a_Service;
+        }
+    }
+}
