@@ -23,7 +23,7 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void List_FilterBySegment()
+        public void List_FilterBySegment_Cancel()
         {
             using (CScreen s = new CScreen("frmItemBarcodes").Show())
             {
@@ -39,6 +39,8 @@ namespace GarveZo.Tests
                 ddl.SetAttribute("value", "1");
                 ddl.RaiseEvent("onchange");
                 Assert.Equal(new[] { "1-1-101 חדר 101 S1", "1-1-102 חדר 102 ", "1-1-201 סוויטה 201 ", "1-10-1 מסעדה " }, Rows(s));
+                s.Doc.GetElementById("btCancel").InvokeMember("click");
+                Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
             }
         }
 
