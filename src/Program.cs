@@ -68,6 +68,11 @@ namespace GarveZo
                     return new Forms.ClientOpenningCredit(token, mdb);
                 case "Deposit_Create":
                     return new Forms.Deposit_Create(token, mdb);
+                case "frmItemBarcodes":
+                    return new Forms.frmItemBarcodes(token, mdb);
+                case "JoinInvoiceOrder":
+                    return new Forms.JoinInvoiceOrder(token, mdb,
+                        args.Length > 1 ? (Forms.eAddDelete_e)Convert.ToInt32(args[1]) : Forms.eAddDelete_e.ADD);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

@@ -114,8 +114,9 @@ CREATE TABLE InvoiceHeader (
     iInvoiceId int,
     iInvoiceType smallint,             -- 0 invoice, 1 receipt, 2 invoice-receipt, 3 credit invoice
     iResItemId smallint,
-    iOrderId int,
+    iOrderId int DEFAULT 0,           -- the reservation order it is joined to, 0: none
     dtCreated datetime,
+    cAmount money,
     iHPIndex smallint DEFAULT 0,
     iClerkId int,
     bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
@@ -158,12 +159,39 @@ CREATE TABLE Clients (
     sFullName nvarchar(100),
     PRIMARY KEY (iItemId, iClientId));
 
+-- frmItemBarcodes
+CREATE TABLE Extras (
+    iItemId smallint NOT NULL,
+    iExtraId int NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, iExtraId));
+
+CREATE TABLE Departments (
+    iItemId smallint NOT NULL,
+    iDepartmentId int NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, iDepartmentId));
+
+CREATE TABLE ItemBarcodes (
+    iItemId smallint NOT NULL,
+    sItemInternalCode nvarchar(50) NOT NULL,  -- "type-key[-room]"
+    iSalesSegment smallint NOT NULL,          -- 0: general
+    sBarcode nvarchar(50),
+    sBarcode2 nvarchar(50),
+    sProfitCenter nvarchar(50),
+    PRIMARY KEY (iItemId, sItemInternalCode, iSalesSegment));
+
+
 CREATE TABLE Orders (
     iItemId smallint NOT NULL,
     iOrderId int NOT NULL,
     iStatus smallint,                  -- 1: open
     iClientId int,
     iPayClientId int,
+    iLineType smallint DEFAULT 0,      -- 0: the order itself
+    cPrice money,
+    cPaid money DEFAULT 0,
+    bPaid bit DEFAULT 0,
     PRIMARY KEY (iItemId, iOrderId));
 
 CREATE TABLE ClientOpeningCredits (

@@ -93,3 +93,38 @@ INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAm
 INSERT INTO tblStatus (iItemId, sTblName, iStatusId, sDesc) VALUES
     (1, 'SalesSegment', 1, 'לקוחות פרטיים'),
     (1, 'SalesSegment', 2, 'חברות וקבוצות');
+
+-- frmItemBarcodes: extras and a department of the item.
+INSERT INTO Extras (iItemId, iExtraId, sDesc) VALUES
+    (1, 1, 'ארוחת בוקר'),
+    (1, 2, 'חניה');
+INSERT INTO Departments (iItemId, iDepartmentId, sDesc) VALUES
+    (1, 1, 'מסעדה');
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('frmItemBarcodes', 1, 'קודים לפריטים'),
+    ('General', 1, 'כללי'),
+    ('Room', 1, 'חדר'),
+    ('Extras', 1, 'תוספות'),
+    ('Dept', 1, 'מחלקה'),
+    ('SubDepartment', 1, 'תת מחלקה'),
+    ('SalesSegment', 1, 'פלח מכירות'),
+    ('Tamhir', 1, 'תמחיר'),
+    ('Item', 1, 'פריט');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (45, 1, 'השמירה נכשלה');
+
+-- JoinInvoiceOrder: an invoice-receipt not joined to an order, and order 5.
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iHPIndex, iOrderId, cAmount) VALUES
+    (1, 200, 2, 1, 0, 0, 800);
+INSERT INTO Orders (iItemId, iOrderId, iLineType, cPrice, cPaid, bPaid) VALUES
+    (1, 5, 0, 800, 0, 0);
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('Invoice', 1, 'חשבונית'),
+    ('Receipt', 1, 'קבלה'),
+    ('Credit Invoice', 1, 'חשבונית זיכוי'),
+    ('Reservation', 1, 'הזמנה'),
+    ('Join', 1, 'שייך'),
+    ('Delete', 1, 'מחק'),
+    ('Not Exists', 1, 'לא קיים');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (349, 1, 'המסמך כבר משויך להזמנה @2');
