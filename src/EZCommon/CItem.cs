@@ -11,12 +11,14 @@ namespace EZCommon
         public short iItemId { get; private set; }
         public short iInvoiceItemId { get; private set; }
         public short iParentItemId { get; private set; }
+        public string sName { get; private set; }
 
         public CItem(DataRow dr)
         {
             iItemId = Convert.ToInt16(dr["iItemId"]);
             iInvoiceItemId = Convert.ToInt16(dr["iInvoiceItemId"]);
             iParentItemId = Convert.ToInt16(dr["iParentItemId"]);
+            sName = dr["sName"].ToString();
         }
     }
 }

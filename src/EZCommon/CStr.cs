@@ -12,5 +12,55 @@ namespace EZCommon
         {
             return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
         }
+
+        /// <summary>
+        /// A receipt column: s cut or filled with sPad to iLen characters, kept to the left.
+        /// </summary>
+        public static string Format(string s, int iLen, string sPad)
+        {
+            return Format(s, iLen, sPad, true);
+        }
+
+        /// <summary>
+        /// A number's column: kept to the right.
+        /// </summary>
+        public static string Format(int i, int iLen, string sPad)
+        {
+            return Format(i.ToString(), iLen, sPad, false);
+        }
+
+        /// <summary>
+        /// A column kept to the left (bLeftToRight) or to the right.
+        /// </summary>
+        public static string Format(string s, int iLen, string sPad, bool bLeftToRight)
+        {
+            if (s.Length >= iLen)
+                return s.Substring(0, iLen);
+            string sFill = new string(sPad[0], iLen - s.Length);
+            return bLeftToRight ? s + sFill : sFill + s;
+        }
+
+        /// <summary>
+        /// The text in the order a left-to-right printer shows it right to left: the characters
+        /// reversed, runs of digits and Latin letters kept as they read ("שלום 12" gives "12 םולש").
+        /// </summary>
+        public static string ReverseHeb(string s)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            int i = s.Length - 1;
+            while (i >= 0)
+            {
+                if (char.IsLetterOrDigit(s[i]) && s[i] < 0x0590)
+                {
+                    int iEnd = i;
+                    while (i >= 0 && (char.IsLetterOrDigit(s[i]) || ".,:/-".IndexOf(s[i]) >= 0) && s[i] < 0x0590)
+                        i--;
+                    sb.Append(s, i + 1, iEnd - i);
+                }
+                else
+                    sb.Append(s[i--]);
+            }
+            return sb.ToString();
+        }
     }
 }

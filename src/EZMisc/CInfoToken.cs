@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using EZCommon;
+using EZCommon.Cache;
 using EZdb;
 
 namespace EZMisc
@@ -30,9 +31,15 @@ namespace EZMisc
         public int iRealParentItemId { get { return Item.iParentItemId; } }
         public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LTR : eDir_t.RTL; } }
         public CGeneralEvent GeneralEvent { get; private set; }
+        /// <summary>The business data the session keeps in memory.</summary>
+        public BCCache Cache { get; private set; }
         /// <summary>The country's currency (global parameter iCountryCurrency).</summary>
         public short iCountryCurrency { get; set; }
         public CLstCurrencyInfo lstCurrencyInfo { get; private set; }
+        /// <summary>The item's branch number (item parameter iItemBranchId, 0 when it has none).</summary>
+        public int iItemBranchId { get; private set; }
+        /// <summary>The receipt printer's settings.</summary>
+        public CPrintSettings PrintSettings { get; private set; }
         public string sCurrencySymbol { get { return GetCurrencySymbol(iCountryCurrency); } }
         public eHeadOffice_t eHeadOfficeType { get; private set; }
         /// <summary>The business item is a head office that sees all items' data (Items.bHeadOffice).</summary>
@@ -62,8 +69,12 @@ namespace EZMisc
             bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
             eHeadOfficeType = (eHeadOffice_t)Convert.ToInt16(drItem["iHeadOfficeType"]);
             GeneralEvent = new CGeneralEvent();
+            Cache = new BCCache();
             iCountryCurrency = Convert.ToInt16(a_mdb.GetParam("iCountryCurrency"));
             lstCurrencyInfo = new CLstCurrencyInfo(a_mdb, a_iItemId);
+            int.TryParse(a_mdb.GetParam(a_iItemId, "iItemBranchId"), out int iBranch);
+            iItemBranchId = iBranch;
+            PrintSettings = new CPrintSettings(a_mdb, a_iItemId);
         }
 
         /// <summary>

@@ -223,5 +223,15 @@ namespace EZdb
         {
             return Regex.Replace(sSql, "--[^\r\n]*", "");
         }
+
+        /// <summary>
+        /// The orders report's rows (CRptOrders.Get) as a DataSet whose first table holds them.
+        /// </summary>
+        public DataSet ConvertTodsRptOrders(object oRptOrders)
+        {
+            DataSet ds = new DataSet();
+            ds.Tables.Add(((DataTable)oRptOrders).Copy());
+            return ds;
+        }
     }
 }

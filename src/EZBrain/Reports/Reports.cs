@@ -1,0 +1,4 @@
+// The namespace EZBrain.Reports: CReports imports it (using EZBrain.Reports;) but uses no type of it.
+namespace EZBrain.Reports
+{
+}
