@@ -96,6 +96,9 @@ CREATE TABLE Reservations (
     dtEnd datetime,
     iLineStatus smallint,              -- 1: the current row
     iStatus smallint,                  -- 1: active
+    cPrice money DEFAULT 0,            -- the line's price
+    bCoupon bit DEFAULT 0,             -- paid by a coupon deal
+    cAgent money DEFAULT 0,            -- the agent's commission on the line
     PRIMARY KEY (iItemId, iLineId));
 
 -- RptBySubItem
@@ -106,6 +109,8 @@ CREATE TABLE Adds (
     iLineType smallint NOT NULL,
     iResLineId int,                    -- the reservation line the extra is charged to
     sDesc nvarchar(200),
+    cPrice money DEFAULT 0,
+    bCoupon bit DEFAULT 0,             -- paid by a coupon deal
     PRIMARY KEY (iItemId, iLineId));
 
 CREATE TABLE InvoiceHeader (
@@ -120,6 +125,7 @@ CREATE TABLE InvoiceHeader (
     iHPIndex smallint DEFAULT 0,
     iClerkId int,
     bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
+    iCashRegistrNo smallint DEFAULT 0, -- the cash register (POS) it was issued at, 0: none
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
 CREATE TABLE InvoiceLines (
@@ -157,6 +163,7 @@ CREATE TABLE Clients (
     iItemId smallint NOT NULL,
     iClientId int NOT NULL,
     sFullName nvarchar(100),
+    bNoVat bit DEFAULT 0,              -- the client pays no VAT
     PRIMARY KEY (iItemId, iClientId));
 
 -- frmItemBarcodes
@@ -187,6 +194,11 @@ CREATE TABLE Orders (
     iOrderId int NOT NULL,
     iStatus smallint,                  -- 1: open
     iClientId int,
+    dtStart datetime,                  -- the stay
+    dtEnd datetime,
+    dtCreated datetime,                -- the day the order was taken
+    cDiscount money DEFAULT 0,         -- the discount given on cPrice
+    iCancelType smallint DEFAULT 0,    -- cancelled: 1 by hand, 2 by code, 3 by the tourist, 4 refused; 0 not
     iPayClientId int,
     iLineType smallint DEFAULT 0,      -- 0: the order itself
     cPrice money,
@@ -217,6 +229,7 @@ CREATE TABLE InvoiceTender (
     cExchangeRate money,
     sDetails nvarchar(200),            -- cheque: bank, branch, account, number
     dtValue datetime,                  -- cheque: its date
+    iCardId smallint DEFAULT 0,        -- credit card: 1 MasterCard, 2 Visa, 3 Diners, 4 Amex; coupons, meal allowances: CouponTypes.iCouponId
     PRIMARY KEY (iItemId, iLineId));
 
 -- Bank deposits of the invoice item, and the payment lines in each.
@@ -272,3 +285,18 @@ CREATE TABLE CashRegisterHistory (
     iActionType smallint,
     dtCreated datetime,
     PRIMARY KEY (iItemId, iLineId));
+
+-- CRptZ2, CReports
+-- Coupon and meal types of an item, with the value one coupon pays.
+CREATE TABLE CouponTypes (
+    iItemId smallint NOT NULL,
+    iCouponId smallint NOT NULL,
+    sDesc nvarchar(100),
+    cCouponValue money,
+    bActive bit DEFAULT 1,
+    PRIMARY KEY (iItemId, iCouponId));
+
+-- The orders an income forecast groups (CReports.RptIncomeForcast refills it).
+CREATE TABLE tmpIncomeDetailed_GroupBy (
+    iItemId smallint NOT NULL,
+    iOrderId int NOT NULL);

@@ -128,3 +128,44 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Not Exists', 1, 'לא קיים');
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (349, 1, 'המסמך כבר משויך להזמנה @2');
+
+-- CRptZ2: the Z/X report on the receipt printer; CReports.
+INSERT OR IGNORE INTO Params (iItemId, sName, sValue) VALUES
+    (1, 'InvoiceBusinessName', 'מלון הים בע"מ'),
+    (1, 'InvoiceSelfAddress', 'רחוב הים 1, תל אביב'),
+    (1, 'sHPNumber', '512345678');
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('Cash', 1, 'מזומן'),
+    ('check_payMath', 1, 'צ''ק'),
+    ('c. card', 1, 'כרטיס אשראי'),
+    ('bank transfer', 1, 'העברה בנקאית'),
+    ('Vouchers', 1, 'שוברים'),
+    ('Coupons', 1, 'קופונים'),
+    ('MimushRes', 1, 'מימוש'),
+    ('Other', 1, 'אחר'),
+    ('Master Card', 1, 'מאסטרקארד'),
+    ('Visa', 1, 'ויזה'),
+    ('Diners', 1, 'דיינרס'),
+    ('amex', 1, 'אמריקן אקספרס'),
+    ('OtherCC', 1, 'כרטיס אחר'),
+    ('RptZ', 1, 'דוח Z'),
+    ('RptX', 1, 'דוח X'),
+    ('PaidOut', 1, 'הוצאת כספים'),
+    ('without', 1, 'ללא'),
+    ('No.', 1, 'מספר'),
+    ('CashRegister', 1, 'קופה'),
+    ('date', 1, 'תאריך'),
+    ('RptTakbulim', 1, 'דוח תקבולים'),
+    ('desc', 1, 'תיאור'),
+    ('currency', 1, 'מטבע'),
+    ('Qty', 1, 'כמות'),
+    ('amount', 1, 'סכום'),
+    ('Total', 1, 'סה"כ'),
+    ('Cashier declaration', 1, 'הצהרת קופאי'),
+    ('Calculated', 1, 'מחושב'),
+    ('Diff', 1, 'הפרש'),
+    ('end', 1, 'סוף');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (2021, 1, 'הסכומים ללא מע"מ');
+INSERT INTO CouponTypes (iItemId, iCouponId, sDesc, cCouponValue) VALUES
+    (1, 1, 'ארוחת ערב', 25);

@@ -21,12 +21,9 @@ namespace EZCommon
             return Format(s, iLen, sPad, true);
         }
 
-        /// <summary>
-        /// A number's column: kept to the right.
-        /// </summary>
         public static string Format(int i, int iLen, string sPad)
         {
-            return Format(i.ToString(), iLen, sPad, false);
+            return Format(i.ToString(), iLen, sPad, true);
         }
 
         /// <summary>

@@ -1,0 +1,60 @@
+-- Misc part 0: not read by these files.
+SELECT 0
+~
+-- Misc part 1: not read by these files.
+SELECT 0
+~
+-- Misc part 2: not read by these files.
+SELECT 0
+~
+-- Misc part 3: not read by these files.
+SELECT 0
+~
+-- Misc part 4: not read by these files.
+SELECT 0
+~
+-- Misc part 5: not read by these files.
+SELECT 0
+~
+-- Misc part 6: not read by these files.
+SELECT 0
+~
+-- Misc part 7: not read by these files.
+SELECT 0
+~
+-- Misc part 8: not read by these files.
+SELECT 0
+~
+-- Misc part 9: not read by these files.
+SELECT 0
+~
+-- Misc part 10: not read by these files.
+SELECT 0
+~
+-- Misc part 11: not read by these files.
+SELECT 0
+~
+-- Misc part 12: not read by these files.
+SELECT 0
+~
+-- Misc part 13: not read by these files.
+SELECT 0
+~
+-- Misc part 14: not read by these files.
+SELECT 0
+~
+-- Misc part 15: not read by these files.
+SELECT 0
+~
+-- Misc part 16: not read by these files.
+SELECT 0
+~
+-- Misc part 17: the lines of an order (@iItemId, @iOrderId; @iLineType -1 all), each room line
+-- with its extras, in line order (CReports.xmlResLines_AsIs).
+SELECT R.iLineId AS iResLineId, R.iLineType, R.iSubItemId, S.sName AS sSubItemName, R.dtStart, R.dtEnd, R.cPrice,
+       A.iLineId AS iAddLineId, A.sDesc AS sAddDesc, A.cPrice AS cAddPrice
+FROM Reservations AS R
+LEFT JOIN SubItems AS S ON S.iSubItemId = R.iSubItemId
+LEFT JOIN Adds AS A ON A.iItemId = R.iItemId AND A.iResLineId = R.iLineId
+WHERE R.iItemId = @iItemId AND R.iOrderId = @iOrderId AND (@iLineType = -1 OR R.iLineType = @iLineType) AND R.iLineStatus = 1
+ORDER BY R.iLineId, A.iLineId
