@@ -297,6 +297,7 @@ namespace GarveZo
 							{
 								oLine = new CExpenseLine(_mdb, _cCurrVat);
 								oLine.iParentLineId = iLineId;
+								oLine.iItemId = iItemId; oLine.iHPIndex = iHPIndex;
 								_lstChilds.lstExpenseLines.Add(oLine);
 							}
 							// Setting iExpenseId on a child runs the type lookup; its CalcLine
@@ -544,6 +545,7 @@ namespace GarveZo
 					{
 						drChilds = dsChilds.Tables[0].Rows[j];
 						CExpenseLine ExpenseChildLine = new CExpenseLine(_mdb, cCurrVat);
+						ExpenseChildLine.iItemId = Convert.ToInt16(drChilds["iItemId"]);
 						ExpenseChildLine.iLineId = Convert.ToInt32(drChilds["iLineId"]);
 						ExpenseChildLine.iHPIndex = Convert.ToInt16(drChilds["iHPIndex"]);
 						ExpenseChildLine.iParentLineId = Convert.ToInt32(drChilds["iParentLineId"]);

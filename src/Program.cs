@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using EZCommon;
 using EZdb;
@@ -29,6 +31,9 @@ namespace GarveZo
         /// </summary>
         public static CInfoToken Start(NameValueCollection settings, out CMdb mdb)
         {
+            // The program ran on Israeli Windows: the screens build and read dates day first
+            // ("01/" + month + "/" + year), so the regional settings are Israel's.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("he-IL");
             string sBase = AppDomain.CurrentDomain.BaseDirectory;
             string sDataDir = Path.Combine(sBase, settings["DataDir"]);
             Directory.CreateDirectory(sDataDir);
@@ -47,6 +52,8 @@ namespace GarveZo
             {
                 case "ExpensesTypes":
                     return new Forms.ExpensesTypes(token, mdb);
+                case "frmExpenses":
+                    return new Forms.frmExpenses(token, mdb);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

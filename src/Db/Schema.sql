@@ -52,3 +52,45 @@ CREATE TABLE ExpensesTypes (
     cPropOwner money,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iExpenseId));
+
+-- frmExpenses
+CREATE TABLE SubItems (
+    iItemId smallint NOT NULL,
+    iSubItemId int NOT NULL,
+    sName nvarchar(100),
+    iQty smallint,                     -- units of the sub item; 0 or less: not offered
+    bHide bit,
+    PRIMARY KEY (iItemId, iSubItemId));
+
+CREATE TABLE tblSIRoomsNames (
+    iItemId smallint NOT NULL,
+    iSubItemId int NOT NULL,
+    iRoomId smallint NOT NULL,
+    sRoomName nvarchar(50),
+    PRIMARY KEY (iItemId, iSubItemId, iRoomId));
+
+CREATE TABLE tblExpenses (
+    iItemId smallint NOT NULL,
+    iHPIndex smallint,
+    iLineId int NOT NULL,
+    iSubItemId int,
+    iRoomId smallint,
+    iParentLineId int,                 -- a depreciation year's line: its parent line
+    iExpenseId smallint,
+    dtCreated datetime,
+    dtValue datetime,
+    cInputAmount money,
+    cAmountNoVat money,
+    cVat money,
+    cAmount money,
+    bHasChilds bit,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iLineId));
+
+CREATE TABLE tblRemarks (
+    iItemId smallint NOT NULL,
+    iRefType smallint NOT NULL,        -- etblTextRefType_t
+    iRefId int NOT NULL,
+    sRemark nvarchar(4000),
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iRefType, iRefId));

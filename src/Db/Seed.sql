@@ -12,7 +12,8 @@ INSERT INTO Currencies (iCurrency, sCurrencySymbol, sShortDesc, sDesc, cExchange
 
 INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'cVat', '17'),
-    (0, 'iCountryCurrency', '1');
+    (0, 'iCountryCurrency', '1'),
+    (1, 'cVat', '17');
 
 INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('full', 1, 'מלא'),
@@ -20,12 +21,52 @@ INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('depreciation', 1, 'פחת'),
     ('Yes', 1, 'כן'),
     ('No', 1, 'לא'),
-    ('Cancel', 1, 'ביטול');
+    ('Cancel', 1, 'ביטול'),
+    ('OK', 1, 'אישור'),
+    ('frmExpenses', 1, 'הוצאות'),
+    ('RptExpenses', 1, 'דוח הוצאות'),
+    ('Month_1', 1, 'ינואר'),
+    ('Month_2', 1, 'פברואר'),
+    ('Month_3', 1, 'מרץ'),
+    ('Month_4', 1, 'אפריל'),
+    ('Month_5', 1, 'מאי'),
+    ('Month_6', 1, 'יוני'),
+    ('Month_7', 1, 'יולי'),
+    ('Month_8', 1, 'אוגוסט'),
+    ('Month_9', 1, 'ספטמבר'),
+    ('Month_10', 1, 'אוקטובר'),
+    ('Month_11', 1, 'נובמבר'),
+    ('Month_12', 1, 'דצמבר'),
+    ('Year', 1, 'שנה'),
+    ('year', 1, 'שנה'),
+    ('select', 1, 'בחר'),
+    ('expense', 1, 'הוצאה'),
+    ('Expense', 1, 'הוצאה'),
+    ('general', 1, 'כללי'),
+    ('Duplicate', 1, 'שכפל'),
+    ('times', 1, 'פעמים'),
+    ('Remark', 1, 'הערה'),
+    ('Find', 1, 'חפש'),
+    ('Room', 1, 'חדר'),
+    ('Loading', 1, 'טוען');
 
 INSERT INTO Messages (iMsgId, iLang, sMsg) VALUES
-    (6, 1, 'הנתונים נשמרו');
+    (6, 1, 'הנתונים נשמרו'),
+    (98, 1, 'למחוק את השורה?'),
+    (406, 1, 'השורה היא שנת פחת של הוצאה משנה קודמת. למחוק אותה?');
 
 INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality, cDepreciation, cVatPartiality, cPropOwner) VALUES
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
     (1, 2, 'טלפון', 1, 50, 0, 50, 100),
     (1, 3, 'ריהוט', 2, 100, 10, 100, 100);
+
+-- frmExpenses: the item's rooms (sub items), two of them with named rooms.
+INSERT INTO SubItems (iItemId, iSubItemId, sName, iQty, bHide) VALUES
+    (1, 1, 'חדר זוגי', 2, 0),
+    (1, 2, 'סוויטה', 1, 0),
+    (1, 3, 'חדר ישן', 0, 1);
+
+INSERT INTO tblSIRoomsNames (iItemId, iSubItemId, iRoomId, sRoomName) VALUES
+    (1, 1, 1, '101'),
+    (1, 1, 2, '102'),
+    (1, 2, 3, '201');

@@ -14,6 +14,10 @@ namespace EZMisc
     {
         public short iItemId { get; private set; }
         public short iInvoiceItemId { get; private set; }
+        /// <summary>The head office of the item (the item itself when it is the head office).</summary>
+        public short iParentItemId { get; private set; }
+        /// <summary>The item is the head office: it sees the data of all its branches.</summary>
+        public bool bHeadOffice { get { return iParentItemId == iItemId; } }
         public int iCurrUserId { get; private set; }
         public eLang_t eLang { get; private set; }
         public int iLang { get { return (int)eLang; } }
@@ -40,6 +44,7 @@ namespace EZMisc
             Dictionary = new BCDictionary(a_mdb, a_eLang);
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
+            iParentItemId = Convert.ToInt16(drItem["iParentItemId"]);
         }
     }
 }

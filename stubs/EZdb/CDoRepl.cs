@@ -12,5 +12,10 @@ namespace EZdb
         {
             CLogger.LogErr("CDoRepl.ReplOnDiferentThread", new InvalidOperationException("no replication server; item " + a_Token.iItemId));
         }
+
+        public static void ReplOneTbl_OnDiferentThread(CInfoToken a_Token, string sTblName, DateTime dtFrom)
+        {
+            CLogger.LogErr("CDoRepl.ReplOneTbl_OnDiferentThread", new InvalidOperationException("no replication server; table " + sTblName + ", item " + a_Token.iItemId));
+        }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the central web service (EZdb.CWebService). The server behind it can't be had,
 // so each call applies the same change to the installation's own database.
+using System;
 using EZMisc;
 
 namespace EZdb
@@ -11,6 +12,24 @@ namespace EZdb
         public CWebService(CInfoToken a_Token)
         {
             mdb = a_Token.mdb;
+        }
+
+        /// <summary>
+        /// Deletes (bDelete: the line and its children) or inserts/updates an expense line of
+        /// tblExpenses; answers the line id (a new line gets the item's next id), 0 when nothing was done.
+        /// </summary>
+        public int InsUpdExpense(bool bDelete, short iItemId, short iHPIndex, int iLineId, int iSubItemId, int iRoomId, int iParentLineId,
+            bool bHasChilds, int iExpenseId, DateTime dtCreated, DateTime dtValue, decimal cInputAmount, decimal cAmountNoVat, decimal cVat, decimal cAmount)
+        {
+            if (bDelete)
+                return mdb.Execute("DELETE FROM tblExpenses WHERE iItemId = @p0 AND (iLineId = @p1 OR iParentLineId = @p1)", iItemId, iLineId) > 0 ? iLineId : 0;
+            if (iLineId <= 0)
+                iLineId = mdb.ExecuteIntScalar("SELECT ifnull(max(iLineId), 0) + 1 FROM tblExpenses WHERE iItemId = " + iItemId);
+            mdb.Execute("INSERT OR REPLACE INTO tblExpenses (iItemId, iHPIndex, iLineId, iSubItemId, iRoomId, iParentLineId, iExpenseId, dtCreated, dtValue," +
+                " cInputAmount, cAmountNoVat, cVat, cAmount, bHasChilds, dtRepl) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14)",
+                iItemId, iHPIndex, iLineId, iSubItemId, iRoomId, iParentLineId, iExpenseId, dtCreated.ToString("yyyy-MM-dd"), dtValue.ToString("yyyy-MM-dd"),
+                cInputAmount, cAmountNoVat, cVat, cAmount, bHasChilds, DateTime.Now);
+            return iLineId;
         }
     }
 }

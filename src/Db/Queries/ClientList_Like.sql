@@ -1,0 +1,26 @@
+-- ClientList_Like part 0: not used by frmExpenses
+SELECT 0
+~-- ClientList_Like part 1: not used by frmExpenses
+SELECT 0
+~-- ClientList_Like part 2: not used by frmExpenses
+SELECT 0
+~-- ClientList_Like part 3: not used by frmExpenses
+SELECT 0
+~-- ClientList_Like part 4: not used by frmExpenses
+SELECT 0
+~-- ClientList_Like part 5: not used by frmExpenses
+SELECT 0
+~-- ClientList_Like part 6: not used by frmExpenses
+SELECT 0
+~-- ClientList_Like part 7: not used by frmExpenses
+SELECT 0
+~-- ClientList_Like part 8: rooms to pick (frmExpenses btFindiRoomId); key item^subitem^room, as the room list's barcodes
+SELECT iItemId || '^' || iSubItemId || '^0' AS sKey, sName
+FROM SubItems
+WHERE iQty > 0 AND case when bHide is null then 0 else bHide end = 0
+    AND (@bHeadOffice = 1 OR iItemId = @iItemId) AND sName LIKE '%@sFindWord%'
+UNION ALL
+SELECT SI.iItemId || '^' || SI.iSubItemId || '^' || RN.iRoomId AS sKey, SI.sName || ' - ' || RN.sRoomName AS sName
+FROM SubItems AS SI INNER JOIN tblSIRoomsNames RN ON SI.iSubItemId = RN.iSubItemId
+WHERE case when SI.bHide is null then 0 else SI.bHide end = 0
+    AND (@bHeadOffice = 1 OR SI.iItemId = @iItemId) AND SI.sName || ' - ' || RN.sRoomName LIKE '%@sFindWord%'
