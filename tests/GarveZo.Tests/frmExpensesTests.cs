@@ -13,6 +13,307 @@ namespace GarveZo.Tests
     /// </summary>
     public class frmExpensesTests
     {
+        // ---- the screen from the start ---------------------------------------------------
+
+        private static CScreen Open(Action<CScreen> before = null, string sDbFile = null)
+        {
+            CScreen s = new CScreen(sDbFile, "frmExpenses");
+            if (before != null)
+                before(s);
+            return s.Show();
+        }
+
+        private static HtmlElement El(CScreen s, string sId)
+        {
+            return s.Doc.GetElementById(sId);
+        }
+
+        private static string Val(CScreen s, string sId)
+        {
+            return El(s, sId).GetAttribute("value");
+        }
+
+        private static void Click(CScreen s, string sId)
+        {
+            El(s, sId).InvokeMember("click");
+            CScreen.Pump(() => false, 100);
+        }
+
+        // A dropdown of the grid takes its choice on click, as the form listens.
+        private static void Pick(CScreen s, string sId, string sValue)
+        {
+            El(s, sId).SetAttribute("value", sValue);
+            Click(s, sId);
+        }
+
+        private static void Type(CScreen s, string sId, string sValue)
+        {
+            El(s, sId).SetAttribute("value", sValue);
+            El(s, sId).RaiseEvent("onblur");
+        }
+
+        private static void EnterLine(CScreen s, int n, string sExpenseId, string sRoom, string sAmount)
+        {
+            Pick(s, "ddliExpenseId;" + n, sExpenseId);
+            if (sRoom != null)
+                Pick(s, "ddliRoomId;" + n, sRoom);
+            Type(s, "tbcInputAmount;" + n, sAmount);
+        }
+
+        // Runs act on the dialog of type T when it shows (from a timer, as the dialog is modal).
+        private static void OnDialog<T>(Action<T> act) where T : Form
+        {
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
+                if (f == null)
+                    return;
+                t.Stop();
+                act(f);
+            };
+            t.Start();
+        }
+
+        private static HtmlDocument DialogDoc(Form f)
+        {
+            WebBrowser wb = (WebBrowser)CScreen.FindControl(f, c => c is WebBrowser);
+            CScreen.Pump(() => wb.Document != null && wb.Document.Body != null && wb.Document.Body.InnerHtml.Length > 0, 5000);
+            CScreen.Pump(() => false, 100);
+            return wb.Document;
+        }
+
+        // Saves; answers the report window and gives back its text.
+        private static string Save(CScreen s)
+        {
+            string sReport = null;
+            OnDialog<EZResMgr.frmSimpleHtml>(f => { sReport = DialogDoc(f).Body.InnerText; f.Close(); });
+            Click(s, "btUpdate");
+            return sReport;
+        }
+
+        private static void AddLine(CScreen s, int iLineId, short iExpenseId, DateTime dtValue, decimal cInput, decimal cNet, decimal cVat, int iParentLineId = 0)
+        {
+            s.mdb.Execute("INSERT INTO tblExpenses (iItemId, iHPIndex, iLineId, iSubItemId, iRoomId, iParentLineId, iExpenseId, dtCreated, dtValue," +
+                " cInputAmount, cAmountNoVat, cVat, cAmount, bHasChilds) VALUES (1, 0, @p0, 0, 0, @p1, @p2, @p3, @p3, @p4, @p5, @p6, @p5, 0)",
+                iLineId, iParentLineId, iExpenseId, dtValue.ToString("yyyy-MM-dd"), cInput, cNet, cVat);
+        }
+
+        private static DataTable Lines(CScreen s)
+        {
+            return s.mdb.ds("SELECT * FROM tblExpenses ORDER BY iLineId").Tables[0];
+        }
+
+        [Fact]
+        public void Open_ShowsTheMonthWithItsLinesAndLists()
+        {
+            DateTime dtNow = DateTime.Today;
+            using (CScreen s = Open(x => AddLine(x, 1, 1, dtNow, 1170, 1000, 170)))
+            {
+                Assert.Equal(dtNow.Year.ToString(), Val(s, "ddlYear"));
+                Assert.Equal((dtNow.Month - 1).ToString(), Val(s, "ddlMonth"));
+                Assert.Contains((dtNow.Year - 1).ToString(), El(s, "ddlYear").InnerText);
+                Assert.Equal("1", Val(s, "ddliExpenseId;0"));
+                Assert.Equal("1,170.00", Val(s, "tbcInputAmount;0"));
+                Assert.Equal("1,000", Val(s, "tbcSumAmount"));
+                // A blank row follows the lines.
+                Assert.Equal("", Val(s, "tbcInputAmount;1"));
+            }
+        }
+
+        [Fact]
+        public void Open_TwoMonthPeriodWhenTheItemAsks()
+        {
+            DateTime dtNow = DateTime.Today;
+            DateTime dtPairStart = new DateTime(dtNow.Year, (dtNow.Month - 1) / 2 * 2 + 1, 1);
+            using (CScreen s = Open(x =>
+            {
+                x.mdb.SetParam(1, "EveryTwoMonth", "true");
+                AddLine(x, 1, 1, dtPairStart, 100, 100, 0);
+                AddLine(x, 2, 1, dtPairStart.AddMonths(1).AddDays(3), 200, 200, 0);
+            }))
+            {
+                Assert.Equal(((dtNow.Month + 1) / 2 - 1).ToString(), Val(s, "ddlMonth"));
+                Assert.Equal("300", Val(s, "tbcSumInputAmount"));
+            }
+        }
+
+        [Fact]
+        public void ChangePeriod_ReloadsTheLinesOfTheMonthOrYear()
+        {
+            using (CScreen s = Open(x => AddLine(x, 1, 1, new DateTime(2024, 3, 15), 500, 500, 0)))
+            {
+                El(s, "ddlYear").SetAttribute("value", "2024");
+                El(s, "ddlYear").RaiseEvent("onchange");
+                El(s, "ddlMonth").SetAttribute("value", "2");
+                El(s, "ddlMonth").RaiseEvent("onchange");
+                Assert.Equal("500.00", Val(s, "tbcInputAmount;0"));
+                El(s, "ddlMonth").SetAttribute("value", "3");
+                El(s, "ddlMonth").RaiseEvent("onchange");
+                Assert.Equal("", Val(s, "tbcInputAmount;0"));
+                // 12: the whole year.
+                El(s, "ddlMonth").SetAttribute("value", "12");
+                El(s, "ddlMonth").RaiseEvent("onchange");
+                Assert.Equal("500.00", Val(s, "tbcInputAmount;0"));
+            }
+        }
+
+        [Fact]
+        public void EnterLines_ComputeNetVatAndTotals()
+        {
+            using (CScreen s = Open())
+            {
+                EnterLine(s, 0, "1", null, "1170");
+                Assert.Equal("1,000.00", Val(s, "tbcAmountNoVat;0"));
+                Assert.Equal("170.00", Val(s, "tbcVat;0"));
+                Assert.Equal(DateTime.Today.ToShortDateString(), Val(s, "tbdtValue;0"));
+                // The second row was added by the first; partial 50%, VAT 50%.
+                EnterLine(s, 1, "2", null, "1170");
+                Assert.Equal("500.00", Val(s, "tbcAmount;1"));
+                Assert.Equal("42.50", Val(s, "tbcVat;1"));
+                Assert.Equal("1,500", Val(s, "tbcSumAmount"));
+                Assert.Equal("213", Val(s, "tbcSumVat"));
+            }
+        }
+
+        [Fact]
+        public void Save_WritesTheLineShowsTheReportAndTheLineIsThereAfterRestart()
+        {
+            string sDbFile;
+            using (CScreen s = Open())
+            {
+                sDbFile = s.sDbFile;
+                EnterLine(s, 0, "1", "1~1~2", "1170");
+                string sReport = Save(s);
+                Assert.True(s.form.IsDisposed || !s.form.Visible);
+                Assert.Contains("חשמל", sReport);
+                Assert.Contains("חדר זוגי - 102", sReport);
+                Assert.Contains("1,000.00", sReport);
+                DataRow dr = Lines(s).Rows[0];
+                Assert.Equal(1, Lines(s).Rows.Count);
+                Assert.Equal(new object[] { 1, (short)2, 1000m, 170m, 1000m },
+                    new object[] { dr["iSubItemId"], dr["iRoomId"], Math.Round((decimal)dr["cAmountNoVat"], 2), Math.Round((decimal)dr["cVat"], 2), Math.Round((decimal)dr["cAmount"], 2) });
+            }
+            using (CScreen s = Open(null, sDbFile))
+            {
+                Assert.Equal("1~1~2", Val(s, "ddliRoomId;0"));
+                Assert.Equal("1,170.00", Val(s, "tbcInputAmount;0"));
+                Assert.Equal("1,000.00", Val(s, "tbcAmount;0"));
+            }
+        }
+
+        [Fact]
+        public void Save_DepreciationLineWritesItsYears()
+        {
+            using (CScreen s = Open())
+            {
+                EnterLine(s, 0, "3", null, "11700");
+                Save(s);
+                DataTable dt = Lines(s);
+                DataRow drParent = dt.Rows[0];
+                Assert.True((bool)drParent["bHasChilds"]);
+                DataRow[] aChilds = dt.Select("iParentLineId = " + drParent["iLineId"]);
+                Assert.True(aChilds.Length >= 9);
+                Assert.All(aChilds, dr => Assert.Equal(1, ((DateTime)dr["dtValue"]).DayOfYear));
+                Assert.Equal(10000m, Math.Round(dt.Rows.Cast<DataRow>().Sum(dr => (decimal)dr["cAmount"]), 2));
+            }
+        }
+
+        [Fact]
+        public void FindRoom_PutsThePickedRoomInTheRow()
+        {
+            using (CScreen s = Open())
+            {
+                OnDialog<EZMiscForms.frmList>(f =>
+                {
+                    CScreen.FindControl(f, c => c.Name == "tbFind").Text = "102";
+                    DialogDoc(f).GetElementById("1^1^2").InvokeMember("click");
+                });
+                Click(s, "btFindiRoomId;0");
+                Assert.Equal("1~1~2", Val(s, "ddliRoomId;0"));
+            }
+        }
+
+        [Fact]
+        public void Remark_IsSavedWithTheLine()
+        {
+            string sDbFile;
+            using (CScreen s = Open())
+            {
+                sDbFile = s.sDbFile;
+                EnterLine(s, 0, "1", null, "100");
+                OnDialog<EZResMgr.Forms.Remark>(f =>
+                {
+                    CScreen.FindControl(f, c => c.Name == "tbRemark").Text = "חשבון חודשי";
+                    f.DialogResult = DialogResult.OK;
+                });
+                Click(s, "btRemark;0");
+                Assert.Contains("btMoreOrange.png", El(s, "btRemark;0").GetAttribute("src"));
+                Save(s);
+            }
+            using (CScreen s = Open(null, sDbFile))
+                Assert.Equal("חשבון חודשי", El(s, "btRemark;0").GetAttribute("title"));
+        }
+
+        [Fact]
+        public void Repeat_CopiesTheLineToTheNextMonthsOnSave()
+        {
+            using (CScreen s = Open())
+            {
+                EnterLine(s, 0, "1", null, "1170");
+                OnDialog<EZMiscForms.SimpleInput>(f => { f.sInput_0 = "2"; f.DialogResult = DialogResult.OK; });
+                Click(s, "btCopy;0");
+                Save(s);
+                DataTable dt = Lines(s);
+                Assert.Equal(3, dt.Rows.Count);
+                DateTime dt0 = (DateTime)dt.Rows[0]["dtValue"];
+                Assert.Equal(new[] { dt0, dt0.AddMonths(1), dt0.AddMonths(2) }, dt.Rows.Cast<DataRow>().Select(dr => (DateTime)dr["dtValue"]).ToArray());
+                Assert.All(dt.Rows.Cast<DataRow>(), dr => Assert.Equal(170m, Math.Round((decimal)dr["cVat"], 2)));
+            }
+        }
+
+        [Fact]
+        public void Delete_RemovesTheLineOnlyAfterYes()
+        {
+            using (CScreen s = Open(x => AddLine(x, 1, 1, DateTime.Today, 100, 100, 0)))
+            {
+                CScreen.Answer(DialogResult.No);
+                Click(s, "btDel;0");
+                Assert.Equal(1, Lines(s).Rows.Count);
+                CScreen.Answer(DialogResult.OK);
+                Click(s, "btDel;0");
+                Assert.Equal(0, Lines(s).Rows.Count);
+                Assert.Equal("", Val(s, "tbcInputAmount;0"));
+            }
+        }
+
+        [Fact]
+        public void ExpensesTypes_NewTypeIsOfferedOnReturn()
+        {
+            using (CScreen s = Open())
+            {
+                OnDialog<Forms.ExpensesTypes>(f =>
+                {
+                    HtmlDocument doc = DialogDoc(f);
+                    doc.GetElementById("tbsDesc;3").SetAttribute("value", "ניקיון");
+                    doc.GetElementById("tbsDesc;3").RaiseEvent("onblur");
+                    doc.GetElementById("btUpdate").InvokeMember("click");
+                });
+                Click(s, "btExpensesTypes");
+                Assert.Contains("ניקיון", El(s, "ddliExpenseId;0").InnerText);
+            }
+        }
+
+        [Fact]
+        public void Cancel_ClosesTheScreen()
+        {
+            using (CScreen s = Open())
+            {
+                Click(s, "btCancel");
+                Assert.True(s.form.IsDisposed || !s.form.Visible);
+            }
+        }
+
         // ---- the rules of CalcLine -------------------------------------------------------
 
         private static CExpenseLine Line(CScreen s, short iExpenseId, decimal cInput, DateTime dtValue)
