@@ -22,7 +22,6 @@ INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('Yes', 1, 'כן'),
     ('No', 1, 'לא'),
     ('Cancel', 1, 'ביטול'),
-    ('OK', 1, 'אישור'),
     ('frmExpenses', 1, 'הוצאות'),
     ('RptExpenses', 1, 'דוח הוצאות'),
     ('Month_1', 1, 'ינואר'),
@@ -60,13 +59,31 @@ INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality
     (1, 2, 'טלפון', 1, 50, 0, 50, 100),
     (1, 3, 'ריהוט', 2, 100, 10, 100, 100);
 
--- frmExpenses: the item's rooms (sub items), two of them with named rooms.
-INSERT INTO SubItems (iItemId, iSubItemId, sName, iQty, bHide) VALUES
-    (1, 1, 'חדר זוגי', 2, 0),
-    (1, 2, 'סוויטה', 1, 0),
-    (1, 3, 'חדר ישן', 0, 1);
+-- BillsRpt, RptBySubItem
+INSERT INTO BillsTypes (iItemId, iBillId, sDesc) VALUES
+    (1, 1, 'חשמל'),
+    (1, 2, 'מים'),
+    (1, 3, 'גז');
 
+INSERT INTO SubItems (iItemId, iSubItemId, sName, iQty, bHide) VALUES
+    (1, 1, 'חדר 101', 1, 0),
+    (1, 2, 'חדר 102', 1, 0),
+    (1, 3, 'סוויטה 201', 1, 0);
+
+-- frmExpenses: the suite's named rooms.
 INSERT INTO tblSIRoomsNames (iItemId, iSubItemId, iRoomId, sRoomName) VALUES
-    (1, 1, 1, '101'),
-    (1, 1, 2, '102'),
-    (1, 2, 3, '201');
+    (1, 3, 1, 'חדר שינה'),
+    (1, 3, 2, 'סלון');
+
+INSERT INTO Dictionary (sKey, iLang, sText) VALUES
+    ('BillsRpt', 1, 'דוח חשבונות'),
+    ('Bills', 1, 'חשבונות'),
+    ('RptBySubItem', 1, 'הכנסות והוצאות לפי חדר'),
+    ('RptInExRoom', 1, 'הכנסות והוצאות לפי חדר'),
+    ('Choose', 1, 'בחר'),
+    ('OK', 1, 'אישור'),
+    ('Order', 1, 'הזמנה'),
+    ('iLineId', 1, 'שורה'),
+    ('sSubItemName', 1, 'חדר'),
+    ('dtStart', 1, 'מתאריך'),
+    ('dtEnd', 1, 'עד תאריך');

@@ -14,10 +14,6 @@ namespace EZMisc
     {
         public short iItemId { get; private set; }
         public short iInvoiceItemId { get; private set; }
-        /// <summary>The head office of the item (the item itself when it is the head office).</summary>
-        public short iParentItemId { get; private set; }
-        /// <summary>The item is the head office: it sees the data of all its branches.</summary>
-        public bool bHeadOffice { get { return iParentItemId == iItemId; } }
         public int iCurrUserId { get; private set; }
         public eLang_t eLang { get; private set; }
         public int iLang { get { return (int)eLang; } }
@@ -27,6 +23,10 @@ namespace EZMisc
         public string sDataDir { get; private set; }
         public string sCssDir { get; private set; }
         public string sImagesDir { get; private set; }
+        /// <summary>The business item is a head office that sees all items' data (Items.bHeadOffice).</summary>
+        public bool bHeadOffice { get; private set; }
+        /// <summary>This station stands at the head office (global param bHeadOfficeStation = 1).</summary>
+        public bool bHeadOfficeStation { get; private set; }
         /// <summary>The database the token was built from (the web-service stand-in writes there).</summary>
         internal CMdb mdb { get; private set; }
 
@@ -44,7 +44,8 @@ namespace EZMisc
             Dictionary = new BCDictionary(a_mdb, a_eLang);
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
-            iParentItemId = Convert.ToInt16(drItem["iParentItemId"]);
+            bHeadOffice = Convert.ToBoolean(drItem["bHeadOffice"]);
+            bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
         }
     }
 }

@@ -8,7 +8,7 @@ namespace GarveZo.Tests
 {
     /// <summary>
     /// frmExpenses as the start builds it (seed: types 1 electricity full, 2 phone partial 50% /
-    /// VAT 50%, 3 furniture depreciation 10%; rooms 1~1~0, 1~1~1 "101", 1~1~2 "102"; VAT 17%),
+    /// VAT 50%, 3 furniture depreciation 10%; rooms 1~1~0 .. 1~3~0, 1~3~1, 1~3~2 "סוויטה 201 - סלון"; VAT 17%),
     /// and the rules of CExpenseLine.CalcLine.
     /// </summary>
     public class frmExpensesTests
@@ -183,11 +183,11 @@ namespace GarveZo.Tests
             using (CScreen s = Open())
             {
                 sDbFile = s.sDbFile;
-                EnterLine(s, 0, "1", "1~1~2", "1170");
+                EnterLine(s, 0, "1", "1~3~2", "1170");
                 string sReport = Save(s);
                 Assert.True(s.form.IsDisposed || !s.form.Visible);
                 Assert.Contains("חשמל", sReport);
-                Assert.Contains("חדר זוגי - 102", sReport);
+                Assert.Contains("סוויטה 201 - סלון", sReport);
                 Assert.Contains("1,000.00", sReport);
                 DataRow dr = Lines(s).Rows[0];
                 Assert.Equal(1, Lines(s).Rows.Count);
@@ -196,7 +196,7 @@ namespace GarveZo.Tests
             }
             using (CScreen s = Open(null, sDbFile))
             {
-                Assert.Equal("1~1~2", Val(s, "ddliRoomId;0"));
+                Assert.Equal("1~3~2", Val(s, "ddliRoomId;0"));
                 Assert.Equal("1,170.00", Val(s, "tbcInputAmount;0"));
                 Assert.Equal("1,000.00", Val(s, "tbcAmount;0"));
             }
@@ -226,11 +226,11 @@ namespace GarveZo.Tests
             {
                 OnDialog<EZMiscForms.frmList>(f =>
                 {
-                    CScreen.FindControl(f, c => c.Name == "tbFind").Text = "102";
-                    DialogDoc(f).GetElementById("1^1^2").InvokeMember("click");
+                    CScreen.FindControl(f, c => c.Name == "tbFind").Text = "סלון";
+                    DialogDoc(f).GetElementById("1^3^2").InvokeMember("click");
                 });
                 Click(s, "btFindiRoomId;0");
-                Assert.Equal("1~1~2", Val(s, "ddliRoomId;0"));
+                Assert.Equal("1~3~2", Val(s, "ddliRoomId;0"));
             }
         }
 
