@@ -23,7 +23,8 @@ namespace GarveZo
             Application.EnableVisualStyles();
             CMdb mdb;
             CInfoToken token = Start(ConfigurationManager.AppSettings, out mdb);
-            Application.Run(Screen(args, token, mdb));
+            // Shown modal, as the screens are dialogs that close by setting DialogResult.
+            Screen(args, token, mdb).ShowDialog();
         }
 
         /// <summary>
@@ -63,6 +64,8 @@ namespace GarveZo
                         string sMonth = CultureInfo.GetCultureInfo(token.eLang == eLang_t.Hebrew ? "he-IL" : "en-US").DateTimeFormat.GetMonthName(dtStart.Month);
                         return new Reports.RptBySubItem(token, mdb, "RptInExRoom", sMonth, dtStart.Year, dtStart, dtStart.AddMonths(1)) { bIsNotDialog = true };
                     }
+                case "ClientOpenningCredit":
+                    return new Forms.ClientOpenningCredit(token, mdb);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

@@ -15,7 +15,7 @@ INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'iCountryCurrency', '1'),
     (1, 'cVat', '17');
 
-INSERT INTO Dictionary (sKey, iLang, sText) VALUES
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('full', 1, 'מלא'),
     ('partial', 1, 'חלקי'),
     ('depreciation', 1, 'פחת'),
@@ -49,7 +49,7 @@ INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('Room', 1, 'חדר'),
     ('Loading', 1, 'טוען');
 
-INSERT INTO Messages (iMsgId, iLang, sMsg) VALUES
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (6, 1, 'הנתונים נשמרו'),
     (98, 1, 'למחוק את השורה?'),
     (406, 1, 'השורה היא שנת פחת של הוצאה משנה קודמת. למחוק אותה?');
@@ -75,7 +75,7 @@ INSERT INTO tblSIRoomsNames (iItemId, iSubItemId, iRoomId, sRoomName) VALUES
     (1, 3, 1, 'חדר שינה'),
     (1, 3, 2, 'סלון');
 
-INSERT INTO Dictionary (sKey, iLang, sText) VALUES
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('BillsRpt', 1, 'דוח חשבונות'),
     ('Bills', 1, 'חשבונות'),
     ('RptBySubItem', 1, 'הכנסות והוצאות לפי חדר'),
@@ -87,3 +87,18 @@ INSERT INTO Dictionary (sKey, iLang, sText) VALUES
     ('sSubItemName', 1, 'חדר'),
     ('dtStart', 1, 'מתאריך'),
     ('dtEnd', 1, 'עד תאריך');
+-- ClientOpenningCredit: clients with open orders (one paid by another client), and the screen's words.
+INSERT INTO Clients (iItemId, iClientId, sFullName) VALUES
+    (1, 1, 'ישראל כהן'),
+    (1, 2, 'דנה לוי'),
+    (1, 3, 'חברת הגליל בע"מ');
+
+INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId) VALUES
+    (1, 101, 1, 1, 1),
+    (1, 102, 1, 2, 3),
+    (1, 103, 0, 1, 1);
+
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('OpeningCredits', 1, 'יתרות פתיחה ללקוחות'),
+    ('ClientsList', 1, 'רשימת לקוחות'),
+    ('OK', 1, 'אישור');

@@ -13,25 +13,30 @@ using EZMisc;
 namespace EZMiscForms
 {
     /// <summary>
-    /// Picks one row of a query: a find box above the rows drawn by the list stylesheet. The
-    /// query's "@sFindWord" takes the find text; its first column is the row's key, returned
-    /// in sRetVal when the row is clicked. A find shorter than iMinFindStringLengthAllow lists nothing.
+    /// The list picker: the rows of sSQL (columns iId, sValue), where the text of the find box
+    /// replaces @sFindWord, shown through the XSL sXslPath. A click on a row (id "lst;iId")
+    /// returns its iId in sRetVal and answers OK. A find text shorter than
+    /// iMinFindStringLengthAllow lists nothing.
     /// </summary>
-    [ComVisible(true)]
-    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
+    [ComVisible(true), PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
     public class frmList : Form
     {
-        private CMdb _mdb;
         private CInfoToken _Token;
-        private TextBox tbFind;
+        private CMdb _mdb;
+        private TextBox tbFindWord;
         private WebBrowser webBrowser1;
 
         public string sXslPath { get; set; }
         public string sSQL { get; set; }
-        public int iMinFindStringLengthAllow { get; set; }
-        /// <summary>The find text the list opens with, quotes already doubled.</summary>
         public string sFindWord { get; set; }
+        public int iMinFindStringLengthAllow { get; set; }
         public string sRetVal { get; private set; }
+
+        public string Title
+        {
+            get { return Text; }
+            set { Text = value; }
+        }
 
         public frmList(CInfoToken a_Token, CMdb a_mdb)
         {
@@ -41,68 +46,47 @@ namespace EZMiscForms
             sRetVal = "";
             StartPosition = FormStartPosition.CenterParent;
             ShowInTaskbar = false;
-            Width = 400;
-            Height = 450;
+            ClientSize = new System.Drawing.Size(400, 450);
             if (_Token.eLang == eLang_t.Hebrew)
                 RightToLeft = RightToLeft.Yes;
+            tbFindWord = new TextBox { Name = "tbFindWord", Dock = DockStyle.Top };
             webBrowser1 = new WebBrowser { Name = "webBrowser1", Dock = DockStyle.Fill };
-            tbFind = new TextBox { Name = "tbFind", Dock = DockStyle.Top };
             Controls.Add(webBrowser1);
-            Controls.Add(tbFind);
-            Load += new EventHandler(frmList_Load);
-        }
-
-        public string Title
-        {
-            get { return Text; }
-            set { Text = value; }
+            Controls.Add(tbFindWord);
+            Load += frmList_Load;
         }
 
         private void frmList_Load(object sender, EventArgs e)
         {
             webBrowser1.ObjectForScripting = this;
-            tbFind.Text = sFindWord.Replace("''", "'");
-            tbFind.TextChanged += new EventHandler(tbFind_TextChanged);
-            FillList();
-        }
-
-        private void tbFind_TextChanged(object sender, EventArgs e)
-        {
-            FillList();
+            tbFindWord.Text = sFindWord;
+            tbFindWord.TextChanged += (s, a) => Fill();
+            Fill();
         }
 
         /// <summary>
-        /// Runs the query for the find text and draws its rows.
+        /// Lists the rows that match the find box.
         /// </summary>
-        private void FillList()
+        private void Fill()
         {
-            DataSet ds = new DataSet("NewDataSet");
-            if (tbFind.Text.Length >= iMinFindStringLengthAllow)
-            {
-                try
-                {
-                    ds = _mdb.ds(sSQL.Replace("@sFindWord", tbFind.Text.Replace("'", "''")));
-                    ds.DataSetName = "NewDataSet";
-                }
-                catch (Exception ex)
-                {
-                    CLogger.LogErr("frmList.FillList", ex);
-                }
-            }
-            XslCompiledTransform xsl = new XslCompiledTransform();
-            xsl.Load(sXslPath);
+            DataSet ds = tbFindWord.Text.Length >= iMinFindStringLengthAllow ? _mdb.ds(sSQL.Replace("@sFindWord", tbFindWord.Text.Replace("'", "''"))) : new DataSet("NewDataSet");
+            XslCompiledTransform xslt = new XslCompiledTransform();
+            xslt.Load(sXslPath);
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml(ds.GetXml());
             StringWriter sw = new StringWriter();
-            xsl.Transform(new XmlTextReader(new StringReader(ds.GetXml())), null, sw);
-            webBrowser1.DocumentText = sw.ToString().Replace("Row_Click(", "window.external.Row_Click(");
+            xslt.Transform(xml, null, sw);
+            webBrowser1.DocumentText = sw.ToString().Replace("bt_Click(this.id)", "window.external.bt_Click(this.id)");
         }
 
-        /// <summary>
-        /// A row of the page was clicked: its key is the answer.
-        /// </summary>
-        public void Row_Click(string sKey)
+        public void bt_Click(string sId)
         {
-            sRetVal = sKey;
-            DialogResult = DialogResult.OK;
+            string[] aParams = sId.Split(';');
+            if (aParams[0] == "lst")
+            {
+                sRetVal = aParams[1];
+                DialogResult = DialogResult.OK;
+            }
         }
     }
 }

@@ -226,8 +226,8 @@ namespace GarveZo.Tests
             {
                 OnDialog<EZMiscForms.frmList>(f =>
                 {
-                    CScreen.FindControl(f, c => c.Name == "tbFind").Text = "סלון";
-                    DialogDoc(f).GetElementById("1^3^2").InvokeMember("click");
+                    CScreen.FindControl(f, c => c.Name == "tbFindWord").Text = "סלון";
+                    DialogDoc(f).GetElementById("lst;1^3^2").InvokeMember("click");
                 });
                 Click(s, "btFindiRoomId;0");
                 Assert.Equal("1~3~2", Val(s, "ddliRoomId;0"));
