@@ -17,7 +17,7 @@ namespace GarveZo.Tests
 
         private static CScreen Open(Action<CScreen> before = null, string sDbFile = null)
         {
-            CScreen s = new CScreen(sDbFile, "frmExpenses");
+            CScreen s = sDbFile == null ? new CScreen("frmExpenses") : CScreen.Again(sDbFile, "frmExpenses");
             if (before != null)
                 before(s);
             return s.Show();
@@ -191,7 +191,7 @@ namespace GarveZo.Tests
                 Assert.Contains("1,000.00", sReport);
                 DataRow dr = Lines(s).Rows[0];
                 Assert.Equal(1, Lines(s).Rows.Count);
-                Assert.Equal(new object[] { 1, (short)2, 1000m, 170m, 1000m },
+                Assert.Equal(new object[] { 3, (short)2, 1000m, 170m, 1000m },
                     new object[] { dr["iSubItemId"], dr["iRoomId"], Math.Round((decimal)dr["cAmountNoVat"], 2), Math.Round((decimal)dr["cVat"], 2), Math.Round((decimal)dr["cAmount"], 2) });
             }
             using (CScreen s = Open(null, sDbFile))
