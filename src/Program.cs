@@ -55,6 +55,12 @@ namespace GarveZo
                     return new Forms.ExpensesTypes(token, mdb);
                 case "frmExpenses":
                     return new Forms.frmExpenses(token, mdb);
+                case "KupaRpt_Create":
+                    return new Forms.KupaRpt_Create(token, mdb);
+                case "HashExport_Settings":
+                    return new Forms.HashExport_Settings(token, mdb);
+                case "frmHashExport_AccClient":
+                    return new Forms.frmHashExport_AccClient(token, mdb);
                 case "BillsRpt":
                     return new Reports.BillsRpt(token, mdb);
                 case "RptBySubItem":
@@ -66,6 +72,13 @@ namespace GarveZo
                     }
                 case "ClientOpenningCredit":
                     return new Forms.ClientOpenningCredit(token, mdb);
+                case "Deposit_Create":
+                    return new Forms.Deposit_Create(token, mdb);
+                case "frmItemBarcodes":
+                    return new Forms.frmItemBarcodes(token, mdb);
+                case "JoinInvoiceOrder":
+                    return new Forms.JoinInvoiceOrder(token, mdb,
+                        args.Length > 1 ? (Forms.eAddDelete_e)Convert.ToInt32(args[1]) : Forms.eAddDelete_e.ADD);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

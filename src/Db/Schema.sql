@@ -22,12 +22,14 @@ CREATE TABLE Dictionary (
 CREATE TABLE Items (
     iItemId smallint PRIMARY KEY,
     sItemName nvarchar(100),
+    sName nvarchar(100),
     iInvoiceItemId smallint,
     iParentItemId smallint,
     sBusinessName nvarchar(100),
     sHPNumber nvarchar(20),
     iHPIndex smallint,
-    bHeadOffice bit NOT NULL DEFAULT 0);
+    bHeadOffice bit NOT NULL DEFAULT 0,
+    iHeadOfficeType smallint NOT NULL DEFAULT 0);  -- eHeadOffice_t; 0 none
 
 CREATE TABLE Users (
     iUserId int PRIMARY KEY,
@@ -36,11 +38,13 @@ CREATE TABLE Users (
     sFullName nvarchar(100));
 
 CREATE TABLE Currencies (
-    iCurrency smallint PRIMARY KEY,
+    iItemId smallint NOT NULL,
+    iCurrencyId smallint NOT NULL,
     sCurrencySymbol nvarchar(5),
     sShortDesc nvarchar(10),
     sDesc nvarchar(50),
-    cExchangeRate money);
+    cExchangeRate money,
+    PRIMARY KEY (iItemId, iCurrencyId));
 
 CREATE TABLE ExpensesTypes (
     iItemId smallint NOT NULL,
@@ -120,8 +124,12 @@ CREATE TABLE InvoiceHeader (
     iInvoiceId int,
     iInvoiceType smallint,             -- 0 invoice, 1 receipt, 2 invoice-receipt, 3 credit invoice
     iResItemId smallint,
-    iOrderId int,
+    iOrderId int DEFAULT 0,           -- the reservation order it is joined to, 0: none
     dtCreated datetime,
+    cAmount money,
+    iHPIndex smallint DEFAULT 0,
+    iClerkId int,
+    bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
 CREATE TABLE InvoiceLines (
@@ -169,12 +177,39 @@ CREATE TABLE Clients (
     sFullName nvarchar(100),
     PRIMARY KEY (iItemId, iClientId));
 
+-- frmItemBarcodes
+CREATE TABLE Extras (
+    iItemId smallint NOT NULL,
+    iExtraId int NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, iExtraId));
+
+CREATE TABLE Departments (
+    iItemId smallint NOT NULL,
+    iDepartmentId int NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, iDepartmentId));
+
+CREATE TABLE ItemBarcodes (
+    iItemId smallint NOT NULL,
+    sItemInternalCode nvarchar(50) NOT NULL,  -- "type-key[-room]"
+    iSalesSegment smallint NOT NULL,          -- 0: general
+    sBarcode nvarchar(50),
+    sBarcode2 nvarchar(50),
+    sProfitCenter nvarchar(50),
+    PRIMARY KEY (iItemId, sItemInternalCode, iSalesSegment));
+
+
 CREATE TABLE Orders (
     iItemId smallint NOT NULL,
     iOrderId int NOT NULL,
     iStatus smallint,                  -- 1: open
     iClientId int,
     iPayClientId int,
+    iLineType smallint DEFAULT 0,      -- 0: the order itself
+    cPrice money,
+    cPaid money DEFAULT 0,
+    bPaid bit DEFAULT 0,
     PRIMARY KEY (iItemId, iOrderId));
 
 CREATE TABLE ClientOpeningCredits (
@@ -186,4 +221,72 @@ CREATE TABLE ClientOpeningCredits (
     cInvoice money,
     cReciept money,
     sRemark nvarchar(200),
+    PRIMARY KEY (iItemId, iLineId));
+
+-- Deposit_Create
+-- Payment lines of the issued documents (InvoiceHeader).
+CREATE TABLE InvoiceTender (
+    iItemId smallint NOT NULL,
+    iInvoiceInternalKey int NOT NULL,
+    iLineId int NOT NULL,              -- the payment line's id in the item
+    iTenderId int,                     -- 1 cash, 2 cheque, 3 credit card, ...
+    cAmount money,                     -- in the country's currency
+    iCurrency smallint,
+    cExchangeRate money,
+    sDetails nvarchar(200),            -- cheque: bank, branch, account, number
+    dtValue datetime,                  -- cheque: its date
+    PRIMARY KEY (iItemId, iLineId));
+
+-- Bank deposits of the invoice item, and the payment lines in each.
+CREATE TABLE DepositHeader (
+    iItemId smallint NOT NULL,
+    iDepositId int NOT NULL,
+    iResItemId smallint,
+    iHPIndex smallint,
+    dtDate datetime,
+    iCreatedBy int,
+    dtUpdate datetime,
+    iUpdateBy int,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iDepositId));
+
+CREATE TABLE DepositLines (
+    iItemId smallint NOT NULL,
+    iDepositId int NOT NULL,
+    iLineId int NOT NULL,
+    iInvoiceTenderLineId int,          -- InvoiceTender.iLineId
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iDepositId, iLineId));
+
+-- KupaRpt_Create
+CREATE TABLE KupaRptHeader (
+    iItemId smallint NOT NULL,
+    iKupaId smallint NOT NULL,
+    iClerkId int,
+    dtCreated datetime,
+    bActive bit,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iKupaId));
+
+CREATE TABLE KupaRptLines (
+    iItemId smallint NOT NULL,
+    iKupaId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iInvoiceTenderLineId int,
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iLineId));
+
+CREATE TABLE tblStatus (
+    iItemId smallint NOT NULL,
+    sTblName nvarchar(50) NOT NULL,
+    iStatusId smallint NOT NULL,
+    sDesc nvarchar(100),
+    PRIMARY KEY (iItemId, sTblName, iStatusId));
+
+CREATE TABLE CashRegisterHistory (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iCashRegisterNo smallint,
+    iActionType smallint,
+    dtCreated datetime,
     PRIMARY KEY (iItemId, iLineId));

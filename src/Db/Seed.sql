@@ -1,14 +1,16 @@
 -- Seed: one business item with its clerk, the currencies, VAT and the messages the screens show.
 
-INSERT INTO Items (iItemId, sItemName, iInvoiceItemId, iParentItemId, sBusinessName, sHPNumber, iHPIndex)
-    VALUES (1, 'מלון הים', 1, 1, 'מלון הים בע"מ', '512345678', 0);
+-- Item 1 is the head office; item 2 is its branch, invoicing under the head office.
+INSERT INTO Items (iItemId, sItemName, sName, iInvoiceItemId, iParentItemId, sBusinessName, sHPNumber, iHPIndex) VALUES
+    (1, 'מלון הים', 'מלון הים', 1, 1, 'מלון הים בע"מ', '512345678', 0),
+    (2, 'מלון הים - אילת', 'מלון הים - אילת', 1, 1, 'מלון הים בע"מ', '512345678', 0);
 
 INSERT INTO Users (iUserId, iItemId, sUserName, sFullName) VALUES (1, 1, 'clerk', 'פקיד קבלה');
 
-INSERT INTO Currencies (iCurrency, sCurrencySymbol, sShortDesc, sDesc, cExchangeRate) VALUES
-    (1, '₪', 'NIS', 'שקל חדש', 1),
-    (2, '$', 'USD', 'דולר ארה"ב', 3.7),
-    (3, '€', 'EUR', 'אירו', 4.0);
+INSERT INTO Currencies (iItemId, iCurrencyId, sCurrencySymbol, sShortDesc, sDesc, cExchangeRate) VALUES
+    (1, 1, '₪', 'NIS', 'שקל חדש', 1),
+    (1, 2, '$', 'USD', 'דולר ארה"ב', 3.7),
+    (1, 3, '€', 'EUR', 'אירו', 4.0);
 
 INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'cVat', '17'),
@@ -47,11 +49,21 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Remark', 1, 'הערה'),
     ('Find', 1, 'חפש'),
     ('Room', 1, 'חדר'),
-    ('Loading', 1, 'טוען');
+    ('Loading', 1, 'טוען'),
+    ('Deposit_Create', 1, 'הפקדה לבנק'),
+    ('KupaRpt', 1, 'דוח סגירת קופה'),
+    ('Hashavshevet', 1, 'חשבשבת'),
+    ('ExportSettings', 1, 'הגדרות ייצוא'),
+    ('level', 1, 'רמה'),
+    ('Item', 1, 'עסק'),
+    ('HeadOffice', 1, 'הנהלה ראשית'),
+    ('frmHashExport_AccClient', 1, 'חשבונות לקוח לפי מגזר וסניף');
 
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (6, 1, 'הנתונים נשמרו'),
+    (45, 1, 'השמירה נכשלה'),
     (98, 1, 'למחוק את השורה?'),
+    (235, 1, 'ליצור דוח סגירת קופה מהשורות המסומנות?'),
     (406, 1, 'השורה היא שנת פחת של הוצאה משנה קודמת. למחוק אותה?');
 
 INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality, cDepreciation, cVatPartiality, cPropOwner) VALUES
@@ -102,3 +114,51 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('OpeningCredits', 1, 'יתרות פתיחה ללקוחות'),
     ('ClientsList', 1, 'רשימת לקוחות'),
     ('OK', 1, 'אישור');
+
+-- Deposit_Create: a receipt paid with cash and two cheques, not deposited yet.
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, bLocationHeadOffice, dtCreated) VALUES
+    (1, 100, 1, 100, 1, 0, 0, '2025-01-15 10:00:00');
+INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails, dtValue) VALUES
+    (1, 100, 101, 1, 500, 1, 1, '', NULL),
+    (1, 100, 102, 2, 1200, 1, 1, 'בנק 12 סניף 600 חשבון 123456 שיק 1001', '2025-01-20'),
+    (1, 100, 103, 2, 800, 1, 1, 'בנק 10 סניף 912 חשבון 654321 שיק 2002', '2025-01-25');
+
+-- HashExport_Settings, frmHashExport_AccClient: the head office's sales segments.
+INSERT INTO tblStatus (iItemId, sTblName, iStatusId, sDesc) VALUES
+    (1, 'SalesSegment', 1, 'לקוחות פרטיים'),
+    (1, 'SalesSegment', 2, 'חברות וקבוצות');
+
+-- frmItemBarcodes: extras and a department of the item.
+INSERT INTO Extras (iItemId, iExtraId, sDesc) VALUES
+    (1, 1, 'ארוחת בוקר'),
+    (1, 2, 'חניה');
+INSERT INTO Departments (iItemId, iDepartmentId, sDesc) VALUES
+    (1, 1, 'מסעדה');
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('frmItemBarcodes', 1, 'קודים לפריטים'),
+    ('General', 1, 'כללי'),
+    ('Room', 1, 'חדר'),
+    ('Extras', 1, 'תוספות'),
+    ('Dept', 1, 'מחלקה'),
+    ('SubDepartment', 1, 'תת מחלקה'),
+    ('SalesSegment', 1, 'פלח מכירות'),
+    ('Tamhir', 1, 'תמחיר'),
+    ('Item', 1, 'פריט');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (45, 1, 'השמירה נכשלה');
+
+-- JoinInvoiceOrder: an invoice-receipt not joined to an order, and order 5.
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iHPIndex, iOrderId, cAmount) VALUES
+    (1, 200, 2, 1, 0, 0, 800);
+INSERT INTO Orders (iItemId, iOrderId, iLineType, cPrice, cPaid, bPaid) VALUES
+    (1, 5, 0, 800, 0, 0);
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('Invoice', 1, 'חשבונית'),
+    ('Receipt', 1, 'קבלה'),
+    ('Credit Invoice', 1, 'חשבונית זיכוי'),
+    ('Reservation', 1, 'הזמנה'),
+    ('Join', 1, 'שייך'),
+    ('Delete', 1, 'מחק'),
+    ('Not Exists', 1, 'לא קיים');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (349, 1, 'המסמך כבר משויך להזמנה @2');

@@ -14,6 +14,8 @@ namespace EZMisc
     {
         public short iItemId { get; private set; }
         public short iInvoiceItemId { get; private set; }
+        /// <summary>The head office of the item (the item itself when it is the head office).</summary>
+        public short iParentItemId { get; private set; }
         public int iCurrUserId { get; private set; }
         public eLang_t eLang { get; private set; }
         public int iLang { get { return (int)eLang; } }
@@ -23,6 +25,16 @@ namespace EZMisc
         public string sDataDir { get; private set; }
         public string sCssDir { get; private set; }
         public string sImagesDir { get; private set; }
+        public CItem Item { get; private set; }
+        /// <summary>The item's parent, whose users and clients the item shares.</summary>
+        public int iRealParentItemId { get { return Item.iParentItemId; } }
+        public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LTR : eDir_t.RTL; } }
+        public CGeneralEvent GeneralEvent { get; private set; }
+        /// <summary>The country's currency (global parameter iCountryCurrency).</summary>
+        public short iCountryCurrency { get; set; }
+        public CLstCurrencyInfo lstCurrencyInfo { get; private set; }
+        public string sCurrencySymbol { get { return GetCurrencySymbol(iCountryCurrency); } }
+        public eHeadOffice_t eHeadOfficeType { get; private set; }
         /// <summary>The business item is a head office that sees all items' data (Items.bHeadOffice).</summary>
         public bool bHeadOffice { get; private set; }
         /// <summary>This station stands at the head office (global param bHeadOfficeStation = 1).</summary>
@@ -44,8 +56,32 @@ namespace EZMisc
             Dictionary = new BCDictionary(a_mdb, a_eLang);
             DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
+            Item = new CItem(drItem);
+            iParentItemId = Convert.ToInt16(drItem["iParentItemId"]);
             bHeadOffice = Convert.ToBoolean(drItem["bHeadOffice"]);
             bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
+            eHeadOfficeType = (eHeadOffice_t)Convert.ToInt16(drItem["iHeadOfficeType"]);
+            GeneralEvent = new CGeneralEvent();
+            iCountryCurrency = Convert.ToInt16(a_mdb.GetParam("iCountryCurrency"));
+            lstCurrencyInfo = new CLstCurrencyInfo(a_mdb, a_iItemId);
+        }
+
+        /// <summary>
+        /// A business item (Items row).
+        /// </summary>
+        public CItem GetItem(int a_iItemId)
+        {
+            return new CItem(mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0]);
+        }
+
+        public string GetCurrencySymbol(short iCurrency)
+        {
+            return lstCurrencyInfo.GetCurrencyInfo(iCurrency).sCurrencySymbol;
+        }
+
+        public string GetCurrencyShortDesc(short iCurrency)
+        {
+            return lstCurrencyInfo.GetCurrencyInfo(iCurrency).sShortDesc;
         }
     }
 }

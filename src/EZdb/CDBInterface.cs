@@ -1,19 +1,23 @@
+using EZCommon;
+
 namespace EZdb
 {
     /// <summary>
-    /// Where a record is read and written: the local database, and the central web service when
-    /// the installation works through it.
+    /// The installation's database and, when there is one, the central web service.
     /// </summary>
-    public class CDBInterface
+    public class CDBInterface : BCDBInterface
     {
-        public CMdb mdb { get; private set; }
         public CWebService Service { get; private set; }
+
+        public CDBInterface(CMdb a_mdb)
+        {
+            mdb = a_mdb;
+        }
 
         public CDBInterface(CMdb a_mdb, CWebService a_Service)
         {
+            mdb = a_mdb;
             Service = a_Service;
-            // The service stand-in works on the installation's own database.
-            mdb = a_mdb ?? (a_Service != null ? a_Service.mdb : null);
         }
     }
 }

@@ -5,13 +5,30 @@ using EZMisc;
 
 namespace EZdb
 {
-    public class CWebService
+    public partial class CWebService
     {
         internal CMdb mdb { get; private set; }
 
         public CWebService(CInfoToken a_Token)
         {
             mdb = a_Token.mdb;
+        }
+
+        /// <summary>The installation's own database stands for the server, so it is always reached.</summary>
+        public bool IsOnLine { get { return true; } }
+
+        public bool LoopConnect()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Writes a parameter of a business item.
+        /// </summary>
+        public bool InsUpdItemParam(short iItemId, string sName, string sValue)
+        {
+            mdb.SetParam(iItemId, sName, sValue);
+            return true;
         }
 
         /// <summary>
