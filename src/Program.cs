@@ -32,9 +32,9 @@ namespace GarveZo
         /// </summary>
         public static CInfoToken Start(NameValueCollection settings, out CMdb mdb)
         {
-            // The program ran on Israeli Windows: the screens build and read dates day first
-            // ("01/" + month + "/" + year), so the regional settings are Israel's.
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("he-IL");
+            // The regional settings the screens were written for: they build and read dates day
+            // first ("01/" + month + "/" + year).
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(settings["Culture"]);
             string sBase = AppDomain.CurrentDomain.BaseDirectory;
             string sDataDir = Path.Combine(sBase, settings["DataDir"]);
             Directory.CreateDirectory(sDataDir);

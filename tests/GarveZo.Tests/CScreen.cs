@@ -35,7 +35,7 @@ namespace GarveZo.Tests
             NameValueCollection settings = new NameValueCollection
             {
                 { "DbFile", sDbFile }, { "DataDir", Path.Combine(Path.GetTempPath(), "GarveZoData") }, { "HtmlDir", "Html" },
-                { "ItemId", "1" }, { "ClerkId", "1" }, { "Lang", "Hebrew" }
+                { "ItemId", "1" }, { "ClerkId", "1" }, { "Lang", "Hebrew" }, { "Culture", "he-IL" }
             };
             Token = Program.Start(settings, out mdb);
             if (args.Length > 0)
