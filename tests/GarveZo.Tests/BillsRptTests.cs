@@ -45,17 +45,7 @@ namespace GarveZo.Tests
         /// </summary>
         static void Answer<T>(Action<T> act, DialogResult eResult) where T : Form
         {
-            Timer t = new Timer { Interval = 50 };
-            t.Tick += (o, e) =>
-            {
-                T f = Application.OpenForms.OfType<T>().FirstOrDefault();
-                if (f == null || !f.Visible)
-                    return;
-                t.Stop();
-                act(f);
-                f.DialogResult = eResult;
-            };
-            t.Start();
+            CScreen.When<T>(f => true, f => { act(f); f.DialogResult = eResult; });
         }
 
         [Fact]

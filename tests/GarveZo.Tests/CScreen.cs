@@ -91,14 +91,23 @@ namespace GarveZo.Tests
         /// </summary>
         public static void Answer(DialogResult eResult)
         {
+            When<EZMiscForms.CMsg>(f => true, f => f.DialogResult = eResult);
+        }
+
+        /// <summary>
+        /// Acts on the first shown form of type T once bReady says it can: a modal dialog that the
+        /// next action opens is answered from a timer.
+        /// </summary>
+        public static void When<T>(Func<T, bool> bReady, Action<T> act) where T : Form
+        {
             Timer t = new Timer { Interval = 50 };
             t.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms)
-                    if (f is EZMiscForms.CMsg)
+                    if (f is T && f.Visible && bReady((T)f))
                     {
                         t.Stop();
-                        f.DialogResult = eResult;
+                        act((T)f);
                         return;
                     }
             };

@@ -13,23 +13,6 @@ namespace GarveZo.Tests
             return (sDbFile == null ? new CScreen("ClientOpenningCredit") : CScreen.Again(sDbFile, "ClientOpenningCredit")).Show();
         }
 
-        /// <summary>Acts on the first shown dialog of type T once bReady says it can.</summary>
-        static void When<T>(Func<T, bool> bReady, Action<T> act) where T : Form
-        {
-            Timer t = new Timer { Interval = 50 };
-            t.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms)
-                    if (f is T && f.Visible && bReady((T)f))
-                    {
-                        t.Stop();
-                        act((T)f);
-                        return;
-                    }
-            };
-            t.Start();
-        }
-
         static HtmlElement ListRow(Form f, string sId)
         {
             HtmlDocument doc = ((WebBrowser)CScreen.FindControl(f, c => c is WebBrowser)).Document;
@@ -40,13 +23,13 @@ namespace GarveZo.Tests
         static void PickClient(CScreen s, int iRow, int iClientId)
         {
             string sId = "lst;" + iClientId;
-            When<frmList>(f => ListRow(f, sId) != null, f => ListRow(f, sId).InvokeMember("click"));
+            CScreen.When<frmList>(f => ListRow(f, sId) != null, f => ListRow(f, sId).InvokeMember("click"));
             s.Doc.GetElementById("btFind;" + iRow).InvokeMember("click");
         }
 
         static void PickDate(CScreen s, int iRow, DateTime dt)
         {
-            When<frmCalendar1>(f => true, f =>
+            CScreen.When<frmCalendar1>(f => true, f =>
             {
                 ((MonthCalendar)CScreen.FindControl(f, c => c is MonthCalendar)).SetDate(dt);
                 ((Button)CScreen.FindControl(f, c => c.Name == "btOK")).PerformClick();

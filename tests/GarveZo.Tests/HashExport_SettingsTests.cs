@@ -82,18 +82,7 @@ namespace GarveZo.Tests
             {
                 string sDir = Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
                 s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", sDir);
-                Timer t = new Timer { Interval = 100 };
-                t.Tick += (o, e) =>
-                {
-                    foreach (Form f in Application.OpenForms)
-                        if (f != s.form && f.Visible)
-                        {
-                            t.Stop();
-                            ((IButtonControl)f.AcceptButton).PerformClick();
-                            return;
-                        }
-                };
-                t.Start();
+                CScreen.When<Form>(f => f != s.form, f => ((IButtonControl)f.AcceptButton).PerformClick());
                 Click(s, "btSearchExportDir");
                 Assert.Equal(sDir, Attr(s, "tbsHashExportDir", "value"));
             }

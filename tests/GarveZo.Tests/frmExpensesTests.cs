@@ -60,21 +60,6 @@ namespace GarveZo.Tests
             Type(s, "tbcInputAmount;" + n, sAmount);
         }
 
-        // Runs act on the dialog of type T when it shows (from a timer, as the dialog is modal).
-        private static void OnDialog<T>(Action<T> act) where T : Form
-        {
-            Timer t = new Timer { Interval = 50 };
-            t.Tick += (o, e) =>
-            {
-                T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
-                if (f == null)
-                    return;
-                t.Stop();
-                act(f);
-            };
-            t.Start();
-        }
-
         private static HtmlDocument DialogDoc(Form f)
         {
             WebBrowser wb = (WebBrowser)CScreen.FindControl(f, c => c is WebBrowser);
@@ -87,7 +72,7 @@ namespace GarveZo.Tests
         private static string Save(CScreen s)
         {
             string sReport = null;
-            OnDialog<EZResMgr.frmSimpleHtml>(f => { sReport = DialogDoc(f).Body.InnerText; f.Close(); });
+            CScreen.When<EZResMgr.frmSimpleHtml>(f => true, f => { sReport = DialogDoc(f).Body.InnerText; f.Close(); });
             Click(s, "btUpdate");
             return sReport;
         }
@@ -224,7 +209,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Open())
             {
-                OnDialog<EZMiscForms.frmList>(f =>
+                CScreen.When<EZMiscForms.frmList>(f => true, f =>
                 {
                     CScreen.FindControl(f, c => c.Name == "tbFindWord").Text = "סלון";
                     DialogDoc(f).GetElementById("lst;1^3^2").InvokeMember("click");
@@ -242,7 +227,7 @@ namespace GarveZo.Tests
             {
                 sDbFile = s.sDbFile;
                 EnterLine(s, 0, "1", null, "100");
-                OnDialog<EZResMgr.Forms.Remark>(f =>
+                CScreen.When<EZResMgr.Forms.Remark>(f => true, f =>
                 {
                     CScreen.FindControl(f, c => c.Name == "tbRemark").Text = "חשבון חודשי";
                     f.DialogResult = DialogResult.OK;
@@ -261,7 +246,7 @@ namespace GarveZo.Tests
             using (CScreen s = Open())
             {
                 EnterLine(s, 0, "1", null, "1170");
-                OnDialog<EZMiscForms.SimpleInput>(f => { f.sInput_0 = "2"; f.DialogResult = DialogResult.OK; });
+                CScreen.When<EZMiscForms.SimpleInput>(f => true, f => { f.sInput_0 = "2"; f.DialogResult = DialogResult.OK; });
                 Click(s, "btCopy;0");
                 Save(s);
                 DataTable dt = Lines(s);
@@ -292,7 +277,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Open())
             {
-                OnDialog<Forms.ExpensesTypes>(f =>
+                CScreen.When<Forms.ExpensesTypes>(f => true, f =>
                 {
                     HtmlDocument doc = DialogDoc(f);
                     doc.GetElementById("tbsDesc;3").SetAttribute("value", "ניקיון");

@@ -9,6 +9,11 @@ namespace GarveZo.Tests
 {
     public class frmItemBarcodesTests
     {
+        static ComboBox FileBox(Form f)
+        {
+            return (ComboBox)CScreen.FindControl(f, c => c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown);
+        }
+
         static string Val(CScreen s, string sId)
         {
             HtmlElement el = s.Doc.GetElementById(sId);
@@ -73,23 +78,12 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmItemBarcodes").Show())
             {
                 // Answers the save dialog with the file name.
-                Timer t = new Timer { Interval = 100 };
-                t.Tick += (o, e) =>
+                CScreen.When<Form>(f => FileBox(f) != null && f.AcceptButton is Button, f =>
                 {
-                    foreach (Form f in Application.OpenForms)
-                    {
-                        ComboBox cb = (ComboBox)CScreen.FindControl(f, c => c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown);
-                        if (cb == null || !(f.AcceptButton is Button))
-                            continue;
-                        t.Stop();
-                        cb.Text = sFile;
-                        ((Button)f.AcceptButton).PerformClick();
-                        return;
-                    }
-                };
-                t.Start();
+                    FileBox(f).Text = sFile;
+                    ((Button)f.AcceptButton).PerformClick();
+                });
                 s.Doc.GetElementById("btExportXls").InvokeMember("click");
-                t.Dispose();
             }
             string[] lines = File.ReadAllLines(sFile);
             Assert.Equal(9, lines.Length);
