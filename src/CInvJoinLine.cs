@@ -23,9 +23,9 @@ namespace GarveZo
    public class CInvJoinLine_OnLine : BCInvJoinLine
   {
      EZdb.CWebService _Service;
-     public CInvJoinLine_OnLine(EZdb.CWebService a_Service, short a_iItemId)
+     public CInvJoinLine_OnLine(EZCommon.BCDBInterface a_Service, short a_iItemId)
      {
-       _Service = a_Service;
+       _Service = ((EZdb.CDBInterface)a_Service).Service;
        _iItemId = a_iItemId;
      }
 
@@ -44,9 +44,9 @@ namespace GarveZo
    {
      EZdb.CMdb _mdb;
 
-     public CInvJoinLine_OffLine(EZdb.CMdb a_Mdb, short a_iItemId)
+     public CInvJoinLine_OffLine(EZCommon.BCDBInterface a_Mdb, short a_iItemId)
      {
-       _mdb = a_Mdb;
+       _mdb = a_Mdb.mdb;
        _iItemId = a_iItemId;
      }
 

@@ -170,7 +170,7 @@ namespace GarveZo
                 else
                     ds.Tables[0].Rows[i]["iStatus"] = 0;
             }
-            sQuery = CMisc.xmlInvoiceSelection(ds, this.Text, _frmMode == eDlgInvoiceSelection_t.Invoice ? eInvoiceType_t.Invoice : eInvoiceType_t.OpenDelivery);
+            sQuery = CMisc.xmlInvoiceSelection(ds, this.Text, _frmMode == eDlgInvoiceSelection_t.Invoice ? eInvoiceType_t.Proforma : eInvoiceType_t.OpenDelivery);
             String sXslPath = XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, "InvoiceSelection.xsl");
             xdd.LoadXml(sQuery);
             XslCompiledTransform x = new XslCompiledTransform();

@@ -73,6 +73,8 @@ namespace GarveZo
                 case "JoinInvoiceOrder":
                     return new Forms.JoinInvoiceOrder(token, mdb,
                         args.Length > 1 ? (Forms.eAddDelete_e)Convert.ToInt32(args[1]) : Forms.eAddDelete_e.ADD);
+                case "InvoiceJoinReciepts":
+                    return new InvoiceJoinReciepts(token, mdb, args.Length > 1 ? Convert.ToInt32(args[1]) : 0);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
             }

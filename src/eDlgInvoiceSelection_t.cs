@@ -4,6 +4,7 @@ namespace GarveZo {
     /// </summary>
     public enum eDlgInvoiceSelection_t {
         OpenInvoices = 0,
+        Invoice = 0,
         OpenDelivery = 1
     }
 }

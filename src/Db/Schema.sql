@@ -115,6 +115,7 @@ CREATE TABLE InvoiceHeader (
     iInvoiceType smallint,             -- 0 invoice, 1 receipt, 2 invoice-receipt, 3 credit invoice
     iResItemId smallint,
     iOrderId int DEFAULT 0,           -- the reservation order it is joined to, 0: none
+    iClientId int DEFAULT 0,           -- Clients of the business item's parent
     dtCreated datetime,
     cAmount money,
     iHPIndex smallint DEFAULT 0,
@@ -271,4 +272,18 @@ CREATE TABLE CashRegisterHistory (
     iCashRegisterNo smallint,
     iActionType smallint,
     dtCreated datetime,
+    PRIMARY KEY (iItemId, iLineId));
+
+-- InvoiceJoinReciepts
+-- Links of documents of the invoice item: a receipt or credit invoice (iInvInternalKey) joined to
+-- the invoice it pays or credits (iBaseInvInternalKey); cAmount NULL: the whole document.
+CREATE TABLE InvoiceJoin (
+    iItemId smallint NOT NULL,
+    iLineId int NOT NULL,
+    iBaseInvInternalKey int NOT NULL,
+    iInvInternalKey int NOT NULL,
+    cAmount money,
+    iLineStatus smallint DEFAULT 1,    -- 1: active
+    dtCreated datetime,
+    dtRepl datetime,
     PRIMARY KEY (iItemId, iLineId));

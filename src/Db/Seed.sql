@@ -128,3 +128,20 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Not Exists', 1, 'לא קיים');
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (349, 1, 'המסמך כבר משויך להזמנה @2');
+
+-- InvoiceJoinReciepts, InvoiceSelection: documents of the last weeks of client 1 (two invoices,
+-- a receipt, a credit invoice, a price offer and a quote) and client 2 (an invoice and a receipt).
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iClientId, cAmount, dtCreated) VALUES
+    (1, 301, 0, 1001, 1, 0, 1, 1000, datetime('now', '-40 days')),
+    (1, 302, 0, 1002, 1, 0, 1, 500, datetime('now', '-30 days')),
+    (1, 303, 1, 2001, 1, 0, 1, 975, datetime('now', '-20 days')),
+    (1, 304, 3, 3001, 1, 0, 1, -200, datetime('now', '-10 days')),
+    (1, 305, 0, 1003, 1, 0, 2, 800, datetime('now', '-15 days')),
+    (1, 306, 1, 2002, 1, 0, 2, 800, datetime('now', '-5 days')),
+    (1, 307, 4, 4001, 1, 0, 1, 1500, datetime('now', '-25 days')),
+    (1, 308, 5, 5001, 1, 0, 1, 300, datetime('now', '-12 days'));
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('InvoiceJoinReciepts', 1, 'שיוך קבלות לחשבוניות'),
+    ('InvoiceSelection', 1, 'בחירת מסמכים פתוחים');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (151, 1, 'סכום הקבלות שונה מסכום החשבוניות. לשייך בכל זאת?');

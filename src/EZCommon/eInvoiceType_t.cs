@@ -9,6 +9,8 @@ namespace EZCommon
         Proforma = 4,
         Quote = 5,
         Estimate = 6,
-        Summary_Estimate = 7
+        Summary_Estimate = 7,
+        // A delivery note not invoiced yet.
+        OpenDelivery = 8
     }
 }

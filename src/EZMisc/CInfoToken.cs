@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using EZCommon;
+using EZCommon.Cache;
 using EZdb;
 
 namespace EZMisc
@@ -30,6 +31,8 @@ namespace EZMisc
         public int iRealParentItemId { get { return Item.iParentItemId; } }
         public eDir_t eLangDir { get { return eLang == eLang_t.English ? eDir_t.LTR : eDir_t.RTL; } }
         public CGeneralEvent GeneralEvent { get; private set; }
+        /// <summary>The business data the session keeps in memory.</summary>
+        public BCCache Cache { get; private set; }
         /// <summary>The country's currency (global parameter iCountryCurrency).</summary>
         public short iCountryCurrency { get; set; }
         public CLstCurrencyInfo lstCurrencyInfo { get; private set; }
@@ -62,6 +65,7 @@ namespace EZMisc
             bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
             eHeadOfficeType = (eHeadOffice_t)Convert.ToInt16(drItem["iHeadOfficeType"]);
             GeneralEvent = new CGeneralEvent();
+            Cache = new BCCache();
             iCountryCurrency = Convert.ToInt16(a_mdb.GetParam("iCountryCurrency"));
             lstCurrencyInfo = new CLstCurrencyInfo(a_mdb, a_iItemId);
         }

@@ -1,4 +1,5 @@
 using EZCommon;
+using EZCommon.Cache;
 
 namespace EZdb
 {
@@ -8,6 +9,7 @@ namespace EZdb
     public class CDBInterface : BCDBInterface
     {
         public CWebService Service { get; private set; }
+        public BCCache Cache { get; private set; }
 
         public CDBInterface(CMdb a_mdb)
         {
@@ -18,6 +20,13 @@ namespace EZdb
         {
             mdb = a_mdb;
             Service = a_Service;
+        }
+
+        public CDBInterface(CMdb a_mdb, CWebService a_Service, BCCache a_Cache)
+        {
+            mdb = a_mdb;
+            Service = a_Service;
+            Cache = a_Cache;
         }
     }
 }

@@ -1,0 +1,13 @@
+using EZBrain.Invoice;
+
+namespace EZCommon
+{
+    /// <summary>
+    /// A document of an invoice item with its amount.
+    /// </summary>
+    public class BBCInvoice : BCInvoiceBase
+    {
+        public short iItemId { get; set; }
+        public decimal cAmount { get; set; }
+    }
+}
