@@ -84,7 +84,7 @@ namespace GarveZo.Tests
                 Assert.Equal(0, OrderOf(s));
                 // A document already joined to another order.
                 s.mdb.Execute("insert into Orders (iItemId, iOrderId, iLineType, cPrice) values (1, 6, 0, 100)");
-                s.mdb.Execute("update InvoiceHeader set iOrderId = 6");
+                s.mdb.Execute("update InvoiceHeader set iOrderId = 6 where iInvoiceInternalKey = 200");
                 Type(s, "1", "5");
                 Assert.Equal("המסמך כבר משויך להזמנה 6", Ok(s));
                 Assert.Equal(6, OrderOf(s));
@@ -98,7 +98,7 @@ namespace GarveZo.Tests
             {
                 Assert.Equal("מחק", Ctl(s, "btOk").Text);
                 s.mdb.Execute("insert into Orders (iItemId, iOrderId, iLineType, cPrice) values (1, 6, 0, 100)");
-                s.mdb.Execute("update InvoiceHeader set iOrderId = 5");
+                s.mdb.Execute("update InvoiceHeader set iOrderId = 5 where iInvoiceInternalKey = 200");
                 s.mdb.Execute("update Orders set cPaid = 800, bPaid = 1 where iOrderId = 5");
                 Type(s, "1", "6");
                 Assert.Equal("Invoice and Order are not related", Ok(s));
