@@ -81,7 +81,17 @@ CREATE TABLE bills (
 CREATE TABLE SubItems (
     iItemId smallint NOT NULL,
     iSubItemId int PRIMARY KEY,        -- a room (unit) of the business item
-    sName nvarchar(100));
+    sName nvarchar(100),
+    iQty smallint,                     -- units of the sub item; 0 or less: not offered (frmExpenses)
+    bHide bit);
+
+-- frmExpenses
+CREATE TABLE tblSIRoomsNames (
+    iItemId smallint NOT NULL,
+    iSubItemId int NOT NULL,
+    iRoomId smallint NOT NULL,
+    sRoomName nvarchar(50),
+    PRIMARY KEY (iItemId, iSubItemId, iRoomId));
 
 CREATE TABLE Reservations (
     iItemId smallint NOT NULL,
@@ -142,7 +152,7 @@ CREATE TABLE tblExpenses (
     iLineId int NOT NULL,
     iSubItemId int,
     iRoomId smallint,
-    iParentLineId int,
+    iParentLineId int,                 -- a depreciation year's line: its parent line
     iExpenseId smallint,
     dtCreated datetime,
     dtValue datetime,
@@ -153,6 +163,14 @@ CREATE TABLE tblExpenses (
     bHasChilds bit,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iHPIndex, iLineId));
+
+CREATE TABLE tblRemarks (
+    iItemId smallint NOT NULL,
+    iRefType smallint NOT NULL,        -- etblTextRefType_t
+    iRefId int NOT NULL,
+    sRemark nvarchar(4000),
+    dtRepl datetime,
+    PRIMARY KEY (iItemId, iRefType, iRefId));
 -- ClientOpenningCredit
 CREATE TABLE Clients (
     iItemId smallint NOT NULL,

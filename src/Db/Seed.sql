@@ -14,7 +14,8 @@ INSERT INTO Currencies (iItemId, iCurrencyId, sCurrencySymbol, sShortDesc, sDesc
 
 INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'cVat', '17'),
-    (0, 'iCountryCurrency', '1');
+    (0, 'iCountryCurrency', '1'),
+    (1, 'cVat', '17');
 
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('full', 1, 'מלא'),
@@ -23,6 +24,32 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Yes', 1, 'כן'),
     ('No', 1, 'לא'),
     ('Cancel', 1, 'ביטול'),
+    ('frmExpenses', 1, 'הוצאות'),
+    ('RptExpenses', 1, 'דוח הוצאות'),
+    ('Month_1', 1, 'ינואר'),
+    ('Month_2', 1, 'פברואר'),
+    ('Month_3', 1, 'מרץ'),
+    ('Month_4', 1, 'אפריל'),
+    ('Month_5', 1, 'מאי'),
+    ('Month_6', 1, 'יוני'),
+    ('Month_7', 1, 'יולי'),
+    ('Month_8', 1, 'אוגוסט'),
+    ('Month_9', 1, 'ספטמבר'),
+    ('Month_10', 1, 'אוקטובר'),
+    ('Month_11', 1, 'נובמבר'),
+    ('Month_12', 1, 'דצמבר'),
+    ('Year', 1, 'שנה'),
+    ('year', 1, 'שנה'),
+    ('select', 1, 'בחר'),
+    ('expense', 1, 'הוצאה'),
+    ('Expense', 1, 'הוצאה'),
+    ('general', 1, 'כללי'),
+    ('Duplicate', 1, 'שכפל'),
+    ('times', 1, 'פעמים'),
+    ('Remark', 1, 'הערה'),
+    ('Find', 1, 'חפש'),
+    ('Room', 1, 'חדר'),
+    ('Loading', 1, 'טוען'),
     ('Deposit_Create', 1, 'הפקדה לבנק'),
     ('KupaRpt', 1, 'דוח סגירת קופה'),
     ('Hashavshevet', 1, 'חשבשבת'),
@@ -35,7 +62,9 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (6, 1, 'הנתונים נשמרו'),
     (45, 1, 'השמירה נכשלה'),
-    (235, 1, 'ליצור דוח סגירת קופה מהשורות המסומנות?');
+    (98, 1, 'למחוק את השורה?'),
+    (235, 1, 'ליצור דוח סגירת קופה מהשורות המסומנות?'),
+    (406, 1, 'השורה היא שנת פחת של הוצאה משנה קודמת. למחוק אותה?');
 
 INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality, cDepreciation, cVatPartiality, cPropOwner) VALUES
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),
@@ -48,10 +77,15 @@ INSERT INTO BillsTypes (iItemId, iBillId, sDesc) VALUES
     (1, 2, 'מים'),
     (1, 3, 'גז');
 
-INSERT INTO SubItems (iItemId, iSubItemId, sName) VALUES
-    (1, 1, 'חדר 101'),
-    (1, 2, 'חדר 102'),
-    (1, 3, 'סוויטה 201');
+INSERT INTO SubItems (iItemId, iSubItemId, sName, iQty, bHide) VALUES
+    (1, 1, 'חדר 101', 1, 0),
+    (1, 2, 'חדר 102', 1, 0),
+    (1, 3, 'סוויטה 201', 1, 0);
+
+-- frmExpenses: the suite's named rooms.
+INSERT INTO tblSIRoomsNames (iItemId, iSubItemId, iRoomId, sRoomName) VALUES
+    (1, 3, 1, 'חדר שינה'),
+    (1, 3, 2, 'סלון');
 
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('BillsRpt', 1, 'דוח חשבונות'),

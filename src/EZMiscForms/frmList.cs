@@ -15,7 +15,8 @@ namespace EZMiscForms
     /// <summary>
     /// The list picker: the rows of sSQL (columns iId, sValue), where the text of the find box
     /// replaces @sFindWord, shown through the XSL sXslPath. A click on a row (id "lst;iId")
-    /// returns its iId in sRetVal and answers OK.
+    /// returns its iId in sRetVal and answers OK. A find text shorter than
+    /// iMinFindStringLengthAllow lists nothing.
     /// </summary>
     [ComVisible(true), PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
     public class frmList : Form
@@ -28,6 +29,7 @@ namespace EZMiscForms
         public string sXslPath { get; set; }
         public string sSQL { get; set; }
         public string sFindWord { get; set; }
+        public int iMinFindStringLengthAllow { get; set; }
         public string sRetVal { get; private set; }
 
         public string Title
@@ -67,7 +69,7 @@ namespace EZMiscForms
         /// </summary>
         private void Fill()
         {
-            DataSet ds = _mdb.ds(sSQL.Replace("@sFindWord", tbFindWord.Text.Replace("'", "''")));
+            DataSet ds = tbFindWord.Text.Length >= iMinFindStringLengthAllow ? _mdb.ds(sSQL.Replace("@sFindWord", tbFindWord.Text.Replace("'", "''"))) : new DataSet("NewDataSet");
             XslCompiledTransform xslt = new XslCompiledTransform();
             xslt.Load(sXslPath);
             XmlDocument xml = new XmlDocument();
