@@ -91,6 +91,7 @@ CREATE TABLE tblSIRoomsNames (
     iSubItemId int NOT NULL,
     iRoomId smallint NOT NULL,
     sRoomName nvarchar(50),
+    iPropertyOwnerClientId int DEFAULT 0, -- the apartment's owner (Clients), 0: the business's own
     PRIMARY KEY (iItemId, iSubItemId, iRoomId));
 
 CREATE TABLE Reservations (
@@ -118,6 +119,7 @@ CREATE TABLE Adds (
     iOrderId int NOT NULL,
     iLineType smallint NOT NULL,
     iResLineId int,                    -- the reservation line the extra is charged to
+    iExtraId int DEFAULT 0,            -- ItemExtrasPriceList
     sDesc nvarchar(200),
     cPrice money DEFAULT 0,
     bCoupon bit DEFAULT 0,             -- paid by a coupon deal
@@ -137,6 +139,7 @@ CREATE TABLE InvoiceHeader (
     iClerkId int,
     bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
     iCashRegistrNo smallint DEFAULT 0, -- the cash register (POS) it was issued at, 0: none
+    bHasTenderLines bit DEFAULT 0,     -- it has payment lines (CData.Calc_bHasTenderLines)
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
 CREATE TABLE InvoiceLines (
@@ -150,6 +153,8 @@ CREATE TABLE InvoiceLines (
     cExchangeRate money,
     cAmount money,                     -- VAT included
     cVat money,                        -- VAT percent
+    iItemInternalKey int DEFAULT 0,    -- the item sold (Extras.iExtraId), 0: none
+    iQty smallint DEFAULT 1,
     PRIMARY KEY (iItemId, iInvoiceInternalKey, iLineId));
 
 CREATE TABLE tblExpenses (
@@ -190,6 +195,7 @@ CREATE TABLE Extras (
     iItemId smallint NOT NULL,
     iExtraId int NOT NULL,
     sDesc nvarchar(100),
+    iSubDeptId int DEFAULT 0,          -- its sub-department (Departments.iDepartmentId)
     PRIMARY KEY (iItemId, iExtraId));
 
 CREATE TABLE Departments (
@@ -223,6 +229,7 @@ CREATE TABLE Orders (
     cPrice money,
     cPaid money DEFAULT 0,
     bPaid bit DEFAULT 0,
+    cCPI money DEFAULT 0,              -- the CPI its prices are linked to, 0: not linked
     PRIMARY KEY (iItemId, iOrderId));
 
 CREATE TABLE ClientOpeningCredits (
@@ -332,3 +339,35 @@ CREATE TABLE InvoiceJoin (
     dtCreated datetime,
     dtRepl datetime,
     PRIMARY KEY (iItemId, iLineId));
+-- CData
+-- Voucher types taken as payment; a voucher line's sDetails is "<iVoucherId>-<name>;<number>".
+CREATE TABLE VoucherTypes (
+    iItemId smallint NOT NULL,
+    iVoucherId smallint NOT NULL,
+    sDesc nvarchar(100),
+    cValue money,                      -- a fixed value, 0: any amount
+    iCompanyId int DEFAULT 0,          -- the company (Clients) that honours it, 0: none
+    bActive bit DEFAULT 1,
+    PRIMARY KEY (iItemId, iVoucherId));
+
+-- The extras' price list; bCPI: the extra's monthly payments are linked to the CPI.
+CREATE TABLE ItemExtrasPriceList (
+    iItemId smallint NOT NULL,
+    iExtraId int NOT NULL,
+    sDesc nvarchar(100),
+    cPrice money,
+    bCPI bit DEFAULT 0,
+    bActive bit DEFAULT 1,
+    PRIMARY KEY (iItemId, iExtraId));
+
+-- The monthly payments of a long stay's room line (iRefType 1, Reservations.iLineId) or extra
+-- (iRefType 2, Adds.iLineId): iPaymentIndex months after the room line's start, -1 once at the start.
+CREATE TABLE ResMonthlyPayments (
+    iItemId smallint NOT NULL,
+    iOrderId int NOT NULL,
+    iRefType smallint NOT NULL,
+    iRefId int NOT NULL,
+    iPaymentIndex int NOT NULL,
+    cAmount money,
+    iInvoiceInternalKey int DEFAULT 0, -- the invoice that billed it, 0: not billed
+    PRIMARY KEY (iItemId, iRefType, iRefId, iPaymentIndex));

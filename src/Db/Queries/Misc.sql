@@ -49,3 +49,13 @@ LEFT JOIN SubItems AS S ON S.iSubItemId = R.iSubItemId
 LEFT JOIN Adds AS A ON A.iItemId = R.iItemId AND A.iResLineId = R.iLineId
 WHERE R.iItemId = @iItemId AND R.iOrderId = @iOrderId AND (@iLineType = -1 OR R.iLineType = @iLineType) AND R.iLineStatus = 1
 ORDER BY R.iLineId, A.iLineId
+~-- Misc part 18: not read by these files.
+SELECT 0
+~-- Misc part 19: not read by these files.
+SELECT 0
+~-- Misc part 20: the documents issued since @dtDate with 1 in iCount when they have payment
+-- lines, else 0 (InvoiceHeader.bHasTenderLines; CData.Calc_bHasTenderLines).
+SELECT IH.iItemId, IH.iInvoiceInternalKey,
+    CASE WHEN EXISTS (SELECT 1 FROM InvoiceTender AS IT WHERE IT.iItemId = IH.iItemId AND IT.iInvoiceInternalKey = IH.iInvoiceInternalKey) THEN 1 ELSE 0 END AS iCount
+FROM InvoiceHeader AS IH
+WHERE IH.dtCreated >= '@dtDate'
