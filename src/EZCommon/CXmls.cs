@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Globalization;
-using System.Security;
 using System.Text;
 using EZdb;
 
@@ -25,8 +24,8 @@ namespace EZCommon
 
             sb.Append("<NewDataSet>");
             sb.Append("<bRpt>" + (bRpt ? "1" : "0") + "</bRpt>");
-            sb.Append("<sRptName>" + SecurityElement.Escape(sRptName) + "</sRptName>");
-            sb.Append("<sBusinessName>" + SecurityElement.Escape(Convert.ToString(a_mdb.Scalar("SELECT sBusinessName FROM Items WHERE iItemId = @p0", (int)iInvoiceItemId))) + "</sBusinessName>");
+            sb.Append("<sRptName>" + CStr.ParseXmlCompitible(sRptName) + "</sRptName>");
+            sb.Append("<sBusinessName>" + CStr.ParseXmlCompitible(Convert.ToString(a_mdb.Scalar("SELECT sBusinessName FROM Items WHERE iItemId = @p0", (int)iInvoiceItemId))) + "</sBusinessName>");
             sb.Append("<sdtNow>" + dt.Now().ToShortDateString() + " " + dt.Now().ToShortTimeString() + "</sdtNow>");
             sb.Append("<bHasRows>" + (ds.Tables[0].Rows.Count > 0 ? "1" : "0") + "</bHasRows>");
             foreach (DataRow dr in ds.Tables[0].Rows)
@@ -40,8 +39,8 @@ namespace EZCommon
                     sb.Append("<Tender>");
                     sb.Append("<iTenderId>" + iTender + "</iTenderId>");
                     sb.Append("<iCurrency>" + iCurrency + "</iCurrency>");
-                    sb.Append("<sCurrencySymbol>" + SecurityElement.Escape(dr["sCurrencySymbol"].ToString()) + "</sCurrencySymbol>");
-                    sb.Append("<sCurrencyShortDesc>" + SecurityElement.Escape(dr["sCurrencyShortDesc"].ToString()) + "</sCurrencyShortDesc>");
+                    sb.Append("<sCurrencySymbol>" + CStr.ParseXmlCompitible(dr["sCurrencySymbol"].ToString()) + "</sCurrencySymbol>");
+                    sb.Append("<sCurrencyShortDesc>" + CStr.ParseXmlCompitible(dr["sCurrencyShortDesc"].ToString()) + "</sCurrencyShortDesc>");
                     iCurrTender = iTender;
                     iCurrCurrency = iCurrency;
                     iCounter = 0;
@@ -51,7 +50,7 @@ namespace EZCommon
                 sb.Append("<iLineCounter>" + iCounter++ + "</iLineCounter>");
                 sb.Append("<iInvoiceType>" + dr["iInvoiceType"] + "</iInvoiceType>");
                 sb.Append("<iInvoiceId>" + dr["iInvoiceId"] + "</iInvoiceId>");
-                sb.Append("<sDetails>" + SecurityElement.Escape(dr["sDetails"].ToString()) + "</sDetails>");
+                sb.Append("<sDetails>" + CStr.ParseXmlCompitible(dr["sDetails"].ToString()) + "</sDetails>");
                 sb.Append("<cAmount>" + Convert.ToDecimal(dr["cAmount"]).ToString(CultureInfo.InvariantCulture) + "</cAmount>");
                 sb.Append("<dtValue>" + Convert.ToDateTime(dr["dtValue"]).ToShortDateString() + "</dtValue>");
                 sb.Append("</Table>");

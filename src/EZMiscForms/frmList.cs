@@ -69,7 +69,7 @@ namespace EZMiscForms
         /// </summary>
         private void Fill()
         {
-            DataSet ds = tbFindWord.Text.Length >= iMinFindStringLengthAllow ? _mdb.ds(sSQL.Replace("@sFindWord", tbFindWord.Text.Replace("'", "''"))) : new DataSet("NewDataSet");
+            DataSet ds = tbFindWord.Text.Length >= iMinFindStringLengthAllow ? _mdb.ds(sSQL.Replace("@sFindWord", "' || @p0 || '"), tbFindWord.Text) : new DataSet("NewDataSet");
             XslCompiledTransform xslt = new XslCompiledTransform();
             xslt.Load(sXslPath);
             XmlDocument xml = new XmlDocument();

@@ -178,5 +178,22 @@ namespace GarveZo.Tests
             ds = CData.dsRptRestuarantStatistics_Qty(s.Token, s.mdb, false, 1, "", dtMar, dtMar.AddMonths(1));
             Assert.Equal(new[] { "Breakfast:3", "Pasta:2" }, ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["sItemName"] + ":" + r["iQty"]));
         }
+
+        [Fact]
+        public void RevenueByInv_ListsTheSalesLinesOfThePeriodWithCreditsNegative()
+        {
+            CScreen s = new CScreen();
+            Doc(s.mdb, 1, 0, "2024-03-05 10:00:00");
+            Doc(s.mdb, 2, 3, "2024-03-06 10:00:00");
+            Doc(s.mdb, 3, 1, "2024-03-07 10:00:00");
+            Doc(s.mdb, 4, 0, "2024-04-01 10:00:00");
+            Line(s.mdb, 1, 1, 117, 17);
+            Line(s.mdb, 2, 1, 58.5m, 17);
+            Line(s.mdb, 3, 1, 500, 0);
+            Line(s.mdb, 4, 1, 99, 17);
+            DataTable dt = CData.dsRptRevenueByInv(s.Token, s.mdb, false, 1, "Rpt", dtMar, dtMar.AddMonths(1), eIncludeCouponsAndMimushim_t.CouponsAndMimushimSeparately, false).Tables[0];
+            Assert.Equal(new[] { 1, 2 }, dt.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["iInvoiceInternalKey"])));
+            Assert.Equal(50m, dt.Rows.Cast<DataRow>().Sum(r => Convert.ToDecimal(r["cAmountNoVat"])));
+        }
     }
 }
