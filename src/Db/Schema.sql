@@ -39,7 +39,7 @@ CREATE TABLE Users (
 
 CREATE TABLE Currencies (
     iItemId smallint NOT NULL,
-    iCurrencyId smallint NOT NULL,
+    iCurrencyId smallint NOT NULL,     -- 0: the country's (NIS), 1 USD, 2 Euro
     sCurrencySymbol nvarchar(5),
     sShortDesc nvarchar(10),
     sDesc nvarchar(50),

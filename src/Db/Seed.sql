@@ -8,13 +8,13 @@ INSERT INTO Items (iItemId, sItemName, sName, iInvoiceItemId, iParentItemId, sBu
 INSERT INTO Users (iUserId, iItemId, sUserName, sFullName) VALUES (1, 1, 'clerk', 'פקיד קבלה');
 
 INSERT INTO Currencies (iItemId, iCurrencyId, sCurrencySymbol, sShortDesc, sDesc, cExchangeRate) VALUES
-    (1, 1, '₪', 'NIS', 'שקל חדש', 1),
-    (1, 2, '$', 'USD', 'דולר ארה"ב', 3.7),
-    (1, 3, '€', 'EUR', 'אירו', 4.0);
+    (1, 0, '₪', 'NIS', 'שקל חדש', 1),
+    (1, 1, '$', 'USD', 'דולר ארה"ב', 3.7),
+    (1, 2, '€', 'EUR', 'אירו', 4.0);
 
 INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'cVat', '17'),
-    (0, 'iCountryCurrency', '1'),
+    (0, 'iCountryCurrency', '0'),
     (1, 'cVat', '17');
 
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
@@ -119,9 +119,9 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, bLocationHeadOffice, dtCreated) VALUES
     (1, 100, 1, 100, 1, 0, 0, '2025-01-15 10:00:00');
 INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails, dtValue) VALUES
-    (1, 100, 101, 1, 500, 1, 1, '', NULL),
-    (1, 100, 102, 2, 1200, 1, 1, 'בנק 12 סניף 600 חשבון 123456 שיק 1001', '2025-01-20'),
-    (1, 100, 103, 2, 800, 1, 1, 'בנק 10 סניף 912 חשבון 654321 שיק 2002', '2025-01-25');
+    (1, 100, 101, 1, 500, 0, 1, '', NULL),
+    (1, 100, 102, 2, 1200, 0, 1, 'בנק 12 סניף 600 חשבון 123456 שיק 1001', '2025-01-20'),
+    (1, 100, 103, 2, 800, 0, 1, 'בנק 10 סניף 912 חשבון 654321 שיק 2002', '2025-01-25');
 
 -- HashExport_Settings, frmHashExport_AccClient: the head office's sales segments.
 INSERT INTO tblStatus (iItemId, sTblName, iStatusId, sDesc) VALUES

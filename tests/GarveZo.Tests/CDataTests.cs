@@ -29,7 +29,7 @@ namespace GarveZo.Tests
 
         static void Pay(CMdb mdb, int iKey, int iLineId, int iTenderId, decimal cAmount, string sDetails = null)
         {
-            mdb.Execute("INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, iCurrency, cAmount, cExchangeRate, sDetails) VALUES (1, @p0, @p1, @p2, 1, @p3, 1, @p4)",
+            mdb.Execute("INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, iCurrency, cAmount, cExchangeRate, sDetails) VALUES (1, @p0, @p1, @p2, 0, @p3, 1, @p4)",
                 iKey, iLineId, iTenderId, cAmount, sDetails);
         }
 
@@ -114,13 +114,12 @@ namespace GarveZo.Tests
 
             XmlNodeList tables = x.SelectNodes("/NewDataSet/Table");
             Assert.Equal("3 0 0 1 2 0 3", string.Join(" ", tables.Cast<XmlNode>().Select(t => t.SelectSingleNode("iLineType").InnerText)));
-            // Currency 1 is the seed's shekel; the code names the currencies 0-2 itself.
-            const string sCash = "CashStateNode[iTenderId=1 and iCurrency=1]/fcAmount";
+            const string sCash = "CashStateNode[iTenderId=1 and iCurrency=0]/fcAmount";
             Assert.Equal(100m, Dec(tables[0], sCash));
             Assert.Equal(300m, Dec(tables[2], "fcCheck_0"));
             Assert.Equal(3, tables[3].SelectNodes("Details").Count);
             Assert.Equal(600m, tables[3].SelectNodes("Details/fcAmount").Cast<XmlNode>().Sum(n => decimal.Parse(n.InnerText)));
-            Assert.Null(tables[4].SelectSingleNode(sCash));           // all deposited
+            Assert.Equal(0m, Dec(tables[4], sCash));                  // all deposited
             Assert.Equal(50m, Dec(tables[6], sCash));
         }
 

@@ -34,10 +34,10 @@ namespace GarveZo.Tests
         public void Print_WritesTheZReportOfTheRegisterToThePosPrinter()
         {
             CScreen s = new CScreen();
-            Pay(s.mdb, 1001, 2, 1, 1, 500m, 1m);      // cash in shekels
-            Pay(s.mdb, 1002, 2, 1, 2, 370m, 3.7m);    // cash: 100 dollars
-            Pay(s.mdb, 1003, 2, 2, 1, 1200m, 1m);     // a cheque
-            Pay(s.mdb, 1004, 3, 1, 1, 999m, 1m);      // another register's
+            Pay(s.mdb, 1001, 2, 1, 0, 500m, 1m);      // cash in shekels
+            Pay(s.mdb, 1002, 2, 1, 1, 370m, 3.7m);    // cash: 100 dollars
+            Pay(s.mdb, 1003, 2, 2, 0, 1200m, 1m);     // a cheque
+            Pay(s.mdb, 1004, 3, 1, 0, 999m, 1m);      // another register's
             s.mdb.Execute("INSERT INTO CashRegisterHistory (iItemId, iLineId, iCashRegisterNo, iActionType, dtCreated) VALUES (1, 7, 2, 1, '2024-03-10 23:30:00')");
             CRptZ2 rpt = Fill(s, 2);
             rpt.cCashierDeclaration = 550m;
@@ -65,10 +65,10 @@ namespace GarveZo.Tests
         public void Fill_PricesCouponsByTheirTypeAndCountsOnlyCountryCashAsCash()
         {
             CScreen s = new CScreen();
-            Pay(s.mdb, 2001, 0, 1, 1, 100m, 1m);
-            Pay(s.mdb, 2002, 0, 10, 1, 0m, 1m, 1);    // two dinner coupons, 25 each
-            Pay(s.mdb, 2003, 0, 10, 1, 0m, 1m, 1);
-            Pay(s.mdb, 2004, 0, 1, 3, 400m, 4m);      // 100 euros
+            Pay(s.mdb, 2001, 0, 1, 0, 100m, 1m);
+            Pay(s.mdb, 2002, 0, 10, 0, 0m, 1m, 1);    // two dinner coupons, 25 each
+            Pay(s.mdb, 2003, 0, 10, 0, 0m, 1m, 1);
+            Pay(s.mdb, 2004, 0, 1, 2, 400m, 4m);      // 100 euros
 
             CRptZ2 rpt = Fill(s, 0);
 

@@ -32,15 +32,15 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("Deposit_Create"))
             {
-                s.mdb.Execute("insert into InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails, dtValue) values (1, 100, 104, 2, 300, 1, 1, 'שיק 3003', @p0)", System.DateTime.Today.AddDays(30));
+                s.mdb.Execute("insert into InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails, dtValue) values (1, 100, 104, 2, 300, 0, 1, 'שיק 3003', @p0)", System.DateTime.Today.AddDays(30));
                 s.Show();
-                Assert.Equal("101", s.Doc.GetElementById("chk;1;1;0").GetAttribute("name"));
-                Assert.Equal("True", s.Doc.GetElementById("chk;2;1;0").GetAttribute("checked"));
-                Assert.Equal("True", s.Doc.GetElementById("chk;2;1;1").GetAttribute("checked"));
-                Assert.Equal("104", s.Doc.GetElementById("chk;2;1;2").GetAttribute("name"));
-                Assert.Equal("False", s.Doc.GetElementById("chk;2;1;2").GetAttribute("checked"));
-                Assert.Equal("₪2,000.00", s.Doc.GetElementById("SumcAmount;2;1").InnerText);
-                Assert.Equal("₪500.00", s.Doc.GetElementById("SumcAmount;1;1").InnerText);
+                Assert.Equal("101", s.Doc.GetElementById("chk;1;0;0").GetAttribute("name"));
+                Assert.Equal("True", s.Doc.GetElementById("chk;2;0;0").GetAttribute("checked"));
+                Assert.Equal("True", s.Doc.GetElementById("chk;2;0;1").GetAttribute("checked"));
+                Assert.Equal("104", s.Doc.GetElementById("chk;2;0;2").GetAttribute("name"));
+                Assert.Equal("False", s.Doc.GetElementById("chk;2;0;2").GetAttribute("checked"));
+                Assert.Equal("₪2,000.00", s.Doc.GetElementById("SumcAmount;2;0").InnerText);
+                Assert.Equal("₪500.00", s.Doc.GetElementById("SumcAmount;1;0").InnerText);
             }
         }
 
@@ -49,11 +49,11 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("Deposit_Create").Show())
             {
-                Click(s, "chkAll;2;1");
-                Assert.Equal("False", s.Doc.GetElementById("chk;2;1;0").GetAttribute("checked"));
-                Assert.Equal("₪0.00", s.Doc.GetElementById("SumcAmount;2;1").InnerText);
-                Click(s, "chk;2;1;1");
-                Assert.Equal("₪800.00", s.Doc.GetElementById("SumcAmount;2;1").InnerText);
+                Click(s, "chkAll;2;0");
+                Assert.Equal("False", s.Doc.GetElementById("chk;2;0;0").GetAttribute("checked"));
+                Assert.Equal("₪0.00", s.Doc.GetElementById("SumcAmount;2;0").InnerText);
+                Click(s, "chk;2;0;1");
+                Assert.Equal("₪800.00", s.Doc.GetElementById("SumcAmount;2;0").InnerText);
             }
         }
 
@@ -65,10 +65,10 @@ namespace GarveZo.Tests
             {
                 List<string> lstEvents = Events(s);
                 sDbFile = s.sDbFile;
-                Click(s, "chkAll;1;1");
-                Click(s, "chkAll;2;1");
-                Click(s, "chk;2;1;0");
-                Click(s, "chk;2;1;1");
+                Click(s, "chkAll;1;0");
+                Click(s, "chkAll;2;0");
+                Click(s, "chk;2;0;0");
+                Click(s, "chk;2;0;1");
                 Click(s, "btPrint");
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
                 Assert.Equal("102,103", Lines(s, 1));
@@ -77,8 +77,8 @@ namespace GarveZo.Tests
             }
             using (CScreen s = CScreen.Again(sDbFile, "Deposit_Create").Show())
             {
-                Assert.NotNull(s.Doc.GetElementById("chk;1;1;0"));
-                Assert.Null(s.Doc.GetElementById("chk;2;1;0"));
+                Assert.NotNull(s.Doc.GetElementById("chk;1;0;0"));
+                Assert.Null(s.Doc.GetElementById("chk;2;0;0"));
             }
         }
 
@@ -100,7 +100,7 @@ namespace GarveZo.Tests
                 s.mdb.SetParam("bSeparateDeposits", "True");
                 s.Show();
                 Assert.Equal("True", s.Doc.GetElementById("bSeparateDeposits").GetAttribute("checked"));
-                Click(s, "chkAll;1;1");
+                Click(s, "chkAll;1;0");
                 Click(s, "btPrint");
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
                 Assert.Equal("102,103", Lines(s, 1));
@@ -112,8 +112,8 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("Deposit_Create").Show())
             {
-                Click(s, "chkAll;1;1");
-                Click(s, "chkAll;2;1");
+                Click(s, "chkAll;1;0");
+                Click(s, "chkAll;2;0");
                 Click(s, "btPrint");
                 Assert.Equal("0", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
                 Click(s, "btClose");

@@ -30,7 +30,7 @@ namespace GarveZo.Tests
         {
             mdb.Execute("INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iHPIndex, iClerkId, dtCreated) VALUES (1, @p0, 1, @p0, 0, @p1, @p2)",
                 iKey, iClerkId, DateTime.Now.AddDays(-iDaysAgo).ToString("yyyy-MM-dd HH:mm:ss"));
-            mdb.Execute("INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, iCurrency, cAmount) VALUES (1, @p0, @p1, @p2, 1, @p3)",
+            mdb.Execute("INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, iCurrency, cAmount) VALUES (1, @p0, @p1, @p2, 0, @p3)",
                 iKey, iKey * 10, iTenderId, cAmount);
         }
 
@@ -55,10 +55,10 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Start(Db()))
             {
-                Assert.Equal("10", s.Doc.GetElementById("chk;1;1;0").GetAttribute("name"));
-                Assert.Equal("20", s.Doc.GetElementById("chk;1;1;1").GetAttribute("name"));
-                Assert.Equal("30", s.Doc.GetElementById("chk;2;1;0").GetAttribute("name"));
-                Assert.Null(s.Doc.GetElementById("chk;1;1;2"));
+                Assert.Equal("10", s.Doc.GetElementById("chk;1;0;0").GetAttribute("name"));
+                Assert.Equal("20", s.Doc.GetElementById("chk;1;0;1").GetAttribute("name"));
+                Assert.Equal("30", s.Doc.GetElementById("chk;2;0;0").GetAttribute("name"));
+                Assert.Null(s.Doc.GetElementById("chk;1;0;2"));
             }
         }
 
@@ -67,11 +67,11 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Start(Db()))
             {
-                Click(s, "chk;1;1;1");
-                Assert.Equal("₪50.00", Text(s, "SumcAmount;1;1"));
-                Click(s, "chkAll;1;1");
-                Assert.Equal("₪150.00", Text(s, "SumcAmount;1;1"));
-                Assert.Equal("₪0.00", Text(s, "SumcAmount;2;1"));
+                Click(s, "chk;1;0;1");
+                Assert.Equal("₪50.00", Text(s, "SumcAmount;1;0"));
+                Click(s, "chkAll;1;0");
+                Assert.Equal("₪150.00", Text(s, "SumcAmount;1;0"));
+                Assert.Equal("₪0.00", Text(s, "SumcAmount;2;0"));
             }
         }
 
@@ -83,8 +83,8 @@ namespace GarveZo.Tests
             {
                 string sEvent = null;
                 s.Token.GeneralEvent.Raised += (e, a) => sEvent = e + "=" + a;
-                Click(s, "chk;1;1;0");
-                Click(s, "chk;1;1;1");
+                Click(s, "chk;1;0;0");
+                Click(s, "chk;1;0;1");
                 CScreen.Answer(DialogResult.OK);
                 Click(s, "btPrint");
 
@@ -97,8 +97,8 @@ namespace GarveZo.Tests
             }
             using (CScreen s = Start(sDb))
             {
-                Assert.Equal("30", s.Doc.GetElementById("chk;2;1;0").GetAttribute("name"));
-                Assert.Null(s.Doc.GetElementById("chk;1;1;0"));
+                Assert.Equal("30", s.Doc.GetElementById("chk;2;0;0").GetAttribute("name"));
+                Assert.Null(s.Doc.GetElementById("chk;1;0;0"));
             }
         }
 
@@ -109,7 +109,7 @@ namespace GarveZo.Tests
             {
                 CScreen.Answer(DialogResult.OK);
                 Click(s, "btPrint");
-                Click(s, "chk;2;1;0");
+                Click(s, "chk;2;0;0");
                 CScreen.Answer(DialogResult.Cancel);
                 Click(s, "btPrint");
 
@@ -127,7 +127,7 @@ namespace GarveZo.Tests
                 Click(s, "btPrint2");
 
                 string sFile = Directory.GetFiles(s.Token.sDataDir, "Print_KupaRpt_Create_*.htm").Single(f => File.GetLastWriteTime(f) >= dtStart);
-                Assert.Contains("chk;2;1;0", File.ReadAllText(sFile));
+                Assert.Contains("chk;2;0;0", File.ReadAllText(sFile));
                 Assert.False(s.form.Visible);
             }
         }
@@ -149,7 +149,7 @@ namespace GarveZo.Tests
             DataTable t = new DataTable();
             foreach (string c in new[] { "iCurrency", "iTenderId", "sCurrencySymbol", "sCurrencyShortDesc", "iLineId", "iInvoiceType", "iInvoiceId", "cAmount", "dtCreated" })
                 t.Columns.Add(c);
-            int[][] rows = { new[] { 1, 1 }, new[] { 1, 1 }, new[] { 2, 1 }, new[] { 2, 2 }, new[] { 1, 1 } };
+            int[][] rows = { new[] { 0, 1 }, new[] { 0, 1 }, new[] { 1, 1 }, new[] { 1, 2 }, new[] { 0, 1 } };
             for (int i = 0; i < rows.Length; i++)
                 t.Rows.Add(rows[i][0], rows[i][1], "", "", i, 1, i, "5", "2024-01-02");
             DataSet ds = new DataSet();
@@ -161,7 +161,7 @@ namespace GarveZo.Tests
             string[] tenders = xml.SelectNodes("/NewDataSet/Tender").Cast<XmlNode>()
                 .Select(n => n["iCurrency"].InnerText + "/" + n["iTenderId"].InnerText + ":" + string.Join(",", n.SelectNodes("Table/iLineCounter").Cast<XmlNode>().Select(c => c.InnerText)))
                 .ToArray();
-            Assert.Equal(new[] { "1/1:0,1", "2/1:0", "2/2:0", "1/1:0" }, tenders);
+            Assert.Equal(new[] { "0/1:0,1", "1/1:0", "1/2:0", "0/1:0" }, tenders);
             Assert.Equal("20240102", xml.SelectSingleNode("//Table/idtValue").InnerText);
         }
     }

@@ -24,7 +24,7 @@ namespace GarveZo.Tests
                 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceId, iInvoiceType, iResItemId, iOrderId, dtCreated) VALUES
                 (1, 1, 501, 0, 1, 10, '2024-03-05'), (1, 2, 502, 2, 1, 11, '2024-03-10'), (1, 3, 490, 0, 1, 10, '2024-02-20');
                 INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat) VALUES
-                (1, 1, 1, 1, 1, 'לינה', 1, 1, 1170, 17), (1, 2, 1, 2, 5, 'ארוחה', 1, 1, 117, 17), (1, 3, 1, 1, 1, 'לינה', 1, 1, 500, 17);
+                (1, 1, 1, 1, 1, 'לינה', 0, 1, 1170, 17), (1, 2, 1, 2, 5, 'ארוחה', 0, 1, 117, 17), (1, 3, 1, 1, 1, 'לינה', 0, 1, 500, 17);
                 INSERT INTO tblExpenses (iItemId, iHPIndex, iLineId, iSubItemId, iRoomId, iParentLineId, iExpenseId, dtCreated, dtValue, cInputAmount, cAmountNoVat, cVat, cAmount, bHasChilds) VALUES
                 (1, 0, 1, 2, 0, 0, 1, '2024-03-03', '2024-03-03', 234, 200, 34, 200, 0), (1, 0, 2, 3, 0, 0, 1, '2024-03-04', '2024-03-04', 117, 100, 17, 100, 0),
                 (1, 0, 3, 3, 0, 0, 1, '2024-04-01', '2024-04-01', 50, 50, 0, 50, 0);");
