@@ -112,8 +112,7 @@ INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId) VALUES
 
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('OpeningCredits', 1, 'יתרות פתיחה ללקוחות'),
-    ('ClientsList', 1, 'רשימת לקוחות'),
-    ('OK', 1, 'אישור');
+    ('ClientsList', 1, 'רשימת לקוחות');
 
 -- Deposit_Create: a receipt paid with cash and two cheques, not deposited yet.
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, bLocationHeadOffice, dtCreated) VALUES
@@ -137,15 +136,11 @@ INSERT INTO Departments (iItemId, iDepartmentId, sDesc) VALUES
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('frmItemBarcodes', 1, 'קודים לפריטים'),
     ('General', 1, 'כללי'),
-    ('Room', 1, 'חדר'),
     ('Extras', 1, 'תוספות'),
     ('Dept', 1, 'מחלקה'),
     ('SubDepartment', 1, 'תת מחלקה'),
     ('SalesSegment', 1, 'פלח מכירות'),
-    ('Tamhir', 1, 'תמחיר'),
-    ('Item', 1, 'פריט');
-INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
-    (45, 1, 'השמירה נכשלה');
+    ('Tamhir', 1, 'תמחיר');
 
 -- JoinInvoiceOrder: an invoice-receipt not joined to an order, and order 5.
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iHPIndex, iOrderId, cAmount) VALUES
