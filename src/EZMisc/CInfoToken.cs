@@ -61,7 +61,7 @@ namespace EZMisc
             sCssDir = Path.Combine(a_sHtmlDir, "Css") + Path.DirectorySeparatorChar;
             sImagesDir = Path.Combine(a_sHtmlDir, "Images") + Path.DirectorySeparatorChar;
             Dictionary = new BCDictionary(a_mdb, a_eLang);
-            DataRow drItem = a_mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0];
+            DataRow drItem = ItemRow(a_mdb, a_iItemId);
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
             Item = new CItem(drItem);
             iParentItemId = Convert.ToInt16(drItem["iParentItemId"]);
@@ -82,7 +82,12 @@ namespace EZMisc
         /// </summary>
         public CItem GetItem(int a_iItemId)
         {
-            return new CItem(mdb.ds("SELECT * FROM Items WHERE iItemId = " + a_iItemId).Tables[0].Rows[0]);
+            return new CItem(ItemRow(mdb, a_iItemId));
+        }
+
+        private static DataRow ItemRow(CMdb a_mdb, int a_iItemId)
+        {
+            return a_mdb.ds("SELECT * FROM Items WHERE iItemId = @p0", a_iItemId).Tables[0].Rows[0];
         }
 
         public string GetCurrencySymbol(short iCurrency)

@@ -14,7 +14,7 @@ namespace EZMisc
 
         public CLstCurrencyInfo(CMdb a_mdb, short iItemId)
         {
-            foreach (DataRow dr in a_mdb.ds("SELECT * FROM Currencies WHERE iItemId = " + iItemId).Tables[0].Rows)
+            foreach (DataRow dr in a_mdb.ds("SELECT * FROM Currencies WHERE iItemId = @p0", (int)iItemId).Tables[0].Rows)
                 _dic[Convert.ToInt16(dr["iCurrencyId"])] = new CCurrencyInfo { sCurrencySymbol = dr["sCurrencySymbol"].ToString(), sShortDesc = dr["sShortDesc"].ToString() };
         }
 

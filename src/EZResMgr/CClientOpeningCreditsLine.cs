@@ -29,7 +29,7 @@ namespace EZResMgr
             CMdb l_mdb = mdb ?? Service.mdb;
             if (iLineId == 0)
             {
-                iLineId = l_mdb.ExecuteIntScalar("SELECT ifnull(max(iLineId), 0) + 1 FROM ClientOpeningCredits WHERE iItemId = " + iItemId);
+                iLineId = Convert.ToInt32(l_mdb.Scalar("SELECT ifnull(max(iLineId), 0) + 1 FROM ClientOpeningCredits WHERE iItemId = @p0", (int)iItemId));
                 l_mdb.Execute("INSERT INTO ClientOpeningCredits (iItemId, iLineId, iClientId, iOrderId, dtValue, cInvoice, cReciept, sRemark)" +
                     " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", (int)iItemId, iLineId, iClientId, iOrderId, dtValue, cInvoice, cReciept, sRemark);
             }

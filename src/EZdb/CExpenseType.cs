@@ -71,7 +71,7 @@ namespace EZdb
         public void LoadFromDB(CMdb a_mdb, bool bAddAll)
         {
             lstExpenses.Clear();
-            DataSet ds = a_mdb.ds("SELECT * FROM ExpensesTypes WHERE iItemId = " + _iItemId + " ORDER BY iExpenseId");
+            DataSet ds = a_mdb.ds("SELECT * FROM ExpensesTypes WHERE iItemId = @p0 ORDER BY iExpenseId", (int)_iItemId);
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 CExpenseType et = new CExpenseType(a_mdb);

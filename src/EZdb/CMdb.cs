@@ -156,7 +156,7 @@ namespace EZdb
         /// </summary>
         public string xmlItemInfo(short iItemId, short iHPIndex)
         {
-            DataSet dsItem = ds("SELECT sBusinessName, sHPNumber FROM Items WHERE iItemId = " + iItemId);
+            DataSet dsItem = ds("SELECT sBusinessName, sHPNumber FROM Items WHERE iItemId = @p0", (int)iItemId);
             if (dsItem.Tables[0].Rows.Count == 0)
                 return "";
             DataRow dr = dsItem.Tables[0].Rows[0];

@@ -41,7 +41,7 @@ namespace EZdb
             if (bDelete)
                 return mdb.Execute("DELETE FROM tblExpenses WHERE iItemId = @p0 AND (iLineId = @p1 OR iParentLineId = @p1)", iItemId, iLineId) > 0 ? iLineId : 0;
             if (iLineId <= 0)
-                iLineId = mdb.ExecuteIntScalar("SELECT ifnull(max(iLineId), 0) + 1 FROM tblExpenses WHERE iItemId = " + iItemId);
+                iLineId = Convert.ToInt32(mdb.Scalar("SELECT ifnull(max(iLineId), 0) + 1 FROM tblExpenses WHERE iItemId = @p0", (int)iItemId));
             mdb.Execute("INSERT OR REPLACE INTO tblExpenses (iItemId, iHPIndex, iLineId, iSubItemId, iRoomId, iParentLineId, iExpenseId, dtCreated, dtValue," +
                 " cInputAmount, cAmountNoVat, cVat, cAmount, bHasChilds, dtRepl) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14)",
                 iItemId, iHPIndex, iLineId, iSubItemId, iRoomId, iParentLineId, iExpenseId, dtCreated.ToString("yyyy-MM-dd"), dtValue.ToString("yyyy-MM-dd"),
