@@ -21,12 +21,9 @@ CREATE TABLE Dictionary (
 
 CREATE TABLE Items (
     iItemId smallint PRIMARY KEY,
-    sItemName nvarchar(100),
     sName nvarchar(100),
     iInvoiceItemId smallint,
     iParentItemId smallint,
-    sBusinessName nvarchar(100),
-    sHPNumber nvarchar(20),
     iHPIndex smallint,
     bHeadOffice bit NOT NULL DEFAULT 0,
     iHeadOfficeType smallint NOT NULL DEFAULT 0);  -- eHeadOffice_t; 0 none

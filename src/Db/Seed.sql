@@ -1,9 +1,9 @@
 -- Seed: one business item with its clerk, the currencies, VAT and the messages the screens show.
 
 -- Item 1 is the head office; item 2 is its branch, invoicing under the head office.
-INSERT INTO Items (iItemId, sItemName, sName, iInvoiceItemId, iParentItemId, sBusinessName, sHPNumber, iHPIndex) VALUES
-    (1, 'מלון הים', 'מלון הים', 1, 1, 'מלון הים בע"מ', '512345678', 0),
-    (2, 'מלון הים - אילת', 'מלון הים - אילת', 1, 1, 'מלון הים בע"מ', '512345678', 0);
+INSERT INTO Items (iItemId, sName, iInvoiceItemId, iParentItemId, iHPIndex) VALUES
+    (1, 'מלון הים', 1, 1, 0),
+    (2, 'מלון הים - אילת', 1, 1, 0);
 
 INSERT INTO Users (iUserId, iItemId, sUserName, sFullName) VALUES (1, 1, 'clerk', 'פקיד קבלה');
 

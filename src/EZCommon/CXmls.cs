@@ -25,7 +25,7 @@ namespace EZCommon
             sb.Append("<NewDataSet>");
             sb.Append("<bRpt>" + (bRpt ? "1" : "0") + "</bRpt>");
             sb.Append("<sRptName>" + CStr.ParseXmlCompitible(sRptName) + "</sRptName>");
-            sb.Append("<sBusinessName>" + CStr.ParseXmlCompitible(Convert.ToString(a_mdb.Scalar("SELECT sBusinessName FROM Items WHERE iItemId = @p0", (int)iInvoiceItemId))) + "</sBusinessName>");
+            sb.Append("<sBusinessName>" + CStr.ParseXmlCompitible(a_mdb.GetParam(iInvoiceItemId, "InvoiceBusinessName")) + "</sBusinessName>");
             sb.Append("<sdtNow>" + dt.Now().ToShortDateString() + " " + dt.Now().ToShortTimeString() + "</sdtNow>");
             sb.Append("<bHasRows>" + (ds.Tables[0].Rows.Count > 0 ? "1" : "0") + "</bHasRows>");
             foreach (DataRow dr in ds.Tables[0].Rows)

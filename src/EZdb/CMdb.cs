@@ -151,17 +151,14 @@ namespace EZdb
         }
 
         /// <summary>
-        /// The item's details for a report's XML: InvoiceBusinessName, HPNumber. The item keeps one
-        /// business name and number, whatever the HP index.
+        /// The item's details for a report's XML: InvoiceBusinessName, HPNumber, from the item's
+        /// params InvoiceBusinessName / sHPNumber (suffixed by the HP index when it is above 0).
         /// </summary>
         public string xmlItemInfo(short iItemId, short iHPIndex)
         {
-            DataSet dsItem = ds("SELECT sBusinessName, sHPNumber FROM Items WHERE iItemId = @p0", (int)iItemId);
-            if (dsItem.Tables[0].Rows.Count == 0)
-                return "";
-            DataRow dr = dsItem.Tables[0].Rows[0];
-            return "<InvoiceBusinessName>" + CStr.ParseXmlCompitible(dr["sBusinessName"].ToString()) + "</InvoiceBusinessName>" +
-                "<HPNumber>" + CStr.ParseXmlCompitible(dr["sHPNumber"].ToString()) + "</HPNumber>";
+            string sIndex = iHPIndex > 0 ? iHPIndex.ToString() : "";
+            return "<InvoiceBusinessName>" + CStr.ParseXmlCompitible(GetParam(iItemId, "InvoiceBusinessName" + sIndex)) + "</InvoiceBusinessName>" +
+                "<HPNumber>" + CStr.ParseXmlCompitible(GetParam(iItemId, "sHPNumber" + sIndex)) + "</HPNumber>";
         }
 
         /// <summary>
@@ -199,11 +196,11 @@ namespace EZdb
         }
 
         /// <summary>
-        /// The business item's name (Items.sItemName).
+        /// The business item's name (Items.sName).
         /// </summary>
         public string ItemName(short iItemId, eLang_t eLang)
         {
-            object o = Scalar("SELECT sItemName FROM Items WHERE iItemId = @p0", (int)iItemId);
+            object o = Scalar("SELECT sName FROM Items WHERE iItemId = @p0", (int)iItemId);
             return o == null || o == DBNull.Value ? "" : o.ToString();
         }
 
