@@ -39,6 +39,7 @@ namespace GarveZo
             string sDataDir = Path.Combine(sBase, settings["DataDir"]);
             Directory.CreateDirectory(sDataDir);
             mdb = new CMdb(Path.Combine(sBase, settings["DbFile"]), Path.Combine(sBase, "Db"));
+            EZBrain.CreditCard.CreditCard.mdb = mdb;
             return new CInfoToken(mdb, Convert.ToInt16(settings["ItemId"]), Convert.ToInt32(settings["ClerkId"]),
                 (eLang_t)Enum.Parse(typeof(eLang_t), settings["Lang"]), AppMode.Local,
                 Path.Combine(sBase, settings["HtmlDir"]), sDataDir);
