@@ -10,7 +10,6 @@ namespace EZCommon
     public class BCInvoiceJoin
     {
         protected CMdb _mdb;
-        protected short _iItemId;
 
         /// <summary>
         /// Joins the whole document to the base document.

@@ -11,14 +11,10 @@ namespace EZCommon
     public class CRptOrders
     {
         private BCDBInterface _db;
-        private short _iItemId;
-        private eLang_t _eLang;
 
         public CRptOrders(BCDBInterface a_db, short a_iItemId, eLang_t a_eLang)
         {
             _db = a_db;
-            _iItemId = a_iItemId;
-            _eLang = a_eLang;
         }
 
         /// <summary>

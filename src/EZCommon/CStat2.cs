@@ -15,12 +15,10 @@ namespace EZCommon
         }
 
         private BCDBInterface _db;
-        private eLang_t _eLang;
 
         public CStat2(BCDBInterface a_db, eLang_t a_eLang)
         {
             _db = a_db;
-            _eLang = a_eLang;
         }
 
         /// <summary>

@@ -12,12 +12,10 @@ namespace EZCommon
     public class RptRevenueByInv
     {
         private CDBInterface _db;
-        private eLang_t _eLang;
 
         public RptRevenueByInv(CDBInterface a_db, eLang_t a_eLang)
         {
             _db = a_db;
-            _eLang = a_eLang;
         }
 
         public DataSet dsLines(short iItemId, DateTime dtStart, DateTime dtEnd, eIncludeCouponsAndMimushim_t eInclude, bool bResetCashierShift,

@@ -11,7 +11,6 @@ namespace EZResMgr
         public CInvoiceJoin_OffLine(CMdb a_mdb, short a_iItemId)
         {
             _mdb = a_mdb;
-            _iItemId = a_iItemId;
         }
     }
 }

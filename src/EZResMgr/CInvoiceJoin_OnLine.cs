@@ -11,7 +11,6 @@ namespace EZResMgr
         public CInvoiceJoin_OnLine(CWebService a_Service, short a_iItemId)
         {
             _mdb = a_Service.mdb;
-            _iItemId = a_iItemId;
         }
     }
 }

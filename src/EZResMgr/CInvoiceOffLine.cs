@@ -8,13 +8,8 @@ namespace EZResMgr
     /// </summary>
     public class CInvoiceOffLine : CInvoice
     {
-        protected CInfoToken _Token;
-        protected CMdb _mdb;
-
         public CInvoiceOffLine(CInfoToken a_Token, CMdb a_mdb)
         {
-            _Token = a_Token;
-            _mdb = a_mdb;
         }
     }
 }

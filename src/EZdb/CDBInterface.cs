@@ -9,7 +9,6 @@ namespace EZdb
     public class CDBInterface : BCDBInterface
     {
         public CWebService Service { get; private set; }
-        public BCCache Cache { get; private set; }
 
         public CDBInterface(CMdb a_mdb)
         {
@@ -26,7 +25,6 @@ namespace EZdb
         {
             mdb = a_mdb;
             Service = a_Service;
-            Cache = a_Cache;
         }
     }
 }

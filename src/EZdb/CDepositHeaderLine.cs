@@ -9,7 +9,6 @@ namespace EZdb
     /// </summary>
     public class CDepositHeaderLine
     {
-        private CInfoToken _Token;
         private CMdb _mdb;
 
         public DateTime dtDate { get; set; }
@@ -19,7 +18,6 @@ namespace EZdb
 
         public CDepositHeaderLine(CInfoToken a_Token, CMdb a_mdb)
         {
-            _Token = a_Token;
             _mdb = a_mdb;
         }
 

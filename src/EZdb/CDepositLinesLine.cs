@@ -9,7 +9,6 @@ namespace EZdb
     /// </summary>
     public class CDepositLinesLine
     {
-        private CInfoToken _Token;
         private CMdb _mdb;
 
         public int iDepositId { get; set; }
@@ -20,7 +19,6 @@ namespace EZdb
 
         public CDepositLinesLine(CInfoToken a_Token, CMdb a_mdb)
         {
-            _Token = a_Token;
             _mdb = a_mdb;
         }
 

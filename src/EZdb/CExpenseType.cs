@@ -11,7 +11,6 @@ namespace EZdb
     public class CExpenseType
     {
         private CMdb _mdb;
-        private CWebService _Service;
 
         public int iItemId { get; set; }
         public short iExpenseId { get; set; }
@@ -30,7 +29,6 @@ namespace EZdb
         public CExpenseType(CWebService a_Service)
         {
             // The service applies the change to the same database.
-            _Service = a_Service;
             _mdb = a_Service.mdb;
         }
 
