@@ -76,6 +76,16 @@ namespace GarveZo.Tests
             return this;
         }
 
+        /// <summary>
+        /// Clicks the page's element, then pumps iPumpMs milliseconds for what the click starts.
+        /// </summary>
+        public void Click(string sId, int iPumpMs = 0)
+        {
+            Doc.GetElementById(sId).InvokeMember("click");
+            if (iPumpMs > 0)
+                Pump(() => false, iPumpMs);
+        }
+
         public static void Pump(Func<bool> done, int iMs = 10000)
         {
             DateTime dtEnd = DateTime.Now.AddMilliseconds(iMs);

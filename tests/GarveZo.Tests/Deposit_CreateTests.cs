@@ -17,11 +17,6 @@ namespace GarveZo.Tests
             return lst;
         }
 
-        private static void Click(CScreen s, string sId)
-        {
-            s.Doc.GetElementById(sId).InvokeMember("click");
-        }
-
         private static string Lines(CScreen s, int iDepositId)
         {
             return s.mdb.ExecuteScaler("select group_concat(iInvoiceTenderLineId) from (select iInvoiceTenderLineId from DepositLines where iItemId = 1 and iDepositId = " + iDepositId + " order by iInvoiceTenderLineId)");
@@ -49,10 +44,10 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("Deposit_Create").Show())
             {
-                Click(s, "chkAll;2;0");
+                s.Click("chkAll;2;0");
                 Assert.Equal("False", s.Doc.GetElementById("chk;2;0;0").GetAttribute("checked"));
                 Assert.Equal("₪0.00", s.Doc.GetElementById("SumcAmount;2;0").InnerText);
-                Click(s, "chk;2;0;1");
+                s.Click("chk;2;0;1");
                 Assert.Equal("₪800.00", s.Doc.GetElementById("SumcAmount;2;0").InnerText);
             }
         }
@@ -65,11 +60,11 @@ namespace GarveZo.Tests
             {
                 List<string> lstEvents = Events(s);
                 sDbFile = s.sDbFile;
-                Click(s, "chkAll;1;0");
-                Click(s, "chkAll;2;0");
-                Click(s, "chk;2;0;0");
-                Click(s, "chk;2;0;1");
-                Click(s, "btPrint");
+                s.Click("chkAll;1;0");
+                s.Click("chkAll;2;0");
+                s.Click("chk;2;0;0");
+                s.Click("chk;2;0;1");
+                s.Click("btPrint");
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
                 Assert.Equal("102,103", Lines(s, 1));
                 Assert.Equal(new[] { "btShowDeposit:1" }, lstEvents);
@@ -89,7 +84,7 @@ namespace GarveZo.Tests
             {
                 List<string> lstEvents = Events(s);
                 s.Doc.GetElementById("bSeparateDeposits").SetAttribute("checked", "checked");
-                Click(s, "btPrint");
+                s.Click("btPrint");
                 Assert.Equal("101", Lines(s, 1));
                 Assert.Equal("102,103", Lines(s, 2));
                 Assert.Equal(new[] { "btShowDeposit:1", "btShowDeposit:2" }, lstEvents);
@@ -100,8 +95,8 @@ namespace GarveZo.Tests
                 s.mdb.SetParam("bSeparateDeposits", "True");
                 s.Show();
                 Assert.Equal("True", s.Doc.GetElementById("bSeparateDeposits").GetAttribute("checked"));
-                Click(s, "chkAll;1;0");
-                Click(s, "btPrint");
+                s.Click("chkAll;1;0");
+                s.Click("btPrint");
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
                 Assert.Equal("102,103", Lines(s, 1));
             }
@@ -112,11 +107,11 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("Deposit_Create").Show())
             {
-                Click(s, "chkAll;1;0");
-                Click(s, "chkAll;2;0");
-                Click(s, "btPrint");
+                s.Click("chkAll;1;0");
+                s.Click("chkAll;2;0");
+                s.Click("btPrint");
                 Assert.Equal("0", s.mdb.ExecuteScaler("select count(*) from DepositHeader"));
-                Click(s, "btClose");
+                s.Click("btClose");
                 Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
             }
         }

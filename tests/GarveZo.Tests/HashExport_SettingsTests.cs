@@ -9,11 +9,6 @@ namespace GarveZo.Tests
 {
     public class HashExport_SettingsTests
     {
-        static void Click(CScreen s, string sId)
-        {
-            s.Doc.GetElementById(sId).InvokeMember("click");
-        }
-
         static string Attr(CScreen s, string sId, string sAttr)
         {
             return s.Doc.GetElementById(sId).GetAttribute(sAttr);
@@ -39,9 +34,9 @@ namespace GarveZo.Tests
                 sDb = s.sDbFile;
                 Assert.Equal("True", Attr(s, "bReverseHeb", "checked"));
                 s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", "/tmp/HashOut");
-                Click(s, "bArdani");
-                Click(s, "bReverseHeb");
-                Click(s, "btUpdate");
+                s.Click("bArdani");
+                s.Click("bReverseHeb");
+                s.Click("btUpdate");
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
                 Assert.Equal("True", s.mdb.GetParam(1, "bArdani"));
             }
@@ -61,14 +56,14 @@ namespace GarveZo.Tests
                 Assert.Equal("display:none", s.Doc.GetElementById("divParams").Style);
                 Assert.Equal("display:none", s.Doc.GetElementById("ChainOnly;2").Style);
                 s.Doc.GetElementById("tbsAcc;0").SetAttribute("value", "4001");
-                Click(s, "btUpdate");
+                s.Click("btUpdate");
                 Assert.Equal("4001", s.mdb.GetParam(2, "HashAcc_0"));
                 Assert.Equal("", s.mdb.GetParam(1, "HashAcc_0"));
             }
             using (CScreen s = BranchScreen(DialogResult.No))
             {
                 s.Doc.GetElementById("tbsAcc;0").SetAttribute("value", "4002");
-                Click(s, "btUpdate");
+                s.Click("btUpdate");
                 Assert.Equal("4002", s.mdb.GetParam(1, "HashAcc_0"));
             }
             using (CScreen s = BranchScreen(DialogResult.Cancel))
@@ -83,7 +78,7 @@ namespace GarveZo.Tests
                 string sDir = Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
                 s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", sDir);
                 CScreen.When<Form>(f => f != s.form, f => ((IButtonControl)f.AcceptButton).PerformClick());
-                Click(s, "btSearchExportDir");
+                s.Click("btSearchExportDir");
                 Assert.Equal(sDir, Attr(s, "tbsHashExportDir", "value"));
             }
         }
@@ -93,10 +88,10 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("HashExport_Settings").Show())
             {
-                Click(s, "bEachBulkInFile");
+                s.Click("bEachBulkInFile");
                 Assert.Equal("50", Attr(s, "tbiBulkSize", "value"));
                 s.Doc.GetElementById("tbiBulkSize").SetAttribute("value", "20");
-                Click(s, "bEachBulkInFile");
+                s.Click("bEachBulkInFile");
                 Assert.Equal("20", Attr(s, "tbiBulkSize", "value"));
             }
         }
@@ -109,18 +104,18 @@ namespace GarveZo.Tests
             {
                 sDb = s.sDbFile;
                 Assert.Equal("True", Attr(s, "tbsHashExport_iClientId_Additional", "disabled"));
-                Click(s, "rdAccForEveryClient");
+                s.Click("rdAccForEveryClient");
                 Assert.Equal("True", Attr(s, "tbsAcc;0", "disabled"));
                 Assert.Equal("True", Attr(s, "bOpenAccForCompanies", "disabled"));
                 Assert.Equal("False", Attr(s, "tbsHashExport_iClientId_Additional", "disabled"));
-                Click(s, "btUpdate");
+                s.Click("btUpdate");
                 Assert.Equal("True", s.mdb.GetParam(1, "bExportClientsList"));
             }
             using (CScreen s = CScreen.Again(sDb, "HashExport_Settings").Show())
             {
                 Assert.Equal("True", Attr(s, "rdAccForEveryClient", "checked"));
                 Assert.Equal("True", Attr(s, "tbsAcc;1", "disabled"));
-                Click(s, "rdOneAcc");
+                s.Click("rdOneAcc");
                 Assert.Equal("False", Attr(s, "tbsAcc;1", "disabled"));
                 Assert.Equal("True", Attr(s, "tbsHashExport_iClientId_Additional", "disabled"));
             }
@@ -131,8 +126,8 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("HashExport_Settings").Show())
             {
-                Click(s, "bArdani");
-                Click(s, "btCancel");
+                s.Click("bArdani");
+                s.Click("btCancel");
                 Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
                 Assert.Equal("", s.mdb.GetParam(1, "bArdani"));
             }

@@ -12,11 +12,6 @@ namespace GarveZo.Tests
     /// </summary>
     public class InvoiceJoinRecieptsTests
     {
-        private static void Click(CScreen s, string sId)
-        {
-            s.Doc.GetElementById(sId).InvokeMember("click");
-        }
-
         private static string Key(CScreen s, string sId)
         {
             HtmlElement h = s.Doc.GetElementById(sId);
@@ -39,11 +34,11 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("InvoiceJoinReciepts", "1").Show())
             {
-                Click(s, "chkInvoice_1");
-                Click(s, "chkReciept_0");
+                s.Click("chkInvoice_1");
+                s.Click("chkReciept_0");
                 Assert.Equal("500.00", s.Doc.GetElementById("lblTotalInvoices").InnerText);
                 Assert.Equal("975.00", s.Doc.GetElementById("lblTotalReciepts").InnerText);
-                Click(s, "chkAllInvoices");
+                s.Click("chkAllInvoices");
                 Assert.Equal("1,300.00", s.Doc.GetElementById("lblTotalInvoices").InnerText);
             }
         }
@@ -55,11 +50,11 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("InvoiceJoinReciepts", "1").Show())
             {
                 sDbFile = s.sDbFile;
-                Click(s, "chkInvoice_0");
-                Click(s, "chkInvoice_1");
-                Click(s, "chkReciept_0");
+                s.Click("chkInvoice_0");
+                s.Click("chkInvoice_1");
+                s.Click("chkReciept_0");
                 CScreen.Answer(DialogResult.OK);
-                Click(s, "btOK");
+                s.Click("btOK");
                 Assert.Equal("301:303,302:303", s.mdb.ExecuteScaler("select group_concat(iBaseInvInternalKey || ':' || iInvInternalKey) from (select * from InvoiceJoin where iItemId = 1 and iLineStatus = 1 order by iLineId)"));
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
             }
@@ -77,7 +72,7 @@ namespace GarveZo.Tests
             {
                 List<string> lst = new List<string>();
                 s.Token.GeneralEvent.Raised += (sEvent, sParams) => lst.Add(sEvent + ":" + sParams);
-                Click(s, "btPrintInvoice2_0");
+                s.Click("btPrintInvoice2_0");
                 Assert.Equal(new[] { "btPrintInvoice:1;303" }, lst);
             }
         }
@@ -91,10 +86,10 @@ namespace GarveZo.Tests
                 s.form = dlg;
                 s.Show();
                 Assert.Equal(new[] { "307", "308", null }, new[] { Key(s, "chk_0"), Key(s, "chk_1"), Key(s, "chk_2") });
-                Click(s, "chk_0");
+                s.Click("chk_0");
                 Assert.Equal("1,500.00", s.Doc.GetElementById("cAmount_0").InnerText);
                 Assert.Equal("1,500.00", s.Doc.GetElementById("lblTotal").InnerText);
-                Click(s, "btOk");
+                s.Click("btOk");
                 Assert.Equal(DialogResult.OK, dlg.DialogResult);
                 CInvoice inv = (CInvoice)Assert.Single(dlg.lstInoices);
                 Assert.Equal(new object[] { 307, 1500m, (short)1 }, new object[] { inv.iInvoiceInternalKey, inv.cAmount, inv.iItemId });

@@ -39,12 +39,6 @@ namespace GarveZo.Tests
             return CScreen.Again(sDb, "KupaRpt_Create").Show();
         }
 
-        static void Click(CScreen s, string sId)
-        {
-            s.Doc.GetElementById(sId).InvokeMember("click");
-            CScreen.Pump(() => false, 200);
-        }
-
         static string Text(CScreen s, string sId)
         {
             return s.Doc.GetElementById(sId).InnerText;
@@ -67,9 +61,9 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Start(Db()))
             {
-                Click(s, "chk;1;0;1");
+                s.Click("chk;1;0;1", 200);
                 Assert.Equal("₪50.00", Text(s, "SumcAmount;1;0"));
-                Click(s, "chkAll;1;0");
+                s.Click("chkAll;1;0", 200);
                 Assert.Equal("₪150.00", Text(s, "SumcAmount;1;0"));
                 Assert.Equal("₪0.00", Text(s, "SumcAmount;2;0"));
             }
@@ -83,10 +77,10 @@ namespace GarveZo.Tests
             {
                 string sEvent = null;
                 s.Token.GeneralEvent.Raised += (e, a) => sEvent = e + "=" + a;
-                Click(s, "chk;1;0;0");
-                Click(s, "chk;1;0;1");
+                s.Click("chk;1;0;0", 200);
+                s.Click("chk;1;0;1", 200);
                 CScreen.Answer(DialogResult.OK);
-                Click(s, "btPrint");
+                s.Click("btPrint", 200);
 
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
                 Assert.Equal("btShowKupaRpt=1;1", sEvent);
@@ -108,10 +102,10 @@ namespace GarveZo.Tests
             using (CScreen s = Start(Db()))
             {
                 CScreen.Answer(DialogResult.OK);
-                Click(s, "btPrint");
-                Click(s, "chk;2;0;0");
+                s.Click("btPrint", 200);
+                s.Click("chk;2;0;0", 200);
                 CScreen.Answer(DialogResult.Cancel);
-                Click(s, "btPrint");
+                s.Click("btPrint", 200);
 
                 Assert.Equal(DialogResult.None, s.form.DialogResult);
                 Assert.Equal(0, s.mdb.ExecuteIntScalar("SELECT count(*) FROM KupaRptHeader"));
@@ -124,7 +118,7 @@ namespace GarveZo.Tests
             using (CScreen s = Start(Db()))
             {
                 DateTime dtStart = DateTime.Now.AddSeconds(-1);
-                Click(s, "btPrint2");
+                s.Click("btPrint2", 200);
 
                 string sFile = Directory.GetFiles(s.Token.sDataDir, "Print_KupaRpt_Create_*.htm").Single(f => File.GetLastWriteTime(f) >= dtStart);
                 Assert.Contains("chk;2;0;0", File.ReadAllText(sFile));
@@ -137,7 +131,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Start(Db()))
             {
-                Click(s, "btClose");
+                s.Click("btClose", 200);
                 Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
             }
         }

@@ -33,17 +33,11 @@ namespace GarveZo.Tests
             return El(s, sId).GetAttribute("value");
         }
 
-        private static void Click(CScreen s, string sId)
-        {
-            El(s, sId).InvokeMember("click");
-            CScreen.Pump(() => false, 100);
-        }
-
         // A dropdown of the grid takes its choice on click, as the form listens.
         private static void Pick(CScreen s, string sId, string sValue)
         {
             El(s, sId).SetAttribute("value", sValue);
-            Click(s, sId);
+            s.Click(sId, 100);
         }
 
         private static void Type(CScreen s, string sId, string sValue)
@@ -73,7 +67,7 @@ namespace GarveZo.Tests
         {
             string sReport = null;
             CScreen.When<EZResMgr.frmSimpleHtml>(f => true, f => { sReport = DialogDoc(f).Body.InnerText; f.Close(); });
-            Click(s, "btUpdate");
+            s.Click("btUpdate", 100);
             return sReport;
         }
 
@@ -214,7 +208,7 @@ namespace GarveZo.Tests
                     CScreen.FindControl(f, c => c.Name == "tbFindWord").Text = "סלון";
                     DialogDoc(f).GetElementById("lst;1^3^2").InvokeMember("click");
                 });
-                Click(s, "btFindiRoomId;0");
+                s.Click("btFindiRoomId;0", 100);
                 Assert.Equal("1~3~2", Val(s, "ddliRoomId;0"));
             }
         }
@@ -232,7 +226,7 @@ namespace GarveZo.Tests
                     CScreen.FindControl(f, c => c.Name == "tbRemark").Text = "חשבון חודשי";
                     f.DialogResult = DialogResult.OK;
                 });
-                Click(s, "btRemark;0");
+                s.Click("btRemark;0", 100);
                 Assert.Contains("btMoreOrange.png", El(s, "btRemark;0").GetAttribute("src"));
                 Save(s);
             }
@@ -247,7 +241,7 @@ namespace GarveZo.Tests
             {
                 EnterLine(s, 0, "1", null, "1170");
                 CScreen.When<EZMiscForms.SimpleInput>(f => true, f => { f.sInput_0 = "2"; f.DialogResult = DialogResult.OK; });
-                Click(s, "btCopy;0");
+                s.Click("btCopy;0", 100);
                 Save(s);
                 DataTable dt = Lines(s);
                 Assert.Equal(3, dt.Rows.Count);
@@ -263,10 +257,10 @@ namespace GarveZo.Tests
             using (CScreen s = Open(x => AddLine(x, 1, 1, DateTime.Today, 100, 100, 0)))
             {
                 CScreen.Answer(DialogResult.No);
-                Click(s, "btDel;0");
+                s.Click("btDel;0", 100);
                 Assert.Equal(1, Lines(s).Rows.Count);
                 CScreen.Answer(DialogResult.OK);
-                Click(s, "btDel;0");
+                s.Click("btDel;0", 100);
                 Assert.Equal(0, Lines(s).Rows.Count);
                 Assert.Equal("", Val(s, "tbcInputAmount;0"));
             }
@@ -284,7 +278,7 @@ namespace GarveZo.Tests
                     doc.GetElementById("tbsDesc;3").RaiseEvent("onblur");
                     doc.GetElementById("btUpdate").InvokeMember("click");
                 });
-                Click(s, "btExpensesTypes");
+                s.Click("btExpensesTypes", 100);
                 Assert.Contains("ניקיון", El(s, "ddliExpenseId;0").InnerText);
             }
         }
@@ -294,7 +288,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = Open())
             {
-                Click(s, "btCancel");
+                s.Click("btCancel", 100);
                 Assert.True(s.form.IsDisposed || !s.form.Visible);
             }
         }
