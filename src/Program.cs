@@ -23,6 +23,9 @@ namespace GarveZo
             Application.EnableVisualStyles();
             CMdb mdb;
             CInfoToken token = Start(ConfigurationManager.AppSettings, out mdb);
+            // The screens' events to their host (show a deposit slip, a report, print a document)
+            // are logged: no host screen is in the files.
+            token.GeneralEvent.Raised += (sEvent, sParams) => CLogger.Log("GeneralEvent " + sEvent + " " + sParams);
             // Shown modal, as the screens are dialogs that close by setting DialogResult.
             Screen(args, token, mdb).ShowDialog();
         }

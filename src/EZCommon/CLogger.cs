@@ -4,17 +4,22 @@ using System.IO;
 namespace EZCommon
 {
     /// <summary>
-    /// The program's error log: one line per error in GarveZo.log beside the program.
+    /// The program's log: one line per error or event in GarveZo.log beside the program.
     /// </summary>
     public static class CLogger
     {
-        public static string sLogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GarveZo.log");
+        private static string sLogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GarveZo.log");
 
         public static void LogErr(string sWhere, Exception e)
         {
+            Log(sWhere + ": " + e);
+        }
+
+        public static void Log(string sText)
+        {
             try
             {
-                File.AppendAllText(sLogFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + sWhere + ": " + e + Environment.NewLine);
+                File.AppendAllText(sLogFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + sText + Environment.NewLine);
             }
             catch { }
         }
