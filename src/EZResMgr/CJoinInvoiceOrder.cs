@@ -19,7 +19,7 @@ namespace EZResMgr
         /// </summary>
         public bool MakeJoin(CMdb a_mdb, CWebService a_Service)
         {
-            return SetOrder(a_Service != null ? a_Service.mdb : a_mdb, iOrderId, 0);
+            return SetOrder(a_mdb, a_Service, iOrderId, 0);
         }
 
         /// <summary>
@@ -27,14 +27,14 @@ namespace EZResMgr
         /// </summary>
         public bool DelJoin(CMdb a_mdb, CWebService a_Service)
         {
-            return SetOrder(a_Service != null ? a_Service.mdb : a_mdb, 0, iOrderId);
+            return SetOrder(a_mdb, a_Service, 0, iOrderId);
         }
 
-        private bool SetOrder(CMdb a_mdb, int iNewOrderId, int iOldOrderId)
+        private bool SetOrder(CMdb a_mdb, CWebService a_Service, int iNewOrderId, int iOldOrderId)
         {
             try
             {
-                return a_mdb.Execute("UPDATE InvoiceHeader SET iOrderId = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2 AND ifnull(iOrderId, 0) = @p3",
+                return (a_Service != null ? a_Service.mdb : a_mdb).Execute("UPDATE InvoiceHeader SET iOrderId = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2 AND ifnull(iOrderId, 0) = @p3",
                     iNewOrderId, iInvoiceItemId, iInvoiceInternalKey, iOldOrderId) > 0;
             }
             catch (Exception e)

@@ -62,6 +62,14 @@ namespace EZdb
                 return cmd.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// A scalar's text; sDefault when the query found nothing or NULL.
+        /// </summary>
+        private static string sText(object o, string sDefault)
+        {
+            return o == null || o == DBNull.Value ? sDefault : o.ToString();
+        }
+
         public DataSet ds(string sSql)
         {
             DataSet ds = new DataSet();
@@ -85,7 +93,7 @@ namespace EZdb
         public string ExecuteScaler(string sSql)
         {
             object o = Scalar(sSql);
-            return o == null || o == DBNull.Value ? "" : o.ToString();
+            return sText(o, "");
         }
 
         public int ExecuteIntScalar(string sSql)
@@ -114,7 +122,7 @@ namespace EZdb
         public string GetParam(int iItemId, string sName)
         {
             object o = Scalar("SELECT sValue FROM Params WHERE iItemId = @p0 AND sName = @p1", iItemId, sName);
-            return o == null || o == DBNull.Value ? "" : o.ToString();
+            return sText(o, "");
         }
 
         public void SetParam(string sName, string sValue)
@@ -147,7 +155,7 @@ namespace EZdb
         public string sClientName(short iItemId, int iClientId)
         {
             object o = Scalar("SELECT sFullName FROM Clients WHERE iItemId = @p0 AND iClientId = @p1", (int)iItemId, iClientId);
-            return o == null || o == DBNull.Value ? "" : o.ToString();
+            return sText(o, "");
         }
 
         /// <summary>
@@ -175,7 +183,7 @@ namespace EZdb
         public string Msg(int iMsgId, eLang_t eLang)
         {
             object o = Scalar("SELECT sMsg FROM Messages WHERE iMsgId = @p0 ORDER BY iLang = @p1 DESC LIMIT 1", iMsgId, (int)eLang);
-            return o == null || o == DBNull.Value ? iMsgId.ToString() : o.ToString();
+            return sText(o, iMsgId.ToString());
         }
 
         /// <summary>
@@ -184,7 +192,7 @@ namespace EZdb
         public string Translate(string sKey, eLang_t eLang)
         {
             object o = Scalar("SELECT sText FROM Dictionary WHERE sKey = @p0 AND iLang = @p1", sKey, (int)eLang);
-            return o == null || o == DBNull.Value ? sKey : o.ToString();
+            return sText(o, sKey);
         }
 
         /// <summary>
@@ -201,7 +209,7 @@ namespace EZdb
         public string ItemName(short iItemId, eLang_t eLang)
         {
             object o = Scalar("SELECT sName FROM Items WHERE iItemId = @p0", (int)iItemId);
-            return o == null || o == DBNull.Value ? "" : o.ToString();
+            return sText(o, "");
         }
 
         /// <summary>
@@ -210,7 +218,7 @@ namespace EZdb
         public string SubItemName(int iSubItemId)
         {
             object o = Scalar("SELECT sName FROM SubItems WHERE iSubItemId = @p0", iSubItemId);
-            return o == null || o == DBNull.Value ? "" : o.ToString();
+            return sText(o, "");
         }
 
         /// <summary>
