@@ -61,9 +61,7 @@ namespace GarveZo
      }
    }
 
-  public class CPrevReciept
+  public class CPrevReciept : EZBrain.Invoice.CPrevReciept
   {
-    public int iInvoiceInternalKey;
-    public decimal cAmount;
   }
 }

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using EZCommon;
 using EZdb;
 using EZBrain;
-using EZdb.TdbTableAdapters;
 using EZBrain.Invoice;
 using EZBrain.Coupon;
 using EzModel.Data.Entity;
@@ -17,7 +16,6 @@ using System.Linq;
 using EZMiscForms;
 using EZResMgr;
 using EZResMgr.MyClasses;
-using EzModel.Data.Tdb.TableAdapters;
 namespace GarveZo
 {
 	public partial class frmInvoice : Form, InvoiceUser

@@ -7,6 +7,8 @@ namespace GarveZo
     {
         Room = 1,
         Extra = 2,
-        Coupon = 3
+        Coupon = 3,
+        Res = 4,
+        ResRoom = 5
     }
 }

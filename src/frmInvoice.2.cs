@@ -17,50 +17,8 @@ using EZMiscForms;
 
 namespace GarveZo
 {
-    [System.Runtime.InteropServices.ComVisibleAttribute(true)]
-    [System.Security.Permissions.PermissionSet(System.Security.Permissions.SecurityAction.Demand, Name = "FullTrust")]
     public partial class frmInvoice : Form, InvoiceUser
     {
-        private bool _bIsDialog;
-        private CInfoToken _Token;
-        private CMdb _mdb;
-        private short _iHPItemId_when_NoMixItems;
-        private bool _bHasPrevReciepts;
-        private string _InvoiceArea_0;
-        private string _InvoiceArea_1;
-        private string _InvoiceTenderArea;
-        private string _PrevRecieptsArea;
-        private string _DiscountArea;
-        private bool _bDemoInvoice;
-        private int _iInvoiceCreditBasedOn;
-        private int _iServiceInvoiceBasedOn;
-        private short _iPreSaleCouponId;
-        private bool _bIsManualInvoice;
-        private bool _bFalseAlarm;
-        private ArrayList _lstCouponsForInvoice;
-        private ArrayList _lstDelivery;
-        private frmInvoiceExt _Ext;
-        private ArrayList _lstMonthlyPropertyOwner_LinesForInvoice;
-        public CGui_FrmInvoice FrmGui;
-        private WebBrowser webBrowser1;
-        private frmInvoice_Globals _GGlobals;
-        private string _sHPNumber;
-        private string _sInvoiceBusinessName;
-        public frmInvoiceParams _Params;
-        private bool _bForceBarcode;
-        private int _iDefaultInvoiceType;
-
-        public short iInvoiceItemId { set { _GGlobals.Item = _Token.GetItem(value); } }
-        public int iClientId { set { _GGlobals.iClientId = value; } get { return _GGlobals.iClientId; } }
-        public decimal _cVat { set; get; }
-        public decimal _cVatRooms { set; get; }
-        private short iCashRegistrNo { set; get; }
-        public string InvoiceBusinessName { get { return _sInvoiceBusinessName; } } 
-        public int InvoiceLines { get { return FrmGui.InvoiceLines; } }
-        public decimal Vat {get {return _GGlobals.Vat;}}
-        public decimal Discount {get {return _GGlobals.Discount;}}
-        public CItem   Item { get { return _GGlobals.Item; } }
-        public BCDictionary Dictionary { get { return _Token.Dictionary; } }
 
         /// <summary>
         /// Runs once the HTML invoice page has loaded, because every step below reads or writes

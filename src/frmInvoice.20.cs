@@ -19,67 +19,9 @@ using EZMiscForms;
 
 namespace GarveZo
 {
-    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
-    [ComVisible(true)]
     public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.InvoiceUser
     {
 
-        private CInfoToken _Token;
-        private EZdb.CMdb _mdb;
-
-        private BCInvoice _Invoice;
-        private bool _bHasPrevReciepts;
-        private ArrayList _lstPrevReciepts;
-        private int _iReservationsLineId;
-
-        private eLang_t _eClientLang;
-        private ArrayList _aItemsList;
-
-        public short iInvoiceItemId
-        {
-            set
-            {
-                if (value <= 0) return;
-                _GGlobals.Item = (CItem)_Token.GetItem(value);
-            }
-        }
-
-        public CGui_FrmInvoice FrmGui;
-        private WebBrowser webBrowser1;
-
-        private frmInvoice_Globals _GGlobals;
-        private bool _bForceBarcode = false;
-
-
-        public int iReservationsLineId
-        {
-            set { _iReservationsLineId = value; }
-        }
-
-        public string Reciept{
-            get{ return _Invoice.sDocNumber;}
-        }
-
-        public BCInvoiceBase Invoice
-        {
-            get
-            {
-                return _Invoice;
-            }
-        }
-
-        public CItem Item
-        {
-            get
-            {
-                return _GGlobals.Item;
-            }
-        }
-
-        public BCDictionary Dictionary
-        {
-            get{ return _Token.Dictionary; }
-        }
 
         /// <summary>
         /// Adds each earlier invoice or credit note of the order that is still open as a pre-paid
@@ -808,7 +750,6 @@ namespace GarveZo
         }
 
 
-        private int iLineCounter = 0;
 
 
         /// <summary>

@@ -8,7 +8,6 @@ using EZBrain.Invoice;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using EZBrain;
-using EZBrain.ConfigurationInformation;
 
 namespace GarveZo
 {
@@ -16,11 +15,8 @@ namespace GarveZo
     /// Show Invoice(directly called from browser)
     ///
     /// </summary>
-    [ComVisible(true)]
-    [PermissionSetAttribute(SecurityAction.Demand, Name = "FullTrust")]
     public partial class frmInvoice : System.Windows.Forms.Form, InvoiceUser
     {
-        private System.Windows.Forms.WebBrowser webBrowser1;
 
         /// <summary>
         /// update the exchange rate date with daily rate from the bank of israel

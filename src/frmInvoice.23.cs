@@ -14,8 +14,6 @@ using System.Security.Permissions;
 
 namespace GarveZo
 {
-    [ComVisible(true)]
-    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]  //<- because of another <ComVisible(true)> 
     public partial class frmInvoice : Form, InvoiceUser
     {
         #region XML

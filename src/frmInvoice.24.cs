@@ -735,14 +735,6 @@ namespace GarveZo
       }
     }
 
-    public eInvoiceType_t InvoiceType
-    {
-      get
-      {
-        return this._eInvoiceType;
-      }
-    }
-
     public bool InvoiceCreadit_ShowTenderArea
     {
       get
@@ -1018,14 +1010,6 @@ namespace GarveZo
       get
       {
         return this._sHPNumber;
-      }
-    }
-
-    public string InvoiceBusinessName
-    {
-      get
-      {
-        return this._sInvoiceBusinessName;
       }
     }
 

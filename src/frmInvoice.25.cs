@@ -396,21 +396,6 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 
 	public bool IsManualInvoice => _bIsManualInvoice;
 
-	public EZBrain.Invoice.BCInvoiceBase Invoice
-	{
-		get
-		{
-			// A new invoice object is built on every read: the offline variant for Single mode,
-			// the online variant otherwise.
-			if (_Token.eAppMode == EZCommon.AppMode.Single)
-			{
-				return new EZResMgr.CInvoiceOffLine(_Token, _mdb);
-			}
-
-			return new EZResMgr.CInvoiceOnLine(_Token, _mdb);
-		}
-	}
-
 	public bool HasPrevReciepts => _bHasPrevReciepts;
 
 	public System.Collections.Generic.List<EzModel.Data.Entity.Reciept> Reciepts
@@ -699,7 +684,6 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 		}
 	}
 
-	public EZCommon.CItem Item => _GGlobals.Item;
 
 	public bool InvoiceCreatedSuccess
 	{
@@ -824,7 +808,6 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 		return _Token.PrintSettings.bPosPrint(PrnSlipType);
 	}
 
-	public EZCommon.BCDictionary Dictionary => _Token.Dictionary;
 
 	public void InvoicePrint(EZBrain.Invoice.BCInvoiceBase Invoice, bool bPrint, bool bFirstPrint, int Milliseconds)
 	{

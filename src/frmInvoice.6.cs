@@ -7,8 +7,6 @@ using System.Windows.Forms;
 
 namespace GarveZo
 {
-    [ComVisible(true)]
-    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
     public partial class frmInvoice : Form, EZBrain.Invoice.InvoiceUser
     {
         /// <summary>

@@ -8,7 +8,6 @@ using EZdb;
 using EZMiscForms;
 using EZBrain;
 using EZResMgr;
-using EZBrain.Cars;
 using EZBrain.Invoice;
 
 namespace GarveZo

@@ -9,12 +9,9 @@ using EZdb;
 using EZResMgr;
 using EZMiscForms;
 using EZBrain;
-using EZBrain.IncomeToFile;
-using EZBrain.Scripting;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Collections.Generic;
-using EZMisc.MngUsers;
 
 namespace GarveZo
 {

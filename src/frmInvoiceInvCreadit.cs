@@ -10,15 +10,9 @@ using EZBrain;
 using EZBrain.Invoice;
 using EZCommon;
 using EZdb;
-using EZCommon.CLog;
 using GarveZo.MyClasses;
 using EZResMgr;
-using EZdb.AccEnum;
 using EZMisc;
-using EZdb.AccTable;
-using EZBrain.Arc;
-using EZBrain.Arc.ArcEnum;
-using EZBrain.Arc.ArcTabale;
 
 namespace GarveZo
 {

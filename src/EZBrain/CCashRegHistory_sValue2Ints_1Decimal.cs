@@ -5,5 +5,6 @@ namespace EZBrain
     /// </summary>
     public class CCashRegHistory_sValue2Ints_1Decimal : CCashRegHistory
     {
+        public eCashRegHistory_ActionType_t _eActionType { get; set; }
     }
 }

@@ -13,6 +13,11 @@ namespace EZBrain
         /// Sets the order's cPaid to the sum of the receipts and invoice-receipts joined to it (the
         /// documents of iInvoiceItemId), and bPaid when that covers the order's price.
         /// </summary>
+        public static bool Upd_Paid_Marks(CDBInterface a_db, EZResMgr.BCInvoice oInvoice, eResPaidMark_WhatChanged_t eWhatChanged)
+        {
+            return Upd_Paid_Marks(a_db, oInvoice.iItemId, oInvoice.iResItemId, oInvoice.OrderId, eWhatChanged);
+        }
+
         public static bool Upd_Paid_Marks(CDBInterface a_db, short iInvoiceItemId, int iItemId, int iOrderId, eResPaidMark_WhatChanged_t eWhatChanged)
         {
             try

@@ -25,6 +25,18 @@ namespace EZCommon
         SERVER = 4,
         eServer = 4,
         // A local database replicated to the server.
-        Repl = 5
+        Repl = 5,
+        // A client of a local server on the same network.
+        Local_Client = 6,
+        Lan = 7,
+        // Documents produced in a batch, without a screen.
+        Batch_Proccess = 8,
+        // A client that replicates to the server.
+        Client = 9,
+        eAppMode_OnlineClient = 9,
+        // A demonstration installation.
+        Demo = 10,
+        // The head office's manager.
+        eAppMode_Manager = 11
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using EZBrain.Invoice;
 
 namespace EZCommon
@@ -9,5 +10,8 @@ namespace EZCommon
     {
         public short iItemId { get; set; }
         public decimal cAmount { get; set; }
+        public int iResItemId { get; set; }
+        public List<CInvoiceLine> lstInvoiceLines { get; set; }
+        public List<CInvoiceTenderLine> lstTenderLines { get; set; }
     }
 }

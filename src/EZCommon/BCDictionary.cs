@@ -21,6 +21,11 @@ namespace EZCommon
             return _mdb.Translate(sKey, _eLang);
         }
 
+        public string Translate(string sKey, int iLang)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
         public string Translate(string sKey, eLang_t a_eLang)
         {
             return _mdb.Translate(sKey, a_eLang);

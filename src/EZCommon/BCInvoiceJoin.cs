@@ -41,5 +41,9 @@ namespace EZCommon
                 return false;
             }
         }
+        public bool UpdAfterInvoiceCanceled(short p0, int p1)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
     }
 }

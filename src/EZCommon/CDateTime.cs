@@ -8,5 +8,10 @@ namespace EZCommon
     public class CDateTime
     {
         public DateTime dt { get; set; }
+        public void SetDate(string p0)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public DateTime dtDate { get; set; }
     }
 }

@@ -20,5 +20,11 @@ namespace EZCommon
             iParentItemId = Convert.ToInt16(dr["iParentItemId"]);
             sName = dr["sName"].ToString();
         }
+        public bool bForeignItem { get; set; }
+        public bool bHeadOffice { get; set; }
+        public bool bSlave { get; set; }
+        public bool bVatFreeArea { get; set; }
+        public int iCallCntrItemId { get; set; }
+        public int iLicenseType { get; set; }
     }
 }

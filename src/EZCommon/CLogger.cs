@@ -15,6 +15,11 @@ namespace EZCommon
             Log(sWhere + ": " + e);
         }
 
+        public static void LogErr(string sWhere)
+        {
+            Log(sWhere);
+        }
+
         public static void Log(string sText)
         {
             try

@@ -8,6 +8,10 @@ namespace EZCommon
         public short iItemId { get; set; }
         public int iOrderId { get; set; }
 
+        public COrderKey()
+        {
+        }
+
         public COrderKey(short a_iItemId, int a_iOrderId)
         {
             iItemId = a_iItemId;
@@ -24,5 +28,6 @@ namespace EZCommon
         {
             return iItemId * 397 ^ iOrderId;
         }
+        public eOrderLineType_t eOrderLineType { get; set; }
     }
 }

@@ -59,5 +59,9 @@ namespace EZCommon
             }
             return sb.ToString();
         }
+        public static string DeCode_CreditCardNo(string p0)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
     }
 }

@@ -5,6 +5,9 @@ namespace EZCommon
     /// </summary>
     public enum eOrderLineType_t
     {
-        Reservation = 0
+        Reservation = 0,
+        MainLine = 0,
+        Rooms = 1,
+        eApp = 2
     }
 }

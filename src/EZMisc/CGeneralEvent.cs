@@ -9,6 +9,12 @@ namespace EZMisc
     public class CGeneralEvent
     {
         public event Action<string, string> Raised;
+        public event Action<bool, bool> Shown;
+
+        public void RaiseEvent(bool bShow, bool bError)
+        {
+            if (Shown != null) Shown(bShow, bError);
+        }
 
         public void RaiseEvent(string sEvent, string sParams)
         {

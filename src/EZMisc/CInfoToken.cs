@@ -60,7 +60,7 @@ namespace EZMisc
             sDataDir = a_sDataDir;
             sCssDir = Path.Combine(a_sHtmlDir, "Css") + Path.DirectorySeparatorChar;
             sImagesDir = Path.Combine(a_sHtmlDir, "Images") + Path.DirectorySeparatorChar;
-            Dictionary = new BCDictionary(a_mdb, a_eLang);
+            Dictionary = new CDictionary(a_mdb, a_eLang);
             DataRow drItem = ItemRow(a_mdb, a_iItemId);
             iInvoiceItemId = Convert.ToInt16(drItem["iInvoiceItemId"]);
             Item = new CItem(drItem);
@@ -69,9 +69,14 @@ namespace EZMisc
             bHeadOfficeStation = a_mdb.GetParam("bHeadOfficeStation") == "1";
             eHeadOfficeType = (eHeadOffice_t)Convert.ToInt16(drItem["iHeadOfficeType"]);
             GeneralEvent = new CGeneralEvent();
+            DisplayConnectToServer_Event = new CGeneralEvent();
             Cache = new BCCache();
             iCountryCurrency = Convert.ToInt16(a_mdb.GetParam("iCountryCurrency"));
             lstCurrencyInfo = new CLstCurrencyInfo(a_mdb, a_iItemId);
+            // Today's rates by currency id; 1 in slot 1 means none was loaded.
+            aExchangeRates = new decimal[] { 1, 1, 1, 1 };
+            foreach (DataRow dr in a_mdb.ds("SELECT iCurrencyId, cExchangeRate FROM Currencies WHERE iItemId = @p0 AND iCurrencyId < 4 AND cExchangeRate > 0", (int)a_iItemId).Tables[0].Rows)
+                aExchangeRates[Convert.ToInt32(dr["iCurrencyId"])] = Convert.ToDecimal(dr["cExchangeRate"]);
             int.TryParse(a_mdb.GetParam(a_iItemId, "iItemBranchId"), out int iBranch);
             iItemBranchId = iBranch;
             PrintSettings = new CPrintSettings(a_mdb, a_iItemId);
@@ -99,5 +104,25 @@ namespace EZMisc
         {
             return lstCurrencyInfo.GetCurrencyInfo(iCurrency).sShortDesc;
         }
+        /// <summary>
+        /// A message of the program in the session's language.
+        /// </summary>
+        public string Msg(int iMsgId)
+        {
+            return mdb.Msg(iMsgId, eLang);
+        }
+
+        public CGeneralEvent DisplayConnectToServer_Event { get; private set; }
+        public void MarkSystemClicked()
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public CInfoToken Msgs { get { return this; } }
+        public decimal[] aExchangeRates { get; private set; }
+        public bool bSafeMode { get; set; }
+        public DataSet dsCurrency { get; set; }
+        public int eUserPermission { get; set; }
+        public int iLicenseType { get; set; }
+        public string sCurrencyShortDesc { get; set; }
     }
 }

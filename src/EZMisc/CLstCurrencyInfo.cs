@@ -12,6 +12,10 @@ namespace EZMisc
     {
         private Dictionary<short, CCurrencyInfo> _dic = new Dictionary<short, CCurrencyInfo>();
 
+        public CLstCurrencyInfo()
+        {
+        }
+
         public CLstCurrencyInfo(CMdb a_mdb, short iItemId)
         {
             foreach (DataRow dr in a_mdb.ds("SELECT * FROM Currencies WHERE iItemId = @p0", (int)iItemId).Tables[0].Rows)
@@ -25,6 +29,14 @@ namespace EZMisc
         {
             CCurrencyInfo info;
             return _dic.TryGetValue(iCurrency, out info) ? info : new CCurrencyInfo { sCurrencySymbol = "", sShortDesc = "" };
+        }
+        public decimal GetExchangeRate(int p0)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public void SetExchangeRate(short p0, decimal p1)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
         }
     }
 }

@@ -33,5 +33,23 @@ namespace EZMisc
         {
             return dt.Year * 10000 + dt.Month * 100 + dt.Day;
         }
+
+        /// <summary>
+        /// A line's discount amount as a percentage of its price (unit price times quantity); 0
+        /// for a line without price.
+        /// </summary>
+        public static decimal DiscountPercent(decimal cUnitPrice, int iQty, decimal cDiscount)
+        {
+            return cUnitPrice * iQty == 0 ? 0 : cDiscount * 100 / (cUnitPrice * iQty);
+        }
+
+        /// <summary>
+        /// A number as text (a scalar's text); 0 when empty or not a number.
+        /// </summary>
+        public static decimal ToDecimal(string s)
+        {
+            decimal c;
+            return decimal.TryParse(s, out c) ? c : 0;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using EZCommon;
 using System;
 using EZdb;
 
@@ -14,6 +15,13 @@ namespace EZMisc
         public string sPosPrinterName { get; private set; }
         public int iCharSet_OposOnly { get; private set; }
         public int iPageWidth_EposOnly { get; private set; }
+
+        public bool bPosPrinter { get; private set; }
+
+        public bool bPosPrint(ePrnSlipType_t ePrnSlipType)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
 
         public CPrintSettings(CMdb a_mdb, short a_iItemId)
         {

@@ -90,5 +90,9 @@ namespace EZMiscForms
                 }
             }
         }
+        public static int ShowOptions3(Form p0, CInfoToken p1, string p2, string p3, string p4)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
     }
 }

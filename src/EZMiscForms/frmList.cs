@@ -88,5 +88,9 @@ namespace EZMiscForms
                 DialogResult = DialogResult.OK;
             }
         }
+        public bool bAllowZeroLengthFind { get; set; }
+        public bool bHidebtNewClient { get; set; }
+        public DataSet dsData { get; set; }
+        public eListDataSourse_t eListDataSourse { get; set; }
     }
 }

@@ -16,6 +16,25 @@ namespace EZResMgr
         /// (@bHeadOffice, @iInvoiceItemId, @iItemId, @iHPIndex, @dtStart, @dtEnd), as
         /// NewDataSet{sRptName (the title), sdtStart, sdtEnd, Table...}.
         /// </summary>
+        public static DataSet dsInvoiceRpt(CInfoToken a_Token, CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, int iHPIndex,
+            string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks, int iClientId, int iOrderId, int iInvoiceInternalKey)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
+        public static string xmlInvoiceRpt(CInfoToken a_Token, CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, int iHPIndex,
+            string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks, int iClientId, int iOrderId, int iInvoiceInternalKey)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
+        public static string xmlInvoiceRpt(CInfoToken a_Token, CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, int iHPIndex,
+            string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks, int iClientId, int iOrderId, int iInvoiceInternalKey,
+            int iResLine, EZBrain.RoomsBoard.CLstReservationLines lstReservationLines)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
         public static string xmlInvoiceRpt(CInfoToken a_Token, CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, short iHPIndex,
             string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks)
         {

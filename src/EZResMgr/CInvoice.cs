@@ -5,5 +5,13 @@ namespace EZResMgr
     /// </summary>
     public class CInvoice : BCInvoice
     {
+        /// <summary>
+        /// The form a document takes: a plain invoice, or a receipt that closes invoices.
+        /// </summary>
+        public enum eInvFormType
+        {
+            RegularInvoice = 0,
+            RecieptClosingInvoices = 1
+        }
     }
 }

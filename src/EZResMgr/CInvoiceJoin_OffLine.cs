@@ -12,5 +12,10 @@ namespace EZResMgr
         {
             _mdb = a_mdb;
         }
+
+        public CInvoiceJoin_OffLine(CDBInterface a_db, short a_iItemId)
+        {
+            _mdb = a_db.mdb;
+        }
     }
 }

@@ -12,5 +12,10 @@ namespace EZResMgr
         {
             _mdb = a_Service.mdb;
         }
+
+        public CInvoiceJoin_OnLine(CDBInterface a_db, short a_iItemId)
+        {
+            _mdb = a_db.Service != null ? a_db.Service.mdb : a_db.mdb;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using EZBrain.CreditCard;
 using System;
 using System.Data;
 using System.Windows.Forms;
@@ -31,6 +32,14 @@ namespace EZResMgr
             StartPosition = FormStartPosition.CenterParent;
             Width = 480;
             Height = 240;
+        }
+        public static CreditCards QueryCreditCards(CMdb p0, int p1, int p2, int p3, int p4, bool p5)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public static void RelocateCreditCard(CInfoToken p0, CMdb p1, CWebService p2, string p3, int p4, short p5, eOrderLineType_t p6)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
         }
     }
 }

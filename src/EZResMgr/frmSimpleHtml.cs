@@ -1,3 +1,5 @@
+using EZMiscForms;
+using System.Data;
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -60,5 +62,20 @@ namespace EZResMgr
         {
             webBrowser1.DocumentText = _sHtml;
         }
+        public string AddFilterOption { get; set; }
+        public BCXmlRptFactory XmlRptFactory { get; set; }
+        public bool bInvoiceHeader { get; set; }
+        public bool bUseFilter { get; set; }
+        public bool bXlsExport { get; set; }
+        public bool bZeroExists1 { get; set; }
+        public DataSet dsData { get; set; }
+        public DateTime dtEnd { get; set; }
+        public DateTime dtStart { get; set; }
+        public eSimpleHtml_t eType { get; set; }
+        public string sAltPrn { get; set; }
+        public string sFilterName { get; set; }
+        public string sPosPrintParams { get; set; }
+        public string sRptName { get; set; }
+        public string sRptName_UseForSourceName { get; set; }
     }
 }

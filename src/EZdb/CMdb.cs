@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Data;
 using System.IO;
@@ -215,6 +216,21 @@ namespace EZdb
         /// <summary>
         /// A sub-item's (room's) name (SubItems.sName), "" when there is none.
         /// </summary>
+        public string SubItemName(int iSubItemId, eLang_t eLang)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
+        public string Translate(bool bFirstUpper, string sKey, eLang_t eLang)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
+        public string sClientName(CItem oItem, int iClientId)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
         public string SubItemName(int iSubItemId)
         {
             object o = Scalar("SELECT sName FROM SubItems WHERE iSubItemId = @p0", iSubItemId);
@@ -237,6 +253,34 @@ namespace EZdb
             DataSet ds = new DataSet();
             ds.Tables.Add(((DataTable)oRptOrders).Copy());
             return ds;
+        }
+        public int ClientIdByTel(short p0, string p1)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public string GetParamLong(short p0, string p1)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public object RoomName(short p0, short p1, eLang_t p2)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public void UpdateOrder_ExchangeRate(int p0, int p1, short p2, decimal p3)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public Dictionary<short, CCouponType> dicCouponTypes(bool p0, int p1, int p2)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public DataView dvtblStatus(short p0, string p1)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public string sEmailAdd(short p0)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
         }
     }
 }

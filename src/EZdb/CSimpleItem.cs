@@ -13,5 +13,6 @@ namespace EZdb
             sBarcode = a_sBarcode;
             sDesc = a_sDesc;
         }
+        public decimal cUnitPrice { get; set; }
     }
 }

@@ -2,7 +2,6 @@ using EZCommon;
 using EZMisc;
 using EZdb;
 using System.Xml.Serialization;
-using GarveZo.ReportsProcessor;
 
 namespace GarveZo.MyClasses
 {

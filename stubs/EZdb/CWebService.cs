@@ -23,6 +23,22 @@ namespace EZdb
         }
 
         /// <summary>
+        /// Marks a document printed.
+        /// </summary>
+        public bool InvoiceSetPrint(short iInvoiceItemId, int iInvoiceInternalKey)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
+        /// <summary>
+        /// Writes an order's exchange rate of a currency.
+        /// </summary>
+        public bool UpdReservation_cExchangeRate(int iItemId, int iOrderId, short iCurrency, decimal cExchangeRate)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
+        /// <summary>
         /// Writes a parameter of a business item.
         /// </summary>
         public bool InsUpdItemParam(short iItemId, string sName, string sValue)

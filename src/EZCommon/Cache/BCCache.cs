@@ -6,5 +6,37 @@ namespace EZCommon.Cache
     /// </summary>
     public class BCCache
     {
+        public CAddsCache AddsMnged { get; set; }
+        public COrdersCache Orders { get; set; }
+        public CResLinesCache ResLines { get; set; }
+    }
+
+    public class COrdersCache
+    {
+        public bxOrders Get(int iItemId, int iOrderId, int iLineId)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+
+        public void MarkDirty(int iItemId, int iOrderId, int iLineId, System.DateTime dtStart)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+    }
+
+    public class CResLinesCache
+    {
+        public void MarkDirty(int iItemId, int iOrderId, int iLineId)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+    }
+
+    public class CAddsCache
+    {
+        public void MarkDirty_Orders(int iItemId, int iOrderId, int iLineId, System.DateTime dtStart, int iStatus, int iClientId, bool bPaid, int iRoomStatus, int iFlag, int iAgentId)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
     }
 }

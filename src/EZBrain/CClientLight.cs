@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZBrain
+{
+    public class CClientLight
+    {
+        public CClientLight(short p0, BCDBInterface p1)
+        {
+            // GEN-TODO
+        }
+        public bool bClientNoVat { get; set; }
+        public eLang_t eLang { get; set; }
+        public int iClientId { get; set; }
+        public string sFullName { get; set; }
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZBrain.Invoice
+{
+    public class CFrmInvoice
+    {
+        public CFrmInvoice(BCDBInterface p0, eLang_t p1)
+        {
+            // GEN-TODO
+        }
+        public CFrmInvoiceResponse Get(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public CFrmInvoiceResponse Get(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4, List<int> p5)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public CFrmInvoiceResponse Get(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4, int p5)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public CFrmInvoiceResponse Get_DownPaymentOnly(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public CFrmInvoiceResponse Get_Inv100Vat(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public CFrmInvoiceResponse GetLikeAngular(CFrmInvoiceRequest p0)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+    }
+}

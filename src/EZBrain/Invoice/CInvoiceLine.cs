@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZBrain.Invoice
+{
+    public class CInvoiceLine
+    {
+        public CInvoiceLine()
+        {
+            // GEN-TODO
+        }
+        public bool bInclude { get; set; }
+        public bool bIsExtra { get; set; }
+        public bool bIsReservationLine { get; set; }
+        public bool bLineNoVat { get; set; }
+        public bool bMonthlyPayment { get; set; }
+        public decimal cCalaculatedPrice { get; set; }
+        public decimal cCalaculatedUnitPrice { get; set; }
+        public decimal cDiscount { get; set; }
+        public decimal cDiscountPercent { get; set; }
+        public decimal cExchangeRate { get; set; }
+        public decimal cPrice { get; set; }
+        public decimal cResDiscount { get; set; }
+        public decimal cUnitPrice { get; set; }
+        public decimal cVat { get; set; }
+        public eRefType_t eRefType { get; set; }
+        public eTaxBaseDocType_t eTaxBaseDocType { get; set; }
+        public eTaxDealType_t eTaxDealType { get; set; }
+        public int iBaseDocId { get; set; }
+        public short iCurrency { get; set; }
+        public int iItemInternalKey { get; set; }
+        public int iLineId { get; set; }
+        public int iPaymentIndex { get; set; }
+        public int iPriceLevel { get; set; }
+        public short iQty { get; set; }
+        public int iRefId { get; set; }
+        public int iRefId2 { get; set; }
+        public short iRefRoomId { get; set; }
+        public short iRefType { get; set; }
+        public short iResItemId { get; set; }
+        public string sDesc { get; set; }
+        public string sReductiuonKey { get; set; }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZCommon
+{
+    public class CAgentLignt
+    {
+        public CAgentLignt(BCDBInterface p0, short p1)
+        {
+            // GEN-TODO
+        }
+        public decimal cAgentPercent { get; set; }
+        public eAgentType_t eAgentType { get; set; }
+        public int iAgentClientId { get; set; }
+        public int iAgentId { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZCommon
+{
+    public class CPropertyOwner_ForInvoice_Line
+    {
+        public decimal cValue { get; set; }
+        public eRefType_t eRefType { get; set; }
+        public short iItemId { get; set; }
+        public int iItemInternalKey { get; set; }
+        public int iOrderId { get; set; }
+        public int iRefId { get; set; }
+        public int iRefId2 { get; set; }
+        public short iRoomId { get; set; }
+        public string sDesc { get; set; }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZCommon
+{
+    public class CtblJoinLine
+    {
+        public CtblJoinLine(CDBInterface p0)
+        {
+            // GEN-TODO
+        }
+        public int eJoinType { get; set; }
+        public int iItemId { get; set; }
+        public int iLeftId { get; set; }
+        public int iRightId { get; set; }
+        public string sText { get; set; }
+        public void InsUpd()
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+        public static int LineToJoin(eOrderLineType_t p0)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZCommon
+{
+    public enum eFrmInvoice_OpenParamType_t
+    {
+        Administration,
+        Availability,
+        ClientId,
+        Credit_FromInvoice,
+        Default,
+        DownPayment_FromOrder,
+        DownPayment_FromOrder_dtArrival,
+        Inv_1,
+        Inv_100Vat,
+        Inv_2,
+        Inv_20,
+        Inv_8,
+        Inv_wasPaied,
+        istCoupons,
+        istDelivery,
+        istPropertyOwnerMonthly,
+        Itemmanagement,
+        NewFromZero,
+        OpenCoupon,
+        OpenServiceInvoice,
+        OrderId,
+        TableReg
+    }
+}

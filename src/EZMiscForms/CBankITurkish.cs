@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZMiscForms
+{
+    public class CBankITurkish
+    {
+        public CBankITurkish(object p0, decimal p1)
+        {
+            // GEN-TODO
+        }
+        public ThreadStart Fill { get; set; }
+    }
+}

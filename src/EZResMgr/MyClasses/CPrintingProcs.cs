@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using System.Collections;
+using System.Linq;
+using System.Xml;
+using System.Threading;
+using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain;
+using EZBrain.Invoice;
+using EZBrain.CreditCard;
+using EZResMgr;
+using EZMiscForms;
+using EzModel.Data.Entity;
+using EZBrain.Coupon;
+
+namespace EZResMgr.MyClasses
+{
+    public static class CPrintingProcs
+    {
+        public static void PosPrint_CCSlip(CInfoToken p0, CMdb p1, string p2)
+        {
+            throw new System.NotImplementedException(); // GEN-TODO
+        }
+    }
+}
