@@ -39,7 +39,7 @@ namespace GarveZo
             // first ("01/" + month + "/" + year).
             Thread.CurrentThread.CurrentCulture = new CultureInfo(settings["Culture"]);
             string sBase = AppDomain.CurrentDomain.BaseDirectory;
-            string sDataDir = Path.Combine(sBase, settings["DataDir"]);
+            string sDataDir = Path.Combine(sBase, settings["DataDir"]) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(sDataDir);
             mdb = new CMdb(Path.Combine(sBase, settings["DbFile"]), Path.Combine(sBase, "Db"));
             EZBrain.CreditCard.CreditCard.mdb = mdb;

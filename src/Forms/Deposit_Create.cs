@@ -443,8 +443,8 @@ namespace GarveZo.Forms
                             // The tender field 1 deposit is inserted first and its slip is raised
                             // first. The tender field 2 deposit follows.
                             CDepositHeaderLine depositLine = new CDepositHeaderLine(_Token, _mdb);
-                            depositLine.dtDate = dt.Now();
-                            depositLine.iUpdateBy = _Token.iCurrUserId;
+                            depositLine.dtDate = depositLine.dtUpdate = dt.Now();
+                            depositLine.iCreatedBy = depositLine.iUpdateBy = _Token.iCurrUserId;
                             iSCMDepositId = depositLine.InsDeposit(_Token.iInvoiceItemId, _Token.iItemId, _iHPIndex);
                             CDepositLinesLine depositLineLine = new CDepositLinesLine(_Token, _mdb);
                             depositLineLine.iDepositId = iSCMDepositId;
@@ -476,8 +476,8 @@ namespace GarveZo.Forms
                                 }
                             }
                             depositLine = new CDepositHeaderLine(_Token, _mdb);
-                            depositLine.dtDate = dt.Now();
-                            depositLine.iUpdateBy = _Token.iCurrUserId;
+                            depositLine.dtDate = depositLine.dtUpdate = dt.Now();
+                            depositLine.iCreatedBy = depositLine.iUpdateBy = _Token.iCurrUserId;
                             iDepositId = depositLine.InsDeposit(_Token.iInvoiceItemId, _Token.iItemId, _iHPIndex);
                             depositLineLine = new CDepositLinesLine(_Token, _mdb);
                             depositLineLine.iDepositId = iDepositId;

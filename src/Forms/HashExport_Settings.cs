@@ -1078,6 +1078,21 @@ namespace GarveZo.Forms
 							}
 						}
 					}
+					sEl = "bEachBulkInFile";
+					el = webBrowser1.Document.GetElementById("bEachBulkInFile");
+					sVal = (el.GetAttribute("checked") == true.ToString()).ToString();
+					if(_Token.eAppMode == AppMode.WEBSERVICE)
+						oWebService.InsUpdItemParam(_iItemId,sEl,sVal);
+					else
+						_mdb.SetParam(_iItemId,sEl,sVal);
+
+					sEl = "iBulkSize";
+					el = webBrowser1.Document.GetElementById("tbiBulkSize");
+					sVal = el.GetAttribute("value");
+					if(_Token.eAppMode == AppMode.WEBSERVICE)
+						oWebService.InsUpdItemParam(_iItemId,sEl,sVal);
+					else
+						_mdb.SetParam(_iItemId,sEl,sVal);
 						
 					#endregion
 					// After web-service saves, replication is started on another thread so the

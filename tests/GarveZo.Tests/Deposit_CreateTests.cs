@@ -87,6 +87,7 @@ namespace GarveZo.Tests
                 s.Click("btPrint");
                 Assert.Equal("101", Lines(s, 1));
                 Assert.Equal("102,103", Lines(s, 2));
+                Assert.Equal("2", s.mdb.ExecuteScaler("select count(*) from DepositHeader where iCreatedBy = 1 and iUpdateBy = 1 and dtUpdate = dtDate"));
                 Assert.Equal(new[] { "btShowDeposit:1", "btShowDeposit:2" }, lstEvents);
                 Assert.Equal("True", s.mdb.GetParam("bSeparateDeposits"));
             }

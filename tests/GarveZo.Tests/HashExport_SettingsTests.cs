@@ -32,6 +32,7 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("HashExport_Settings").Show())
             {
                 sDb = s.sDbFile;
+                Assert.Equal(Path.Combine(Path.GetTempPath(), "GarveZoData", "Hash"), Attr(s, "tbsHashExportDir", "value"));
                 Assert.Equal("True", Attr(s, "bReverseHeb", "checked"));
                 s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", "/tmp/HashOut");
                 s.Click("bArdani");
@@ -84,15 +85,26 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void BulkSizeDefaultsTo50OnlyWhenEmpty()
+        public void BulkSizeDefaultsTo50OnlyWhenEmpty_SavedOnUpdate()
         {
+            string sDb;
             using (CScreen s = new CScreen("HashExport_Settings").Show())
             {
+                sDb = s.sDbFile;
                 s.Click("bEachBulkInFile");
                 Assert.Equal("50", Attr(s, "tbiBulkSize", "value"));
                 s.Doc.GetElementById("tbiBulkSize").SetAttribute("value", "20");
                 s.Click("bEachBulkInFile");
                 Assert.Equal("20", Attr(s, "tbiBulkSize", "value"));
+                s.Doc.GetElementById("tbiBulkSize").SetAttribute("value", "120");
+                s.Click("bEachBulkInFile");
+                Assert.Equal("True", Attr(s, "bEachBulkInFile", "checked"));
+                s.Click("btUpdate");
+            }
+            using (CScreen s = CScreen.Again(sDb, "HashExport_Settings").Show())
+            {
+                Assert.Equal("True", Attr(s, "bEachBulkInFile", "checked"));
+                Assert.Equal("120", Attr(s, "tbiBulkSize", "value"));
             }
         }
 
