@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Globalization;
@@ -83,10 +86,55 @@ namespace GarveZo
                 case "JoinInvoiceOrder":
                     return new Forms.JoinInvoiceOrder(token, mdb,
                         args.Length > 1 ? (Forms.eAddDelete_e)Convert.ToInt32(args[1]) : Forms.eAddDelete_e.ADD);
+                case "frmInvoice":
+                    return Invoice(args, token, mdb);
                 case "InvoiceJoinReciepts":
                     return new InvoiceJoinReciepts(token, mdb, args.Length > 1 ? Convert.ToInt32(args[1]) : 0);
                 default:
                     throw new ArgumentException("Usage: GarveZo.exe Screen [numbers]");
+            }
+        }
+
+        /// <summary>
+        /// frmInvoice [word numbers]: a walk-in document, or the opening the word names (order,
+        /// client, credit, service [cancel], coupon, new, deliveries, coupons, owners) for the
+        /// numbers that follow.
+        /// </summary>
+        private static Form Invoice(string[] args, CInfoToken token, CMdb mdb)
+        {
+            string sWord = args.Length > 1 ? args[1] : "";
+            List<int> lstNum = args.Skip(2).Where(s => s != "cancel").Select(s => Convert.ToInt32(s)).ToList();
+            short iItemId = token.iItemId;
+            eAttribution_t eAttribution = eAttribution_t.FreeInvoice;
+            ArrayList lst = new ArrayList();
+            switch (sWord)
+            {
+                case "order":
+                    return new frmInvoice(true, token, mdb, iItemId, lstNum[0], eAttribution);
+                case "client":
+                    return new frmInvoice(true, token, mdb, false, iItemId, eAttribution) { iClientId = lstNum[0] };
+                case "credit":
+                    return new frmInvoice(true, token, mdb, false, iItemId, eAttribution) { iInvoiceCreditBasedOn = lstNum[0] };
+                case "service":
+                    return new frmInvoice(true, token, mdb, false, iItemId, eAttribution) { iServiceInvoiceBasedOn = lstNum[0], bCancelServiceInvoice = args.Contains("cancel") };
+                case "coupon":
+                    return new frmInvoice(true, token, mdb, iItemId, (short)lstNum[0], (short)lstNum[1], "", 0, eAttribution);
+                case "new":
+                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.NewFromZero, null, lstNum[0], eAttribution);
+                case "deliveries":
+                    foreach (int iKey in lstNum)
+                        lst.Add(new EZResMgr.CInvoiceOffLine(token, mdb) { iInvoiceInternalKey = iKey });
+                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.Availability, lst, 0, eAttribution);
+                case "coupons":
+                    foreach (int iCouponId in lstNum)
+                        lst.Add(new EZBrain.Coupon.CCouponInvoiceLine { iCouponItemId = iItemId, iCouponId = iCouponId });
+                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.TableReg, lst, 0, eAttribution);
+                case "owners":
+                    foreach (int iOrderId in lstNum)
+                        lst.Add(new CPropertyOwner_ForInvoice_Line { iItemId = iItemId, iOrderId = iOrderId });
+                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.Administration, lst, 0, eAttribution);
+                default:
+                    return new frmInvoice(true, token, mdb, false, iItemId, eAttribution);
             }
         }
     }
