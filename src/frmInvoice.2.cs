@@ -19,6 +19,9 @@ namespace GarveZo
 {
     public partial class frmInvoice : Form, InvoiceUser
     {
+        public string InvoiceBusinessName { get { return _sInvoiceBusinessName; } } 
+        public CItem   Item { get { return _GGlobals.Item; } }
+
 
         /// <summary>
         /// Runs once the HTML invoice page has loaded, because every step below reads or writes

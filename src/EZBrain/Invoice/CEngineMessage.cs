@@ -3,9 +3,9 @@ using System.Windows.Forms;
 namespace EZBrain.Invoice
 {
     /// <summary>
-    /// Why the engine refused or failed a document: the text the form shows, with its icon.
+    /// What InvoiceEngine tells the screen when it refuses or fails: the text and its message box icon.
     /// </summary>
-    public class InvoiceMessage
+    public class CEngineMessage
     {
         public string Msg { get; set; }
         public MessageBoxIcon Icon { get; set; }
