@@ -23,7 +23,7 @@ namespace EZCommon
 
         public string Translate(string sKey, int iLang)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return _mdb.Translate(sKey, (eLang_t)iLang);
         }
 
         public string Translate(string sKey, eLang_t a_eLang)

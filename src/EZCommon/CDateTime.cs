@@ -8,10 +8,18 @@ namespace EZCommon
     public class CDateTime
     {
         public DateTime dt { get; set; }
-        public void SetDate(string p0)
+
+        /// <summary>
+        /// Takes a date written as text; an unreadable one leaves the date as it was.
+        /// </summary>
+        public void SetDate(string sDate)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            DateTime dtValue;
+            if (DateTime.TryParse(sDate, out dtValue))
+                dt = dtValue;
         }
-        public DateTime dtDate { get; set; }
+
+        /// <summary>The day, without the time.</summary>
+        public DateTime dtDate { get { return dt.Date; } }
     }
 }

@@ -1,33 +1,23 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
 using EZdb;
 using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
 using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZCommon
 {
+    /// <summary>
+    /// Today's rates from the bank's feed into the token: the Bank of Israel's for ILS, the
+    /// Turkish bank's for TL, each raised by the item's cPennysAddToRate.
+    /// </summary>
     public class CExchangeRates
     {
-        public CExchangeRates()
+        public void FillToken(CInfoToken oToken, CMdb mdb, CItem oItem, string sCurrencyShortDesc)
         {
-            // GEN-TODO
-        }
-        public void FillToken(CInfoToken p0, CMdb p1, CItem p2, string p3)
-        {
-            throw new System.NotImplementedException(); // GEN-TODO
+            decimal cPennysAddToRate;
+            decimal.TryParse(mdb.GetParam(oItem.iInvoiceItemId, "cPennysAddToRate"), out cPennysAddToRate);
+            if (sCurrencyShortDesc == "ILS")
+                new CBankIsraelRates(oToken.aExchangeRates, cPennysAddToRate).Fill();
+            else if (sCurrencyShortDesc == "TL")
+                new CBankITurkish(oToken.aExchangeRates, cPennysAddToRate).Fill();
         }
     }
 }

@@ -19,8 +19,10 @@ namespace EZCommon
             iInvoiceItemId = Convert.ToInt16(dr["iInvoiceItemId"]);
             iParentItemId = Convert.ToInt16(dr["iParentItemId"]);
             sName = dr["sName"].ToString();
+            bHeadOffice = Convert.ToBoolean(dr["bHeadOffice"]);
         }
         public bool bForeignItem { get; set; }
+        /// <summary>The item is a head office that sees all items' data (Items.bHeadOffice).</summary>
         public bool bHeadOffice { get; set; }
         public bool bSlave { get; set; }
         public bool bVatFreeArea { get; set; }

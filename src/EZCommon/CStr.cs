@@ -59,9 +59,21 @@ namespace EZCommon
             }
             return sb.ToString();
         }
-        public static string DeCode_CreditCardNo(string p0)
+
+        /// <summary>
+        /// A card number kept with the client (CClient.sRemark2), stored as Base64 of its text;
+        /// "" when it cannot be read.
+        /// </summary>
+        public static string DeCode_CreditCardNo(string sCode)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            try
+            {
+                return System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(sCode));
+            }
+            catch (System.FormatException)
+            {
+                return "";
+            }
         }
     }
 }

@@ -73,6 +73,7 @@ namespace EZMisc
             Cache = new BCCache();
             iCountryCurrency = Convert.ToInt16(a_mdb.GetParam("iCountryCurrency"));
             lstCurrencyInfo = new CLstCurrencyInfo(a_mdb, a_iItemId);
+            dsCurrency = a_mdb.ds("SELECT iCurrencyId, sShortDesc FROM Currencies WHERE iItemId = @p0 AND iCurrencyId > 3 ORDER BY iCurrencyId", (int)a_iItemId);
             // Today's rates by currency id; 1 in slot 1 means none was loaded.
             aExchangeRates = new decimal[] { 1, 1, 1, 1 };
             foreach (DataRow dr in a_mdb.ds("SELECT iCurrencyId, cExchangeRate FROM Currencies WHERE iItemId = @p0 AND iCurrencyId < 4 AND cExchangeRate > 0", (int)a_iItemId).Tables[0].Rows)
@@ -113,16 +114,25 @@ namespace EZMisc
         }
 
         public CGeneralEvent DisplayConnectToServer_Event { get; private set; }
+
+        /// <summary>The last time the clerk worked the screen (MarkSystemClicked).</summary>
+        public DateTime dtLastClicked { get; private set; }
+
+        /// <summary>
+        /// The clerk is working: keeps the time, so an idle station can be told apart.
+        /// </summary>
         public void MarkSystemClicked()
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            dtLastClicked = DateTime.Now;
         }
         public CInfoToken Msgs { get { return this; } }
         public decimal[] aExchangeRates { get; private set; }
         public bool bSafeMode { get; set; }
-        public DataSet dsCurrency { get; set; }
+        /// <summary>The item's currencies beyond the four fixed ones (iCurrencyId, sShortDesc).</summary>
+        public DataSet dsCurrency { get; private set; }
         public int eUserPermission { get; set; }
         public int iLicenseType { get; set; }
-        public string sCurrencyShortDesc { get; set; }
+        /// <summary>The country's currency's short name (ILS, TL, ...).</summary>
+        public string sCurrencyShortDesc { get { return GetCurrencyShortDesc(iCountryCurrency); } }
     }
 }

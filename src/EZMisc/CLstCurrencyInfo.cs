@@ -6,11 +6,12 @@ using EZdb;
 namespace EZMisc
 {
     /// <summary>
-    /// The currencies of the item (Currencies table).
+    /// The currencies of the item (Currencies table), and the exchange rates a screen works with.
     /// </summary>
     public class CLstCurrencyInfo
     {
         private Dictionary<short, CCurrencyInfo> _dic = new Dictionary<short, CCurrencyInfo>();
+        private SortedDictionary<short, decimal> _dicRates = new SortedDictionary<short, decimal>();
 
         public CLstCurrencyInfo()
         {
@@ -30,13 +31,30 @@ namespace EZMisc
             CCurrencyInfo info;
             return _dic.TryGetValue(iCurrency, out info) ? info : new CCurrencyInfo { sCurrencySymbol = "", sShortDesc = "" };
         }
-        public decimal GetExchangeRate(int p0)
+
+        /// <summary>
+        /// The currency's rate in the country's currency; 1 when none was set.
+        /// </summary>
+        public decimal GetExchangeRate(int iCurrency)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            decimal cExchangeRate;
+            return _dicRates.TryGetValue((short)iCurrency, out cExchangeRate) ? cExchangeRate : 1;
         }
-        public void SetExchangeRate(short p0, decimal p1)
+
+        public void SetExchangeRate(short iCurrency, decimal cExchangeRate)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            _dicRates[iCurrency] = cExchangeRate;
+        }
+
+        /// <summary>
+        /// The rates as "currency:rate;..." (the screen compares it to see whether they changed).
+        /// </summary>
+        public override string ToString()
+        {
+            string s = "";
+            foreach (KeyValuePair<short, decimal> kv in _dicRates)
+                s += kv.Key + ":" + kv.Value + ";";
+            return s;
         }
     }
 }
