@@ -137,6 +137,7 @@ CREATE TABLE InvoiceHeader (
     bLocationHeadOffice bit DEFAULT 0, -- issued at the head office's location
     iCashRegistrNo smallint DEFAULT 0, -- the cash register (POS) it was issued at, 0: none
     bHasTenderLines bit DEFAULT 0,     -- it has payment lines (CData.Calc_bHasTenderLines)
+    bPrint bit DEFAULT 0,              -- the original was printed
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
 CREATE TABLE InvoiceLines (
@@ -185,6 +186,16 @@ CREATE TABLE Clients (
     iClientId int NOT NULL,
     sFullName nvarchar(100),
     bNoVat bit DEFAULT 0,              -- the client pays no VAT
+    sTel1 nvarchar(30) DEFAULT '',
+    sTel2 nvarchar(30) DEFAULT '',
+    sFax nvarchar(30) DEFAULT '',
+    sEmailAdd nvarchar(100) DEFAULT '',
+    sAddress nvarchar(200) DEFAULT '',
+    sAddress2 nvarchar(200) DEFAULT '',
+    sZipCode nvarchar(20) DEFAULT '',
+    sID nvarchar(20) DEFAULT '',       -- identity or company number
+    iLang smallint DEFAULT 0,          -- eLang_t of the client's documents
+    sRemark2 nvarchar(200) DEFAULT '', -- a card kept for the client: type^number (CStr.DeCode_CreditCardNo)^expiry^ID^CVV
     PRIMARY KEY (iItemId, iClientId));
 
 -- frmItemBarcodes
@@ -227,6 +238,8 @@ CREATE TABLE Orders (
     cPaid money DEFAULT 0,
     bPaid bit DEFAULT 0,
     cCPI money DEFAULT 0,              -- the CPI its prices are linked to, 0: not linked
+    iCurrency smallint DEFAULT 0,      -- the currency of its prices
+    cExchangeRate money DEFAULT 1,     -- that currency's rate, written when an invoice bills the order
     PRIMARY KEY (iItemId, iOrderId));
 
 CREATE TABLE ClientOpeningCredits (
@@ -317,6 +330,7 @@ CREATE TABLE CouponTypes (
     sDesc nvarchar(100),
     cCouponValue money,
     bActive bit DEFAULT 1,
+    iCouponType smallint DEFAULT 0,    -- eCouponType_t: 0 a money value
     PRIMARY KEY (iItemId, iCouponId));
 
 -- The orders an income forecast groups (CReports.RptIncomeForcast refills it).

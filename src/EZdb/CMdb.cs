@@ -214,21 +214,28 @@ namespace EZdb
         }
 
         /// <summary>
-        /// A sub-item's (room's) name (SubItems.sName), "" when there is none.
+        /// A sub-item's (room's) name (SubItems.sName), "" when there is none; names are kept in one language.
         /// </summary>
         public string SubItemName(int iSubItemId, eLang_t eLang)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return SubItemName(iSubItemId);
         }
 
+        /// <summary>
+        /// A word in the language, its first letter capital when bFirstUpper.
+        /// </summary>
         public string Translate(bool bFirstUpper, string sKey, eLang_t eLang)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            string s = Translate(sKey, eLang);
+            return bFirstUpper && s.Length > 0 ? char.ToUpper(s[0]) + s.Substring(1) : s;
         }
 
+        /// <summary>
+        /// A client's name; the item's clients are kept under its parent item.
+        /// </summary>
         public string sClientName(CItem oItem, int iClientId)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return sClientName(oItem.iParentItemId, iClientId);
         }
 
         public string SubItemName(int iSubItemId)
@@ -254,33 +261,78 @@ namespace EZdb
             ds.Tables.Add(((DataTable)oRptOrders).Copy());
             return ds;
         }
-        public int ClientIdByTel(short p0, string p1)
+
+        /// <summary>
+        /// The client whose first or second phone is sTel, 0 when there is none.
+        /// </summary>
+        public int ClientIdByTel(short iItemId, string sTel)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            object o = Scalar("SELECT iClientId FROM Clients WHERE iItemId = @p0 AND (sTel1 = @p1 OR sTel2 = @p1) ORDER BY iClientId LIMIT 1", (int)iItemId, sTel);
+            return o == null || o == DBNull.Value ? 0 : Convert.ToInt32(o);
         }
-        public string GetParamLong(short p0, string p1)
+
+        /// <summary>
+        /// A long parameter of a business item (a path, a text); Params keeps it as any other.
+        /// </summary>
+        public string GetParamLong(short iItemId, string sName)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return GetParam(iItemId, sName);
         }
-        public object RoomName(short p0, short p1, eLang_t p2)
+
+        /// <summary>
+        /// A room's name in a sub item (tblSIRoomsNames.sRoomName), "" when there is none.
+        /// </summary>
+        public string RoomName(short iItemId, short iRoomId, eLang_t eLang)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            object o = Scalar("SELECT sRoomName FROM tblSIRoomsNames WHERE iItemId = @p0 AND iRoomId = @p1 ORDER BY iSubItemId LIMIT 1", (int)iItemId, (int)iRoomId);
+            return sText(o, "");
         }
-        public void UpdateOrder_ExchangeRate(int p0, int p1, short p2, decimal p3)
+
+        /// <summary>
+        /// Writes the rate of an order kept in that currency (Orders.cExchangeRate).
+        /// </summary>
+        public void UpdateOrder_ExchangeRate(int iItemId, int iOrderId, short iCurrency, decimal cExchangeRate)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            Execute("UPDATE Orders SET cExchangeRate = @p3 WHERE iItemId = @p0 AND iOrderId = @p1 AND iCurrency = @p2", iItemId, iOrderId, (int)iCurrency, cExchangeRate);
         }
-        public Dictionary<short, CCouponType> dicCouponTypes(bool p0, int p1, int p2)
+
+        /// <summary>
+        /// The item's coupon types by id (CouponTypes); only iCouponId when it is above 0, only
+        /// the active ones when bActiveOnly.
+        /// </summary>
+        public Dictionary<short, CCouponType> dicCouponTypes(bool bActiveOnly, int iItemId, int iCouponId)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            Dictionary<short, CCouponType> dic = new Dictionary<short, CCouponType>();
+            DataSet dsTypes = ds("SELECT * FROM CouponTypes WHERE iItemId = @p0 AND (@p1 <= 0 OR iCouponId = @p1) AND (@p2 = 0 OR bActive = 1) ORDER BY iCouponId",
+                iItemId, iCouponId, bActiveOnly ? 1 : 0);
+            foreach (DataRow dr in dsTypes.Tables[0].Rows)
+            {
+                CCouponType oType = new CCouponType
+                {
+                    iCouponId = Convert.ToInt16(dr["iCouponId"]),
+                    sDesc = dr["sDesc"].ToString(),
+                    cCouponValue = Convert.ToDecimal(dr["cCouponValue"]),
+                    eCouponType = (eCouponType_t)Convert.ToInt16(dr["iCouponType"])
+                };
+                dic[oType.iCouponId] = oType;
+            }
+            return dic;
         }
-        public DataView dvtblStatus(short p0, string p1)
+
+        /// <summary>
+        /// The item's status rows of a table kind (tblStatus: iStatusId, sDesc), by id.
+        /// </summary>
+        public DataView dvtblStatus(short iItemId, string sTblName)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return ds("SELECT iStatusId, sDesc FROM tblStatus WHERE iItemId = @p0 AND sTblName = @p1 ORDER BY iStatusId", (int)iItemId, sTblName).Tables[0].DefaultView;
         }
-        public string sEmailAdd(short p0)
+
+        /// <summary>
+        /// The business item's e-mail address (item parameter sEmailAdd), "" when it is not set.
+        /// </summary>
+        public string sEmailAdd(short iItemId)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return GetParam(iItemId, "sEmailAdd");
         }
     }
 }

@@ -27,7 +27,7 @@ namespace EZdb
         /// </summary>
         public bool InvoiceSetPrint(short iInvoiceItemId, int iInvoiceInternalKey)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return mdb.Execute("UPDATE InvoiceHeader SET bPrint = 1 WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", (int)iInvoiceItemId, iInvoiceInternalKey) > 0;
         }
 
         /// <summary>
@@ -35,7 +35,8 @@ namespace EZdb
         /// </summary>
         public bool UpdReservation_cExchangeRate(int iItemId, int iOrderId, short iCurrency, decimal cExchangeRate)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            mdb.UpdateOrder_ExchangeRate(iItemId, iOrderId, iCurrency, cExchangeRate);
+            return true;
         }
 
         /// <summary>
