@@ -1,29 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZCommon
 {
+    /// <summary>
+    /// An extra of a reservation line (Adds): item, price, quantity, currency, coupon and its monthly payments; a new one is one unit.
+    /// </summary>
     public class CAdd
     {
         public CAdd()
         {
-            // GEN-TODO
+            iQty = 1;
         }
         public bool bBonPrinted { get; set; }
         public bool bCoupon { get; set; }

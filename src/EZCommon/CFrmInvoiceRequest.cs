@@ -1,30 +1,13 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
 using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZCommon
 {
+    /// <summary>
+    /// What the invoice service is asked to load into the invoice screen: the loading type (FrmInvoice_LoadingType_t), the order, client or lines, and the answers to its questions.
+    /// </summary>
     public class CFrmInvoiceRequest
     {
-        public CFrmInvoiceRequest()
-        {
-            // GEN-TODO
-        }
         public List<CHandShakeAnswerLine> HandShakeAnswers { get; set; }
         public int iClientId { get; set; }
         public int iLoadingType { get; set; }

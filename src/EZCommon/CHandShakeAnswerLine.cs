@@ -1,21 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZCommon
 {
@@ -31,12 +14,11 @@ namespace EZCommon
         public List<KeyValuePair<int, string>> Options { get; set; }
     }
 
+    /// <summary>
+    /// The clerk's answer to a question of the invoice service (CHandShakeQuestionLine), by the question's key.
+    /// </summary>
     public class CHandShakeAnswerLine
     {
-        public CHandShakeAnswerLine()
-        {
-            // GEN-TODO
-        }
         public string sAnswer { get; set; }
         public string sKey { get; set; }
     }

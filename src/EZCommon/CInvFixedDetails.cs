@@ -1,30 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EZCommon
 {
+    /// <summary>
+    /// The client and business details printed on a document (client name, address, phone, ID; business name and HP number).
+    /// </summary>
     public class CInvFixedDetails
     {
-        public CInvFixedDetails()
-        {
-            // GEN-TODO
-        }
         public int iClientId { get; set; }
         public int iHPItemId { get; set; }
         public string sAddress { get; set; }

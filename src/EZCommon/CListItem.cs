@@ -1,30 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EZCommon
 {
+    /// <summary>
+    /// An option of a list: its key and text.
+    /// </summary>
     public class CListItem
     {
-        public CListItem()
-        {
-            // GEN-TODO
-        }
         public string sKey { get; set; }
         public string sText { get; set; }
     }

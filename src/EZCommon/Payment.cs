@@ -1,30 +1,12 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
 using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZCommon
 {
+    /// <summary>
+    /// A payment line of the document: type (tender), amount, currency, and the card transaction of a card payment.
+    /// </summary>
     public class Payment
     {
-        public Payment()
-        {
-            // GEN-TODO
-        }
         public decimal Amount { get; set; }
         public CreditTrans Credit { get; set; }
         public short Currency { get; set; }

@@ -1,30 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EzModel.Data.Entity
 {
+    /// <summary>
+    /// A credit-card transaction of a payment line: card, expiry, owner, payments, terminal, token.
+    /// </summary>
     public class CreditTrans
     {
-        public CreditTrans()
-        {
-            // GEN-TODO
-        }
         public byte Action { get; set; }
         public byte CardCompany { get; set; }
         public string CardName { get; set; }

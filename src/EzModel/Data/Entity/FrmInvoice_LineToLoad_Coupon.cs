@@ -1,30 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EzModel.Data.Entity
 {
+    /// <summary>
+    /// A coupon line to load into the invoice screen (a coupon list invoice).
+    /// </summary>
     public class FrmInvoice_LineToLoad_Coupon
     {
-        public FrmInvoice_LineToLoad_Coupon()
-        {
-            // GEN-TODO
-        }
         public decimal cValue { get; set; }
         public int iBaseDocId { get; set; }
         public int iBaseDocType { get; set; }

@@ -1,30 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EzModel.Data.Entity
 {
+    /// <summary>
+    /// A pre-sale coupon to sell on the invoice screen: the coupon type, its item, text and value.
+    /// </summary>
     public class FrmInvoice_LineToLoad_PreSaleCoupon
     {
-        public FrmInvoice_LineToLoad_PreSaleCoupon()
-        {
-            // GEN-TODO
-        }
         public decimal cValue { get; set; }
         public int iCouponId { get; set; }
         public int iCouponItemId { get; set; }

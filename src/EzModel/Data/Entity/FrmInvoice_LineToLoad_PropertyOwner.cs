@@ -1,30 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EzModel.Data.Entity
 {
+    /// <summary>
+    /// A monthly property-owner line to load into the invoice screen.
+    /// </summary>
     public class FrmInvoice_LineToLoad_PropertyOwner
     {
-        public FrmInvoice_LineToLoad_PropertyOwner()
-        {
-            // GEN-TODO
-        }
         public decimal cValue { get; set; }
         public int iItemId { get; set; }
         public int iItemInternalKey { get; set; }

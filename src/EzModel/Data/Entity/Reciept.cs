@@ -1,30 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EzModel.Data.Entity
 {
+    /// <summary>
+    /// A receipt of the client: its amount and whether it is active.
+    /// </summary>
     public class Reciept
     {
-        public Reciept()
-        {
-            // GEN-TODO
-        }
         public bool Active { get; set; }
         public decimal Amount { get; set; }
     }
