@@ -369,6 +369,9 @@ CREATE TABLE ItemExtrasPriceList (
     cPrice money,
     bCPI bit DEFAULT 0,
     bActive bit DEFAULT 1,
+    bVatFree bit DEFAULT 0,            -- sold without VAT
+    bTuristNoVat bit DEFAULT 0,        -- without VAT for a tourist
+    cPropertyOwnerPercent money DEFAULT 0, -- the owner's percent of its price (property management)
     PRIMARY KEY (iItemId, iExtraId));
 
 -- The monthly payments of a long stay's room line (iRefType 1, Reservations.iLineId) or extra

@@ -1,29 +1,26 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
 using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZCommon
 {
+    /// <summary>
+    /// The agent stored for a business item (item parameters iAgentId, iAgentType, cAgentPercent,
+    /// iAgentClientId; 0 when not set).
+    /// </summary>
     public class CAgentLignt
     {
-        public CAgentLignt(BCDBInterface p0, short p1)
+        public CAgentLignt(BCDBInterface a_DBInterface, short a_iItemId)
         {
-            // GEN-TODO
+            Func<string, decimal> param = sName =>
+            {
+                decimal c;
+                decimal.TryParse(a_DBInterface.mdb.GetParam(a_iItemId, sName), out c);
+                return c;
+            };
+            iAgentId = (int)param("iAgentId");
+            eAgentType = (eAgentType_t)(int)param("iAgentType");
+            cAgentPercent = param("cAgentPercent");
+            iAgentClientId = (int)param("iAgentClientId");
         }
         public decimal cAgentPercent { get; set; }
         public eAgentType_t eAgentType { get; set; }

@@ -1,29 +1,22 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
 using EZdb;
 using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
 using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZCommon
 {
+    /// <summary>
+    /// A reservation of a business item read from the installation's own database.
+    /// </summary>
     public class COffLineEditReservation : CEditReservation
     {
-        public COffLineEditReservation(short p0, CInfoToken p1, CMdb p2)
+        private CInfoToken _Token;
+        private CMdb _mdb;
+
+        public COffLineEditReservation(short a_iItemId, CInfoToken a_Token, CMdb a_mdb)
         {
-            // GEN-TODO
+            iItemId = a_iItemId;
+            _Token = a_Token;
+            _mdb = a_mdb;
         }
     }
 }
