@@ -41,9 +41,23 @@ namespace EZCommon
                 return false;
             }
         }
-        public bool UpdAfterInvoiceCanceled(short p0, int p1)
+
+        /// <summary>
+        /// A cancelled document's links, as base or as joined document, are no longer active.
+        /// </summary>
+        public bool UpdAfterInvoiceCanceled(short iItemId, int iInvoiceInternalKey)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            try
+            {
+                _mdb.Execute("UPDATE InvoiceJoin SET iLineStatus = 0, dtRepl = @p2 WHERE iItemId = @p0 AND (iBaseInvInternalKey = @p1 OR iInvInternalKey = @p1)",
+                    iItemId, iInvoiceInternalKey, DateTime.Now);
+                return true;
+            }
+            catch (Exception e)
+            {
+                CLogger.LogErr("BCInvoiceJoin.UpdAfterInvoiceCanceled", e);
+                return false;
+            }
         }
     }
 }
