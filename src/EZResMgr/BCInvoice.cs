@@ -1,52 +1,176 @@
-using EZBrain.Invoice;
-using System.Windows.Forms;
+using System;
 using System.Collections.Generic;
 using System.Data;
-using System;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml.Xsl;
 using EZCommon;
+using EZdb;
+using EZMisc;
+using EZBrain.Invoice;
 
 namespace EZResMgr
 {
     /// <summary>
-    /// A document of the invoice item (InvoiceHeader).
+    /// A document of the invoice item (InvoiceHeader, its InvoiceLines and InvoiceTender rows).
     /// </summary>
     public class BCInvoice : BBCInvoice
     {
-        public int DBInsert(CItem p0, List<CInvoiceLine> p1)
+        protected CInfoToken _Token;
+        protected CMdb _mdb;
+
+        public BCInvoice()
         {
-            throw new System.NotImplementedException(); // GEN-TODO
         }
-        public DataSet DBInsert(CItem p0, int p1, int p2)
+
+        public BCInvoice(CInfoToken a_Token, CMdb a_mdb)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            _Token = a_Token;
+            _mdb = a_mdb;
         }
+
         public eInvoiceType_t InvoiceType { get; set; }
         public int OrderId { get; set; }
-        public void PosPrinterPrint(BCDictionary p0, CItem p1, int p2, eLang_t p3)
-        {
-            throw new System.NotImplementedException(); // GEN-TODO
-        }
-        public void Print(Form p0, CItem p1, int p2, bool p3, object p4, bool p5)
-        {
-            throw new System.NotImplementedException(); // GEN-TODO
-        }
         public bool bClientNoVat { get; set; }
         public bool bLocationHeadOffice { get; set; }
         public bool bPriceWithNoVat { get; set; }
         public decimal cAdvance { get; set; }
         public decimal cDiscount { get; set; }
-        public decimal cExchangeRate { get; set; }
+        public decimal cExchangeRate { get; set; } = 1;
         public decimal cNikuyMasBaMakor { get; set; }
         public decimal cVat { get; set; }
-        public DateTime dtPayment { get; set; }
-        public DateTime dtValue { get; set; }
+        public DateTime dtPayment { get; set; } = DateTime.Today;
+        public DateTime dtValue { get; set; } = DateTime.Today;
         public eAttribution_t eAttribution { get; set; }
         public int iCashRegistrNo { get; set; }
         public int iClientId { get; set; }
         public short iCurrency { get; set; }
         public int iHPIndex { get; set; }
         public int iReservationsLineId { get; set; }
-        public string sInvFixedDetails { get; set; }
-        public string sRemark { get; set; }
+        public string sInvFixedDetails { get; set; } = "";
+        public string sRemark { get; set; } = "";
+
+        /// <summary>
+        /// Writes the header (numbered in its item and type) and lstLines; answers the document's key, 0 on failure.
+        /// </summary>
+        public int DBInsert(CItem Item, List<CInvoiceLine> lstLines)
+        {
+            try
+            {
+                InsHeader(Item.iInvoiceItemId, Item.iItemId, _Token.iCurrUserId);
+                int iLineId = 0;
+                foreach (CInvoiceLine line in lstLines)
+                {
+                    if (!line.bInclude)
+                        continue;
+                    _mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency," +
+                        " cExchangeRate, cAmount, cVat, iItemInternalKey, iQty) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
+                        (int)Item.iInvoiceItemId, iInvoiceInternalKey, ++iLineId, (int)line.iRefType, line.iRefId, line.sDesc, (int)line.iCurrency,
+                        line.cExchangeRate, line.cPrice, line.bLineNoVat ? 0 : line.cVat, line.iItemInternalKey, (int)line.iQty);
+                }
+                return iInvoiceInternalKey;
+            }
+            catch (Exception ex)
+            {
+                CLogger.LogErr("BCInvoice.DBInsert", ex);
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// Writes the header and the payment lines (a receipt); answers the written rows as pairs of
+        /// tables: the table's name, then its row.
+        /// </summary>
+        public DataSet DBInsert(CItem Item, int iUserId, int iTransType)
+        {
+            InsHeader(Item.iInvoiceItemId, Item.iItemId, iUserId);
+            int iLineId = _mdb.ExecuteIntScalar("SELECT max(iLineId) FROM InvoiceTender WHERE iItemId = " + Item.iInvoiceItemId);
+            foreach (CInvoiceTenderLine line in lstTenderLines ?? new List<CInvoiceTenderLine>())
+            {
+                _mdb.Execute("INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate," +
+                    " sDetails, dtValue) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+                    (int)Item.iInvoiceItemId, iInvoiceInternalKey, ++iLineId, line.iTenderId, line.cAmount * line.cExchangeRate,
+                    (int)line.iCurrency, line.cExchangeRate, line.sDetails, dtValue);
+            }
+            _mdb.Execute("UPDATE InvoiceHeader SET bHasTenderLines = @p2 WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1",
+                (int)Item.iInvoiceItemId, iInvoiceInternalKey, lstTenderLines != null && lstTenderLines.Count > 0);
+            DataSet dsName = _mdb.ds("SELECT 'InvoiceHeader' AS sTblName");
+            DataSet dsRow = _mdb.ds("SELECT * FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", (int)Item.iInvoiceItemId, iInvoiceInternalKey);
+            DataSet dsRetVal = new DataSet();
+            dsRetVal.Tables.Add(dsName.Tables[0].Copy());
+            dsRetVal.Tables[0].TableName = "Table";
+            dsRetVal.Tables.Add(dsRow.Tables[0].Copy());
+            dsRetVal.Tables[1].TableName = "Table1";
+            return dsRetVal;
+        }
+
+        private void InsHeader(short iInvoiceItemId, short iSaleItemId, int iUserId)
+        {
+            iInvoiceInternalKey = _mdb.ExecuteIntScalar("SELECT max(iInvoiceInternalKey) FROM InvoiceHeader WHERE iItemId = " + iInvoiceItemId) + 1;
+            int iInvoiceId = Convert.ToInt32(_mdb.Scalar("SELECT ifnull(max(iInvoiceId), 0) + 1 FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceType = @p1 AND iHPIndex = @p2",
+                (int)iInvoiceItemId, (int)InvoiceType, iHPIndex));
+            _mdb.Execute("INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceId, iInvoiceType, iResItemId, iOrderId, iClientId, dtCreated," +
+                " cAmount, iHPIndex, iClerkId, bLocationHeadOffice, iCashRegistrNo) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12)",
+                (int)iInvoiceItemId, iInvoiceInternalKey, iInvoiceId, (int)InvoiceType, iResItemId > 0 ? iResItemId : iSaleItemId, OrderId,
+                iClientId, DateTime.Now, cAmount, iHPIndex, iUserId, bLocationHeadOffice, iCashRegistrNo);
+        }
+
+        /// <summary>
+        /// The document's rows as XML: NewDataSet{InvoiceHeader, InvoiceLines..., InvoiceTender...}.
+        /// </summary>
+        private string sXml(short iInvoiceItemId, int iKey)
+        {
+            DataSet ds = new DataSet("NewDataSet");
+            foreach (string sTable in new[] { "InvoiceHeader", "InvoiceLines", "InvoiceTender" })
+            {
+                DataTable dt = _mdb.ds("SELECT * FROM " + sTable + " WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", (int)iInvoiceItemId, iKey).Tables[0].Copy();
+                dt.TableName = sTable;
+                ds.Tables.Add(dt);
+            }
+            return ds.GetXml();
+        }
+
+        /// <summary>
+        /// Prints the document to the receipt printer's file in the data folder (PosPrint_<key>.txt).
+        /// </summary>
+        public void PosPrinterPrint(BCDictionary Dictionary, CItem Item, int iKey, eLang_t eLang)
+        {
+            DataSet ds = _mdb.ds("SELECT iInvoiceId, iInvoiceType, cAmount, dtCreated FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", (int)Item.iInvoiceItemId, iKey);
+            if (ds.Tables[0].Rows.Count == 0)
+                return;
+            DataRow dr = ds.Tables[0].Rows[0];
+            List<string> lstText = new List<string> { Item.sName, Dictionary.Translate(((eInvoiceType_t)Convert.ToInt32(dr["iInvoiceType"])).ToString(), (int)eLang) + " " + dr["iInvoiceId"],
+                Convert.ToDateTime(dr["dtCreated"]).ToString("dd/MM/yyyy HH:mm") };
+            foreach (DataRow drLine in _mdb.ds("SELECT sDesc, iQty, cAmount FROM InvoiceLines WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1 ORDER BY iLineId", (int)Item.iInvoiceItemId, iKey).Tables[0].Rows)
+                lstText.Add(string.Format("{0} x{1} {2:0.00}", drLine["sDesc"], drLine["iQty"], drLine["cAmount"]));
+            lstText.Add(Dictionary.Translate("Total", (int)eLang) + " " + Convert.ToDecimal(dr["cAmount"]).ToString("0.00"));
+            File.AppendAllLines(Path.Combine(_Token.sDataDir, "PosPrint_" + iKey + ".txt"), lstText);
+        }
+
+        /// <summary>
+        /// The document's printout: its rows drawn by Invoice.xsl into Invoice_<key>.htm in the data
+        /// folder (the rows' XML in Invoice_<key>.xml when there is no stylesheet). bFirstPrint false
+        /// marks a copy.
+        /// </summary>
+        public void Print(Form Owner, CItem Item, int iKey, bool bPrint, object oAltPrn, bool bFirstPrint)
+        {
+            string sDocXml = sXml(Item.iInvoiceItemId, iKey);
+            if (!bFirstPrint)
+                sDocXml = sDocXml.Replace("</NewDataSet>", "<bCopy>1</bCopy></NewDataSet>");
+            string sXslPath = EZMiscForms.XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, "Invoice.xsl");
+            string sFile = Path.Combine(_Token.sDataDir, "Invoice_" + iKey);
+            if (!File.Exists(sXslPath))
+            {
+                File.WriteAllText(sFile + ".xml", sDocXml);
+                return;
+            }
+            XslCompiledTransform xsl = new XslCompiledTransform();
+            xsl.Load(sXslPath);
+            using (StringWriter sw = new StringWriter())
+            {
+                xsl.Transform(new System.Xml.XmlTextReader(new StringReader(sDocXml)), null, sw);
+                File.WriteAllText(sFile + ".htm", sw.ToString());
+            }
+        }
     }
 }

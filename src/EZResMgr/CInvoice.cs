@@ -1,3 +1,6 @@
+using EZdb;
+using EZMisc;
+
 namespace EZResMgr
 {
     /// <summary>
@@ -5,6 +8,10 @@ namespace EZResMgr
     /// </summary>
     public class CInvoice : BCInvoice
     {
+        public CInvoice(CInfoToken a_Token, CMdb a_mdb) : base(a_Token, a_mdb)
+        {
+        }
+
         /// <summary>
         /// The form a document takes: a plain invoice, or a receipt that closes invoices.
         /// </summary>

@@ -8,7 +8,7 @@ namespace EZResMgr
     /// </summary>
     public class CInvoiceOffLine : CInvoice
     {
-        public CInvoiceOffLine(CInfoToken a_Token, CMdb a_mdb)
+        public CInvoiceOffLine(CInfoToken a_Token, CMdb a_mdb) : base(a_Token, a_mdb)
         {
         }
     }

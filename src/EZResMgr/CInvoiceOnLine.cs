@@ -1,29 +1,15 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
 using EZdb;
 using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZResMgr
 {
+    /// <summary>
+    /// A document of the invoice item written through the central web service (Service).
+    /// </summary>
     public class CInvoiceOnLine : CInvoice
     {
-        public CInvoiceOnLine(CInfoToken p0, CMdb p1)
+        public CInvoiceOnLine(CInfoToken a_Token, CMdb a_mdb) : base(a_Token, a_mdb)
         {
-            // GEN-TODO
         }
         public CWebService Service { get; set; }
     }

@@ -1,40 +1,19 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
 using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZBrain.Invoice
 {
+    /// <summary>
+    /// An item line of a document (InvoiceLines): iQty x cUnitPrice, less the reservation's discount
+    /// percent (cResDiscount) and the line discount (cDiscount), gives cPrice.
+    /// </summary>
     public class CInvoiceLine
     {
-        public CInvoiceLine()
-        {
-            // GEN-TODO
-        }
-        public bool bInclude { get; set; }
-        public bool bIsExtra { get; set; }
+        public bool bInclude { get; set; } = true;
         public bool bIsReservationLine { get; set; }
         public bool bLineNoVat { get; set; }
         public bool bMonthlyPayment { get; set; }
-        public decimal cCalaculatedPrice { get; set; }
-        public decimal cCalaculatedUnitPrice { get; set; }
         public decimal cDiscount { get; set; }
-        public decimal cDiscountPercent { get; set; }
-        public decimal cExchangeRate { get; set; }
+        public decimal cExchangeRate { get; set; } = 1;
         public decimal cPrice { get; set; }
         public decimal cResDiscount { get; set; }
         public decimal cUnitPrice { get; set; }
@@ -48,13 +27,64 @@ namespace EZBrain.Invoice
         public int iLineId { get; set; }
         public int iPaymentIndex { get; set; }
         public int iPriceLevel { get; set; }
-        public short iQty { get; set; }
+        public short iQty { get; set; } = 1;
         public int iRefId { get; set; }
         public int iRefId2 { get; set; }
         public short iRefRoomId { get; set; }
-        public short iRefType { get; set; }
         public short iResItemId { get; set; }
-        public string sDesc { get; set; }
-        public string sReductiuonKey { get; set; }
+        public string sDesc { get; set; } = "";
+
+        public short iRefType
+        {
+            get { return (short)eRefType; }
+        }
+
+        /// <summary>
+        /// An extra of a reservation (an add or a day extra), not a room.
+        /// </summary>
+        public bool bIsExtra
+        {
+            get { return eRefType == eRefType_t.Add || eRefType == eRefType_t.DayExtra; }
+        }
+
+        /// <summary>
+        /// The line's price from quantity, unit price and both discounts.
+        /// </summary>
+        public decimal cCalaculatedPrice
+        {
+            get { return iQty * cUnitPrice * (100 - cResDiscount) / 100 - cDiscount; }
+        }
+
+        /// <summary>
+        /// The unit price that, with the line discount, makes up cPrice.
+        /// </summary>
+        public decimal cCalaculatedUnitPrice
+        {
+            get { return (cPrice + cDiscount) / (iQty != 0 ? iQty : 1); }
+        }
+
+        /// <summary>
+        /// The line discount as a percent of the line before it.
+        /// </summary>
+        public decimal cDiscountPercent
+        {
+            get
+            {
+                decimal cGross = cPrice + cDiscount;
+                return cGross != 0 ? cDiscount * 100 / cGross : 0;
+            }
+        }
+
+        /// <summary>
+        /// Lines with the same key are printed as one line.
+        /// </summary>
+        public string sReductiuonKey
+        {
+            get
+            {
+                return string.Join("~", iResItemId, iRefType, iItemInternalKey, iRefRoomId, sDesc, cUnitPrice, cVat,
+                    iCurrency, bLineNoVat, cDiscountPercent);
+            }
+        }
     }
 }

@@ -1,40 +1,30 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EZBrain.Invoice
 {
+    /// <summary>
+    /// A payment line of a document (InvoiceTender): tender, amount in its currency and rate.
+    /// </summary>
     public class CInvoiceTenderLine
     {
-        public CInvoiceTenderLine()
-        {
-            // GEN-TODO
-        }
         public decimal cAmount { get; set; }
-        public decimal cExchangeRate { get; set; }
+        public decimal cExchangeRate { get; set; } = 1;
         public bool ClearedByEmv { get; set; }
         public short iCurrency { get; set; }
         public int iTenderId { get; set; }
-        public string sDetails { get; set; }
-        public string sSlipXml { get; set; }
-        public void Dup(CInvoiceTenderLine p0)
+        public string sDetails { get; set; } = "";
+        public string sSlipXml { get; set; } = "";
+
+        /// <summary>
+        /// Takes every value of TenderLine.
+        /// </summary>
+        public void Dup(CInvoiceTenderLine TenderLine)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            cAmount = TenderLine.cAmount;
+            cExchangeRate = TenderLine.cExchangeRate;
+            ClearedByEmv = TenderLine.ClearedByEmv;
+            iCurrency = TenderLine.iCurrency;
+            iTenderId = TenderLine.iTenderId;
+            sDetails = TenderLine.sDetails;
+            sSlipXml = TenderLine.sSlipXml;
         }
     }
 }

@@ -1,30 +1,16 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
 using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZBrain.Invoice
 {
+    /// <summary>
+    /// A credit card chosen for a payment line of the invoice screen; TenderId is the line's row.
+    /// </summary>
     public class TenderCard : CCard
     {
-        public TenderCard(short p0)
+        public TenderCard(short a_iTenderId)
         {
-            // GEN-TODO
+            TenderId = a_iTenderId;
         }
-        public int TenderId { get; set; }
+        public int TenderId { get; private set; }
     }
 }

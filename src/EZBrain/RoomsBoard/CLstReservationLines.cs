@@ -1,35 +1,22 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
 
 namespace EZBrain.RoomsBoard
 {
+    /// <summary>
+    /// The reservation lines (Reservations.iLineId) a document is made for; empty means the whole order.
+    /// </summary>
     public class CLstReservationLines
     {
-        public CLstReservationLines()
+        public List<int> lst { get; set; } = new List<int>();
+
+        public int Count
         {
-            // GEN-TODO
+            get { return lst.Count; }
         }
-        public int Count { get; set; }
-        public List<int> lst { get; set; }
-        public bool IsInList(int p0)
+
+        public bool IsInList(int iLineId)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return lst.Contains(iLineId);
         }
     }
 }
