@@ -1,30 +1,48 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
+using System.Globalization;
 using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
+using System.Xml;
 
 namespace EZMiscForms
 {
+    /// <summary>
+    /// Today's rates from the Bank of Israel's feed (CURRENCIES/CURRENCY{CURRENCYCODE, UNIT, RATE}):
+    /// Fill writes the dollar, euro and pound into slots 1-3 of the rates it was given, each raised
+    /// by cPennysAddToRate agorot.
+    /// </summary>
     public class CBankIsraelRates
     {
-        public CBankIsraelRates(object p0, decimal p1)
+        /// <summary>
+        /// The feed's address (a URL or a file); the start may point it elsewhere.
+        /// </summary>
+        public static string sFeedUrl { get; set; } = "https://www.boi.org.il/currency.xml";
+
+        private decimal[] _aExchangeRates;
+        private decimal _cPennysAddToRate;
+
+        public CBankIsraelRates(object a_aExchangeRates, decimal a_cPennysAddToRate)
         {
-            // GEN-TODO
+            _aExchangeRates = (decimal[])a_aExchangeRates;
+            _cPennysAddToRate = a_cPennysAddToRate;
+            Fill = new ThreadStart(FillRates);
         }
-        public ThreadStart Fill { get; set; }
+
+        public ThreadStart Fill { get; private set; }
+
+        private void FillRates()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(sFeedUrl);
+            string[] aCodes = { "", "USD", "EUR", "GBP" };
+            for (int i = 1; i < aCodes.Length && i < _aExchangeRates.Length; i++)
+            {
+                XmlNode node = doc.SelectSingleNode("//CURRENCY[CURRENCYCODE='" + aCodes[i] + "']");
+                if (node == null)
+                    continue;
+                decimal cRate = decimal.Parse(node["RATE"].InnerText, CultureInfo.InvariantCulture);
+                decimal cUnit = decimal.Parse(node["UNIT"].InnerText, CultureInfo.InvariantCulture);
+                _aExchangeRates[i] = Math.Round(cRate / cUnit + _cPennysAddToRate / 100, 4);
+            }
+        }
     }
 }

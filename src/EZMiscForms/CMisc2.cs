@@ -1,29 +1,18 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EZMiscForms
 {
+    /// <summary>
+    /// Printer settings of the program.
+    /// </summary>
     public static class CMisc2
     {
-        public static void SetDefaultPrinter(string p0)
+        /// <summary>
+        /// The printer the program's printouts go to; "" is the system's default.
+        /// </summary>
+        public static string sDefaultPrinter { get; private set; } = "";
+
+        public static void SetDefaultPrinter(string sPrinterName)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            sDefaultPrinter = sPrinterName ?? "";
         }
     }
 }

@@ -90,9 +90,36 @@ namespace EZMiscForms
                 }
             }
         }
-        public static int ShowOptions3(Form p0, CInfoToken p1, string p2, string p3, string p4)
+        /// <summary>
+        /// Offers three options; answers 1, 2 or 3 for the one picked, 0 when the dialog is cancelled or closed.
+        /// </summary>
+        public static int ShowOptions3(IWin32Window owner, CInfoToken a_Token, string sOption1, string sOption2, string sOption3)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            using (CMsg dlg = new CMsg(a_Token, ""))
+            {
+                BCDictionary dic = a_Token?.Dictionary;
+                dlg.lblText.Visible = false;
+                dlg.pnlButtons.Dock = DockStyle.Fill;
+                dlg.pnlButtons.FlowDirection = FlowDirection.TopDown;
+                dlg.ClientSize = new Size(360, 170);
+                dlg.AcceptButton = dlg.AddButton(sOption1, DialogResult.OK);
+                dlg.AddButton(sOption2, DialogResult.No);
+                dlg.AddButton(sOption3, DialogResult.Retry);
+                dlg.CancelButton = dlg.AddButton(dic != null ? dic.Translate("Cancel") : "Cancel", DialogResult.Cancel);
+                foreach (Control bt in dlg.pnlButtons.Controls)
+                    bt.Width = 340;
+                switch (dlg.ShowDialog(owner))
+                {
+                    case DialogResult.OK:
+                        return 1;
+                    case DialogResult.No:
+                        return 2;
+                    case DialogResult.Retry:
+                        return 3;
+                    default:
+                        return 0;
+                }
+            }
         }
     }
 }

@@ -1,29 +1,9 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
-using System.Collections;
-using System.Linq;
-using System.Xml;
-using System.Threading;
-using EZCommon;
-using EZdb;
-using EZMisc;
-using EZBrain;
-using EZBrain.Invoice;
-using EZBrain.CreditCard;
-using EZResMgr;
-using EZMiscForms;
-using EzModel.Data.Entity;
-using EZBrain.Coupon;
-
 namespace EZMiscForms
 {
+    /// <summary>
+    /// The invoices report's settings (header kind, items, database) for frmSimpleHtml.
+    /// </summary>
     public class CXmlRpt_Invoices : BCXmlRptFactory
     {
-        public CXmlRpt_Invoices()
-        {
-            // GEN-TODO
-        }
     }
 }

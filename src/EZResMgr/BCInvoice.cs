@@ -131,20 +131,20 @@ namespace EZResMgr
         }
 
         /// <summary>
-        /// Prints the document to the receipt printer's file in the data folder (PosPrint_<key>.txt).
+        /// Prints the document on the receipt printer: item name, type and number, date, lines, total.
         /// </summary>
         public void PosPrinterPrint(BCDictionary Dictionary, CItem Item, int iKey, eLang_t eLang)
         {
-            DataSet ds = _mdb.ds("SELECT iInvoiceId, iInvoiceType, cAmount, dtCreated FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", (int)Item.iInvoiceItemId, iKey);
-            if (ds.Tables[0].Rows.Count == 0)
+            DataTable dt = _mdb.ds("SELECT iInvoiceId, iInvoiceType, cAmount, dtCreated FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", (int)Item.iInvoiceItemId, iKey).Tables[0];
+            if (dt.Rows.Count == 0)
                 return;
-            DataRow dr = ds.Tables[0].Rows[0];
-            List<string> lstText = new List<string> { Item.sName, Dictionary.Translate(((eInvoiceType_t)Convert.ToInt32(dr["iInvoiceType"])).ToString(), (int)eLang) + " " + dr["iInvoiceId"],
+            DataRow dr = dt.Rows[0];
+            List<string> lstText = new List<string> { Item.sName, Dictionary.Translate(((eInvoiceType_t)Convert.ToInt32(dr["iInvoiceType"])).ToString(), eLang) + " " + dr["iInvoiceId"],
                 Convert.ToDateTime(dr["dtCreated"]).ToString("dd/MM/yyyy HH:mm") };
             foreach (DataRow drLine in _mdb.ds("SELECT sDesc, iQty, cAmount FROM InvoiceLines WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1 ORDER BY iLineId", (int)Item.iInvoiceItemId, iKey).Tables[0].Rows)
                 lstText.Add(string.Format("{0} x{1} {2:0.00}", drLine["sDesc"], drLine["iQty"], drLine["cAmount"]));
-            lstText.Add(Dictionary.Translate("Total", (int)eLang) + " " + Convert.ToDecimal(dr["cAmount"]).ToString("0.00"));
-            File.AppendAllLines(Path.Combine(_Token.sDataDir, "PosPrint_" + iKey + ".txt"), lstText);
+            lstText.Add(Dictionary.Translate("Total", eLang) + " " + Convert.ToDecimal(dr["cAmount"]).ToString("0.00"));
+            MyClasses.CPrintingProcs.PosPrintLines(_Token, _mdb, lstText);
         }
 
         /// <summary>
