@@ -368,3 +368,13 @@ CREATE TABLE ResMonthlyPayments (
     cAmount money,
     iInvoiceInternalKey int DEFAULT 0, -- the invoice that billed it, 0: not billed
     PRIMARY KEY (iItemId, iRefType, iRefId, iPaymentIndex));
+
+-- The credit cards kept with an order (frmOrder.QueryCreditCards): sCard is the card's text (CCard.ToString).
+CREATE TABLE OrderCreditCards (
+    iItemId smallint NOT NULL,
+    iOrderId int NOT NULL,
+    iLineType smallint NOT NULL,       -- the order line's join type (CtblJoinLine.LineToJoin)
+    iCardIndex int NOT NULL,
+    sCard nvarchar(500),
+    bActive bit DEFAULT 1,
+    PRIMARY KEY (iItemId, iOrderId, iLineType, iCardIndex));

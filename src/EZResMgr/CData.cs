@@ -1,3 +1,4 @@
+using EZBrain.RoomsBoard;
 using System;
 using System.Data;
 using System.Xml;
@@ -12,29 +13,82 @@ namespace EZResMgr
     public static class CData
     {
         /// <summary>
-        /// The XML of the report sRptName for a period: the first part of its named query
-        /// (@bHeadOffice, @iInvoiceItemId, @iItemId, @iHPIndex, @dtStart, @dtEnd), as
-        /// NewDataSet{sRptName (the title), sdtStart, sdtEnd, Table...}.
+        /// The first part of the report's named query with its values: @bHeadOffice, @iInvoiceItemId,
+        /// @iItemId / @iResItemId, @iHPIndex, @dtStart, @dtEnd (yyyy-MM-dd), @iUserId, @iClientId,
+        /// @iOrderId, @iInvoiceInternalKey, @iResLine, @lstResLines (the lines, "0" for none);
+        /// @iInvoiceType -1 and @iInvoiceId 0 (all).
+        /// </summary>
+        private static DataSet dsRpt(CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, int iHPIndex, string sRptName,
+            int iUserId, DateTime dtStart, DateTime dtEnd, int iClientId, int iOrderId, int iInvoiceInternalKey, int iResLine, CLstReservationLines lstReservationLines)
+        {
+            string sSql = a_mdb.SQLQuery(sRptName).Split('~')[0];
+            string sResLines = lstReservationLines == null || lstReservationLines.Count == 0 ? "0" : string.Join(",", lstReservationLines.lst);
+            sSql = sSql.Replace("@bHeadOffice", bHeadOffice ? "1" : "0").Replace("@iInvoiceItemId", iInvoiceItemId.ToString())
+                .Replace("@iResItemId", iItemId.ToString()).Replace("@iItemId", iItemId.ToString()).Replace("@iHPIndex", iHPIndex.ToString())
+                .Replace("@dtStart", dtStart.ToString("yyyy-MM-dd")).Replace("@dtEnd", dtEnd.ToString("yyyy-MM-dd"))
+                .Replace("@iUserId", iUserId.ToString()).Replace("@iClientId", iClientId.ToString()).Replace("@iOrderId", iOrderId.ToString())
+                .Replace("@iInvoiceInternalKey", iInvoiceInternalKey.ToString()).Replace("@iInvoiceType", "-1").Replace("@iInvoiceId", "0")
+                .Replace("@iResLine", iResLine.ToString()).Replace("@lstResLines", sResLines);
+            DataSet ds = a_mdb.ds(sSql);
+            ds.DataSetName = "NewDataSet";
+            return ds;
+        }
+
+        /// <summary>
+        /// The report's XML: NewDataSet{sRptName (the title), sdtStart, sdtEnd (the last day), bHideDraftMarks, Table...}.
+        /// </summary>
+        private static string xmlRpt(DataSet ds, string sTitle, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(ds.GetXml());
+            XmlElement elDraft = doc.CreateElement("bHideDraftMarks");
+            elDraft.InnerText = bHideDraftMarks ? "1" : "0";
+            XmlElement elStart = doc.CreateElement("sdtStart");
+            elStart.InnerText = dtStart.ToString("dd/MM/yyyy");
+            XmlElement elEnd = doc.CreateElement("sdtEnd");
+            elEnd.InnerText = dtEnd.AddDays(-1).ToString("dd/MM/yyyy");
+            XmlElement elName = doc.CreateElement("sRptName");
+            elName.InnerText = sTitle;
+            doc.DocumentElement.PrependChild(elDraft);
+            doc.DocumentElement.PrependChild(elEnd);
+            doc.DocumentElement.PrependChild(elStart);
+            doc.DocumentElement.PrependChild(elName);
+            return doc.OuterXml;
+        }
+
+        /// <summary>
+        /// The report's rows for a period, of a client, an order or one document (0 for all).
         /// </summary>
         public static DataSet dsInvoiceRpt(CInfoToken a_Token, CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, int iHPIndex,
             string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks, int iClientId, int iOrderId, int iInvoiceInternalKey)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return dsRpt(a_mdb, bHeadOffice, iInvoiceItemId, iItemId, iHPIndex, sRptName, iUserId, dtStart, dtEnd, iClientId, iOrderId, iInvoiceInternalKey, 0, null);
         }
 
         public static string xmlInvoiceRpt(CInfoToken a_Token, CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, int iHPIndex,
             string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks, int iClientId, int iOrderId, int iInvoiceInternalKey)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return xmlInvoiceRpt(a_Token, a_mdb, bHeadOffice, iInvoiceItemId, iItemId, iHPIndex, sRptName, sTitle, iUserId, dtStart, dtEnd,
+                bHideDraftMarks, iClientId, iOrderId, iInvoiceInternalKey, 0, null);
         }
 
+        /// <summary>
+        /// As above, for one reservation line (iResLine) or a list of lines of the order (0 and empty: the whole order).
+        /// </summary>
         public static string xmlInvoiceRpt(CInfoToken a_Token, CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, int iHPIndex,
             string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks, int iClientId, int iOrderId, int iInvoiceInternalKey,
-            int iResLine, EZBrain.RoomsBoard.CLstReservationLines lstReservationLines)
+            int iResLine, CLstReservationLines lstReservationLines)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            DataSet ds = dsRpt(a_mdb, bHeadOffice, iInvoiceItemId, iItemId, iHPIndex, sRptName, iUserId, dtStart, dtEnd, iClientId, iOrderId,
+                iInvoiceInternalKey, iResLine, lstReservationLines);
+            return xmlRpt(ds, sTitle, dtStart, dtEnd, bHideDraftMarks);
         }
 
+        /// <summary>
+        /// The XML of the report sRptName for a period: the first part of its named query
+        /// (@bHeadOffice, @iInvoiceItemId, @iItemId, @iHPIndex, @dtStart, @dtEnd), as
+        /// NewDataSet{sRptName (the title), sdtStart, sdtEnd, Table...}.
+        /// </summary>
         public static string xmlInvoiceRpt(CInfoToken a_Token, CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, short iHPIndex,
             string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks)
         {

@@ -33,13 +33,37 @@ namespace EZResMgr
             Width = 480;
             Height = 240;
         }
-        public static CreditCards QueryCreditCards(CMdb p0, int p1, int p2, int p3, int p4, bool p5)
+        /// <summary>
+        /// The cards kept with the order's line (OrderCreditCards), the inactive ones too when bIncludeInactive.
+        /// </summary>
+        public static CreditCards QueryCreditCards(CMdb a_mdb, int iLicenseType, int iItemId, int iOrderId, int iLineType, bool bIncludeInactive)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            CreditCards Cards = new CreditCards((iLicenseType & (int)eLicenseType_t.eLicenseType_ResCalc) > 0);
+            DataTable dt = a_mdb.ds("SELECT sCard, bActive FROM OrderCreditCards WHERE iItemId = @p0 AND iOrderId = @p1 AND iLineType = @p2" +
+                " AND (@p3 = 1 OR bActive = 1) ORDER BY iCardIndex", iItemId, iOrderId, iLineType, bIncludeInactive).Tables[0];
+            foreach (DataRow dr in dt.Rows)
+            {
+                CCard Card = new CCard();
+                Card.FromString(dr["sCard"].ToString());
+                Card.bActive = Convert.ToBoolean(dr["bActive"]);
+                Cards.Add(Card);
+            }
+            return Cards;
         }
-        public static void RelocateCreditCard(CInfoToken p0, CMdb p1, CWebService p2, string p3, int p4, short p5, eOrderLineType_t p6)
+
+        /// <summary>
+        /// Moves the reservation's own card (sCCard, the card's text) into the order's card list,
+        /// unless it is there already.
+        /// </summary>
+        public static void RelocateCreditCard(CInfoToken a_Token, CMdb a_mdb, CWebService a_Service, string sCCard, int iOrderId, short iItemId, eOrderLineType_t eLineType)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            int iLineType = CtblJoinLine.LineToJoin(eLineType);
+            if (Convert.ToInt32(a_mdb.Scalar("SELECT count(*) FROM OrderCreditCards WHERE iItemId = @p0 AND iOrderId = @p1 AND iLineType = @p2 AND sCard = @p3",
+                (int)iItemId, iOrderId, iLineType, sCCard)) > 0)
+                return;
+            a_mdb.Execute("INSERT INTO OrderCreditCards (iItemId, iOrderId, iLineType, iCardIndex, sCard, bActive)" +
+                " SELECT @p0, @p1, @p2, ifnull(max(iCardIndex), 0) + 1, @p3, 1 FROM OrderCreditCards WHERE iItemId = @p0 AND iOrderId = @p1 AND iLineType = @p2",
+                (int)iItemId, iOrderId, iLineType, sCCard);
         }
     }
 }
