@@ -19,11 +19,18 @@ using EZBrain.Coupon;
 
 namespace EZBrain.Invoice
 {
+    /// <summary>
+    /// Works out what the invoice screen loads for an order (lines, client, balance) as a CFrmInvoiceResponse.
+    /// </summary>
     public class CFrmInvoice
     {
-        public CFrmInvoice(BCDBInterface p0, eLang_t p1)
+        private BCDBInterface _Data;
+        private eLang_t _eLang;
+
+        public CFrmInvoice(BCDBInterface a_Data, eLang_t a_eLang)
         {
-            // GEN-TODO
+            _Data = a_Data;
+            _eLang = a_eLang;
         }
         public CFrmInvoiceResponse Get(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4)
         {
