@@ -40,6 +40,8 @@ namespace EZBrain.Invoice
         private int _iOrderId;
         private decimal _cAmount;
         private List<CInvoiceLine> _lstLines;
+        // Each kept line's amount in the country's currency, VAT included.
+        private List<decimal> _lstAmounts;
         private List<CInvoiceTenderLine> _lstTenders;
         // The page row of each tender line, and whether the page says its card was charged before.
         private List<int> _lstTenderRows;
@@ -136,7 +138,7 @@ namespace EZBrain.Invoice
             if (!ReadTenders(bPayments) || !ReadLines(!bReceipt, bLines))
                 return false;
 
-            decimal cLines = _lstLines.Sum(l => l.cCalaculatedPrice);
+            decimal cLines = _lstAmounts.Sum();
             decimal cTotal = Try(() => Convert.ToDecimal(User.PriceAfterVat), cLines);
             decimal cPaid = _lstTenders.Sum(t => t.cAmount);
             decimal cDeducted = 0;
@@ -251,13 +253,14 @@ namespace EZBrain.Invoice
         }
 
         /// <summary>
-        /// The active lines with a description and a price. cCalaculatedPrice is the line's amount
+        /// The active lines with a description and a price. _lstAmounts holds each one's amount
         /// in the country's currency, VAT included, after the document's discount (which applies
         /// to reservation lines, or to every line of a manual invoice, as the screen computes it).
         /// </summary>
         private bool ReadLines(bool bCheck, bool bKeep)
         {
             _lstLines = new List<CInvoiceLine>();
+            _lstAmounts = new List<decimal>();
             bool bVatOnTop = Try(() => User.VatIncluded, "") == "1";
             decimal cDiscount = Try(() => User.Discount, 0m);
             for (int iLine = 0; iLine < User.InvoiceLines; iLine++)
@@ -287,12 +290,11 @@ namespace EZBrain.Invoice
                 Line.cExchangeRate = Rate(Line.iCurrency);
                 if (Line.cExchangeRate == 0)
                     return Refuse(Msg(84), MessageBoxIcon.Information);
-                Line.bIsExtra = User.InvoiceLineExtra(iLine);
+                bool bExtra = User.InvoiceLineExtra(iLine);
                 Line.bLineNoVat = User.InvoiceLineNoVat(iLine);
-                Line.cVat = Line.bLineNoVat ? 0 : (Line.bIsExtra ? User.Vat : User.VatRooms);
+                Line.cVat = Line.bLineNoVat ? 0 : (bExtra ? User.Vat : User.VatRooms);
                 Line.iResItemId = User.InvoiceLineResItemId(iLine);
                 Line.eRefType = User.InvoiceLineRefType(iLine);
-                Line.iRefType = (short)Line.eRefType;
                 Line.iRefId = User.InvoiceLineRefId(iLine);
                 Line.iItemInternalKey = User.InvoiceLineItemInternalKey(iLine);
                 Line.eTaxBaseDocType = User.InvoiceLineTaxBaseDocType(iLine);
@@ -303,9 +305,11 @@ namespace EZBrain.Invoice
                     cAmount -= cAmount * cDiscount / 100;
                 if (bVatOnTop)
                     cAmount += cAmount * Line.cVat / 100;
-                Line.cCalaculatedPrice = Math.Round(cAmount, 2);
                 if (bKeep)
+                {
                     _lstLines.Add(Line);
+                    _lstAmounts.Add(Math.Round(cAmount, 2));
+                }
             }
             return true;
         }
@@ -416,10 +420,11 @@ namespace EZBrain.Invoice
                     " iHPIndex, iClerkId, bLocationHeadOffice, iCashRegistrNo, bHasTenderLines) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13)",
                     _iItemId, iKey, iInvoiceId, (int)_eType, _iResItemId, _iOrderId, Invoice.iClientId, sNow, _cAmount,
                     Invoice.iHPIndex, User.Clerk, Invoice.bLocationHeadOffice, Invoice.iCashRegistrNo, _lstTenders.Count > 0);
-                foreach (CInvoiceLine Line in _lstLines)
+                for (int i = 0; i < _lstLines.Count; i++)
                     mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty)" +
                         " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
-                        _iItemId, iKey, Line.iLineId, Line.iRefType, Line.iRefId, Line.sDesc, Line.iCurrency, Line.cExchangeRate, Line.cCalaculatedPrice, Line.cVat, Line.iItemInternalKey, Line.iQty);
+                        _iItemId, iKey, _lstLines[i].iLineId, _lstLines[i].iRefType, _lstLines[i].iRefId, _lstLines[i].sDesc, _lstLines[i].iCurrency, _lstLines[i].cExchangeRate,
+                        _lstAmounts[i], _lstLines[i].cVat, _lstLines[i].iItemInternalKey, _lstLines[i].iQty);
                 foreach (CInvoiceTenderLine TenderLine in _lstTenders)
                 {
                     string[] asDetails = (TenderLine.sDetails ?? "").Split(';');
