@@ -562,7 +562,7 @@ namespace GarveZo
                         element = webBrowser1.Document.GetElementById("tbs;0;" + ids[1]);
                         if (element != null)
                         {
-                            element.Focus();
+                            element.InvokeMember("focus");
                         }
 
                         webBrowser1.Document.GetElementById("TendercPrice;" + ids[1]).SetAttribute("disabled", "");
@@ -631,7 +631,7 @@ namespace GarveZo
                                 oHElement = webBrowser1.Document.GetElementById("tbs;5;" + ids[1]);
                                 try
                                 {
-                                    oHElement.Focus();
+                                    oHElement.InvokeMember("focus");
                                 }
                                 catch
                                 {

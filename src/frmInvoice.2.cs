@@ -585,7 +585,7 @@ namespace GarveZo
                     try
                     {
                         hEl = webBrowser1.Document.GetElementById("tbsUserFullName");
-                        hEl.Focus();
+                        hEl.InvokeMember("focus");
 
                         hEl = webBrowser1.Document.GetElementById("chkYesno;0");
                         // With no order, the first line's checkbox is forced on and locked.

@@ -925,7 +925,7 @@ namespace GarveZo
 
     public void PaymentLineFieldFocus(int Line, int Field)
     {
-      this.webBrowser1.Document.GetElementById("tbs;" + Field.ToString() + ";" + Line.ToString()).Focus();
+      this.webBrowser1.Document.GetElementById("tbs;" + Field.ToString() + ";" + Line.ToString()).InvokeMember("focus");
     }
 
     public bool InvMustHaveID
@@ -958,7 +958,7 @@ namespace GarveZo
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbsDesc;" + Line.ToString());
         elementById.Style = "width:98%;border:1px solid orange";
-        elementById.Focus();
+        elementById.InvokeMember("focus");
       }
       catch
       {

@@ -487,7 +487,7 @@ namespace GarveZo
                         if (!bValid)
                         {
                             webBrowser1.Document.GetElementById("lblRemark2").InnerHtml = _Token.Dictionary.Translate("mandatory", _Token.eLang) + " - " + _Token.Dictionary.Translate("date", _Token.eLang);
-                            el.Focus();
+                            el.InvokeMember("focus");
                         }
                     }
                     else if (iType == 5)//Vouchers
@@ -664,7 +664,7 @@ namespace GarveZo
                                 {
                                     el = webBrowser1.Document.GetElementById("tbsDesc;" + k.ToString());
                                     el.Style = "width:98%;border:1px solid orange";
-                                    el.Focus();
+                                    el.InvokeMember("focus");
                                 }
                                 catch { }
                             }

@@ -55,7 +55,7 @@ namespace GarveZo
 
         private EZCommon.eLang_t _eClientLang = EZCommon.eLang_t.eLang_HEB;
 
-        private System.Collections.ArrayList _aItemsList = new System.Collections.ArrayList();
+        private System.Collections.ArrayList _aItemsList;
         private List<EZdb.CSimpleItem> _lstItemsList = new List<EZdb.CSimpleItem>();
 
         private int iLineCounter = -1;
