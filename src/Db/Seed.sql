@@ -214,3 +214,7 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('InvoiceSelection', 1, 'בחירת מסמכים פתוחים');
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (151, 1, 'סכום הקבלות שונה מסכום החשבוניות. לשייך בכל זאת?');
+-- frmInvoice: extras sold on the invoice screen; the reserve's ticket is sold without VAT.
+INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VALUES
+    (1, 1, 'ארוחת בוקר', 60, 0),
+    (1, 2, 'כרטיס לשמורה', 50, 1);

@@ -120,6 +120,8 @@ namespace EZResMgr
         /// </summary>
         private string sXml(short iInvoiceItemId, int iKey)
         {
+            if (iKey == 0)
+                return sXmlUnwritten();
             DataSet ds = new DataSet("NewDataSet");
             foreach (string sTable in new[] { "InvoiceHeader", "InvoiceLines", "InvoiceTender" })
             {
@@ -127,6 +129,32 @@ namespace EZResMgr
                 dt.TableName = sTable;
                 ds.Tables.Add(dt);
             }
+            return ds.GetXml();
+        }
+
+        /// <summary>
+        /// A document not written (a draft) in the same shape, from its own lines and payments.
+        /// </summary>
+        private string sXmlUnwritten()
+        {
+            DataSet ds = new DataSet("NewDataSet");
+            DataTable dtHeader = ds.Tables.Add("InvoiceHeader");
+            dtHeader.Columns.Add("iInvoiceType", typeof(int));
+            dtHeader.Columns.Add("cAmount", typeof(decimal));
+            dtHeader.Rows.Add((int)InvoiceType, cAmount);
+            DataTable dtLines = ds.Tables.Add("InvoiceLines");
+            dtLines.Columns.Add("sDesc");
+            dtLines.Columns.Add("iQty", typeof(int));
+            dtLines.Columns.Add("cAmount", typeof(decimal));
+            dtLines.Columns.Add("cVat", typeof(decimal));
+            foreach (CInvoiceLine Line in lstInvoiceLines ?? new List<CInvoiceLine>())
+                dtLines.Rows.Add(Line.sDesc, Line.iQty, Line.cPrice * Line.cExchangeRate, Line.cVat);
+            DataTable dtTender = ds.Tables.Add("InvoiceTender");
+            dtTender.Columns.Add("iTenderId", typeof(int));
+            dtTender.Columns.Add("cAmount", typeof(decimal));
+            dtTender.Columns.Add("iCurrency", typeof(int));
+            foreach (CInvoiceTenderLine TenderLine in lstTenderLines ?? new List<CInvoiceTenderLine>())
+                dtTender.Rows.Add(TenderLine.iTenderId, TenderLine.cAmount, TenderLine.iCurrency);
             return ds.GetXml();
         }
 

@@ -30,13 +30,14 @@ namespace GarveZo.Tests
         }
 
         /// <summary>
-        /// Item line n: a room of the seed, its description, quantity, unit price and discount.
+        /// Item line n: an item of the seed (item~1~room or item~2~extra), its description,
+        /// quantity, unit price and discount.
         /// </summary>
-        private static void Line(CScreen s, int n, string sDesc, string sQty, string sUnitPrice, string sDiscount)
+        private static void Line(CScreen s, int n, string sKey, string sDesc, string sQty, string sUnitPrice, string sDiscount)
         {
-            // The list fills on the first click; choosing a room ticks the line.
+            // The list fills on the first click; choosing an item ticks the line.
             s.Click("ddliItemInternalKey;" + n);
-            s.Doc.GetElementById("ddliItemInternalKey;" + n).SetAttribute("value", "1~1~" + (n + 1));
+            s.Doc.GetElementById("ddliItemInternalKey;" + n).SetAttribute("value", sKey);
             s.Click("ddliItemInternalKey;" + n);
             Type(s, "tbsDesc;" + n, sDesc);
             Type(s, "tbiQty;" + n, sQty);
@@ -54,29 +55,97 @@ namespace GarveZo.Tests
             Type(s, "TendercPrice;" + n, sAmount);
         }
 
+        /// <summary>
+        /// A walk-in client, two lines (the reserve's ticket, 50 with no VAT, and a room, 2 x 100
+        /// less 10%) and the given payments; the cheque row gets its bank details.
+        /// </summary>
+        private static void Document(CScreen s, string sCash, string sChequeUsd)
+        {
+            Type(s, "tbsUserFullName", "ישראל ישראלי");
+            Line(s, 0, "1~2~2", "כרטיס לשמורה", "1", "50", "0");
+            Line(s, 1, "1~1~1", "חדר 101", "2", "100", "10");
+            Payment(s, 0, "1", sCash, "0");
+            Payment(s, 1, "2", sChequeUsd, "1");
+            string[] asCheque = { "12", "345", "678901", "1001", System.DateTime.Today.ToString("dd/MM/yyyy") };
+            for (int k = 0; k < asCheque.Length; k++)
+                Type(s, "tbs;" + k + ";1", asCheque[k]);
+        }
+
+        /// <summary>
+        /// Clicks the button, answering every message with OK; the messages' texts.
+        /// </summary>
+        private static string ClickAnswering(CScreen s, string sId)
+        {
+            var lst = new System.Collections.Generic.List<string>();
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is EZMiscForms.CMsg && f.Visible)
+                    {
+                        lst.Add(CScreen.FindControl(f, c => c is Label).Text);
+                        f.DialogResult = DialogResult.OK;
+                    }
+            };
+            t.Start();
+            s.Click(sId, 1500);
+            t.Stop();
+            return string.Join(";", lst);
+        }
+
+        private static string Rows(CScreen s, string sSql)
+        {
+            return s.mdb.ExecuteScaler(sSql);
+        }
+
         [Fact]
-        public void Explore()
+        public void InvoiceReceipt_TwoLinesTwoPayments_Written_Printed_NextNumberOnNextStart()
+        {
+            string sDbFile;
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                sDbFile = s.sDbFile;
+                Document(s, "100", "35");
+                Assert.Equal("230.00", Value(s, "tbcPriceAfterVat"));
+                Assert.Equal("229.50", Value(s, "cTenderPriceTotal"));
+                Assert.Equal("", ClickAnswering(s, "btUpdate"));
+                Assert.Equal(DialogResult.OK, s.form.DialogResult);
+                Assert.Equal("2,2,230,ישראל ישראלי", Rows(s, "select iInvoiceType||','||iInvoiceId||','||cAmount||','||C.sFullName from InvoiceHeader H join Clients C on C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
+                Assert.Equal("כרטיס לשמורה,1,50,0;חדר 101,2,180,17", Rows(s, "select group_concat(sDesc||','||iQty||','||cAmount||','||cVat, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
+                Assert.Equal("1,100,0,1;2,129.5,1,3.7", Rows(s, "select group_concat(iTenderId||','||cAmount||','||iCurrency||','||cExchangeRate, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
+                Assert.Contains("חדר 101", System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_309.htm")));
+            }
+            using (CScreen s = CScreen.Again(sDbFile, "frmInvoice").Show())
+            {
+                Document(s, "100", "35");
+                ClickAnswering(s, "btUpdate");
+                Assert.Equal("3", Rows(s, "select iInvoiceId from InvoiceHeader where iInvoiceInternalKey = 310"));
+            }
+        }
+
+        [Fact]
+        public void Draft_PrintedMarked_NothingWritten()
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
-                Type(s, "tbsUserFullName", "ישראל ישראלי");
-                Line(s, 0, "חדר 101", "2", "100", "10");
-                Line(s, 1, "חדר 102", "1", "50", "0");
-                Payment(s, 0, "1", "100", "0");
-                Payment(s, 1, "2", "35", "1");
-                // The cheque: bank, branch, account, number, date.
-                string[] asCheque = { "12", "345", "678901", "1001", System.DateTime.Today.ToString("dd/MM/yyyy") };
-                for (int k = 0; k < asCheque.Length; k++)
-                    Type(s, "tbs;" + k + ";1", asCheque[k]);
-                System.IO.File.WriteAllText("/tmp/x/page.htm", s.Doc.Body.OuterHtml);
-                System.IO.File.WriteAllText("/tmp/x/dbg.txt", string.Join("|", Value(s, "tbcPriceAfterVat"), Value(s,"TendercPrice;0"), Value(s,"TenderId;1"), Value(s,"TendercPrice;1"), Value(s,"TendercPrice;2"), Value(s,"cTenderPriceTotal")));
-                var lst = new System.Collections.Generic.List<string>();
-                Timer t = new Timer { Interval = 50 };
-                t.Tick += (o, e) => { foreach (Form f in Application.OpenForms) if (f is EZMiscForms.CMsg && f.Visible) { lst.Add(CScreen.FindControl(f, c => c is Label).Text); f.DialogResult = DialogResult.OK; } };
-                t.Start();
-                s.Click("btUpdate", 1500);
-                t.Stop();
-                System.IO.File.WriteAllText("/tmp/x/dbg2.txt", string.Join("|", s.mdb.ExecuteScaler("select group_concat(iInvoiceInternalKey||','||iInvoiceType||','||iInvoiceId||','||cAmount||','||iClientId) from InvoiceHeader where iInvoiceInternalKey = 309"), s.mdb.ExecuteScaler("select group_concat(iLineId||','||sDesc||','||iQty||','||cAmount||','||cVat||','||iCurrency, ';') from InvoiceLines where iInvoiceInternalKey = 309"), s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount||','||iCurrency||','||cExchangeRate||','||sDetails, ';') from InvoiceTender where iInvoiceInternalKey = 309"), string.Join(",", System.IO.Directory.GetFiles(s.Token.sDataDir)), s.form.DialogResult, string.Join(";", lst)));
+                Document(s, "100", "35");
+                ClickAnswering(s, "btPrintDraft");
+                string sDraft = System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_0.htm"));
+                Assert.Contains("טיוטה", sDraft);
+                Assert.Contains("חדר 101", sDraft);
+                Assert.Equal("308", Rows(s, "select max(iInvoiceInternalKey) from InvoiceHeader"));
+            }
+        }
+
+        [Fact]
+        public void PaymentsShortOfTheTotal_RefusedWithMsg38_NothingWritten()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Document(s, "100", "10");
+                Assert.Equal(s.mdb.Msg(38, s.Token.eLang), ClickAnswering(s, "btUpdate"));
+                Assert.Equal("308", Rows(s, "select max(iInvoiceInternalKey) from InvoiceHeader"));
+                Assert.Equal(DialogResult.None, s.form.DialogResult);
             }
         }
 
