@@ -218,3 +218,8 @@ INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
 INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VALUES
     (1, 1, 'ארוחת בוקר', 60, 0),
     (1, 2, 'כרטיס לשמורה', 50, 1);
+-- frmInvoice, issue 16:
+-- frmInvoice, issue 17:
+-- frmInvoice, issue 18:
+-- frmInvoice, issue 19:
+-- frmInvoice, issue 20:
