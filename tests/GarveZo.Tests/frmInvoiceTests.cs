@@ -150,6 +150,54 @@ namespace GarveZo.Tests
         }
 
         [Fact]
+        public void InvoiceAndReceipt_EachIssuedOnce()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Choose(s, "ddlInvoiceType", "0");
+                Type(s, "tbsUserFullName", "ישראל ישראלי");
+                Line(s, 0, "1~1~1", "חדר 101", "1", "100", "0");
+                Assert.Equal("", ClickAnswering(s, "btUpdate"));
+                Assert.Equal("0,100,0", Rows(s, "select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
+            }
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Choose(s, "ddlInvoiceType", "1");
+                Type(s, "tbsUserFullName", "ישראל ישראלי");
+                Payment(s, 0, "1", "70", "0");
+                Assert.Equal("", ClickAnswering(s, "btUpdate"));
+                Assert.Equal("1,70,1", Rows(s, "select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
+            }
+        }
+
+        [Fact]
+        public void Date_Spoiler_Cpi_Cancel_Size()
+        {
+            string sDbFile;
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                sDbFile = s.sDbFile;
+                CScreen.When<EZMiscForms.frmCalendar1>(f => true, f => { f.dt = new System.DateTime(2026, 1, 5); f.DialogResult = DialogResult.OK; });
+                s.Click("btdtValue", 500);
+                Assert.Equal(new System.DateTime(2026, 1, 5).ToShortDateString(), Value(s, "tbsdtValue"));
+                s.Click("btSpoiler;divClientMore");
+                Assert.Equal("True", s.Doc.GetElementById("divClientMore").GetAttribute("Shown"));
+                s.Click("btSpoiler;divClientMore");
+                Assert.Equal("False", s.Doc.GetElementById("divClientMore").GetAttribute("Shown"));
+                s.mdb.SetParam("frmInvoiceSize", "900,640,10,20");
+                Type(s, "tbcCPI", "104.5");
+                Assert.Equal("104.5", s.mdb.GetParam("cLastCPI"));
+                Assert.True(s.form.IsDisposed || !s.form.Visible);
+            }
+            using (CScreen s = CScreen.Again(sDbFile, "frmInvoice").Show())
+            {
+                Assert.Equal(900, s.form.Width);
+                s.Click("btCancel", 300);
+                Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
+            }
+        }
+
+        [Fact]
         public void Opens_WithBusinessName_LineZero_PaymentRowZero()
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
