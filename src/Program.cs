@@ -46,9 +46,18 @@ namespace GarveZo
             Directory.CreateDirectory(sDataDir);
             mdb = new CMdb(Path.Combine(sBase, settings["DbFile"]), Path.Combine(sBase, "Db"));
             EZBrain.CreditCard.CreditCard.mdb = mdb;
-            return new CInfoToken(mdb, Convert.ToInt16(settings["ItemId"]), Convert.ToInt32(settings["ClerkId"]),
+            EZBrain.CreditCard.ZCreditTerminal.sJournal = Path.Combine(sDataDir, settings["EZCreditJournal"] ?? "EZCredit.txt");
+            CInfoToken token = new CInfoToken(mdb, Convert.ToInt16(settings["ItemId"]), Convert.ToInt32(settings["ClerkId"]),
                 (eLang_t)Enum.Parse(typeof(eLang_t), settings["Lang"]), AppMode.Local,
                 Path.Combine(sBase, settings["HtmlDir"]), sDataDir);
+            // The host opens the cash drawer the screens ask for (the one on the receipt printer).
+            CMdb mdbDrawer = mdb;
+            token.GeneralEvent.Raised += (sEvent, sParams) =>
+            {
+                if (sEvent == "OpenDrawer")
+                    EZResMgr.MyClasses.CPrintingProcs.OpenDrawer(token, mdbDrawer);
+            };
+            return token;
         }
 
         /// <summary>

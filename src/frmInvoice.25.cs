@@ -664,9 +664,8 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 
 	public void SetItemAttribute(string Name, int Tender, string Attr, string Value)
 	{
-		// Only Name and Tender select the element. It is always disabled, whatever Attr and Value
-		// are.
-		webBrowser1.Document.GetElementById(Name + ";" + Tender).SetAttribute("disabled", "disabled");
+		// Name and Tender select the element; Attr is set to Value.
+		webBrowser1.Document.GetElementById(Name + ";" + Tender).SetAttribute(Attr, Value);
 	}
 
 	public short TokenItemId => _Token.iItemId;

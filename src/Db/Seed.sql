@@ -222,4 +222,24 @@ INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VAL
 -- frmInvoice, issue 17:
 -- frmInvoice, issue 18:
 -- frmInvoice, issue 19:
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (189, 1, 'חלק מהכרטיסים כבר חויבו. להפיק קבלה לחיובים שבוצעו?'),
+    (350, 1, 'שגיאה לא ידועה בסליקת הכרטיס. בדקו בחברת האשראי אם החיוב בוצע.'),
+    (467, 1, 'לא נבחר כרטיס: הקלידו את פרטי הכרטיס או העבירו אותו בקורא.');
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('EZCredit', 1, 'סליקת אשראי'),
+    ('credit card', 1, 'כרטיס אשראי'),
+    ('DefaultPrinter', 1, 'המדפסת הרגילה מוחזרת'),
+    ('dtTrans', 1, 'תאריך'),
+    ('sTermId', 1, 'מסוף'),
+    ('sAction', 1, 'פעולה'),
+    ('sCardName', 1, 'כרטיס'),
+    ('sCardNumber', 1, 'מספר'),
+    ('sExp', 1, 'תוקף'),
+    ('cAmount', 1, 'סכום'),
+    ('iCurrency', 1, 'מטבע'),
+    ('iPayments', 1, 'תשלומים'),
+    ('cFirstPayment', 1, 'תשלום ראשון'),
+    ('cOtherPayment', 1, 'תשלום נוסף'),
+    ('sValidationNumber', 1, 'מספר אישור');
 -- frmInvoice, issue 20:

@@ -23,7 +23,6 @@ namespace EZCommon
     {
         public CCard()
         {
-            // GEN-TODO
         }
         public bool bActive { get; set; }
         public bool bChecked { get; set; }
@@ -40,9 +39,38 @@ namespace EZCommon
         public string sExp { get; set; }
         public string sID { get; set; }
         public string sToken { get; set; }
+        /// <summary>
+        /// The card as it is kept (OrderCreditCards.sCard): type^number^expiry MMYY^owner id^CVV^token^EZ token^authorisation
+        /// number^authorised amount^authorisation date (yyyy-MM-dd)^checked.
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Join("^", iCardType, sCardNo, sExp, sID, sCVV, sToken, bEzToken, sAouthorizationNo,
+                cAouthorization.ToString(System.Globalization.CultureInfo.InvariantCulture), dtAouthorization.ToString("yyyy-MM-dd"), bChecked);
+        }
+
+        /// <summary>
+        /// Takes the card from its kept text (ToString); missing trailing fields stay empty.
+        /// </summary>
         public void FromString(string p0)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            string[] a = (p0 ?? "").Split('^');
+            Func<int, string> f = i => i < a.Length ? a[i] : "";
+            int iType;
+            int.TryParse(f(0), out iType);
+            iCardType = iType;
+            sCardNo = f(1);
+            sExp = f(2);
+            sID = f(3);
+            sCVV = f(4);
+            sToken = f(5);
+            bEzToken = f(6) == true.ToString();
+            sAouthorizationNo = f(7);
+            decimal c;
+            cAouthorization = decimal.TryParse(f(8), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out c) ? c : 0;
+            DateTime dt;
+            dtAouthorization = DateTime.TryParseExact(f(9), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dt) ? dt : new DateTime(2001, 1, 1);
+            bChecked = f(10) == true.ToString();
         }
     }
 }

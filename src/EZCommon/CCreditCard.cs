@@ -23,7 +23,6 @@ namespace EZCommon
     {
         public CCreditCard()
         {
-            // GEN-TODO
         }
         public eCC_ActionType_t eActionType { get; set; }
         public bool NeedToken { get; set; }
@@ -35,9 +34,37 @@ namespace EZCommon
         public string sStatus { get; set; }
         public string sTermNo { get; set; }
         public string sTermPwd { get; set; }
+        /// <summary>
+        /// Sends the action (a swipe's GetToken) with the track or number and expiry to the
+        /// card-clearing service; sStatus is its return code ("000" ok), then sCardNumber, its
+        /// masked sFormatCardNumber and the expiry are the card's. Run on its own thread.
+        /// </summary>
         public void MakePaymentThread()
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            try
+            {
+                EzModel.Data.Types.ZCreditCommitResponse Response = ZCreditTerminal.Commit(new EzModel.Data.Types.ZCreditCommitRequest
+                {
+                    TerminalNumber = sTermNo ?? "",
+                    Password = sTermPwd ?? "",
+                    Action = eActionType.ToString(),
+                    CardNumber = sCardNumber ?? "",
+                    Track2 = sCCNumber_ByMagneticReader ?? "",
+                    ExpDate_MMYY = (sExpirationMonth ?? "") + (sExpirationYear ?? "")
+                });
+                sStatus = Response.ReturnCode;
+                if (Response.HasError)
+                    return;
+                sCardNumber = Response.CardNumber;
+                sFormatCardNumber = sCardNumber.Length > 4 ? new string('X', sCardNumber.Length - 4) + sCardNumber.Substring(sCardNumber.Length - 4) : sCardNumber;
+                sExpirationMonth = Response.ExpDate_MMYY.Substring(0, 2);
+                sExpirationYear = Response.ExpDate_MMYY.Substring(2);
+            }
+            catch (Exception ex)
+            {
+                CLogger.LogErr("CCreditCard.MakePaymentThread", ex);
+                sStatus = "-1";
+            }
         }
     }
 }

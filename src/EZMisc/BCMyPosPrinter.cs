@@ -17,6 +17,8 @@ namespace EZMisc
         public abstract void PrintLine(CPosPrintLine line);
         public abstract void FeedLines(int iLines);
         public abstract void CutPaper(eCutPaper_t eCut);
+        /// <summary>Kicks the cash drawer hung on the printer.</summary>
+        public abstract void OpenDrawer();
         public abstract void Release();
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the POS receipt printer (OPOS "OpenPrinter" and Epson ePOS drivers): whichever kind
 // the settings name, the receipt is written as text to PosPrinter.txt in the data folder
-// (token.sDataDir), each job appended after a line of '=' with the printer's name.
+// (token.sDataDir), each job appended after a line of '=' with the printer's name. The cash drawer
+// hung on the printer writes a line "[cash drawer opened]" when it is kicked.
 using System;
 using System.IO;
 using System.Text;
@@ -74,6 +75,11 @@ namespace EZResMgr
         public override void CutPaper(eCutPaper_t eCut)
         {
             _sb.AppendLine(new string('-', _iLineChars) + " cut");
+        }
+
+        public override void OpenDrawer()
+        {
+            _sb.AppendLine("[cash drawer opened]");
         }
 
         public override void Release()

@@ -80,6 +80,14 @@ namespace EZBrain.Invoice
             try
             {
                 AfterWrite();
+                try
+                {
+                    Slips();
+                }
+                catch (Exception e)
+                {
+                    CLogger.LogErr("InvoiceEngine.Slips", e);
+                }
                 Print(false);
                 if (_lstTenders.Any(t => t.iTenderId == (int)eTenderType_t.Cash))
                     User.OpenDrawer();
@@ -375,6 +383,8 @@ namespace EZBrain.Invoice
                     continue;
                 int iRow = _lstTenderRows[i];
                 TenderCard Card = Cards == null ? null : Cards.OfType<TenderCard>().FirstOrDefault(c => c.TenderId == iRow);
+                if (Card == null)
+                    Card = TypedCard(iRow);
                 Tuple<bool, CreditTrans, string, bool> Result = User.ClearCard(Card, true, TenderLine);
                 if (!Result.Item1 || Result.Item2 == null)
                 {
@@ -399,6 +409,50 @@ namespace EZBrain.Invoice
                 User.SetItemAttribute("ddliTenderCurrency", iRow, "disabled", "disabled");
             }
             return true;
+        }
+
+        /// <summary>
+        /// The card typed (or swiped) into payment row iRow: type (field 0), number (5), expiry
+        /// MM/YY (6), owner id (7); null when no number was typed.
+        /// </summary>
+        private TenderCard TypedCard(int iRow)
+        {
+            string sCardNo = (Try(() => User.PaymentLineField(iRow, 5), "") ?? "").Trim();
+            if (sCardNo.Length == 0)
+                return null;
+            TenderCard Card = new TenderCard((short)iRow);
+            Card.sCardNo = sCardNo;
+            Card.sExp = (Try(() => User.PaymentLineField(iRow, 6), "") ?? "").Trim();
+            Card.sID = (Try(() => User.PaymentLineField(iRow, 7), "") ?? "").Trim();
+            int iCardType;
+            int.TryParse(Try(() => User.PaymentLineField(iRow, 0), ""), out iCardType);
+            Card.iCardType = iCardType;
+            return Card;
+        }
+
+        /// <summary>
+        /// The slips of the cleared cards (not those cleared by EMV, whose terminal prints them):
+        /// on the POS printer when the station has one, else shown, on the alternate printer of
+        /// sAltPrn_EZCreditSlip when it is set (the default printer is put back after each).
+        /// </summary>
+        private void Slips()
+        {
+            string sAltPrn = User.PosPrinter ? "" : Data.mdb.GetParam("sAltPrn_EZCreditSlip") ?? "";
+            foreach (CInvoiceTenderLine TenderLine in _lstTenders.Where(t => t.iTenderId == (int)eTenderType_t.Credit && !t.ClearedByEmv && !string.IsNullOrEmpty(t.sSlipXml)))
+            {
+                if (User.PosPrinter)
+                {
+                    User.PosPrint_CCSlip(TenderLine.sSlipXml);
+                    continue;
+                }
+                string sOrigPrinter = sAltPrn.Length > 1 ? User.SetDefaultPrinter(sAltPrn) : "";
+                User.ShowSlip(TenderLine.sSlipXml, sAltPrn);
+                if (sAltPrn.Length > 1)
+                {
+                    User.Confirm(Word("DefaultPrinter"), (byte)MessageBoxButtons.OK, (byte)MessageBoxIcon.Asterisk);
+                    User.SetDefalutPrinter(sOrigPrinter);
+                }
+            }
         }
 
         /// <summary>

@@ -95,6 +95,10 @@ namespace EZBrain.Invoice
         decimal GetExchangeRate(int Currency);
         Tuple<bool, CreditTrans, string, bool> ClearCard(TenderCard DebitCard, bool bGoOn, CInvoiceTenderLine TenderLine);
         void HandleSlip(string Slip);
+        void PosPrint_CCSlip(string sXML);
+        void ShowSlip(string sXML, string AltPrn_EZCreditSlip);
+        string SetDefaultPrinter(string AltPrn_EZCreditSlip);
+        void SetDefalutPrinter(string DefaultPrinter);
         void SetItemAttribute(string Name, int Tender, string Attr, string Value);
         void Clearsucceeded();
 

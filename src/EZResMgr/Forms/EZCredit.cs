@@ -4,6 +4,10 @@ using System.Windows.Forms;
 using EZCommon;
 using EZdb;
 using EZMisc;
+using EZMiscForms;
+using EZBrain.CreditCard;
+using EzModel.Data.Types;
+using System.Xml;
 
 namespace EZResMgr.Forms
 {
@@ -135,9 +139,73 @@ namespace EZResMgr.Forms
         /// </summary>
         private void Clear()
         {
-            // CLEARING-TODO (later issue): needs the card-clearing service's stand-in (stubs/), which
-            // checks number, expiry and amount and makes the authorisation number. Until then no card is cleared.
-            throw new NotImplementedException("EZCredit.Clear: the card-clearing service's stand-in is not written yet");
+            ZCreditCommitResponse Response;
+            try
+            {
+                Response = ZCreditTerminal.Commit(new ZCreditCommitRequest
+                {
+                    TerminalNumber = sTermId ?? "",
+                    Password = sTermPwd ?? "",
+                    Action = eActionType.ToString(),
+                    CardNumber = sCardNumber,
+                    Track2 = sTrack2,
+                    Token = sCardNumber.Length == 0 && sTrack2.Length == 0 ? sPciToken : "",
+                    ExpDate_MMYY = sExp.Replace("/", ""),
+                    HolderID = sOwnerId,
+                    CVV = sCVV,
+                    TransactionSum = cAmount,
+                    Currency = iCurrency,
+                    NumberOfPayments = iPayments,
+                    AuthNum = eActionType == eCC_ActionType_t.Goodwill ? sValidationNumber : ""
+                });
+            }
+            catch (Exception ex)
+            {
+                CLogger.LogErr("EZCredit.Clear", ex);
+                bUnknownError = true;
+                DialogResult = DialogResult.Cancel;
+                return;
+            }
+            if (Response.HasError)
+            {
+                // The refusal is shown; the dialog stays open to correct the card or cancel.
+                CMsg.Show(_Token, Response.ReturnMessage + " (" + Response.ReturnCode + ")", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
+            }
+            sValidationNumber = Response.ApprovalNumber;
+            sCreditCardName = Response.CardName;
+            iCardCredCompany = Response.CardIssuerCode;
+            cFirstPayment = Response.FirstPaymentSum;
+            cOtherPayment = Response.OtherPaymentsSum;
+            if (Response.CardNumber.Length > 0)
+                sCardNumber = Response.CardNumber;
+            sExp = Response.ExpDate_MMYY;
+            string sMasked = sCardNumber.Length > 4 ? new string('X', sCardNumber.Length - 4) + sCardNumber.Substring(sCardNumber.Length - 4) : sCardNumber;
+            if (EzToken)
+            {
+                sPciToken = Response.Token;
+                TokenCardNumber = sMasked;
+            }
+            sSlipXml = SlipXml(sMasked);
+            DialogResult = DialogResult.OK;
+        }
+
+        /// <summary>
+        /// The slip of a cleared card: NewDataSet{Slip{dtTrans, sTermId, sAction, sCardName, sCardNumber (masked), sExp,
+        /// cAmount, iCurrency, iPayments, cFirstPayment, cOtherPayment, sValidationNumber}}.
+        /// </summary>
+        private string SlipXml(string sMasked)
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlElement elSlip = doc.CreateElement("Slip");
+            doc.AppendChild(doc.CreateElement("NewDataSet")).AppendChild(elSlip);
+            string[,] asValues = { { "dtTrans", DateTime.Now.ToString("dd/MM/yyyy HH:mm") }, { "sTermId", sTermId ?? "" }, { "sAction", eActionType.ToString() },
+                { "sCardName", sCreditCardName }, { "sCardNumber", sMasked }, { "sExp", sExp }, { "cAmount", cAmount.ToString("0.00") }, { "iCurrency", iCurrency.ToString() },
+                { "iPayments", iPayments.ToString() }, { "cFirstPayment", cFirstPayment.ToString("0.00") }, { "cOtherPayment", cOtherPayment.ToString("0.00") },
+                { "sValidationNumber", sValidationNumber } };
+            for (int i = 0; i < asValues.GetLength(0); i++)
+                elSlip.AppendChild(doc.CreateElement(asValues[i, 0])).InnerText = asValues[i, 1];
+            return doc.OuterXml;
         }
     }
 }

@@ -25,6 +25,26 @@ namespace EZResMgr.MyClasses
         }
 
         /// <summary>
+        /// Opens the cash drawer hung on the station's receipt printer; none without one.
+        /// </summary>
+        public static void OpenDrawer(CInfoToken a_Token, CMdb a_mdb)
+        {
+            if (!a_Token.PrintSettings.bPosPrinter)
+                return;
+            bool bEditing = false, bHeb = false;
+            BCMyPosPrinter pp = CPosPrnProcs.GetPosPrinter(a_Token, a_mdb, ref bEditing, ref bHeb);
+            try
+            {
+                if (pp.Claim(a_Token.PrintSettings.sPosPrinterName, 0, 0))
+                    pp.OpenDrawer();
+            }
+            finally
+            {
+                pp.Release();
+            }
+        }
+
+        /// <summary>
         /// Prints lstText a line each, then cuts the paper.
         /// </summary>
         public static void PosPrintLines(CInfoToken a_Token, CMdb a_mdb, List<string> lstText)
