@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace GarveZo.Tests
+{
+    /// <summary>
+    /// Card payments on the invoice screen ("GarveZo.exe frmInvoice"): a card picked, typed or
+    /// swiped into a payment row, cleared at issue through EZCredit and the ZCredit stand-in (the
+    /// seed's item has no Gold bit: the action is CancelLastTransaction), slips, drawer, and the
+    /// receipt for the charges cleared before a failure.
+    /// </summary>
+    public class frmInvoice_CreditCardTests
+    {
+        private const string sVisa = "4111111111111111";
+
+        private static void Type(CScreen s, string sId, string sValue)
+        {
+            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
+            s.Doc.GetElementById(sId).RaiseEvent("onblur");
+        }
+
+        private static void Choose(CScreen s, string sId, string sValue)
+        {
+            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
+            s.Click(sId);
+        }
+
+        /// <summary>
+        /// A walk-in client and one line: the reserve's ticket (50, no VAT) times iQty.
+        /// </summary>
+        private static void Document(CScreen s, string sQty)
+        {
+            Type(s, "tbsUserFullName", "ישראל ישראלי");
+            s.Click("ddliItemInternalKey;0");
+            s.Doc.GetElementById("ddliItemInternalKey;0").SetAttribute("value", "1~2~2");
+            s.Click("ddliItemInternalKey;0");
+            Type(s, "tbsDesc;0", "כרטיס לשמורה");
+            Type(s, "tbiQty;0", sQty);
+            Type(s, "tbcUnitPrice;0", "50");
+        }
+
+        /// <summary>
+        /// Payment row n paid by card (in NIS); a card number and expiry typed into it when given.
+        /// </summary>
+        private static void CardRow(CScreen s, int n, string sAmount, string sCardNo, string sExp)
+        {
+            Choose(s, "TenderId;" + n, "3");
+            Choose(s, "ddliTenderCurrency;" + n, "0");
+            Type(s, "TendercPrice;" + n, sAmount);
+            if (sCardNo != null)
+            {
+                Type(s, "tbs;5;" + n, sCardNo);
+                Type(s, "tbs;6;" + n, sExp);
+            }
+        }
+
+        /// <summary>
+        /// Clicks the button: messages are answered OK, the card dialog's OK is pressed (and the
+        /// dialog cancelled when it stays open after a refusal), a shown slip is closed. The
+        /// messages' texts, and "slip" for each slip shown.
+        /// </summary>
+        private static string ClickAnswering(CScreen s, string sId)
+        {
+            var lst = new List<string>();
+            var lstPressed = new List<Form>();
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (!f.Visible)
+                        continue;
+                    if (f is EZMiscForms.CMsg)
+                    {
+                        lst.Add(CScreen.FindControl(f, c => c is Label).Text);
+                        f.DialogResult = DialogResult.OK;
+                        return;
+                    }
+                    if (f is EZResMgr.frmSimpleHtml)
+                    {
+                        lst.Add("slip");
+                        f.DialogResult = DialogResult.Cancel;
+                    }
+                }
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f is EZResMgr.Forms.EZCredit && f.Visible)
+                    {
+                        if (lstPressed.Contains(f))
+                            f.DialogResult = DialogResult.Cancel;
+                        else
+                        {
+                            lstPressed.Add(f);
+                            Button bt = (Button)CScreen.FindControl(f, c => c.Name == "btOK");
+                            f.BeginInvoke(new Action(() => bt.PerformClick()));
+                        }
+                    }
+            };
+            t.Start();
+            s.Click(sId, 2500);
+            t.Stop();
+            return string.Join(";", lst);
+        }
+
+        private static string Rows(CScreen s, string sSql)
+        {
+            return s.mdb.ExecuteScaler(sSql);
+        }
+
+        private static string Value(CScreen s, string sId)
+        {
+            return s.Doc.GetElementById(sId).GetAttribute("value");
+        }
+
+        private static string Journal(CScreen s)
+        {
+            string sFile = Path.Combine(s.Token.sDataDir, "EZCredit.txt");
+            return File.Exists(sFile) ? File.ReadAllText(sFile) : "";
+        }
+
+        [Fact]
+        public void TypedCard_ClearedAsCancelLastTransaction_DocumentKeepsTheAnswer_SlipShownAndFiled()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Document(s, "1");
+                CardRow(s, 0, "50", sVisa, "12/30");
+                Assert.Equal("slip", ClickAnswering(s, "btUpdate"));
+                Assert.Equal(DialogResult.OK, s.form.DialogResult);
+                string[] asDetails = Rows(s, "select sDetails from InvoiceTender where iInvoiceInternalKey = 309 and iTenderId = 3 and cAmount = 50").Split(';');
+                // company 2 (Visa), one payment of 50, the masked number, expiry, the approval number.
+                Assert.Equal("2,1,50,XXXXXXXXXXXX1111,1230", string.Join(",", asDetails[0], asDetails[2], asDetails[3], asDetails[5], asDetails[6]));
+                Assert.Matches("^[0-9]{7}$", asDetails[9]);
+                Assert.Contains(";CancelLastTransaction;1111;50;0;1;000;" + asDetails[9], Journal(s));
+                Assert.Contains(asDetails[9], File.ReadAllText(Path.Combine(s.Token.sDataDir, "EZreditSlip.dat")));
+            }
+        }
+
+        [Fact]
+        public void CardWithWrongCheckDigit_Refused_NothingWritten_RowStaysOpen()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Document(s, "1");
+                CardRow(s, 0, "50", "4111111111111112", "12/30");
+                Assert.Equal("Invalid card number (003)", ClickAnswering(s, "btUpdate"));
+                Assert.Equal("308", Rows(s, "select max(iInvoiceInternalKey) from InvoiceHeader"));
+                Assert.Equal(DialogResult.None, s.form.DialogResult);
+                Assert.Equal("", s.Doc.GetElementById("TendercPrice;0").GetAttribute("sValidationNumber"));
+            }
+        }
+
+        [Fact]
+        public void PosPrinterSet_SlipDocumentAndDrawer_InPosPrinterFile()
+        {
+            string sDbFile;
+            using (CScreen s0 = new CScreen())
+            {
+                sDbFile = s0.sDbFile;
+                s0.mdb.Execute("INSERT INTO Params (iItemId, sName, sValue) VALUES (1, 'sPosPrinterName', @p0)", "Kupa" + Guid.NewGuid().ToString("N"));
+            }
+            using (CScreen s = CScreen.Again(sDbFile, "frmInvoice").Show())
+            {
+                string sPrinter = s.Token.PrintSettings.sPosPrinterName;
+                Document(s, "2");
+                Choose(s, "TenderId;0", "1");
+                Choose(s, "ddliTenderCurrency;0", "0");
+                Type(s, "TendercPrice;0", "40");
+                CardRow(s, 1, "60", sVisa, "12/30");
+                Assert.Equal("", ClickAnswering(s, "btUpdate"));
+                string sValidation = Rows(s, "select sDetails from InvoiceTender where iInvoiceInternalKey = 309 and iTenderId = 3").Split(';')[9];
+                string sPos = File.ReadAllText(Path.Combine(s.Token.sDataDir, "PosPrinter.txt"));
+                Assert.Contains("מספר אישור: " + sValidation, sPos);
+                Assert.Contains("סכום: 60.00", sPos);
+                Assert.Contains("[cash drawer opened]", sPos.Substring(sPos.IndexOf(sValidation)));
+            }
+        }
+
+        [Fact]
+        public void SecondCardRefused_ReceiptForTheClearedCharge_Msg189_NotChargedAgain()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Document(s, "1");
+                CardRow(s, 0, "30", sVisa, "12/30");
+                CardRow(s, 1, "20", "5555555555554445", "12/30");
+                Assert.Equal("Invalid card number (003)", ClickAnswering(s, "btUpdate"));
+                Assert.NotEqual("", s.Doc.GetElementById("TendercPrice;0").GetAttribute("sValidationNumber"));
+                Assert.DoesNotContain("display:none", s.Doc.GetElementById("btCCCleared_CreateReciept").GetAttribute("style"));
+                int iCharges = Journal(s).Split('\n').Count(l => l.Contains(";1111;30;") && l.Contains(";000;"));
+                CScreen.Pump(() => false, 3000);
+                Assert.Contains(s.mdb.Msg(189, s.Token.eLang), ClickAnswering(s, "btCCCleared_CreateReciept"));
+                Assert.Equal("1,30", Rows(s, "select iInvoiceType||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("3,30", Rows(s, "select group_concat(iTenderId||','||cAmount, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
+                Assert.Equal(iCharges, Journal(s).Split('\n').Count(l => l.Contains(";1111;30;") && l.Contains(";000;")));
+            }
+        }
+
+        [Fact]
+        public void ClientsStoredCard_Picked_ShownInTheRow_ClearedAtIssue()
+        {
+            string sDbFile;
+            using (CScreen s0 = new CScreen())
+            {
+                sDbFile = s0.sDbFile;
+                s0.mdb.Execute("UPDATE Clients SET sRemark2 = @p0 WHERE iClientId = 2", "4^" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("378282246310005")) + "^1129^123456789^1234");
+            }
+            using (CScreen s = CScreen.Again(sDbFile, "frmInvoice").Show())
+            {
+                Document(s, "1");
+                // The client picked from the name search's list.
+                ((frmInvoice)s.form).bt_Click("lst;2");
+                CScreen.When<EZCommon.SelectionForm>(f => true, f => { f.Selected = 0; f.DialogResult = DialogResult.OK; });
+                CardRow(s, 0, "50", null, null);
+                Assert.Contains("XXXX0005", s.Doc.GetElementById("TenderLineCell;Col;1;Row;0").InnerHtml);
+                Assert.Equal("slip", ClickAnswering(s, "btUpdate"));
+                Assert.Equal("4", Rows(s, "select iCardId from InvoiceTender where iInvoiceInternalKey = 309"));
+                Assert.Contains(";CancelLastTransaction;0005;50;0;1;000;", Journal(s));
+            }
+        }
+
+        [Fact]
+        public void Instalments_SplitIntoFirstAndOtherPayments()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Document(s, "2");
+                CardRow(s, 0, "100", null, null);
+                s.Doc.GetElementById("tbs;1;0").SetAttribute("value", "1");
+                s.Doc.GetElementById("tbs;1;0").RaiseEvent("onchange");
+                Assert.Equal("", s.Doc.GetElementById("tbs;2;0").GetAttribute("disabled").Replace("False", ""));
+                s.Doc.GetElementById("tbs;2;0").SetAttribute("value", "3");
+                s.Doc.GetElementById("tbs;2;0").RaiseEvent("onchange");
+                Assert.Equal("33.34,33.33", Value(s, "tbs;3;0") + "," + Value(s, "tbs;4;0"));
+            }
+        }
+
+        [Fact]
+        public void Swipe_FillsNumberAndExpiry_IsracardThroughTheTokenRequest()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                frmInvoice f = (frmInvoice)s.form;
+                Document(s, "1");
+                CardRow(s, 0, "25", null, null);
+                CardRow(s, 1, "25", null, null);
+                s.Doc.GetElementById("tbs;5;0").SetAttribute("value", ";" + sVisa + "=30121010000000000000?");
+                f.On_KeyDown("tbs;5;0", "13");
+                Assert.Equal(sVisa + ",12/30", Value(s, "tbs;5;0") + "," + Value(s, "tbs;6;0"));
+                s.Doc.GetElementById("tbs;5;1").SetAttribute("value", ";123456789=30111010000000000000?");
+                f.On_KeyDown("tbs;5;1", "13");
+                Assert.Equal("XXXXX6789,11/30,123456789", Value(s, "tbs;5;1") + "," + Value(s, "tbs;6;1") + "," + s.Doc.GetElementById("tbs;5;1").GetAttribute("CCNumber"));
+                Assert.Contains(";GetToken;6789;0;0;0;000;", Journal(s));
+            }
+        }
+    }
+}
