@@ -223,3 +223,6 @@ INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VAL
 -- frmInvoice, issue 18:
 -- frmInvoice, issue 19:
 -- frmInvoice, issue 20:
+INSERT INTO Clients (iItemId, iClientId, sFullName, bNoVat, sTel1, sEmailAdd, sAddress, sID) VALUES
+    (1, 20, 'משה פרץ', 1, '04-6371234', 'moshe@example.com', 'הרצל 5 טבריה', '012345678'),
+    (1, 21, 'שרה פרץ', 0, '04-6371234', '', '', '');

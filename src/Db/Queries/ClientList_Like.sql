@@ -1,8 +1,8 @@
 SELECT iClientId AS iId, sFullName AS sValue FROM Clients WHERE iItemId = @iItemId AND sFullName LIKE '%@sFindWord%' ORDER BY sFullName
-~-- ClientList_Like part 1: not used by frmExpenses
-SELECT 0
-~-- ClientList_Like part 2: not used by frmExpenses
-SELECT 0
+~-- ClientList_Like part 1: clients whose name holds one typed word (frmInvoice On_KeyPress, List_Small.xsl)
+SELECT iClientId AS iId, sFullName AS sValue, sTel1 FROM Clients WHERE iItemId = @iItemId AND sFullName LIKE '%@sName%' ORDER BY sFullName LIMIT 20
+~-- ClientList_Like part 2: clients whose name holds both typed words
+SELECT iClientId AS iId, sFullName AS sValue, sTel1 FROM Clients WHERE iItemId = @iItemId AND sFullName LIKE '%@sName1%' AND sFullName LIKE '%@sName2%' ORDER BY sFullName LIMIT 20
 ~-- ClientList_Like part 3: not used by frmExpenses
 SELECT 0
 ~-- ClientList_Like part 4: not used by frmExpenses
