@@ -46,6 +46,9 @@ namespace GarveZo
             Directory.CreateDirectory(sDataDir);
             mdb = new CMdb(Path.Combine(sBase, settings["DbFile"]), Path.Combine(sBase, "Db"));
             EZBrain.CreditCard.CreditCard.mdb = mdb;
+            // The banks' rate feeds are local files (automatic rates).
+            EZMiscForms.CBankIsraelRates.sFeedFile = settings["BankIsraelRatesFile"] == null ? null : Path.Combine(sBase, settings["BankIsraelRatesFile"]);
+            EZMiscForms.CBankITurkish.sFeedFile = settings["TurkishBankRatesFile"] == null ? null : Path.Combine(sBase, settings["TurkishBankRatesFile"]);
             return new CInfoToken(mdb, Convert.ToInt16(settings["ItemId"]), Convert.ToInt32(settings["ClerkId"]),
                 (eLang_t)Enum.Parse(typeof(eLang_t), settings["Lang"]), AppMode.Local,
                 Path.Combine(sBase, settings["HtmlDir"]), sDataDir);

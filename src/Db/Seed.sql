@@ -226,3 +226,5 @@ INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VAL
 INSERT INTO Clients (iItemId, iClientId, sFullName, bNoVat, sTel1, sEmailAdd, sAddress, sID) VALUES
     (1, 20, 'משה פרץ', 1, '04-6371234', 'moshe@example.com', 'הרצל 5 טבריה', '012345678'),
     (1, 21, 'שרה פרץ', 0, '04-6371234', '', '', '');
+-- the country's currency by its code, as the Bank of Israel's rates (automatic rates) need it
+UPDATE Currencies SET sShortDesc = 'ILS' WHERE iItemId = 1 AND iCurrencyId = 0;

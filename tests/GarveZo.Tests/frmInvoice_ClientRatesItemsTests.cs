@@ -72,5 +72,28 @@ namespace GarveZo.Tests
                 Assert.Equal("400.00", Value(s, "tbcPriceAfterVat"));
             }
         }
+
+        [Fact]
+        public void AutoRates_FromTheBankFeedFile_TotalsFollow_AgainOnTheNextStart()
+        {
+            string sFeed = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "BankIsraelRates_" + System.Guid.NewGuid().ToString("N") + ".xml");
+            System.IO.File.WriteAllText(sFeed, "<CURRENCIES><CURRENCY><UNIT>1</UNIT><CURRENCYCODE>USD</CURRENCYCODE><RATE>3.900</RATE></CURRENCY>" +
+                "<CURRENCY><UNIT>100</UNIT><CURRENCYCODE>EUR</CURRENCYCODE><RATE>425.00</RATE></CURRENCY></CURRENCIES>");
+            CScreen s = new CScreen("frmInvoice");
+            EZMiscForms.CBankIsraelRates.sFeedFile = sFeed;
+            using (s.Show())
+            {
+                Line(s, "100", "1");
+                s.Click("chkbAutoRates", 600);
+                Assert.Equal("3.900|4.25|390.00", Value(s, "tbcExchangeRate;1") + "|" + Value(s, "tbcExchangeRate;2") + "|" + Value(s, "tbcPriceAfterVat"));
+            }
+            s = CScreen.Again(s.sDbFile, "frmInvoice");
+            EZMiscForms.CBankIsraelRates.sFeedFile = sFeed;
+            using (s.Show())
+            {
+                Assert.Equal("True", s.Doc.GetElementById("chkbAutoRates").GetAttribute("checked"));
+                Assert.Equal("3.900", Value(s, "tbcExchangeRate;1"));
+            }
+        }
     }
 }
