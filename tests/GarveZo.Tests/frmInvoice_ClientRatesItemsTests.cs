@@ -95,5 +95,46 @@ namespace GarveZo.Tests
                 Assert.Equal("3.900", Value(s, "tbcExchangeRate;1"));
             }
         }
+
+        [Fact]
+        public void TwoItemsOnTheTouchScreen_TwoPricedLines()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                CScreen.When<EZResMgr.Forms.CashRegister>(f => true, f =>
+                {
+                    foreach (string sButton in new[] { "btExtra1", "btExtra2", "btExtra1", "btOK" })
+                        ((Button)f.Controls.Find(sButton, true)[0]).PerformClick();
+                });
+                Assert.DoesNotContain("none", s.Doc.GetElementById("AddMultipleResAdds").Style ?? "");
+                s.Click("btAddMultipleResAdds", 500);
+                Assert.Equal("1~2~1|ארוחת בוקר|2|60.00|120.00", Value(s, "ddliItemInternalKey;0") + "|" + Value(s, "tbsDesc;0") + "|" + Value(s, "tbiQty;0") + "|" + Value(s, "tbcUnitPrice;0") + "|" + Value(s, "tbcPrice;0"));
+                Assert.Equal("1~2~2|כרטיס לשמורה|1|50.00|50.00", Value(s, "ddliItemInternalKey;1") + "|" + Value(s, "tbsDesc;1") + "|" + Value(s, "tbiQty;1") + "|" + Value(s, "tbcUnitPrice;1") + "|" + Value(s, "tbcPrice;1"));
+                Assert.Equal("170.00", Value(s, "tbcPriceAfterVat"));
+            }
+        }
+
+        [Fact]
+        public void NewClientMadeInTheEditor_SavedWithTheDocument()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                CScreen.When<EZResMgr.frmEdtClient>(f => true, f =>
+                {
+                    f.Controls.Find("tbsFullName", true)[0].Text = "יוסי חדש";
+                    ((Button)f.Controls.Find("btOK", true)[0]).PerformClick();
+                });
+                s.Click("btAddClient", 500);
+                Assert.Equal("יוסי חדש", Value(s, "tbsUserFullName"));
+                Line(s, "100", "0");
+                Type(s, "tbsEmail", "yossi@example.com");
+                s.Doc.GetElementById("TenderId;0").SetAttribute("value", "1");
+                s.Click("TenderId;0");
+                Type(s, "TendercPrice;0", "100");
+                s.Click("btUpdate", 1500);
+                Assert.Equal("22,יוסי חדש,yossi@example.com", s.mdb.ExecuteScaler("select H.iClientId||','||C.sFullName||','||C.sEmailAdd from InvoiceHeader H join Clients C on C.iItemId = 1 and C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
+                Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from Clients where sFullName = 'יוסי חדש'"));
+            }
+        }
     }
 }
