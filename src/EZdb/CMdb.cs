@@ -272,6 +272,15 @@ namespace EZdb
         }
 
         /// <summary>
+        /// The next client after iAfterClientId with the phone sTel, else the first; 0 when none has it.
+        /// </summary>
+        public int ClientIdByTel(short iItemId, string sTel, int iAfterClientId)
+        {
+            object o = Scalar("SELECT iClientId FROM Clients WHERE iItemId = @p0 AND (sTel1 = @p1 OR sTel2 = @p1) ORDER BY iClientId <= @p2, iClientId LIMIT 1", (int)iItemId, sTel, iAfterClientId);
+            return o == null || o == DBNull.Value ? 0 : Convert.ToInt32(o);
+        }
+
+        /// <summary>
         /// A long parameter of a business item (a path, a text); Params keeps it as any other.
         /// </summary>
         public string GetParamLong(short iItemId, string sName)

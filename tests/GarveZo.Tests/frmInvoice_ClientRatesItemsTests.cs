@@ -38,12 +38,14 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
+                Line(s, "117", "0");
+                Assert.Equal("17.00", Value(s, "tbcVat"));
                 Keys(s, "tbsUserFullName", "משה פ");
                 Assert.Contains("משה פרץ", s.Doc.GetElementById("divLstUserNames").InnerText);
                 Assert.DoesNotContain("שרה", s.Doc.GetElementById("divLstUserNames").InnerText);
                 s.Click("lst;20");
                 Assert.Equal("משה פרץ|04-6371234|moshe@example.com|012345678", Value(s, "tbsUserFullName") + "|" + Value(s, "tbsTel") + "|" + Value(s, "tbsEmail") + "|" + Value(s, "tbsID"));
-                Assert.Equal("True", s.Doc.GetElementById("chkbNoVat").GetAttribute("checked"));
+                Assert.Equal("True|0.00", s.Doc.GetElementById("chkbNoVat").GetAttribute("checked") + "|" + Value(s, "tbcVat"));
             }
         }
 
@@ -134,6 +136,34 @@ namespace GarveZo.Tests
                 s.Click("btUpdate", 1500);
                 Assert.Equal("22,יוסי חדש,yossi@example.com", s.mdb.ExecuteScaler("select H.iClientId||','||C.sFullName||','||C.sEmailAdd from InvoiceHeader H join Clients C on C.iItemId = 1 and C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from Clients where sFullName = 'יוסי חדש'"));
+            }
+        }
+
+        [Fact]
+        public void EnterOnTheName_PicksFromTheClientList_FillsTheFields()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                s.Doc.GetElementById("tbsUserFullName").SetAttribute("value", "פרץ");
+                CScreen.When<EZMiscForms.frmList>(f => ((WebBrowser)CScreen.FindControl(f, c => c is WebBrowser)).Document?.GetElementById("lst;21") != null,
+                    f => ((WebBrowser)CScreen.FindControl(f, c => c is WebBrowser)).Document.GetElementById("lst;21").InvokeMember("click"));
+                // The page's Enter in the name box.
+                ((frmInvoice)s.form).OnEnter_Click("tbsUserFullName");
+                Assert.Equal("שרה פרץ|04-6371234|False", Value(s, "tbsUserFullName") + "|" + Value(s, "tbsTel") + "|" + s.Doc.GetElementById("chkbNoVat").GetAttribute("checked"));
+            }
+        }
+
+        [Fact]
+        public void TypedPhone_FillsItsClient_NextClientOfThatPhone()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Type(s, "tbsTel", "04-6371234");
+                Assert.Equal("משה פרץ", Value(s, "tbsUserFullName"));
+                s.Click("btNextClientByTel");
+                Assert.Equal("שרה פרץ", Value(s, "tbsUserFullName"));
+                s.Click("btNextClientByTel");
+                Assert.Equal("משה פרץ", Value(s, "tbsUserFullName"));
             }
         }
     }
