@@ -33,6 +33,20 @@ namespace GarveZo.Tests
             }
         }
 
+        /// <summary>
+        /// Line 0: the seed's breakfast (an extra) at sUnitPrice in currency sCurrency.
+        /// </summary>
+        private static void Line(CScreen s, string sUnitPrice, string sCurrency)
+        {
+            s.Click("ddliItemInternalKey;0");
+            s.Doc.GetElementById("ddliItemInternalKey;0").SetAttribute("value", "1~2~1");
+            s.Click("ddliItemInternalKey;0");
+            Type(s, "tbsDesc;0", "ארוחת בוקר");
+            s.Doc.GetElementById("ddliLinesCurrency;0").SetAttribute("value", sCurrency);
+            s.Click("ddliLinesCurrency;0");
+            Type(s, "tbcUnitPrice;0", sUnitPrice);
+        }
+
         [Fact]
         public void TypingPartOfAName_ListsTheClient_ChoosingFillsTheFieldsAndNoVat()
         {
@@ -47,20 +61,6 @@ namespace GarveZo.Tests
                 Assert.Equal("משה פרץ|04-6371234|moshe@example.com|012345678", Value(s, "tbsUserFullName") + "|" + Value(s, "tbsTel") + "|" + Value(s, "tbsEmail") + "|" + Value(s, "tbsID"));
                 Assert.Equal("True|0.00", s.Doc.GetElementById("chkbNoVat").GetAttribute("checked") + "|" + Value(s, "tbcVat"));
             }
-        }
-
-        /// <summary>
-        /// Line 0: the seed's breakfast (an extra) at sUnitPrice in currency sCurrency.
-        /// </summary>
-        private static void Line(CScreen s, string sUnitPrice, string sCurrency)
-        {
-            s.Click("ddliItemInternalKey;0");
-            s.Doc.GetElementById("ddliItemInternalKey;0").SetAttribute("value", "1~2~1");
-            s.Click("ddliItemInternalKey;0");
-            Type(s, "tbsDesc;0", "ארוחת בוקר");
-            s.Doc.GetElementById("ddliLinesCurrency;0").SetAttribute("value", sCurrency);
-            s.Click("ddliLinesCurrency;0");
-            Type(s, "tbcUnitPrice;0", sUnitPrice);
         }
 
         [Fact]
