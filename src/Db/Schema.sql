@@ -138,6 +138,7 @@ CREATE TABLE InvoiceHeader (
     iCashRegistrNo smallint DEFAULT 0, -- the cash register (POS) it was issued at, 0: none
     bHasTenderLines bit DEFAULT 0,     -- it has payment lines (CData.Calc_bHasTenderLines)
     bPrint bit DEFAULT 0,              -- the original was printed
+    cNikuyMasBaMakor money DEFAULT 0,  -- tax withheld at source (a receipt)
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
 CREATE TABLE InvoiceLines (

@@ -220,6 +220,13 @@ INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VAL
     (1, 2, 'כרטיס לשמורה', 50, 1);
 -- frmInvoice, issue 16:
 -- frmInvoice, issue 17:
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('Payment', 1, 'תשלום');
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (116, 1, 'לסכום תשלום לא נבחר אמצעי תשלום'),
+    (149, 1, 'קבלה רגילה'),
+    (150, 1, 'קבלה הסוגרת מסמכים פתוחים של הלקוח'),
+    (1143, 1, 'לקזז מהסכום את הקבלות הקודמות?');
 -- frmInvoice, issue 18:
 -- frmInvoice, issue 19:
 -- frmInvoice, issue 20:

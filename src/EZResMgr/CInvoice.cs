@@ -13,12 +13,13 @@ namespace EZResMgr
         }
 
         /// <summary>
-        /// The form a document takes: a plain invoice, or a receipt that closes invoices.
+        /// The form a document takes: a plain invoice, or a receipt that closes invoices (the
+        /// option CMsg.ShowOptions answers, 1 or 2).
         /// </summary>
         public enum eInvFormType
         {
-            RegularInvoice = 0,
-            RecieptClosingInvoices = 1
+            RegularInvoice = 1,
+            RecieptClosingInvoices = 2
         }
     }
 }

@@ -420,6 +420,8 @@ namespace EZBrain.Invoice
                     " iHPIndex, iClerkId, bLocationHeadOffice, iCashRegistrNo, bHasTenderLines) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13)",
                     _iItemId, iKey, iInvoiceId, (int)_eType, _iResItemId, _iOrderId, Invoice.iClientId, sNow, _cAmount,
                     Invoice.iHPIndex, User.Clerk, Invoice.bLocationHeadOffice, Invoice.iCashRegistrNo, _lstTenders.Count > 0);
+                if (Invoice.cNikuyMasBaMakor != 0)
+                    mdb.Execute("UPDATE InvoiceHeader SET cNikuyMasBaMakor = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2", Invoice.cNikuyMasBaMakor, _iItemId, iKey);
                 for (int i = 0; i < _lstLines.Count; i++)
                     mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty)" +
                         " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",

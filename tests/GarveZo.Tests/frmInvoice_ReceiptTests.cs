@@ -1,0 +1,145 @@
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace GarveZo.Tests
+{
+    /// <summary>
+    /// A receipt on the invoice screen ("GarveZo.exe frmInvoice", a walk-in): the receipt type
+    /// offers a regular receipt (Msg 149) or one closing the client's open documents (Msg 150),
+    /// picks the client from the list and the documents in InvoiceSelection. In the seed client 1's
+    /// open documents there are price offer 4001 (307, 1500) and quote 5001 (308, 300).
+    /// </summary>
+    public class frmInvoice_ReceiptTests
+    {
+        private static string Value(CScreen s, string sId)
+        {
+            HtmlElement h = s.Doc.GetElementById(sId);
+            return h == null ? null : h.GetAttribute("value");
+        }
+
+        private static HtmlElement Element(Form f, string sId)
+        {
+            HtmlDocument d = ((WebBrowser)CScreen.FindControl(f, c => c is WebBrowser)).Document;
+            return d == null ? null : d.GetElementById(sId);
+        }
+
+        /// <summary>
+        /// Chooses the receipt type answering the options with iOption (1: Msg 149, 2: Msg 150),
+        /// picks client 1 from the list and ticks the dialog's rows asRows (none: OK with nothing
+        /// ticked); other messages are answered OK. The messages' texts.
+        /// </summary>
+        private static string Receipt(CScreen s, int iOption, params string[] asRows)
+        {
+            var lst = new System.Collections.Generic.List<string>();
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+                    if (f is EZMiscForms.CMsg)
+                    {
+                        Label lbl = (Label)CScreen.FindControl(f, c => c is Label);
+                        lst.Add(lbl.Visible ? lbl.Text : "options");
+                        f.DialogResult = lbl.Visible || iOption == 1 ? DialogResult.OK : DialogResult.No;
+                    }
+                    else if (f is EZMiscForms.frmList && Element(f, "lst;1") != null)
+                        Element(f, "lst;1").InvokeMember("click");
+                    else if (f is InvoiceSelection && Element(f, "btOk") != null)
+                    {
+                        foreach (string sRow in asRows)
+                            Element(f, "chk_" + sRow).InvokeMember("click");
+                        Element(f, "btOk").InvokeMember("click");
+                    }
+            };
+            t.Start();
+            s.Doc.GetElementById("ddlInvoiceType").SetAttribute("value", "1");
+            s.Doc.GetElementById("ddlInvoiceType").RaiseEvent("onchange");
+            CScreen.Pump(() => false, 1500);
+            t.Stop();
+            return string.Join(";", lst);
+        }
+
+        /// <summary>
+        /// Pays row 0 in cash and issues the document answering every message OK; the messages' texts.
+        /// </summary>
+        private static string Issue(CScreen s)
+        {
+            s.Doc.GetElementById("TenderId;0").SetAttribute("value", "1");
+            s.Click("TenderId;0");
+            var lst = new System.Collections.Generic.List<string>();
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f is EZMiscForms.CMsg).ToList())
+                {
+                    lst.Add(CScreen.FindControl(f, c => c is Label).Text);
+                    f.DialogResult = DialogResult.OK;
+                }
+            };
+            t.Start();
+            s.Click("btUpdate", 1500);
+            t.Stop();
+            return string.Join(";", lst);
+        }
+
+        private static string Rows(CScreen s, string sSql)
+        {
+            return s.mdb.ExecuteScaler(sSql);
+        }
+
+        [Fact]
+        public void ReceiptClosingTwoDocuments_RemarkAndAmount_IssuedJoinedToBoth_NotOpenOnNextStart()
+        {
+            string sDbFile;
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                sDbFile = s.sDbFile;
+                Assert.Equal("options", Receipt(s, 2, "0", "1"));
+                Assert.Equal("ישראל כהן", Value(s, "tbsUserFullName"));
+                Assert.Equal("תשלום חשבונית4001;5001", Value(s, "tbsRemark"));
+                Assert.Equal("1,800.00", Value(s, "TendercPrice;0"));
+                Assert.Equal("", Issue(s));
+                Assert.Equal("1,2003,1800,1", Rows(s, "select iInvoiceType||','||iInvoiceId||','||cAmount||','||iClientId from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("307:309,308:309", Rows(s, "select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from (select * from InvoiceJoin where iLineStatus = 1 order by iLineId)"));
+            }
+            using (CScreen s = CScreen.Again(sDbFile, "InvoiceJoinReciepts", "1").Show())
+                Assert.Null(s.Doc.GetElementById("chkReciept_2"));
+            using (CScreen s = CScreen.Again(sDbFile))
+            {
+                s.form = new InvoiceSelection(s.Token, s.mdb, s.Token.Item, 0, 1, eDlgInvoiceSelection_t.OpenInvoices);
+                s.Show();
+                Assert.Null(s.Doc.GetElementById("chk_0"));
+            }
+        }
+
+        [Fact]
+        public void Withholding_PaymentIsTheTotalLessThePercentage_WithheldShownAndStored()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                s.mdb.SetParam(1, "cNikuyMasBaMakor", "2");
+                Receipt(s, 2, "0", "1");
+                Assert.Equal("1,764.00", Value(s, "TendercPrice;0"));
+                Assert.Equal("36.00", Value(s, "cNikuyMasBaMakor"));
+                Issue(s);
+                Assert.Equal("1764,36", Rows(s, "select cAmount||','||cNikuyMasBaMakor from InvoiceHeader where iInvoiceInternalKey = 309"));
+            }
+        }
+
+        [Fact]
+        public void NoDocumentChosen_OrARegularReceipt_NothingFilled_LinesHidden()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Receipt(s, 2);
+                Assert.Equal(new[] { "ישראל כהן", "", "" }, new[] { Value(s, "tbsUserFullName"), Value(s, "tbsRemark"), Value(s, "TendercPrice;0") });
+                Assert.Null(s.Doc.GetElementById("tbsDesc;0"));
+            }
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Receipt(s, 1);
+                Assert.Equal(new[] { "", "" }, new[] { Value(s, "tbsUserFullName"), Value(s, "TendercPrice;0") });
+            }
+        }
+    }
+}
