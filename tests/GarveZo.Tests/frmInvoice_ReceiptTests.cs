@@ -121,7 +121,11 @@ namespace GarveZo.Tests
                 Receipt(s, 2, "0", "1");
                 Assert.Equal("1,764.00", Value(s, "TendercPrice;0"));
                 Assert.Equal("36.00", Value(s, "cNikuyMasBaMakor"));
-                Issue(s);
+                s.Click("bNikuyMasBaMakor");
+                Assert.Equal("", Value(s, "cNikuyMasBaMakor"));
+                s.Click("bNikuyMasBaMakor");
+                Assert.Equal(new[] { "1,764.00", "36.00" }, new[] { Value(s, "TendercPrice;0"), Value(s, "cNikuyMasBaMakor") });
+                Assert.Equal("", Issue(s));
                 Assert.Equal("1764,36", Rows(s, "select cAmount||','||cNikuyMasBaMakor from InvoiceHeader where iInvoiceInternalKey = 309"));
             }
         }
@@ -139,6 +143,7 @@ namespace GarveZo.Tests
             {
                 Receipt(s, 1);
                 Assert.Equal(new[] { "", "" }, new[] { Value(s, "tbsUserFullName"), Value(s, "TendercPrice;0") });
+                Assert.Null(s.Doc.GetElementById("tbsDesc;0"));
             }
         }
     }
