@@ -118,24 +118,53 @@ namespace GarveZo
                 case "service":
                     return new frmInvoice(true, token, mdb, false, iItemId, eAttribution) { iServiceInvoiceBasedOn = lstNum[0], bCancelServiceInvoice = args.Contains("cancel") };
                 case "coupon":
-                    return new frmInvoice(true, token, mdb, iItemId, (short)lstNum[0], (short)lstNum[1], "", 0, eAttribution);
+                    {
+                        // The coupon type's name and value, as the pre-sale screen hands them on.
+                        System.Data.DataRow dr = mdb.ds("SELECT sDesc, cCouponValue FROM CouponTypes WHERE iItemId = @p0 AND iCouponId = @p1", lstNum[0], lstNum[1]).Tables[0].Rows[0];
+                        return new frmInvoice(true, token, mdb, iItemId, (short)lstNum[0], (short)lstNum[1], dr["sDesc"].ToString(), Convert.ToDecimal(dr["cCouponValue"]), eAttribution);
+                    }
                 case "new":
                     return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.NewFromZero, null, lstNum[0], eAttribution);
                 case "deliveries":
+                    // The delivery notes of the invoicing item, for their client.
                     foreach (int iKey in lstNum)
-                        lst.Add(new EZResMgr.CInvoiceOffLine(token, mdb) { iInvoiceInternalKey = iKey });
-                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.Availability, lst, 0, eAttribution);
+                        lst.Add(new EZResMgr.CInvoiceOffLine(token, mdb) { iInvoiceInternalKey = iKey, iItemId = token.GetItem(iItemId).iInvoiceItemId });
+                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.Availability, lst,
+                        Convert.ToInt32(mdb.Scalar("SELECT ifnull(max(iClientId), 0) FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", token.GetItem(iItemId).iInvoiceItemId, lstNum[0])), eAttribution);
                 case "coupons":
-                    foreach (int iCouponId in lstNum)
-                        lst.Add(new EZBrain.Coupon.CCouponInvoiceLine { iCouponItemId = iItemId, iCouponId = iCouponId });
-                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.TableReg, lst, 0, eAttribution);
+                    // The coupons that paid these reservation lines, for their coupon company.
+                    foreach (int iTblLineId in lstNum)
+                        lst.Add(CouponLine(mdb, iItemId, iTblLineId));
+                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.TableReg, lst,
+                        Convert.ToInt32(mdb.Scalar("SELECT ifnull(max(iCouponCompanyId), 0) FROM CouponTypes WHERE iItemId = @p0 AND iCouponId = @p1", iItemId, ((EZBrain.Coupon.CCouponInvoiceLine)lst[0]).iCouponId)), eAttribution);
                 case "owners":
+                    // The unbilled monthly charges of the orders' extras, for the first order's client.
                     foreach (int iOrderId in lstNum)
-                        lst.Add(new CPropertyOwner_ForInvoice_Line { iItemId = iItemId, iOrderId = iOrderId });
-                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.Administration, lst, 0, eAttribution);
+                        foreach (System.Data.DataRow dr in mdb.ds("SELECT M.iRefId, M.iPaymentIndex, M.cAmount, A.iExtraId, A.sDesc FROM ResMonthlyPayments M JOIN Adds A ON A.iItemId = M.iItemId AND A.iLineId = M.iRefId" +
+                            " WHERE M.iItemId = @p0 AND M.iOrderId = @p1 AND M.iRefType = 2 AND ifnull(M.iInvoiceInternalKey, 0) = 0 ORDER BY M.iRefId, M.iPaymentIndex", iItemId, iOrderId).Tables[0].Rows)
+                            lst.Add(new CPropertyOwner_ForInvoice_Line { iItemId = iItemId, iOrderId = iOrderId, eRefType = eRefType_t.RecurringExtraCharge, iRefId = Convert.ToInt32(dr["iRefId"]),
+                                iRefId2 = Convert.ToInt32(dr["iPaymentIndex"]), iItemInternalKey = Convert.ToInt32(dr["iExtraId"]), cValue = Convert.ToDecimal(dr["cAmount"]), sDesc = dr["sDesc"].ToString() });
+                    return new frmInvoice(true, token, mdb, iItemId, eFrmInvoice_OpenParamType_t.Administration, lst,
+                        Convert.ToInt32(mdb.Scalar("SELECT ifnull(max(iClientId), 0) FROM Orders WHERE iItemId = @p0 AND iOrderId = @p1", iItemId, lstNum[0])), eAttribution);
                 default:
                     return new frmInvoice(true, token, mdb, false, iItemId, eAttribution);
             }
+        }
+
+        /// <summary>
+        /// The coupon that paid a reservation line (ResCoupons), as the coupon list hands it to the screen.
+        /// </summary>
+        private static EZBrain.Coupon.CCouponInvoiceLine CouponLine(CMdb mdb, short iItemId, int iTblLineId)
+        {
+            System.Data.DataRow dr = mdb.ds("SELECT C.*, R.iSubItemId, ifnull(R.iRoomId, 0) AS iRoomId FROM ResCoupons C JOIN Reservations R ON R.iItemId = C.iItemId AND R.iLineId = C.iTblLineId" +
+                " WHERE C.iItemId = @p0 AND C.iTblLineId = @p1", iItemId, iTblLineId).Tables[0].Rows[0];
+            return new EZBrain.Coupon.CCouponInvoiceLine
+            {
+                iItemId = iItemId, iTblLineId = iTblLineId, iBaseDocId = Convert.ToInt32(dr["iOrderId"]), eBaseDocType = eTaxBaseDocType_t.eTaxBase_BuildFromReservation,
+                iCouponItemId = Convert.ToInt16(dr["iCouponItemId"]), iCouponId = Convert.ToInt32(dr["iCouponId"]), sCouponNumber = dr["sCouponNumber"].ToString(),
+                iQty = Convert.ToInt32(dr["iQty"]), cValue = Convert.ToDecimal(dr["cValue"]), iCouponType = 1,
+                iSubItemId = Convert.ToInt32(dr["iSubItemId"]), iRoomId = Convert.ToInt16(dr["iRoomId"])
+            };
         }
     }
 }

@@ -8,7 +8,8 @@ namespace GarveZo
         Room = 1,
         Extra = 2,
         Coupon = 3,
-        Res = 4,
-        ResRoom = 5
+        // A coupon line's reservation (room) is keyed as the room it paid for.
+        Res = 1,
+        ResRoom = 1
     }
 }

@@ -492,7 +492,7 @@ namespace GarveZo
 
                                 if (CMsg.Show(_Token, _mdb.Msg(92, _Token.eLang), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.OK)
                                 {
-                                    LoadInvoiceCredit_BasedOnInvoice(_GGlobals.iResItemId, iInvoiceInternalKey);
+                                    LoadInvoiceCredit_BasedOnInvoice(_GGlobals.iResItemId, _iInvoiceCreditBasedOn = iInvoiceInternalKey);
                                 }
                             }
                         }

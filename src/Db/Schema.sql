@@ -138,6 +138,12 @@ CREATE TABLE InvoiceHeader (
     iCashRegistrNo smallint DEFAULT 0, -- the cash register (POS) it was issued at, 0: none
     bHasTenderLines bit DEFAULT 0,     -- it has payment lines (CData.Calc_bHasTenderLines)
     bPrint bit DEFAULT 0,              -- the original was printed
+    cDiscount money DEFAULT 0,         -- the document's discount percent
+    bPriceWithNoVat bit DEFAULT 0,     -- its prices are before VAT
+    iAttribution smallint DEFAULT 0,   -- eAttribution_t
+    iCurrency smallint DEFAULT 0,
+    cExchangeRate money DEFAULT 1,
+    cVat money DEFAULT 0,
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
 CREATE TABLE InvoiceLines (
@@ -153,6 +159,13 @@ CREATE TABLE InvoiceLines (
     cVat money,                        -- VAT percent
     iItemInternalKey int DEFAULT 0,    -- the item sold (Extras.iExtraId), 0: none
     iQty smallint DEFAULT 1,
+    iResItemId smallint,
+    iRefId2 int DEFAULT 0,
+    iRefRoomId smallint DEFAULT 0,
+    iBaseDocType smallint DEFAULT 0,   -- eTaxBaseDocType_t of the document the line comes from
+    iBaseDocId int DEFAULT 0,
+    cUnitPrice money,
+    cDiscount money DEFAULT 0,
     PRIMARY KEY (iItemId, iInvoiceInternalKey, iLineId));
 
 CREATE TABLE tblExpenses (
@@ -331,7 +344,21 @@ CREATE TABLE CouponTypes (
     cCouponValue money,
     bActive bit DEFAULT 1,
     iCouponType smallint DEFAULT 0,    -- eCouponType_t: 0 a money value
+    iCouponCompanyId int DEFAULT 0,    -- the company (Clients) that honours it
     PRIMARY KEY (iItemId, iCouponId));
+
+-- The coupons a reservation line was paid with (a coupon deal), to be invoiced to their company.
+CREATE TABLE ResCoupons (
+    iItemId smallint NOT NULL,
+    iTblLineId int NOT NULL,           -- Reservations.iLineId
+    iOrderId int,
+    iCouponItemId smallint,
+    iCouponId smallint,                -- CouponTypes
+    sCouponNumber nvarchar(50),
+    iQty int DEFAULT 1,
+    cValue money,
+    iInvoiceInternalKey int DEFAULT 0, -- the invoice that billed it, 0: not billed
+    PRIMARY KEY (iItemId, iTblLineId));
 
 -- The orders an income forecast groups (CReports.RptIncomeForcast refills it).
 CREATE TABLE tmpIncomeDetailed_GroupBy (

@@ -221,5 +221,50 @@ INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VAL
 -- frmInvoice, issue 16:
 -- frmInvoice, issue 17:
 -- frmInvoice, issue 18:
+-- Client 181's invoice 1004 (two lines, paid by transfer) to credit and service invoice 1 to bill
+-- or cancel; client 182's delivery notes 1 and 2; coupon company 183's coupons on order 181's room
+-- lines; property owner 181's order 182 with its monthly cleaning charge.
+INSERT INTO Clients (iItemId, iClientId, sFullName) VALUES
+    (1, 181, 'אורי גולן'),
+    (1, 182, 'מסעדת הנמל'),
+    (1, 183, 'נופשונית בע"מ');
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iClientId, iOrderId, cAmount, cVat, dtCreated) VALUES
+    (1, 181, 0, 1004, 1, 0, 181, 181, 292.5, 17, datetime('now', '-60 days')),
+    (1, 182, 10, 1, 1, 0, 181, 0, 117, 17, datetime('now', '-60 days')),
+    (1, 183, 9, 1, 1, 0, 182, 0, 120, 17, datetime('now', '-60 days')),
+    (1, 184, 9, 2, 1, 0, 182, 0, 60, 17, datetime('now', '-60 days'));
+INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty, iResItemId, cUnitPrice, cDiscount) VALUES
+    (1, 181, 1, 2, 0, 'ארוחת בוקר', 0, 1, 175.5, 17, 1, 3, 1, 65, 6.5),
+    (1, 181, 2, 2, 0, 'כרטיס לשמורה', 0, 1, 117, 17, 2, 2, 1, 58.5, 0),
+    (1, 182, 1, 2, 0, 'ארוחת בוקר', 0, 1, 117, 17, 1, 2, 1, 58.5, 0),
+    (1, 183, 1, 2, 0, 'ארוחת בוקר', 0, 1, 120, 17, 1, 2, 1, 60, 0),
+    (1, 184, 1, 2, 0, 'ארוחת בוקר', 0, 1, 60, 17, 1, 1, 1, 60, 0);
+INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails) VALUES
+    (1, 181, 181, 4, 292.5, 0, 1, '12;98765');
+INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, cPrice) VALUES
+    (1, 181, 1, 181, 181, 500),
+    (1, 182, 1, 181, 181, 3000);
+INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRoomId, iClientId, iLineStatus, iStatus, cPrice, bCoupon) VALUES
+    (1, 181, 181, 0, 1, 0, 181, 1, 1, 250, 1),
+    (1, 182, 181, 0, 2, 0, 181, 1, 1, 250, 1);
+UPDATE CouponTypes SET iCouponCompanyId = 183 WHERE iItemId = 1 AND iCouponId = 1;
+INSERT INTO ResCoupons (iItemId, iTblLineId, iOrderId, iCouponItemId, iCouponId, sCouponNumber, iQty, cValue) VALUES
+    (1, 181, 181, 1, 1, 'A-1001', 2, 50),
+    (1, 182, 181, 1, 1, 'A-1002', 1, 25);
+INSERT INTO Adds (iItemId, iLineId, iOrderId, iLineType, iExtraId, sDesc, cPrice) VALUES
+    (1, 181, 182, 0, 1, 'ניקיון חודשי', 400);
+INSERT INTO ResMonthlyPayments (iItemId, iOrderId, iRefType, iRefId, iPaymentIndex, cAmount) VALUES
+    (1, 182, 2, 181, 0, 400),
+    (1, 182, 2, 181, 1, 400);
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (92, 1, 'לזכות את החשבונית האחרונה של ההזמנה?'),
+    (114, 1, 'חשבונית זיכוי שאינה מבוססת על חשבונית');
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('cancel', 1, 'ביטול'),
+    ('Based On', 1, 'על פי'),
+    ('ServiceInvoice', 1, 'חשבון עסקה'),
+    ('Credit', 1, 'זיכוי'),
+    ('Delivery', 1, 'תעודת משלוח'),
+    ('Coupon', 1, 'שובר');
 -- frmInvoice, issue 19:
 -- frmInvoice, issue 20:

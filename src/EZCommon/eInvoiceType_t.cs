@@ -24,7 +24,8 @@ namespace EZCommon
         CreditInvoice = 3,
         eCreditInvoice = 3,
         Credit = 3,
-        CREDIT = 3,
+        // An invoice on credit (paid later): the invoice for delivery notes or a coupon list.
+        CREDIT = 0,
         InvoiceCredit = 3,
         Proforma = 4,
         Invoice_Proforma = 4,

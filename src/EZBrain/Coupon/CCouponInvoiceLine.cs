@@ -23,9 +23,13 @@ namespace EZBrain.Coupon
     {
         public CDBInterface Data { get; set; }
         public eTaxBaseDocType_t eBaseDocType { get; set; }
+        /// <summary>
+        /// Marks the coupon of its reservation line as billed by iInvoiceInternalKey.
+        /// </summary>
         public bool Upd()
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return Data.mdb.Execute("UPDATE ResCoupons SET iInvoiceInternalKey = @p0 WHERE iItemId = @p1 AND iTblLineId = @p2",
+                iInvoiceInternalKey, iItemId, iTblLineId) == 1;
         }
     }
 }

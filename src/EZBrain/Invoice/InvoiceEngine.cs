@@ -461,8 +461,8 @@ namespace EZBrain.Invoice
         /// <summary>
         /// InvoiceJoin rows (iBaseInvInternalKey: the document paid, credited or delivered;
         /// iInvInternalKey: the one paying or crediting it): the invoice a credit invoice is based
-        /// on, the invoices a receipt closes, the earlier receipts the document deducts (their
-        /// amounts) and the delivery notes it invoices.
+        /// on, the service invoice it bills or cancels, the invoices a receipt closes, the earlier
+        /// receipts the document deducts (their amounts) and the delivery notes it invoices.
         /// </summary>
         private void Link(CMdb mdb, int iKey)
         {
@@ -470,6 +470,8 @@ namespace EZBrain.Invoice
             List<Tuple<int, int, decimal>> lstLinks = new List<Tuple<int, int, decimal>>();
             if (User.InvoiceCreditBasedOn > 0)
                 lstLinks.Add(Tuple.Create(User.InvoiceCreditBasedOn, iKey, 0m));
+            if (User.ServiceInvoiceBasedOn > 0)
+                lstLinks.Add(Tuple.Create(User.ServiceInvoiceBasedOn, iKey, 0m));
             if (RecieptClosingInvoices != null && User.RecieptClosingInvoices)
                 lstLinks.AddRange(RecieptClosingInvoices.Select(b => Tuple.Create(b.iInvoiceInternalKey, iKey, 0m)));
             if (PrevReciepts != null && User.HasPrevReciepts)

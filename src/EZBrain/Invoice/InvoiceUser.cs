@@ -80,6 +80,7 @@ namespace EZBrain.Invoice
 
         // The base documents
         int InvoiceCreditBasedOn { get; }
+        int ServiceInvoiceBasedOn { get; }
         int ExistInvoiceOrderId(short ItemId, int InvoiceInternalKey);
         bool HasPrevReciepts { get; }
         List<Reciept> Reciepts { get; }
