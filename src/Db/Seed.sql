@@ -224,10 +224,10 @@ INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VAL
 -- Client 181's invoice 1004 (two lines, paid by transfer) to credit and service invoice 1 to bill
 -- or cancel; client 182's delivery notes 1 and 2; coupon company 183's coupons on order 181's room
 -- lines; property owner 181's order 182 with its monthly cleaning charge.
-INSERT INTO Clients (iItemId, iClientId, sFullName) VALUES
-    (1, 181, 'אורי גולן'),
-    (1, 182, 'מסעדת הנמל'),
-    (1, 183, 'נופשונית בע"מ');
+INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
+    (1, 181, 'אורי גולן', 1),
+    (1, 182, 'מסעדת הנמל', 1),
+    (1, 183, 'נופשונית בע"מ', 1);
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iClientId, iOrderId, cAmount, cVat, dtCreated) VALUES
     (1, 181, 0, 1004, 1, 0, 181, 181, 292.5, 17, datetime('now', '-60 days')),
     (1, 182, 10, 1, 1, 0, 181, 0, 117, 17, datetime('now', '-60 days')),

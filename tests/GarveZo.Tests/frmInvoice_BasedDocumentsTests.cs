@@ -1,0 +1,210 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace GarveZo.Tests
+{
+    /// <summary>
+    /// The invoice screen opened on a base document (credit, service invoice, delivery notes,
+    /// coupons, property-owner lines, a pre-sale coupon, an opening credit) and issued on the seed.
+    /// </summary>
+    public class frmInvoice_BasedDocumentsTests
+    {
+        private static string Value(CScreen s, string sId)
+        {
+            return s.Doc.GetElementById(sId).GetAttribute("value");
+        }
+
+        private static void Type(CScreen s, string sId, string sValue)
+        {
+            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
+            s.Doc.GetElementById(sId).RaiseEvent("onblur");
+        }
+
+        /// <summary>
+        /// Line n as "item|description|qty|price".
+        /// </summary>
+        private static string Line(CScreen s, int n)
+        {
+            return string.Join("|", new[] { "ddliItemInternalKey;", "tbsDesc;", "tbiQty;", "tbcPrice;" }.Select(sId => Value(s, sId + n)));
+        }
+
+        /// <summary>
+        /// Runs the action answering every message box with OK and picking the first item of every
+        /// touch list; the messages' texts.
+        /// </summary>
+        private static string Answering(System.Action act)
+        {
+            List<string> lst = new List<string>();
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f.Visible && f is EZMiscForms.CMsg)
+                    {
+                        lst.Add(CScreen.FindControl(f, c => c is Label).Text);
+                        f.DialogResult = DialogResult.OK;
+                    }
+                    else if (f.Visible && f is EZMiscForms.Forms.DlgTouchScreen_SelectItemFromList)
+                        ((Button)CScreen.FindControl(f, c => c.Name == "btItem0")).PerformClick();
+            };
+            t.Start();
+            act();
+            t.Stop();
+            return string.Join(";", lst);
+        }
+
+        private static string Issue(CScreen s)
+        {
+            return Answering(() => s.Click("btUpdate", 1500));
+        }
+
+        private static void PayCash(CScreen s, string sAmount)
+        {
+            s.Doc.GetElementById("TenderId;0").SetAttribute("value", "1");
+            s.Click("TenderId;0");
+            Type(s, "TendercPrice;0", sAmount);
+        }
+
+        /// <summary>
+        /// The issued document (key 309): type, number, amount, client; its lines; its links.
+        /// </summary>
+        private static string[] Issued(CScreen s)
+        {
+            return new[]
+            {
+                s.mdb.ExecuteScaler("select iInvoiceType||','||iInvoiceId||','||cAmount||','||iClientId from InvoiceHeader where iItemId = 1 and iInvoiceInternalKey = 309"),
+                s.mdb.ExecuteScaler("select group_concat(sDesc||','||iQty||','||cAmount, ';') from InvoiceLines where iItemId = 1 and iInvoiceInternalKey = 309"),
+                s.mdb.ExecuteScaler("select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from InvoiceJoin where iItemId = 1")
+            };
+        }
+
+        [Fact]
+        public void Credit_FromInvoice_TypeLocked_CancelLinesAndTender_IssuedLinkedToIt()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "credit", "181").Show())
+            {
+                Assert.Equal(new[] { "3", "True", "אורי גולן", "ביטול חשבונית מספר 1004" },
+                    new[] { Value(s, "ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled"), Value(s, "tbsUserFullName"), Value(s, "tbsRemark") });
+                Assert.Equal("1~2~1|ביטול - ארוחת בוקר|3|175.50", Line(s, 0));
+                Assert.Equal("1~2~2|ביטול - כרטיס לשמורה|2|117.00", Line(s, 1));
+                Assert.Equal(new[] { "4", "292.50" }, new[] { Value(s, "TenderId;0"), Value(s, "TendercPrice;0") });
+                Assert.Equal("", Issue(s));
+                Assert.Equal(new[] { "3,3002,292.5,181", "ביטול - ארוחת בוקר,3,175.5;ביטול - כרטיס לשמורה,2,117", "181:309" }, Issued(s));
+            }
+        }
+
+        [Fact]
+        public void WalkInSwitchedToCredit_NoBaseInvoice_Msg114()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                s.Doc.GetElementById("ddlInvoiceType").SetAttribute("value", "3");
+                Assert.Equal(s.mdb.Msg(114, s.Token.eLang), Answering(() => { s.Doc.GetElementById("ddlInvoiceType").RaiseEvent("onchange"); CScreen.Pump(() => false, 1000); }));
+            }
+        }
+
+        [Fact]
+        public void ServiceInvoice_InvoiceReceiptOfItsLines_IssuedLinkedToIt()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "service", "182").Show())
+            {
+                Assert.Equal(new[] { "2", "על פי חשבון עסקה מספר 1" }, new[] { Value(s, "ddlInvoiceType"), Value(s, "tbsRemark") });
+                Assert.Equal("1~2~1|ארוחת בוקר|2|117.00", Line(s, 0));
+                PayCash(s, "117");
+                Assert.Equal("", Issue(s));
+                Assert.Equal(new[] { "2,2,117,181", "ארוחת בוקר,2,117", "182:309" }, Issued(s));
+            }
+        }
+
+        [Fact]
+        public void ServiceInvoice_Cancelled_Type7Locked_IssuedLinkedToIt()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "service", "182", "cancel").Show())
+            {
+                Assert.Equal(new[] { "7", "True" }, new[] { Value(s, "ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled") });
+                Assert.Equal("", Issue(s));
+                Assert.Equal(new[] { "7,1,117,181", "ארוחת בוקר,2,117", "182:309" }, Issued(s));
+            }
+        }
+
+        [Fact]
+        public void DeliveryNotes_InvoiceOfTheirLines_JoinedToEach()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "deliveries", "183", "184").Show())
+            {
+                Assert.Equal(new[] { "0", "מסעדת הנמל" }, new[] { Value(s, "ddlInvoiceType"), Value(s, "tbsUserFullName") });
+                Assert.Equal("1~2~1|תעודת משלוח 1 - ארוחת בוקר|2|120.00", Line(s, 0));
+                Assert.Equal("True", s.Doc.GetElementById("tbcPrice;1").GetAttribute("disabled"));
+                Assert.Equal("", Issue(s));
+                Assert.Equal(new[] { "0,1005,180,182", "תעודת משלוח 1 - ארוחת בוקר,2,120;תעודת משלוח 2 - ארוחת בוקר,1,60", "183:309,184:309" }, Issued(s));
+            }
+        }
+
+        [Fact]
+        public void CouponList_InvoiceToTheCouponCompany_CouponsMarkedWithIt()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "coupons", "181", "182").Show())
+            {
+                Assert.Equal("נופשונית בע\"מ", Value(s, "tbsUserFullName"));
+                Assert.Equal("1~1~1|שובר: A-1001 הזמנה: 181|2|50.00", Line(s, 0));
+                Assert.Equal("1~1~2|שובר: A-1002 הזמנה: 181|1|25.00", Line(s, 1));
+                Assert.Equal("", Issue(s));
+                Assert.Equal("0,1005,75,183", Issued(s)[0]);
+                Assert.Equal("181:309,182:309", s.mdb.ExecuteScaler("select group_concat(iTblLineId||':'||iInvoiceInternalKey) from ResCoupons"));
+            }
+        }
+
+        [Fact]
+        public void PropertyOwnerMonthlyLines_InvoiceToTheOwner()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "owners", "182").Show())
+            {
+                Assert.Equal("1~2~1|ניקיון חודשי|1|400.00", Line(s, 1));
+                Assert.Equal("", Issue(s));
+                Assert.Equal(new[] { "0,1005,800,181", "ניקיון חודשי,1,400;ניקיון חודשי,1,400", "" }, Issued(s));
+            }
+        }
+
+        [Fact]
+        public void PreSaleCoupon_ItsLine_SoldAsInvoiceReceipt()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "coupon", "1", "1").Show())
+            {
+                Assert.Equal(new[] { "2", "1~3~1|ארוחת ערב|1|25.00" }, new[] { Value(s, "ddlInvoiceType"), Line(s, 0) });
+                Type(s, "tbsUserFullName", "ישראל ישראלי");
+                PayCash(s, "25");
+                Assert.Equal("", Issue(s));
+                Assert.Equal("2,2,25", Issued(s)[0].Substring(0, 6));
+            }
+        }
+
+        [Fact]
+        public void AddCouponByHand_CompanyThenType_FillsTheLastLine()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                Answering(() => s.Click("btAddCoupon", 1500));
+                Assert.Equal("1~3~1|ארוחת ערב|1|25.00", Line(s, 0));
+            }
+        }
+
+        [Fact]
+        public void OpeningCredit_Type11LockedWithTheClient_Issued()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "new", "181").Show())
+            {
+                Assert.Equal(new[] { "11", "True", "אורי גולן" }, new[] { Value(s, "ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled"), Value(s, "tbsUserFullName") });
+                s.Click("ddliItemInternalKey;0");
+                s.Doc.GetElementById("ddliItemInternalKey;0").SetAttribute("value", "1~2~1");
+                s.Click("ddliItemInternalKey;0");
+                Type(s, "tbsDesc;0", "יתרת פתיחה");
+                Type(s, "tbiQty;0", "1");
+                Type(s, "tbcUnitPrice;0", "500");
+                Assert.Equal("", Issue(s));
+                Assert.Equal("11,1,500,181", Issued(s)[0]);
+            }
+        }
+    }
+}
