@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -80,7 +81,7 @@ namespace GarveZo.Tests
             Timer t = new Timer { Interval = 50 };
             t.Tick += (o, e) =>
             {
-                foreach (Form f in Application.OpenForms)
+                foreach (Form f in new System.Collections.Generic.List<Form>(Application.OpenForms.Cast<Form>()))
                     if (f is EZMiscForms.CMsg && f.Visible)
                     {
                         lst.Add(CScreen.FindControl(f, c => c is Label).Text);

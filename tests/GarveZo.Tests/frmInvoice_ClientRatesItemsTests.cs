@@ -121,6 +121,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
+                string sNewId = s.mdb.ExecuteScaler("select max(iClientId) + 1 from Clients where iItemId = 1");
                 CScreen.When<EZResMgr.frmEdtClient>(f => true, f =>
                 {
                     f.Controls.Find("tbsFullName", true)[0].Text = "יוסי חדש";
@@ -134,7 +135,7 @@ namespace GarveZo.Tests
                 s.Click("TenderId;0");
                 Type(s, "TendercPrice;0", "100");
                 s.Click("btUpdate", 1500);
-                Assert.Equal("22,יוסי חדש,yossi@example.com", s.mdb.ExecuteScaler("select H.iClientId||','||C.sFullName||','||C.sEmailAdd from InvoiceHeader H join Clients C on C.iItemId = 1 and C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
+                Assert.Equal(sNewId + ",יוסי חדש,yossi@example.com", s.mdb.ExecuteScaler("select H.iClientId||','||C.sFullName||','||C.sEmailAdd from InvoiceHeader H join Clients C on C.iItemId = 1 and C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from Clients where sFullName = 'יוסי חדש'"));
             }
         }
