@@ -1,13 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Windows.Forms;
 using System.Collections;
 using System.Linq;
 using System.Xml;
 using System.Threading;
 using EZCommon;
-using EZdb;
 using EZMisc;
 using EZBrain;
 using EZBrain.Invoice;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using System.Collections;
@@ -12,7 +11,6 @@ using EZMisc;
 using EZBrain;
 using EZBrain.Invoice;
 using EZBrain.CreditCard;
-using EZResMgr;
 using EZMiscForms;
 using EzModel.Data.Entity;
 using EZBrain.Coupon;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
@@ -8,7 +7,6 @@ using System.Xml;
 using System.Threading;
 using EZCommon;
 using EZdb;
-using EZMisc;
 using EZBrain;
 using EZBrain.Invoice;
 using EZBrain.CreditCard;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
@@ -7,10 +6,8 @@ using System.Linq;
 using System.Xml;
 using System.Threading;
 using EZCommon;
-using EZdb;
 using EZMisc;
 using EZBrain;
-using EZBrain.Invoice;
 using EZBrain.CreditCard;
 using EZResMgr;
 using EZMiscForms;

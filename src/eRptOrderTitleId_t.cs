@@ -1,0 +1,8 @@
+namespace GarveZo
+{
+    public enum eRptOrderTitleId_t
+    {
+        RptOrderInvoices,
+        RptOrderReciepts
+    }
+}
