@@ -107,6 +107,7 @@ CREATE TABLE Reservations (
     cPrice money DEFAULT 0,            -- the line's price
     bCoupon bit DEFAULT 0,             -- paid by a coupon deal
     cAgent money DEFAULT 0,            -- the agent's commission on the line
+    cMidaliaCommission money DEFAULT 0, -- the owner-commission agent's part of the line
     PRIMARY KEY (iItemId, iLineId));
 
 -- RptBySubItem
@@ -120,6 +121,7 @@ CREATE TABLE Adds (
     sDesc nvarchar(200),
     cPrice money DEFAULT 0,
     bCoupon bit DEFAULT 0,             -- paid by a coupon deal
+    iLineStatus smallint DEFAULT 1,    -- 1: the current row
     PRIMARY KEY (iItemId, iLineId));
 
 CREATE TABLE InvoiceHeader (
@@ -138,6 +140,7 @@ CREATE TABLE InvoiceHeader (
     iCashRegistrNo smallint DEFAULT 0, -- the cash register (POS) it was issued at, 0: none
     bHasTenderLines bit DEFAULT 0,     -- it has payment lines (CData.Calc_bHasTenderLines)
     bPrint bit DEFAULT 0,              -- the original was printed
+    iAttribution smallint DEFAULT 0,   -- eAttribution_t: who the document is issued for (3: a coupon company)
     PRIMARY KEY (iItemId, iInvoiceInternalKey));
 
 CREATE TABLE InvoiceLines (
@@ -153,6 +156,9 @@ CREATE TABLE InvoiceLines (
     cVat money,                        -- VAT percent
     iItemInternalKey int DEFAULT 0,    -- the item sold (Extras.iExtraId), 0: none
     iQty smallint DEFAULT 1,
+    iResItemId smallint DEFAULT 0,     -- the business item of the order the line bills
+    iBaseDocType smallint DEFAULT 0,   -- the kind of document the line bills (100: an order's charge), 0: none
+    iBaseDocId int DEFAULT 0,          -- that document (the order), 0: none
     PRIMARY KEY (iItemId, iInvoiceInternalKey, iLineId));
 
 CREATE TABLE tblExpenses (
@@ -240,6 +246,9 @@ CREATE TABLE Orders (
     cCPI money DEFAULT 0,              -- the CPI its prices are linked to, 0: not linked
     iCurrency smallint DEFAULT 0,      -- the currency of its prices
     cExchangeRate money DEFAULT 1,     -- that currency's rate, written when an invoice bills the order
+    iAgentId smallint DEFAULT 0,       -- the agent who booked it
+    bPriceWithNoVat bit DEFAULT 0,     -- its prices are before VAT
+    cCommission money DEFAULT 0,       -- the down payment (deposit) asked for it
     PRIMARY KEY (iItemId, iOrderId));
 
 CREATE TABLE ClientOpeningCredits (

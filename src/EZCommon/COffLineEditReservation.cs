@@ -17,6 +17,7 @@ namespace EZCommon
             iItemId = a_iItemId;
             _Token = a_Token;
             _mdb = a_mdb;
+            mdb = a_mdb;
         }
     }
 }

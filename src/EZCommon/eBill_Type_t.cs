@@ -19,17 +19,21 @@ using EZBrain.Coupon;
 
 namespace EZCommon
 {
+    /// <summary>
+    /// What an order's bill covers. The default (0) is the whole order, rooms with their extras:
+    /// invoice and RoomExtraInclude are that one bill's names from two versions.
+    /// </summary>
     public enum eBill_Type_t
     {
-        BankInit,
+        RoomExtraInclude = 0,
+        invoice = 0,
+        BankInit = 1,
         bill,
         ExtraByClient,
         ExtraOnly,
         FromAgentOrder,
-        invoice,
         Other,
         receipt,
-        RoomExtraInclude,
         RoomExtraSeparated
     }
 }
