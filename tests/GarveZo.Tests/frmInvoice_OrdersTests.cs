@@ -1,0 +1,93 @@
+using System.Windows.Forms;
+using Xunit;
+
+namespace GarveZo.Tests
+{
+    /// <summary>
+    /// The invoice screen on reservation orders of the seed: "frmInvoice order|client n".
+    /// </summary>
+    public class frmInvoice_OrdersTests
+    {
+        private static string Value(CScreen s, string sId)
+        {
+            HtmlElement h = s.Doc.GetElementById(sId);
+            return h == null ? null : h.GetAttribute("value");
+        }
+
+        private static string Lines(CScreen s)
+        {
+            var lst = new System.Collections.Generic.List<string>();
+            for (int i = 0; Value(s, "tbsDesc;" + i) is string sDesc && sDesc != ""; i++)
+                lst.Add(sDesc + "," + Value(s, "tbcPrice;" + i));
+            return string.Join(";", lst);
+        }
+
+        private static void Type(CScreen s, string sId, string sValue)
+        {
+            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
+            s.Doc.GetElementById(sId).RaiseEvent("onblur");
+        }
+
+        private static void Choose(CScreen s, string sId, string sValue)
+        {
+            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
+            s.Click(sId);
+        }
+
+        /// <summary>
+        /// Answers the messages with eAnswer while act runs; the messages' texts.
+        /// </summary>
+        private static string Answering(DialogResult eAnswer, System.Action act)
+        {
+            var lst = new System.Collections.Generic.List<string>();
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is EZMiscForms.CMsg && f.Visible)
+                    {
+                        lst.Add(CScreen.FindControl(f, c => c is Label).Text);
+                        f.DialogResult = eAnswer;
+                    }
+            };
+            t.Start();
+            act();
+            t.Stop();
+            return string.Join(";", lst);
+        }
+
+        /// <summary>
+        /// Pays the amount in cash and issues the document; the new document's key.
+        /// </summary>
+        private static string Issue(CScreen s, string sCash)
+        {
+            Choose(s, "TenderId;0", "1");
+            Type(s, "TendercPrice;0", sCash);
+            Answering(DialogResult.OK, () => s.Click("btUpdate", 1500));
+            return s.mdb.ExecuteScaler("select max(iInvoiceInternalKey) from InvoiceHeader");
+        }
+
+        private static string Row(CScreen s, string sSql)
+        {
+            return s.mdb.ExecuteScaler(sSql);
+        }
+
+        [Fact]
+        public void Order_TwoRoomsAndExtra_LinesAndBalance_IssuedJoinedToTheOrder_Paid()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "order", "161").Show())
+            {
+                Assert.Equal("חדר 101,400.00;חדר 102,500.00;ארוחת בוקר,120.00", Lines(s));
+                Assert.Equal("משה אברהם", Value(s, "tbsUserFullName"));
+                Assert.Equal("1,020.00₪", s.Doc.GetElementById("lblReservationTotal").InnerHtml);
+                Assert.Equal("1,020.00₪", s.Doc.GetElementById("tdBalance").InnerHtml);
+                Assert.Equal("1", Value(s, "ddlInvoiceType"));
+                Choose(s, "ddlInvoiceType", "2");
+                string sKey = Issue(s, "1020");
+                Assert.Equal("161,4,1020", Row(s, "select iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("3", Row(s, "select count(*) from InvoiceLines where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("1020,1", Row(s, "select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 161"));
+            }
+        }
+    }
+}
