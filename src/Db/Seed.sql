@@ -222,11 +222,11 @@ INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VAL
 -- Reservation orders to invoice: 161 (client 4) two rooms and a breakfast; 162, 163 (client 5) two
 -- unpaid stays; 164 (client 6) a stay next month with a deposit asked; 165 (client 7) a stay with
 -- an advance receipt of 300 already taken.
-INSERT INTO Clients (iItemId, iClientId, sFullName) VALUES
-    (1, 4, 'משה אברהם'),
-    (1, 5, 'רותי שמעוני'),
-    (1, 6, 'יוסי מזרחי'),
-    (1, 7, 'נועה פרץ');
+INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
+    (1, 4, 'משה אברהם', 1),
+    (1, 5, 'רותי שמעוני', 1),
+    (1, 6, 'יוסי מזרחי', 1),
+    (1, 7, 'נועה פרץ', 1);
 INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission) VALUES
     (1, 161, 1, 4, 0, 0, date('now', '-3 days'), date('now', '-1 days'), date('now', '-20 days'), 1020, 0),
     (1, 162, 1, 5, 0, 0, date('now', '-30 days'), date('now', '-28 days'), date('now', '-40 days'), 600, 0),

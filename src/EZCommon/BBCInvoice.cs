@@ -11,7 +11,7 @@ namespace EZCommon
         public short iItemId { get; set; }
         public decimal cAmount { get; set; }
         public int iResItemId { get; set; }
-        public List<CInvoiceLine> lstInvoiceLines { get; set; }
+        public List<CInvoiceLine> lstInvoiceLines { get; set; } = new List<CInvoiceLine>();
         public List<CInvoiceTenderLine> lstTenderLines { get; set; }
     }
 }

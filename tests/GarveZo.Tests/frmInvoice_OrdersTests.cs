@@ -43,7 +43,7 @@ namespace GarveZo.Tests
             Timer t = new Timer { Interval = 50 };
             t.Tick += (o, e) =>
             {
-                foreach (Form f in Application.OpenForms)
+                foreach (Form f in new System.Collections.Generic.List<Form>(System.Linq.Enumerable.OfType<Form>(Application.OpenForms)))
                     if (f is EZMiscForms.CMsg && f.Visible)
                     {
                         lst.Add(CScreen.FindControl(f, c => c is Label).Text);
@@ -87,6 +87,39 @@ namespace GarveZo.Tests
                 Assert.Equal("161,4,1020", Row(s, "select iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
                 Assert.Equal("3", Row(s, "select count(*) from InvoiceLines where iInvoiceInternalKey = " + sKey));
                 Assert.Equal("1020,1", Row(s, "select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 161"));
+            }
+        }
+
+        [Fact]
+        public void Client_TwoUnpaidOrders_OneInvoiceCoversBoth()
+        {
+            CScreen s = new CScreen("frmInvoice", "client", "5");
+            using (s)
+            {
+                Assert.Equal("", Answering(DialogResult.OK, () => s.Show()));
+                Assert.Equal("הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", Lines(s));
+                Choose(s, "ddlInvoiceType", "2");
+                string sKey = Issue(s, "950");
+                Assert.Equal("5,950", Row(s, "select iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("הזמנה 162 - חדר 101;הזמנה 163 - חדר 102", Row(s, "select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = " + sKey));
+            }
+        }
+
+        [Theory]
+        [InlineData(DialogResult.No, "283,1146", "סוויטה 201,900.00", "900")]
+        [InlineData(DialogResult.OK, "283", "מקדמה,250.00", "250")]
+        public void Order_DownPaymentOffered_DeclinedTheStay_AcceptedTheDeposit(DialogResult eAnswer, string sMsgs, string sLines, string sAmount)
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "164");
+            using (s)
+            {
+                Assert.Equal(string.Join(";", System.Linq.Enumerable.Select(sMsgs.Split(','), n => s.mdb.Msg(int.Parse(n), s.Token.eLang))),
+                    Answering(eAnswer, () => s.Show()));
+                Assert.Equal(sLines, Lines(s));
+                Choose(s, "ddlInvoiceType", "2");
+                string sKey = Issue(s, sAmount);
+                Assert.Equal("164," + sAmount, Row(s, "select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal(sLines.Split(',')[0], Row(s, "select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = " + sKey));
             }
         }
     }
