@@ -219,33 +219,33 @@ INSERT INTO ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bVatFree) VAL
     (1, 1, 'ארוחת בוקר', 60, 0),
     (1, 2, 'כרטיס לשמורה', 50, 1);
 -- frmInvoice, issue 16:
--- Reservation orders to invoice: 161 (client 4) two rooms and a breakfast; 162, 163 (client 5) two
--- unpaid stays; 164 (client 6) a stay next month with a deposit asked; 165 (client 7) a stay with
--- an advance receipt of 300 already taken.
+-- Reservation orders to invoice: 161 (client 161) two rooms and a breakfast; 162, 163 (client 162) two
+-- unpaid stays; 164 (client 164) a stay next month with a deposit asked; 165 (client 165) a stay with
+-- an advance receipt of 300 already taken by bank transfer.
 INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
-    (1, 4, 'משה אברהם', 1),
-    (1, 5, 'רותי שמעוני', 1),
-    (1, 6, 'יוסי מזרחי', 1),
-    (1, 7, 'נועה פרץ', 1);
+    (1, 161, 'משה אברהם', 1),
+    (1, 162, 'רותי שמעוני', 1),
+    (1, 164, 'יוסי מזרחי', 1),
+    (1, 165, 'נועה פרץ', 1);
 INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission) VALUES
-    (1, 161, 1, 4, 0, 0, date('now', '-3 days'), date('now', '-1 days'), date('now', '-20 days'), 1020, 0),
-    (1, 162, 1, 5, 0, 0, date('now', '-30 days'), date('now', '-28 days'), date('now', '-40 days'), 600, 0),
-    (1, 163, 1, 5, 0, 0, date('now', '-10 days'), date('now', '-9 days'), date('now', '-15 days'), 350, 0),
-    (1, 164, 1, 6, 0, 0, date('now', '+30 days'), date('now', '+32 days'), date('now', '-2 days'), 900, 250),
-    (1, 165, 1, 7, 0, 0, date('now', '-5 days'), date('now', '-4 days'), date('now', '-25 days'), 800, 0);
+    (1, 161, 1, 161, 0, 0, date('now', '-3 days'), date('now', '-1 days'), date('now', '-20 days'), 1020, 0),
+    (1, 162, 1, 162, 0, 0, date('now', '-30 days'), date('now', '-28 days'), date('now', '-40 days'), 600, 0),
+    (1, 163, 1, 162, 0, 0, date('now', '-10 days'), date('now', '-9 days'), date('now', '-15 days'), 350, 0),
+    (1, 164, 1, 164, 0, 0, date('now', '+30 days'), date('now', '+32 days'), date('now', '-2 days'), 900, 250),
+    (1, 165, 1, 165, 0, 0, date('now', '-5 days'), date('now', '-4 days'), date('now', '-25 days'), 800, 0);
 INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRoomId, iClientId, dtStart, dtEnd, iLineStatus, iStatus, cPrice) VALUES
-    (1, 1611, 161, 0, 1, 0, 4, date('now', '-3 days'), date('now', '-2 days'), 1, 1, 400),
-    (1, 1612, 161, 0, 2, 0, 4, date('now', '-3 days'), date('now', '-2 days'), 1, 1, 500),
-    (1, 1621, 162, 0, 1, 0, 5, date('now', '-30 days'), date('now', '-29 days'), 1, 1, 600),
-    (1, 1631, 163, 0, 2, 0, 5, date('now', '-10 days'), date('now', '-10 days'), 1, 1, 350),
-    (1, 1641, 164, 0, 3, 0, 6, date('now', '+30 days'), date('now', '+31 days'), 1, 1, 900),
-    (1, 1651, 165, 0, 1, 0, 7, date('now', '-5 days'), date('now', '-5 days'), 1, 1, 800);
+    (1, 1611, 161, 0, 1, 0, 161, date('now', '-3 days'), date('now', '-2 days'), 1, 1, 400),
+    (1, 1612, 161, 0, 2, 0, 161, date('now', '-3 days'), date('now', '-2 days'), 1, 1, 500),
+    (1, 1621, 162, 0, 1, 0, 162, date('now', '-30 days'), date('now', '-29 days'), 1, 1, 600),
+    (1, 1631, 163, 0, 2, 0, 162, date('now', '-10 days'), date('now', '-10 days'), 1, 1, 350),
+    (1, 1641, 164, 0, 3, 0, 164, date('now', '+30 days'), date('now', '+31 days'), 1, 1, 900),
+    (1, 1651, 165, 0, 1, 0, 165, date('now', '-5 days'), date('now', '-5 days'), 1, 1, 800);
 INSERT INTO Adds (iItemId, iLineId, iOrderId, iLineType, iResLineId, iExtraId, sDesc, cPrice) VALUES
     (1, 1613, 161, 0, 0, 1, 'ארוחת בוקר', 120);
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iOrderId, iClientId, cAmount, dtCreated) VALUES
-    (1, 116, 1, 2161, 1, 0, 165, 7, 300, datetime('now', '-20 days'));
+    (1, 116, 1, 2161, 1, 0, 165, 165, 300, datetime('now', '-20 days'));
 INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails) VALUES
-    (1, 116, 1611, 1, 300, 0, 1, '');
+    (1, 116, 1611, 4, 300, 0, 1, '');
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('ReservationNo', 1, 'הזמנה מספר'),
     ('Nights', 1, 'לילות'),

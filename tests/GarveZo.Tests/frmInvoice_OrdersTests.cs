@@ -84,7 +84,7 @@ namespace GarveZo.Tests
                 Assert.Equal("1", Value(s, "ddlInvoiceType"));
                 Choose(s, "ddlInvoiceType", "2");
                 string sKey = Issue(s, "1020");
-                Assert.Equal("161,4,1020", Row(s, "select iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("161,161,1020", Row(s, "select iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
                 Assert.Equal("3", Row(s, "select count(*) from InvoiceLines where iInvoiceInternalKey = " + sKey));
                 Assert.Equal("1020,1", Row(s, "select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 161"));
             }
@@ -93,14 +93,14 @@ namespace GarveZo.Tests
         [Fact]
         public void Client_TwoUnpaidOrders_OneInvoiceCoversBoth()
         {
-            CScreen s = new CScreen("frmInvoice", "client", "5");
+            CScreen s = new CScreen("frmInvoice", "client", "162");
             using (s)
             {
                 Assert.Equal("", Answering(DialogResult.OK, () => s.Show()));
                 Assert.Equal("הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", Lines(s));
                 Choose(s, "ddlInvoiceType", "2");
                 string sKey = Issue(s, "950");
-                Assert.Equal("5,950", Row(s, "select iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("162,950", Row(s, "select iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
                 Assert.Equal("הזמנה 162 - חדר 101;הזמנה 163 - חדר 102", Row(s, "select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = " + sKey));
             }
         }
