@@ -107,6 +107,7 @@ CREATE TABLE Reservations (
     cPrice money DEFAULT 0,            -- the line's price
     bCoupon bit DEFAULT 0,             -- paid by a coupon deal
     cAgent money DEFAULT 0,            -- the agent's commission on the line
+    cMidaliaCommission money DEFAULT 0, -- the owner-commission agent's part of the line
     PRIMARY KEY (iItemId, iLineId));
 
 -- RptBySubItem
@@ -120,6 +121,7 @@ CREATE TABLE Adds (
     sDesc nvarchar(200),
     cPrice money DEFAULT 0,
     bCoupon bit DEFAULT 0,             -- paid by a coupon deal
+    iLineStatus smallint DEFAULT 1,    -- 1: the current row
     PRIMARY KEY (iItemId, iLineId));
 
 CREATE TABLE InvoiceHeader (
@@ -160,11 +162,11 @@ CREATE TABLE InvoiceLines (
     cVat money,                        -- VAT percent
     iItemInternalKey int DEFAULT 0,    -- the item sold (Extras.iExtraId), 0: none
     iQty smallint DEFAULT 1,
-    iResItemId smallint,
+    iResItemId smallint DEFAULT 0,     -- the business item of the order the line bills
+    iBaseDocType smallint DEFAULT 0,   -- the kind of document the line bills (100: an order's charge), 0: none
+    iBaseDocId int DEFAULT 0,          -- that document (the order), 0: none
     iRefId2 int DEFAULT 0,
     iRefRoomId smallint DEFAULT 0,
-    iBaseDocType smallint DEFAULT 0,   -- eTaxBaseDocType_t of the document the line comes from
-    iBaseDocId int DEFAULT 0,
     cUnitPrice money,
     cDiscount money DEFAULT 0,
     PRIMARY KEY (iItemId, iInvoiceInternalKey, iLineId));
@@ -254,6 +256,9 @@ CREATE TABLE Orders (
     cCPI money DEFAULT 0,              -- the CPI its prices are linked to, 0: not linked
     iCurrency smallint DEFAULT 0,      -- the currency of its prices
     cExchangeRate money DEFAULT 1,     -- that currency's rate, written when an invoice bills the order
+    iAgentId smallint DEFAULT 0,       -- the agent who booked it
+    bPriceWithNoVat bit DEFAULT 0,     -- its prices are before VAT
+    cCommission money DEFAULT 0,       -- the down payment (deposit) asked for it
     PRIMARY KEY (iItemId, iOrderId));
 
 CREATE TABLE ClientOpeningCredits (
