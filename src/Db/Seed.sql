@@ -243,7 +243,7 @@ INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRo
 INSERT INTO Adds (iItemId, iLineId, iOrderId, iLineType, iResLineId, iExtraId, sDesc, cPrice) VALUES
     (1, 1613, 161, 0, 0, 1, 'ארוחת בוקר', 120);
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iOrderId, iClientId, cAmount, dtCreated) VALUES
-    (1, 116, 1, 2161, 1, 0, 165, 165, 300, datetime('now', '-20 days'));
+    (1, 116, 1, 1999, 1, 0, 165, 165, 300, datetime('now', '-20 days'));
 INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails) VALUES
     (1, 116, 1611, 4, 300, 0, 1, '');
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES

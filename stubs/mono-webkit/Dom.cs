@@ -364,10 +364,28 @@ namespace Mono.WebKit
             set { El.TextContent = value; }
         }
 
-        // As Internet Explorer: an empty element's innerHTML reads null (the files test "== null").
+        // As Internet Explorer: an empty element's innerHTML reads null (the files test "== null"),
+        // and the markup carries its controls' current state (values, ticks, chosen options), so
+        // markup read and written back keeps what was typed.
         public string InnerHTML
         {
-            get { return El.InnerHtml.Length == 0 ? null : El.InnerHtml; }
+            get {
+                foreach (var input in El.QuerySelectorAll("input").OfType<IHtmlInputElement>()) {
+                    input.SetAttribute("value", input.Value);
+                    if (input.Type == "checkbox" || input.Type == "radio") {
+                        bool on = input.IsChecked;
+                        if (on) input.SetAttribute("checked", "checked"); else input.RemoveAttribute("checked");
+                        input.IsChecked = on;
+                    }
+                }
+                foreach (var select in El.QuerySelectorAll("select").OfType<IHtmlSelectElement>())
+                    foreach (var option in select.Options) {
+                        bool on = option.IsSelected;
+                        if (on) option.SetAttribute("selected", "selected"); else option.RemoveAttribute("selected");
+                        option.IsSelected = on;
+                    }
+                return El.InnerHtml.Length == 0 ? null : El.InnerHtml;
+            }
             set { El.InnerHtml = value ?? ""; }
         }
 

@@ -86,6 +86,61 @@ namespace GarveZo.Tests
                 Pump(() => false, iPumpMs);
         }
 
+        /// <summary>
+        /// The element's value, null when the page has no such element.
+        /// </summary>
+        public string Value(string sId)
+        {
+            HtmlElement h = Doc.GetElementById(sId);
+            return h == null ? null : h.GetAttribute("value");
+        }
+
+        /// <summary>
+        /// Types into the element and leaves it.
+        /// </summary>
+        public void Type(string sId, string sValue)
+        {
+            Doc.GetElementById(sId).SetAttribute("value", sValue);
+            Doc.GetElementById(sId).RaiseEvent("onblur");
+        }
+
+        /// <summary>
+        /// Picks a dropdown's option: the click (which the screen reads for its own lists), then
+        /// the change (which the page's lists send).
+        /// </summary>
+        public void Choose(string sId, string sValue)
+        {
+            Doc.GetElementById(sId).SetAttribute("value", sValue);
+            Click(sId);
+            Doc.GetElementById(sId).RaiseEvent("onchange");
+        }
+
+        /// <summary>
+        /// Answers every message box (CMsg) with eAnswer while act runs; their texts.
+        /// </summary>
+        public static string Answering(DialogResult eAnswer, Action act)
+        {
+            var lst = new System.Collections.Generic.List<string>();
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                foreach (Form f in new System.Collections.Generic.List<Form>(System.Linq.Enumerable.OfType<Form>(Application.OpenForms)))
+                    if (f is EZMiscForms.CMsg && f.Visible)
+                    {
+                        // A message has its text shown; an options dialog (CMsg.ShowOptions)
+                        // takes its first option.
+                        Label lblText = (Label)FindControl(f, c => c is Label);
+                        if (lblText.Visible)
+                            lst.Add(lblText.Text);
+                        f.DialogResult = lblText.Visible ? eAnswer : DialogResult.OK;
+                    }
+            };
+            t.Start();
+            act();
+            t.Stop();
+            return string.Join(";", lst);
+        }
+
         public static void Pump(Func<bool> done, int iMs = 10000)
         {
             DateTime dtEnd = DateTime.Now.AddMilliseconds(iMs);

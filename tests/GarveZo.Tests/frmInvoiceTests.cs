@@ -9,26 +9,8 @@ namespace GarveZo.Tests
     /// </summary>
     public class frmInvoiceTests
     {
-        private static string Value(CScreen s, string sId)
-        {
-            HtmlElement h = s.Doc.GetElementById(sId);
-            return h == null ? null : h.GetAttribute("value");
-        }
 
-        private static void Type(CScreen s, string sId, string sValue)
-        {
-            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
-            s.Doc.GetElementById(sId).RaiseEvent("onblur");
-        }
 
-        /// <summary>
-        /// Picks a dropdown's option: the screen reads a dropdown on its click.
-        /// </summary>
-        private static void Choose(CScreen s, string sId, string sValue)
-        {
-            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
-            s.Click(sId);
-        }
 
         /// <summary>
         /// Item line n: an item of the seed (item~1~room or item~2~extra), its description,
@@ -40,10 +22,10 @@ namespace GarveZo.Tests
             s.Click("ddliItemInternalKey;" + n);
             s.Doc.GetElementById("ddliItemInternalKey;" + n).SetAttribute("value", sKey);
             s.Click("ddliItemInternalKey;" + n);
-            Type(s, "tbsDesc;" + n, sDesc);
-            Type(s, "tbiQty;" + n, sQty);
-            Type(s, "tbcUnitPrice;" + n, sUnitPrice);
-            Type(s, "tbcDiscount;" + n, sDiscount);
+            s.Type("tbsDesc;" + n, sDesc);
+            s.Type("tbiQty;" + n, sQty);
+            s.Type("tbcUnitPrice;" + n, sUnitPrice);
+            s.Type("tbcDiscount;" + n, sDiscount);
         }
 
         /// <summary>
@@ -51,9 +33,9 @@ namespace GarveZo.Tests
         /// </summary>
         private static void Payment(CScreen s, int n, string sTenderId, string sAmount, string sCurrency)
         {
-            Choose(s, "TenderId;" + n, sTenderId);
-            Choose(s, "ddliTenderCurrency;" + n, sCurrency);
-            Type(s, "TendercPrice;" + n, sAmount);
+            s.Choose("TenderId;" + n, sTenderId);
+            s.Choose("ddliTenderCurrency;" + n, sCurrency);
+            s.Type("TendercPrice;" + n, sAmount);
         }
 
         /// <summary>
@@ -62,37 +44,16 @@ namespace GarveZo.Tests
         /// </summary>
         private static void Document(CScreen s, string sCash, string sChequeUsd)
         {
-            Type(s, "tbsUserFullName", "ישראל ישראלי");
+            s.Type("tbsUserFullName", "ישראל ישראלי");
             Line(s, 0, "1~2~2", "כרטיס לשמורה", "1", "50", "0");
             Line(s, 1, "1~1~1", "חדר 101", "2", "100", "10");
             Payment(s, 0, "1", sCash, "0");
             Payment(s, 1, "2", sChequeUsd, "1");
             string[] asCheque = { "12", "345", "678901", "1001", System.DateTime.Today.ToString("dd/MM/yyyy") };
             for (int k = 0; k < asCheque.Length; k++)
-                Type(s, "tbs;" + k + ";1", asCheque[k]);
+                s.Type("tbs;" + k + ";1", asCheque[k]);
         }
 
-        /// <summary>
-        /// Clicks the button, answering every message with OK; the messages' texts.
-        /// </summary>
-        private static string ClickAnswering(CScreen s, string sId)
-        {
-            var lst = new System.Collections.Generic.List<string>();
-            Timer t = new Timer { Interval = 50 };
-            t.Tick += (o, e) =>
-            {
-                foreach (Form f in new System.Collections.Generic.List<Form>(Application.OpenForms.Cast<Form>()))
-                    if (f is EZMiscForms.CMsg && f.Visible)
-                    {
-                        lst.Add(CScreen.FindControl(f, c => c is Label).Text);
-                        f.DialogResult = DialogResult.OK;
-                    }
-            };
-            t.Start();
-            s.Click(sId, 1500);
-            t.Stop();
-            return string.Join(";", lst);
-        }
 
         private static string Rows(CScreen s, string sSql)
         {
@@ -107,9 +68,9 @@ namespace GarveZo.Tests
             {
                 sDbFile = s.sDbFile;
                 Document(s, "100", "35");
-                Assert.Equal("230.00", Value(s, "tbcPriceAfterVat"));
-                Assert.Equal("229.50", Value(s, "cTenderPriceTotal"));
-                Assert.Equal("", ClickAnswering(s, "btUpdate"));
+                Assert.Equal("230.00", s.Value("tbcPriceAfterVat"));
+                Assert.Equal("229.50", s.Value("cTenderPriceTotal"));
+                Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
                 Assert.Equal("2,2,230,ישראל ישראלי", Rows(s, "select iInvoiceType||','||iInvoiceId||','||cAmount||','||C.sFullName from InvoiceHeader H join Clients C on C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
                 Assert.Equal("כרטיס לשמורה,1,50,0;חדר 101,2,180,17", Rows(s, "select group_concat(sDesc||','||iQty||','||cAmount||','||cVat, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
@@ -119,7 +80,7 @@ namespace GarveZo.Tests
             using (CScreen s = CScreen.Again(sDbFile, "frmInvoice").Show())
             {
                 Document(s, "100", "35");
-                ClickAnswering(s, "btUpdate");
+                CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500));
                 Assert.Equal("3", Rows(s, "select iInvoiceId from InvoiceHeader where iInvoiceInternalKey = 310"));
             }
         }
@@ -130,7 +91,7 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
                 Document(s, "100", "35");
-                ClickAnswering(s, "btPrintDraft");
+                CScreen.Answering(DialogResult.OK, () => s.Click("btPrintDraft", 1500));
                 string sDraft = System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_0.htm"));
                 Assert.Contains("טיוטה", sDraft);
                 Assert.Contains("חדר 101", sDraft);
@@ -144,7 +105,7 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
                 Document(s, "100", "10");
-                Assert.Equal(s.mdb.Msg(38, s.Token.eLang), ClickAnswering(s, "btUpdate"));
+                Assert.Equal(s.mdb.Msg(38, s.Token.eLang), CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal("308", Rows(s, "select max(iInvoiceInternalKey) from InvoiceHeader"));
                 Assert.Equal(DialogResult.None, s.form.DialogResult);
             }
@@ -155,18 +116,19 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
-                Choose(s, "ddlInvoiceType", "0");
-                Type(s, "tbsUserFullName", "ישראל ישראלי");
+                s.Choose("ddlInvoiceType", "0");
+                s.Type("tbsUserFullName", "ישראל ישראלי");
                 Line(s, 0, "1~1~1", "חדר 101", "1", "100", "0");
-                Assert.Equal("", ClickAnswering(s, "btUpdate"));
+                Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal("0,100,0", Rows(s, "select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
             }
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
-                Choose(s, "ddlInvoiceType", "1");
-                Type(s, "tbsUserFullName", "ישראל ישראלי");
+                // A receipt asks plain receipt (1) or closing open invoices.
+                CScreen.Answering(DialogResult.OK, () => s.Choose("ddlInvoiceType", "1"));
+                s.Type("tbsUserFullName", "ישראל ישראלי");
                 Payment(s, 0, "1", "70", "0");
-                Assert.Equal("", ClickAnswering(s, "btUpdate"));
+                Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal("1,70,1", Rows(s, "select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
             }
         }
@@ -180,13 +142,13 @@ namespace GarveZo.Tests
                 sDbFile = s.sDbFile;
                 CScreen.When<EZMiscForms.frmCalendar1>(f => true, f => { f.dt = new System.DateTime(2026, 1, 5); f.DialogResult = DialogResult.OK; });
                 s.Click("btdtValue", 500);
-                Assert.Equal(new System.DateTime(2026, 1, 5).ToShortDateString(), Value(s, "tbsdtValue"));
+                Assert.Equal(new System.DateTime(2026, 1, 5).ToShortDateString(), s.Value("tbsdtValue"));
                 s.Click("btSpoiler;divClientMore");
                 Assert.Equal("True", s.Doc.GetElementById("divClientMore").GetAttribute("Shown"));
                 s.Click("btSpoiler;divClientMore");
                 Assert.Equal("False", s.Doc.GetElementById("divClientMore").GetAttribute("Shown"));
                 s.mdb.SetParam("frmInvoiceSize", "900,640,10,20");
-                Type(s, "tbcCPI", "104.5");
+                s.Type("tbcCPI", "104.5");
                 Assert.Equal("104.5", s.mdb.GetParam("cLastCPI"));
                 Assert.True(s.form.IsDisposed || !s.form.Visible);
             }
@@ -206,7 +168,7 @@ namespace GarveZo.Tests
                 Assert.Equal("מלון הים בע\"מ - 512345678", s.Doc.GetElementById("lblInvoiceBusinessName").InnerText);
                 Assert.NotNull(s.Doc.GetElementById("tbsDesc;0"));
                 Assert.NotNull(s.Doc.GetElementById("TenderId;0"));
-                Assert.Equal("2", Value(s, "ddlInvoiceType"));
+                Assert.Equal("2", s.Value("ddlInvoiceType"));
             }
         }
     }

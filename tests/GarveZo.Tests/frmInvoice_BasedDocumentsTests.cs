@@ -11,23 +11,14 @@ namespace GarveZo.Tests
     /// </summary>
     public class frmInvoice_BasedDocumentsTests
     {
-        private static string Value(CScreen s, string sId)
-        {
-            return s.Doc.GetElementById(sId).GetAttribute("value");
-        }
 
-        private static void Type(CScreen s, string sId, string sValue)
-        {
-            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
-            s.Doc.GetElementById(sId).RaiseEvent("onblur");
-        }
 
         /// <summary>
         /// Line n as "item|description|qty|price".
         /// </summary>
         private static string Line(CScreen s, int n)
         {
-            return string.Join("|", new[] { "ddliItemInternalKey;", "tbsDesc;", "tbiQty;", "tbcPrice;" }.Select(sId => Value(s, sId + n)));
+            return string.Join("|", new[] { "ddliItemInternalKey;", "tbsDesc;", "tbiQty;", "tbcPrice;" }.Select(sId => s.Value(sId + n)));
         }
 
         /// <summary>
@@ -64,7 +55,7 @@ namespace GarveZo.Tests
         {
             s.Doc.GetElementById("TenderId;0").SetAttribute("value", "1");
             s.Click("TenderId;0");
-            Type(s, "TendercPrice;0", sAmount);
+            s.Type("TendercPrice;0", sAmount);
         }
 
         /// <summary>
@@ -86,10 +77,10 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmInvoice", "credit", "181").Show())
             {
                 Assert.Equal(new[] { "3", "True", "אורי גולן", "ביטול חשבונית מספר 1004" },
-                    new[] { Value(s, "ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled"), Value(s, "tbsUserFullName"), Value(s, "tbsRemark") });
+                    new[] { s.Value("ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled"), s.Value("tbsUserFullName"), s.Value("tbsRemark") });
                 Assert.Equal("1~2~1|ביטול - ארוחת בוקר|3|175.50", Line(s, 0));
                 Assert.Equal("1~2~2|ביטול - כרטיס לשמורה|2|117.00", Line(s, 1));
-                Assert.Equal(new[] { "4", "292.50" }, new[] { Value(s, "TenderId;0"), Value(s, "TendercPrice;0") });
+                Assert.Equal(new[] { "4", "292.50" }, new[] { s.Value("TenderId;0"), s.Value("TendercPrice;0") });
                 Assert.Equal("", Issue(s));
                 Assert.Equal(new[] { "3,3002,292.5,181", "ביטול - ארוחת בוקר,3,175.5;ביטול - כרטיס לשמורה,2,117", "181:309" }, Issued(s));
             }
@@ -110,7 +101,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice", "service", "182").Show())
             {
-                Assert.Equal(new[] { "2", "על פי חשבון עסקה מספר 1" }, new[] { Value(s, "ddlInvoiceType"), Value(s, "tbsRemark") });
+                Assert.Equal(new[] { "2", "על פי חשבון עסקה מספר 1" }, new[] { s.Value("ddlInvoiceType"), s.Value("tbsRemark") });
                 Assert.Equal("1~2~1|ארוחת בוקר|2|117.00", Line(s, 0));
                 PayCash(s, "117");
                 Assert.Equal("", Issue(s));
@@ -123,7 +114,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice", "service", "182", "cancel").Show())
             {
-                Assert.Equal(new[] { "7", "True" }, new[] { Value(s, "ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled") });
+                Assert.Equal(new[] { "7", "True" }, new[] { s.Value("ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled") });
                 Assert.Equal("", Issue(s));
                 Assert.Equal(new[] { "7,1,117,181", "ארוחת בוקר,2,117", "182:309" }, Issued(s));
             }
@@ -134,7 +125,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice", "deliveries", "183", "184").Show())
             {
-                Assert.Equal(new[] { "0", "מסעדת הנמל" }, new[] { Value(s, "ddlInvoiceType"), Value(s, "tbsUserFullName") });
+                Assert.Equal(new[] { "0", "מסעדת הנמל" }, new[] { s.Value("ddlInvoiceType"), s.Value("tbsUserFullName") });
                 Assert.Equal("1~2~1|תעודת משלוח 1 - ארוחת בוקר|2|120.00", Line(s, 0));
                 Assert.Equal("True", s.Doc.GetElementById("tbcPrice;1").GetAttribute("disabled"));
                 Assert.Equal("", Issue(s));
@@ -147,7 +138,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice", "coupons", "181", "182").Show())
             {
-                Assert.Equal("נופשונית בע\"מ", Value(s, "tbsUserFullName"));
+                Assert.Equal("נופשונית בע\"מ", s.Value("tbsUserFullName"));
                 Assert.Equal("1~1~1|שובר: A-1001 הזמנה: 181|2|50.00", Line(s, 0));
                 Assert.Equal("1~1~2|שובר: A-1002 הזמנה: 181|1|25.00", Line(s, 1));
                 Assert.Equal("", Issue(s));
@@ -172,8 +163,8 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice", "coupon", "1", "1").Show())
             {
-                Assert.Equal(new[] { "2", "1~3~1|ארוחת ערב|1|25.00" }, new[] { Value(s, "ddlInvoiceType"), Line(s, 0) });
-                Type(s, "tbsUserFullName", "ישראל ישראלי");
+                Assert.Equal(new[] { "2", "1~3~1|ארוחת ערב|1|25.00" }, new[] { s.Value("ddlInvoiceType"), Line(s, 0) });
+                s.Type("tbsUserFullName", "ישראל ישראלי");
                 PayCash(s, "25");
                 Assert.Equal("", Issue(s));
                 Assert.Equal("2,2,25", Issued(s)[0].Substring(0, 6));
@@ -195,13 +186,13 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice", "new", "181").Show())
             {
-                Assert.Equal(new[] { "11", "True", "אורי גולן" }, new[] { Value(s, "ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled"), Value(s, "tbsUserFullName") });
+                Assert.Equal(new[] { "11", "True", "אורי גולן" }, new[] { s.Value("ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled"), s.Value("tbsUserFullName") });
                 s.Click("ddliItemInternalKey;0");
                 s.Doc.GetElementById("ddliItemInternalKey;0").SetAttribute("value", "1~2~1");
                 s.Click("ddliItemInternalKey;0");
-                Type(s, "tbsDesc;0", "יתרת פתיחה");
-                Type(s, "tbiQty;0", "1");
-                Type(s, "tbcUnitPrice;0", "500");
+                s.Type("tbsDesc;0", "יתרת פתיחה");
+                s.Type("tbiQty;0", "1");
+                s.Type("tbcUnitPrice;0", "500");
                 Assert.Equal("", Issue(s));
                 Assert.Equal("11,1,500,181", Issued(s)[0]);
             }

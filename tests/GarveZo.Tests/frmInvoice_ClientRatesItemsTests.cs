@@ -8,16 +8,7 @@ namespace GarveZo.Tests
     /// </summary>
     public class frmInvoice_ClientRatesItemsTests
     {
-        private static string Value(CScreen s, string sId)
-        {
-            return s.Doc.GetElementById(sId).GetAttribute("value");
-        }
 
-        private static void Type(CScreen s, string sId, string sValue)
-        {
-            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
-            s.Doc.GetElementById(sId).RaiseEvent("onblur");
-        }
 
         /// <summary>
         /// Types sText into the field key by key: the page's keypress handler hands the screen
@@ -41,10 +32,10 @@ namespace GarveZo.Tests
             s.Click("ddliItemInternalKey;0");
             s.Doc.GetElementById("ddliItemInternalKey;0").SetAttribute("value", "1~2~1");
             s.Click("ddliItemInternalKey;0");
-            Type(s, "tbsDesc;0", "ארוחת בוקר");
+            s.Type("tbsDesc;0", "ארוחת בוקר");
             s.Doc.GetElementById("ddliLinesCurrency;0").SetAttribute("value", sCurrency);
             s.Click("ddliLinesCurrency;0");
-            Type(s, "tbcUnitPrice;0", sUnitPrice);
+            s.Type("tbcUnitPrice;0", sUnitPrice);
         }
 
         [Fact]
@@ -53,13 +44,13 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
                 Line(s, "117", "0");
-                Assert.Equal("17.00", Value(s, "tbcVat"));
+                Assert.Equal("17.00", s.Value("tbcVat"));
                 Keys(s, "tbsUserFullName", "משה פ");
                 Assert.Contains("משה פרץ", s.Doc.GetElementById("divLstUserNames").InnerText);
                 Assert.DoesNotContain("שרה", s.Doc.GetElementById("divLstUserNames").InnerText);
                 s.Click("lst;20");
-                Assert.Equal("משה פרץ|04-6371234|moshe@example.com|012345678", Value(s, "tbsUserFullName") + "|" + Value(s, "tbsTel") + "|" + Value(s, "tbsEmail") + "|" + Value(s, "tbsID"));
-                Assert.Equal("True|0.00", s.Doc.GetElementById("chkbNoVat").GetAttribute("checked") + "|" + Value(s, "tbcVat"));
+                Assert.Equal("משה פרץ|04-6371234|moshe@example.com|012345678", s.Value("tbsUserFullName") + "|" + s.Value("tbsTel") + "|" + s.Value("tbsEmail") + "|" + s.Value("tbsID"));
+                Assert.Equal("True|0.00", s.Doc.GetElementById("chkbNoVat").GetAttribute("checked") + "|" + s.Value("tbcVat"));
             }
         }
 
@@ -69,9 +60,9 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
                 Line(s, "100", "1");
-                Assert.Equal("370.00", Value(s, "tbcPriceAfterVat"));
-                Type(s, "tbcExchangeRate;1", "4");
-                Assert.Equal("400.00", Value(s, "tbcPriceAfterVat"));
+                Assert.Equal("370.00", s.Value("tbcPriceAfterVat"));
+                s.Type("tbcExchangeRate;1", "4");
+                Assert.Equal("400.00", s.Value("tbcPriceAfterVat"));
             }
         }
 
@@ -87,14 +78,14 @@ namespace GarveZo.Tests
             {
                 Line(s, "100", "1");
                 s.Click("chkbAutoRates", 600);
-                Assert.Equal("3.900|4.25|390.00", Value(s, "tbcExchangeRate;1") + "|" + Value(s, "tbcExchangeRate;2") + "|" + Value(s, "tbcPriceAfterVat"));
+                Assert.Equal("3.900|4.25|390.00", s.Value("tbcExchangeRate;1") + "|" + s.Value("tbcExchangeRate;2") + "|" + s.Value("tbcPriceAfterVat"));
             }
             s = CScreen.Again(s.sDbFile, "frmInvoice");
             EZMiscForms.CBankIsraelRates.sFeedFile = sFeed;
             using (s.Show())
             {
                 Assert.Equal("True", s.Doc.GetElementById("chkbAutoRates").GetAttribute("checked"));
-                Assert.Equal("3.900", Value(s, "tbcExchangeRate;1"));
+                Assert.Equal("3.900", s.Value("tbcExchangeRate;1"));
             }
         }
 
@@ -110,9 +101,9 @@ namespace GarveZo.Tests
                 });
                 Assert.DoesNotContain("none", s.Doc.GetElementById("AddMultipleResAdds").Style ?? "");
                 s.Click("btAddMultipleResAdds", 500);
-                Assert.Equal("1~2~1|ארוחת בוקר|2|60.00|120.00", Value(s, "ddliItemInternalKey;0") + "|" + Value(s, "tbsDesc;0") + "|" + Value(s, "tbiQty;0") + "|" + Value(s, "tbcUnitPrice;0") + "|" + Value(s, "tbcPrice;0"));
-                Assert.Equal("1~2~2|כרטיס לשמורה|1|50.00|50.00", Value(s, "ddliItemInternalKey;1") + "|" + Value(s, "tbsDesc;1") + "|" + Value(s, "tbiQty;1") + "|" + Value(s, "tbcUnitPrice;1") + "|" + Value(s, "tbcPrice;1"));
-                Assert.Equal("170.00", Value(s, "tbcPriceAfterVat"));
+                Assert.Equal("1~2~1|ארוחת בוקר|2|60.00|120.00", s.Value("ddliItemInternalKey;0") + "|" + s.Value("tbsDesc;0") + "|" + s.Value("tbiQty;0") + "|" + s.Value("tbcUnitPrice;0") + "|" + s.Value("tbcPrice;0"));
+                Assert.Equal("1~2~2|כרטיס לשמורה|1|50.00|50.00", s.Value("ddliItemInternalKey;1") + "|" + s.Value("tbsDesc;1") + "|" + s.Value("tbiQty;1") + "|" + s.Value("tbcUnitPrice;1") + "|" + s.Value("tbcPrice;1"));
+                Assert.Equal("170.00", s.Value("tbcPriceAfterVat"));
             }
         }
 
@@ -128,12 +119,12 @@ namespace GarveZo.Tests
                     ((Button)f.Controls.Find("btOK", true)[0]).PerformClick();
                 });
                 s.Click("btAddClient", 500);
-                Assert.Equal("יוסי חדש", Value(s, "tbsUserFullName"));
+                Assert.Equal("יוסי חדש", s.Value("tbsUserFullName"));
                 Line(s, "100", "0");
-                Type(s, "tbsEmail", "yossi@example.com");
+                s.Type("tbsEmail", "yossi@example.com");
                 s.Doc.GetElementById("TenderId;0").SetAttribute("value", "1");
                 s.Click("TenderId;0");
-                Type(s, "TendercPrice;0", "100");
+                s.Type("TendercPrice;0", "100");
                 s.Click("btUpdate", 1500);
                 Assert.Equal(sNewId + ",יוסי חדש,yossi@example.com", s.mdb.ExecuteScaler("select H.iClientId||','||C.sFullName||','||C.sEmailAdd from InvoiceHeader H join Clients C on C.iItemId = 1 and C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
                 Assert.Equal("1", s.mdb.ExecuteScaler("select count(*) from Clients where sFullName = 'יוסי חדש'"));
@@ -150,7 +141,7 @@ namespace GarveZo.Tests
                     f => ((WebBrowser)CScreen.FindControl(f, c => c is WebBrowser)).Document.GetElementById("lst;21").InvokeMember("click"));
                 // The page's Enter in the name box.
                 ((frmInvoice)s.form).OnEnter_Click("tbsUserFullName");
-                Assert.Equal("שרה פרץ|04-6371234|False", Value(s, "tbsUserFullName") + "|" + Value(s, "tbsTel") + "|" + s.Doc.GetElementById("chkbNoVat").GetAttribute("checked"));
+                Assert.Equal("שרה פרץ|04-6371234|False", s.Value("tbsUserFullName") + "|" + s.Value("tbsTel") + "|" + s.Doc.GetElementById("chkbNoVat").GetAttribute("checked"));
             }
         }
 
@@ -159,12 +150,12 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
-                Type(s, "tbsTel", "04-6371234");
-                Assert.Equal("משה פרץ", Value(s, "tbsUserFullName"));
+                s.Type("tbsTel", "04-6371234");
+                Assert.Equal("משה פרץ", s.Value("tbsUserFullName"));
                 s.Click("btNextClientByTel");
-                Assert.Equal("שרה פרץ", Value(s, "tbsUserFullName"));
+                Assert.Equal("שרה פרץ", s.Value("tbsUserFullName"));
                 s.Click("btNextClientByTel");
-                Assert.Equal("משה פרץ", Value(s, "tbsUserFullName"));
+                Assert.Equal("משה פרץ", s.Value("tbsUserFullName"));
             }
         }
     }

@@ -17,30 +17,20 @@ namespace GarveZo.Tests
     {
         private const string sVisa = "4111111111111111";
 
-        private static void Type(CScreen s, string sId, string sValue)
-        {
-            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
-            s.Doc.GetElementById(sId).RaiseEvent("onblur");
-        }
 
-        private static void Choose(CScreen s, string sId, string sValue)
-        {
-            s.Doc.GetElementById(sId).SetAttribute("value", sValue);
-            s.Click(sId);
-        }
 
         /// <summary>
         /// A walk-in client and one line: the reserve's ticket (50, no VAT) times iQty.
         /// </summary>
         private static void Document(CScreen s, string sQty)
         {
-            Type(s, "tbsUserFullName", "ישראל ישראלי");
+            s.Type("tbsUserFullName", "ישראל ישראלי");
             s.Click("ddliItemInternalKey;0");
             s.Doc.GetElementById("ddliItemInternalKey;0").SetAttribute("value", "1~2~2");
             s.Click("ddliItemInternalKey;0");
-            Type(s, "tbsDesc;0", "כרטיס לשמורה");
-            Type(s, "tbiQty;0", sQty);
-            Type(s, "tbcUnitPrice;0", "50");
+            s.Type("tbsDesc;0", "כרטיס לשמורה");
+            s.Type("tbiQty;0", sQty);
+            s.Type("tbcUnitPrice;0", "50");
         }
 
         /// <summary>
@@ -48,13 +38,13 @@ namespace GarveZo.Tests
         /// </summary>
         private static void CardRow(CScreen s, int n, string sAmount, string sCardNo, string sExp)
         {
-            Choose(s, "TenderId;" + n, "3");
-            Choose(s, "ddliTenderCurrency;" + n, "0");
-            Type(s, "TendercPrice;" + n, sAmount);
+            s.Choose("TenderId;" + n, "3");
+            s.Choose("ddliTenderCurrency;" + n, "0");
+            s.Type("TendercPrice;" + n, sAmount);
             if (sCardNo != null)
             {
-                Type(s, "tbs;5;" + n, sCardNo);
-                Type(s, "tbs;6;" + n, sExp);
+                s.Type("tbs;5;" + n, sCardNo);
+                s.Type("tbs;6;" + n, sExp);
             }
         }
 
@@ -110,10 +100,6 @@ namespace GarveZo.Tests
             return s.mdb.ExecuteScaler(sSql);
         }
 
-        private static string Value(CScreen s, string sId)
-        {
-            return s.Doc.GetElementById(sId).GetAttribute("value");
-        }
 
         private static string Journal(CScreen s)
         {
@@ -166,9 +152,9 @@ namespace GarveZo.Tests
             {
                 string sPrinter = s.Token.PrintSettings.sPosPrinterName;
                 Document(s, "2");
-                Choose(s, "TenderId;0", "1");
-                Choose(s, "ddliTenderCurrency;0", "0");
-                Type(s, "TendercPrice;0", "40");
+                s.Choose("TenderId;0", "1");
+                s.Choose("ddliTenderCurrency;0", "0");
+                s.Type("TendercPrice;0", "40");
                 CardRow(s, 1, "60", sVisa, "12/30");
                 Assert.Equal("", ClickAnswering(s, "btUpdate"));
                 string sValidation = Rows(s, "select sDetails from InvoiceTender where iInvoiceInternalKey = 309 and iTenderId = 3").Split(';')[9];
@@ -234,7 +220,7 @@ namespace GarveZo.Tests
                 Assert.Equal("", s.Doc.GetElementById("tbs;2;0").GetAttribute("disabled").Replace("False", ""));
                 s.Doc.GetElementById("tbs;2;0").SetAttribute("value", "3");
                 s.Doc.GetElementById("tbs;2;0").RaiseEvent("onchange");
-                Assert.Equal("33.34,33.33", Value(s, "tbs;3;0") + "," + Value(s, "tbs;4;0"));
+                Assert.Equal("33.34,33.33", s.Value("tbs;3;0") + "," + s.Value("tbs;4;0"));
             }
         }
 
@@ -249,10 +235,10 @@ namespace GarveZo.Tests
                 CardRow(s, 1, "25", null, null);
                 s.Doc.GetElementById("tbs;5;0").SetAttribute("value", ";" + sVisa + "=30121010000000000000?");
                 f.On_KeyDown("tbs;5;0", "13");
-                Assert.Equal(sVisa + ",12/30", Value(s, "tbs;5;0") + "," + Value(s, "tbs;6;0"));
+                Assert.Equal(sVisa + ",12/30", s.Value("tbs;5;0") + "," + s.Value("tbs;6;0"));
                 s.Doc.GetElementById("tbs;5;1").SetAttribute("value", ";123456789=30111010000000000000?");
                 f.On_KeyDown("tbs;5;1", "13");
-                Assert.Equal("XXXXX6789,11/30,123456789", Value(s, "tbs;5;1") + "," + Value(s, "tbs;6;1") + "," + s.Doc.GetElementById("tbs;5;1").GetAttribute("CCNumber"));
+                Assert.Equal("XXXXX6789,11/30,123456789", s.Value("tbs;5;1") + "," + s.Value("tbs;6;1") + "," + s.Doc.GetElementById("tbs;5;1").GetAttribute("CCNumber"));
                 Assert.Contains(";GetToken;6789;0;0;0;000;", Journal(s));
             }
         }

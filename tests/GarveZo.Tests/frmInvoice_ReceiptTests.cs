@@ -12,11 +12,6 @@ namespace GarveZo.Tests
     /// </summary>
     public class frmInvoice_ReceiptTests
     {
-        private static string Value(CScreen s, string sId)
-        {
-            HtmlElement h = s.Doc.GetElementById(sId);
-            return h == null ? null : h.GetAttribute("value");
-        }
 
         private static HtmlElement Element(Form f, string sId)
         {
@@ -95,9 +90,9 @@ namespace GarveZo.Tests
             {
                 sDbFile = s.sDbFile;
                 Assert.Equal("options", Receipt(s, 2, "0", "1"));
-                Assert.Equal("ישראל כהן", Value(s, "tbsUserFullName"));
-                Assert.Equal("תשלום חשבונית4001;5001", Value(s, "tbsRemark"));
-                Assert.Equal("1,800.00", Value(s, "TendercPrice;0"));
+                Assert.Equal("ישראל כהן", s.Value("tbsUserFullName"));
+                Assert.Equal("תשלום חשבונית4001;5001", s.Value("tbsRemark"));
+                Assert.Equal("1,800.00", s.Value("TendercPrice;0"));
                 Assert.Equal("", Issue(s));
                 Assert.Equal("1,2003,1800,1", Rows(s, "select iInvoiceType||','||iInvoiceId||','||cAmount||','||iClientId from InvoiceHeader where iInvoiceInternalKey = 309"));
                 Assert.Equal("307:309,308:309", Rows(s, "select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from (select * from InvoiceJoin where iLineStatus = 1 order by iLineId)"));
@@ -119,12 +114,12 @@ namespace GarveZo.Tests
             {
                 s.mdb.SetParam(1, "cNikuyMasBaMakor", "2");
                 Receipt(s, 2, "0", "1");
-                Assert.Equal("1,764.00", Value(s, "TendercPrice;0"));
-                Assert.Equal("36.00", Value(s, "cNikuyMasBaMakor"));
+                Assert.Equal("1,764.00", s.Value("TendercPrice;0"));
+                Assert.Equal("36.00", s.Value("cNikuyMasBaMakor"));
                 s.Click("bNikuyMasBaMakor");
-                Assert.Equal("", Value(s, "cNikuyMasBaMakor"));
+                Assert.Equal("", s.Value("cNikuyMasBaMakor"));
                 s.Click("bNikuyMasBaMakor");
-                Assert.Equal(new[] { "1,764.00", "36.00" }, new[] { Value(s, "TendercPrice;0"), Value(s, "cNikuyMasBaMakor") });
+                Assert.Equal(new[] { "1,764.00", "36.00" }, new[] { s.Value("TendercPrice;0"), s.Value("cNikuyMasBaMakor") });
                 Assert.Equal("", Issue(s));
                 Assert.Equal("1764,36", Rows(s, "select cAmount||','||cNikuyMasBaMakor from InvoiceHeader where iInvoiceInternalKey = 309"));
             }
@@ -136,13 +131,13 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
                 Receipt(s, 2);
-                Assert.Equal(new[] { "ישראל כהן", "", "" }, new[] { Value(s, "tbsUserFullName"), Value(s, "tbsRemark"), Value(s, "TendercPrice;0") });
+                Assert.Equal(new[] { "ישראל כהן", "", "" }, new[] { s.Value("tbsUserFullName"), s.Value("tbsRemark"), s.Value("TendercPrice;0") });
                 Assert.Null(s.Doc.GetElementById("tbsDesc;0"));
             }
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
                 Receipt(s, 1);
-                Assert.Equal(new[] { "", "" }, new[] { Value(s, "tbsUserFullName"), Value(s, "TendercPrice;0") });
+                Assert.Equal(new[] { "", "" }, new[] { s.Value("tbsUserFullName"), s.Value("TendercPrice;0") });
                 Assert.Null(s.Doc.GetElementById("tbsDesc;0"));
             }
         }
