@@ -116,9 +116,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
-                s.Choose("ddlInvoiceType", "0");
-                s.Type("tbsUserFullName", "ישראל ישראלי");
-                Line(s, 0, "1~1~1", "חדר 101", "1", "100", "0");
+                OneRoomInvoice(s);
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal("0,100,0", Rows(s, "select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
             }
@@ -157,6 +155,44 @@ namespace GarveZo.Tests
                 Assert.Equal(900, s.form.Width);
                 s.Click("btCancel", 300);
                 Assert.Equal(DialogResult.Cancel, s.form.DialogResult);
+            }
+        }
+
+        [Fact]
+        public void PricesBeforeVat_VatAddedOnTop_Issued()
+        {
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                s.Choose("ddlVatIncluded", "1");
+                OneRoomInvoice(s);
+                Assert.Equal("117.00", s.Value("tbcPriceAfterVat"));
+                Assert.Equal("17.00", s.Value("tbcVat"));
+                Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
+                Assert.Equal("117,117", Rows(s, "select H.cAmount||','||L.cAmount from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 309"));
+            }
+        }
+
+        /// <summary>
+        /// An invoice (no payments) for a walk-in and one room at 100.
+        /// </summary>
+        private static void OneRoomInvoice(CScreen s)
+        {
+            s.Choose("ddlInvoiceType", "0");
+            s.Type("tbsUserFullName", "ישראל ישראלי");
+            Line(s, 0, "1~1~1", "חדר 101", "1", "100", "0");
+        }
+
+        [Fact]
+        public void EarlierReceiptOfTheOrder_Reprinted_ThroughTheHostsEvent()
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "165");
+            using (s)
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                string sEvent = null;
+                s.Token.GeneralEvent.Raised += (sName, sParams) => sEvent = sName + " " + sParams;
+                s.Click("btPrintInvoice;0");
+                Assert.Equal("btPrintInvoice 1;116", sEvent);
             }
         }
 
