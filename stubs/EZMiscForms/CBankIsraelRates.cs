@@ -34,6 +34,12 @@ namespace EZMiscForms
 
         public ThreadStart Fill { get; private set; }
 
+        // The feed's file and the shape of its currency rows.
+        protected virtual string FeedFile { get { return sFeedFile; } }
+        protected virtual string CurrencyPath(string sCode) { return "//CURRENCY[CURRENCYCODE='" + sCode + "']"; }
+        protected virtual string sRateName { get { return "RATE"; } }
+        protected virtual string sUnitName { get { return "UNIT"; } }
+
         /// <summary>
         /// Runs on its own thread too: a feed that can't be read is logged and leaves the rates.
         /// </summary>
@@ -41,27 +47,28 @@ namespace EZMiscForms
         {
             try
             {
-                if (string.IsNullOrEmpty(sFeedFile) || !File.Exists(sFeedFile))
+                string sFile = FeedFile;
+                if (string.IsNullOrEmpty(sFile) || !File.Exists(sFile))
                 {
-                    CLogger.LogErr("CBankIsraelRates: no rates file (BankIsraelRatesFile) " + sFeedFile);
+                    CLogger.LogErr(GetType().Name + ": no rates file " + sFile);
                     return;
                 }
                 XmlDocument doc = new XmlDocument();
-                doc.Load(sFeedFile);
+                doc.Load(sFile);
                 string[] aCodes = { "", "USD", "EUR", "GBP" };
                 for (int i = 1; i < aCodes.Length && i < _aExchangeRates.Length; i++)
                 {
-                    XmlNode node = doc.SelectSingleNode("//CURRENCY[CURRENCYCODE='" + aCodes[i] + "']");
+                    XmlNode node = doc.SelectSingleNode(CurrencyPath(aCodes[i]));
                     if (node == null)
                         continue;
-                    decimal cRate = decimal.Parse(node["RATE"].InnerText, CultureInfo.InvariantCulture);
-                    decimal cUnit = decimal.Parse(node["UNIT"].InnerText, CultureInfo.InvariantCulture);
+                    decimal cRate = decimal.Parse(node[sRateName].InnerText, CultureInfo.InvariantCulture);
+                    decimal cUnit = decimal.Parse(node[sUnitName].InnerText, CultureInfo.InvariantCulture);
                     _aExchangeRates[i] = Math.Round(cRate / cUnit + _cPennysAddToRate / 100, 4);
                 }
             }
             catch (Exception ex)
             {
-                CLogger.LogErr("CBankIsraelRates.Fill", ex);
+                CLogger.LogErr(GetType().Name + ".Fill", ex);
             }
         }
     }
