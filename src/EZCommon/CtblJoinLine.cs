@@ -2,24 +2,40 @@ using EZdb;
 
 namespace EZCommon
 {
+    /// <summary>
+    /// A row joining an order (iLeftId) of a line kind (eJoinType) to one of its cards (iRightId,
+    /// the card's place in the order's list, from 1; sText, the card's text): OrderCreditCards.
+    /// </summary>
     public class CtblJoinLine
     {
-        public CtblJoinLine(CDBInterface p0)
+        private CDBInterface _db;
+
+        public CtblJoinLine(CDBInterface a_db)
         {
-            // GEN-TODO
+            _db = a_db;
         }
+
         public int eJoinType { get; set; }
         public int iItemId { get; set; }
         public int iLeftId { get; set; }
         public int iRightId { get; set; }
         public string sText { get; set; }
+
+        /// <summary>
+        /// Writes the row, replacing the card at that place.
+        /// </summary>
         public void InsUpd()
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            _db.mdb.Execute("INSERT OR REPLACE INTO OrderCreditCards (iItemId, iOrderId, iLineType, iCardIndex, sCard, bActive) VALUES (@p0, @p1, @p2, @p3, @p4, 1)",
+                iItemId, iLeftId, eJoinType, iRightId, sText);
         }
-        public static int LineToJoin(eOrderLineType_t p0)
+
+        /// <summary>
+        /// The join type of an order's line kind: the kind itself.
+        /// </summary>
+        public static int LineToJoin(eOrderLineType_t eLineType)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            return (int)eLineType;
         }
     }
 }
