@@ -55,10 +55,6 @@ namespace GarveZo.Tests
         }
 
 
-        private static string Rows(CScreen s, string sSql)
-        {
-            return s.mdb.ExecuteScaler(sSql);
-        }
 
         [Fact]
         public void InvoiceReceipt_TwoLinesTwoPayments_Written_Printed_NextNumberOnNextStart()
@@ -72,16 +68,16 @@ namespace GarveZo.Tests
                 Assert.Equal("229.50", s.Value("cTenderPriceTotal"));
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
-                Assert.Equal("2,2,230,ישראל ישראלי", Rows(s, "select iInvoiceType||','||iInvoiceId||','||cAmount||','||C.sFullName from InvoiceHeader H join Clients C on C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
-                Assert.Equal("כרטיס לשמורה,1,50,0;חדר 101,2,180,17", Rows(s, "select group_concat(sDesc||','||iQty||','||cAmount||','||cVat, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
-                Assert.Equal("1,100,0,1;2,129.5,1,3.7", Rows(s, "select group_concat(iTenderId||','||cAmount||','||iCurrency||','||cExchangeRate, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
+                Assert.Equal("2,2,230,ישראל ישראלי", s.mdb.ExecuteScaler("select iInvoiceType||','||iInvoiceId||','||cAmount||','||C.sFullName from InvoiceHeader H join Clients C on C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
+                Assert.Equal("כרטיס לשמורה,1,50,0;חדר 101,2,180,17", s.mdb.ExecuteScaler("select group_concat(sDesc||','||iQty||','||cAmount||','||cVat, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
+                Assert.Equal("1,100,0,1;2,129.5,1,3.7", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount||','||iCurrency||','||cExchangeRate, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
                 Assert.Contains("חדר 101", System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_309.htm")));
             }
             using (CScreen s = CScreen.Again(sDbFile, "frmInvoice").Show())
             {
                 Document(s, "100", "35");
                 CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500));
-                Assert.Equal("3", Rows(s, "select iInvoiceId from InvoiceHeader where iInvoiceInternalKey = 310"));
+                Assert.Equal("3", s.mdb.ExecuteScaler("select iInvoiceId from InvoiceHeader where iInvoiceInternalKey = 310"));
             }
         }
 
@@ -95,7 +91,7 @@ namespace GarveZo.Tests
                 string sDraft = System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_0.htm"));
                 Assert.Contains("טיוטה", sDraft);
                 Assert.Contains("חדר 101", sDraft);
-                Assert.Equal("308", Rows(s, "select max(iInvoiceInternalKey) from InvoiceHeader"));
+                Assert.Equal("308", s.mdb.ExecuteScaler("select max(iInvoiceInternalKey) from InvoiceHeader"));
             }
         }
 
@@ -106,7 +102,7 @@ namespace GarveZo.Tests
             {
                 Document(s, "100", "10");
                 Assert.Equal(s.mdb.Msg(38, s.Token.eLang), CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
-                Assert.Equal("308", Rows(s, "select max(iInvoiceInternalKey) from InvoiceHeader"));
+                Assert.Equal("308", s.mdb.ExecuteScaler("select max(iInvoiceInternalKey) from InvoiceHeader"));
                 Assert.Equal(DialogResult.None, s.form.DialogResult);
             }
         }
@@ -118,7 +114,7 @@ namespace GarveZo.Tests
             {
                 OneRoomInvoice(s);
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
-                Assert.Equal("0,100,0", Rows(s, "select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
+                Assert.Equal("0,100,0", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
             }
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
@@ -127,7 +123,7 @@ namespace GarveZo.Tests
                 s.Type("tbsUserFullName", "ישראל ישראלי");
                 Payment(s, 0, "1", "70", "0");
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
-                Assert.Equal("1,70,1", Rows(s, "select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
+                Assert.Equal("1,70,1", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount||','||(select count(*) from InvoiceTender T where T.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
             }
         }
 
@@ -168,7 +164,7 @@ namespace GarveZo.Tests
                 Assert.Equal("117.00", s.Value("tbcPriceAfterVat"));
                 Assert.Equal("17.00", s.Value("tbcVat"));
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
-                Assert.Equal("117,117", Rows(s, "select H.cAmount||','||L.cAmount from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 309"));
+                Assert.Equal("117,117", s.mdb.ExecuteScaler("select H.cAmount||','||L.cAmount from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 309"));
             }
         }
 

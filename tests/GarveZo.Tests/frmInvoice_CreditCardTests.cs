@@ -95,10 +95,6 @@ namespace GarveZo.Tests
             return string.Join(";", lst);
         }
 
-        private static string Rows(CScreen s, string sSql)
-        {
-            return s.mdb.ExecuteScaler(sSql);
-        }
 
 
         private static string Journal(CScreen s)
@@ -116,7 +112,7 @@ namespace GarveZo.Tests
                 CardRow(s, 0, "50", sVisa, "12/30");
                 Assert.Equal("slip", ClickAnswering(s, "btUpdate"));
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
-                string[] asDetails = Rows(s, "select sDetails from InvoiceTender where iInvoiceInternalKey = 309 and iTenderId = 3 and cAmount = 50").Split(';');
+                string[] asDetails = s.mdb.ExecuteScaler("select sDetails from InvoiceTender where iInvoiceInternalKey = 309 and iTenderId = 3 and cAmount = 50").Split(';');
                 // company 2 (Visa), one payment of 50, the masked number, expiry, the approval number.
                 Assert.Equal("2,1,50,XXXXXXXXXXXX1111,1230", string.Join(",", asDetails[0], asDetails[2], asDetails[3], asDetails[5], asDetails[6]));
                 Assert.Matches("^[0-9]{7}$", asDetails[9]);
@@ -133,7 +129,7 @@ namespace GarveZo.Tests
                 Document(s, "1");
                 CardRow(s, 0, "50", "4111111111111112", "12/30");
                 Assert.Equal("Invalid card number (003)", ClickAnswering(s, "btUpdate"));
-                Assert.Equal("308", Rows(s, "select max(iInvoiceInternalKey) from InvoiceHeader"));
+                Assert.Equal("308", s.mdb.ExecuteScaler("select max(iInvoiceInternalKey) from InvoiceHeader"));
                 Assert.Equal(DialogResult.None, s.form.DialogResult);
                 Assert.Equal("", s.Doc.GetElementById("TendercPrice;0").GetAttribute("sValidationNumber"));
             }
@@ -157,7 +153,7 @@ namespace GarveZo.Tests
                 s.Type("TendercPrice;0", "40");
                 CardRow(s, 1, "60", sVisa, "12/30");
                 Assert.Equal("", ClickAnswering(s, "btUpdate"));
-                string sValidation = Rows(s, "select sDetails from InvoiceTender where iInvoiceInternalKey = 309 and iTenderId = 3").Split(';')[9];
+                string sValidation = s.mdb.ExecuteScaler("select sDetails from InvoiceTender where iInvoiceInternalKey = 309 and iTenderId = 3").Split(';')[9];
                 string sPos = File.ReadAllText(Path.Combine(s.Token.sDataDir, "PosPrinter.txt"));
                 Assert.Contains("מספר אישור: " + sValidation, sPos);
                 Assert.Contains("סכום: 60.00", sPos);
@@ -179,8 +175,8 @@ namespace GarveZo.Tests
                 int iCharges = Journal(s).Split('\n').Count(l => l.Contains(";1111;30;") && l.Contains(";000;"));
                 CScreen.Pump(() => false, 3000);
                 Assert.Contains(s.mdb.Msg(189, s.Token.eLang), ClickAnswering(s, "btCCCleared_CreateReciept"));
-                Assert.Equal("1,30", Rows(s, "select iInvoiceType||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 309"));
-                Assert.Equal("3,30", Rows(s, "select group_concat(iTenderId||','||cAmount, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
+                Assert.Equal("1,30", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("3,30", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
                 Assert.Equal(iCharges, Journal(s).Split('\n').Count(l => l.Contains(";1111;30;") && l.Contains(";000;")));
             }
         }
@@ -203,7 +199,7 @@ namespace GarveZo.Tests
                 CardRow(s, 0, "50", null, null);
                 Assert.Contains("XXXX0005", s.Doc.GetElementById("TenderLineCell;Col;1;Row;0").InnerHtml);
                 Assert.Equal("slip", ClickAnswering(s, "btUpdate"));
-                Assert.Equal("4", Rows(s, "select iCardId from InvoiceTender where iInvoiceInternalKey = 309"));
+                Assert.Equal("4", s.mdb.ExecuteScaler("select iCardId from InvoiceTender where iInvoiceInternalKey = 309"));
                 Assert.Contains(";CancelLastTransaction;0005;50;0;1;000;", Journal(s));
             }
         }

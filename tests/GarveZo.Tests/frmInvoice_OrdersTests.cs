@@ -31,10 +31,6 @@ namespace GarveZo.Tests
             return s.mdb.ExecuteScaler("select max(iInvoiceInternalKey) from InvoiceHeader");
         }
 
-        private static string Row(CScreen s, string sSql)
-        {
-            return s.mdb.ExecuteScaler(sSql);
-        }
 
         [Fact]
         public void Order_OpensAsAReceipt_Balance_ReceiptJoinedToTheOrder_Paid()
@@ -49,8 +45,8 @@ namespace GarveZo.Tests
                 Assert.Equal("1,020.00₪", s.Doc.GetElementById("lblReservationTotal").InnerHtml);
                 Assert.Equal("1,020.00₪", s.Doc.GetElementById("tdBalance").InnerHtml);
                 string sKey = Issue(s, "1020");
-                Assert.Equal("1,161,161,1020", Row(s, "select iInvoiceType||','||iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
-                Assert.Equal("1020,1", Row(s, "select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 161"));
+                Assert.Equal("1,161,161,1020", s.mdb.ExecuteScaler("select iInvoiceType||','||iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("1020,1", s.mdb.ExecuteScaler("select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 161"));
             }
         }
 
@@ -67,8 +63,8 @@ namespace GarveZo.Tests
                 s.Choose("ddlInvoiceType", "2");
                 Assert.Equal(sLines, Lines(s));
                 string sKey = Issue(s, sAmount);
-                Assert.Equal("164," + sAmount, Row(s, "select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
-                Assert.Equal(sLines.Split(',')[0], Row(s, "select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("164," + sAmount, s.mdb.ExecuteScaler("select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal(sLines.Split(',')[0], s.mdb.ExecuteScaler("select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = " + sKey));
             }
         }
     }

@@ -77,10 +77,6 @@ namespace GarveZo.Tests
             return string.Join(";", lst);
         }
 
-        private static string Rows(CScreen s, string sSql)
-        {
-            return s.mdb.ExecuteScaler(sSql);
-        }
 
         [Fact]
         public void ReceiptClosingTwoDocuments_RemarkAndAmount_IssuedJoinedToBoth_NotOpenOnNextStart()
@@ -94,8 +90,8 @@ namespace GarveZo.Tests
                 Assert.Equal("תשלום חשבונית4001;5001", s.Value("tbsRemark"));
                 Assert.Equal("1,800.00", s.Value("TendercPrice;0"));
                 Assert.Equal("", Issue(s));
-                Assert.Equal("1,2003,1800,1", Rows(s, "select iInvoiceType||','||iInvoiceId||','||cAmount||','||iClientId from InvoiceHeader where iInvoiceInternalKey = 309"));
-                Assert.Equal("307:309,308:309", Rows(s, "select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from (select * from InvoiceJoin where iLineStatus = 1 order by iLineId)"));
+                Assert.Equal("1,2003,1800,1", s.mdb.ExecuteScaler("select iInvoiceType||','||iInvoiceId||','||cAmount||','||iClientId from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("307:309,308:309", s.mdb.ExecuteScaler("select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from (select * from InvoiceJoin where iLineStatus = 1 order by iLineId)"));
             }
             using (CScreen s = CScreen.Again(sDbFile, "InvoiceJoinReciepts", "1").Show())
                 Assert.Null(s.Doc.GetElementById("chkReciept_2"));
@@ -121,7 +117,7 @@ namespace GarveZo.Tests
                 s.Click("bNikuyMasBaMakor");
                 Assert.Equal(new[] { "1,764.00", "36.00" }, new[] { s.Value("TendercPrice;0"), s.Value("cNikuyMasBaMakor") });
                 Assert.Equal("", Issue(s));
-                Assert.Equal("1764,36", Rows(s, "select cAmount||','||cNikuyMasBaMakor from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("1764,36", s.mdb.ExecuteScaler("select cAmount||','||cNikuyMasBaMakor from InvoiceHeader where iInvoiceInternalKey = 309"));
             }
         }
 
