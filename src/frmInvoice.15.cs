@@ -656,7 +656,7 @@ namespace GarveZo
                         CMsg.Show(_Token, _mdb.Msg(45, _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
 
-                if (_Params.bRecieptsOnly == false)
+                if (_Params.bRecieptsOnly == false && bLastOrder)
                 {
                     var oHE_TBLInvoiceType = webBrowser1.Document.GetElementById("ddlInvoiceType");
                     object[] args;

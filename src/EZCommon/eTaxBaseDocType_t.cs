@@ -8,8 +8,9 @@ namespace EZCommon
         Invoice,
         InvoiceHeader,
         NoTaxation,
-        Order,
-        order,
+        // An order's charge: InvoiceLines.iBaseDocType 100, as the files' queries read it.
+        Order = 100,
+        order = 100,
         Order_or_Rental
     }
 }

@@ -200,15 +200,21 @@ namespace Mono.WebKit
         public override INode Next { get { return browser.Wrap(El.NextElementSibling); } }
         public override INode Previous { get { return browser.Wrap(El.PreviousElementSibling); } }
 
+        // AngleSharp's Type keeps "text" for an input made by CreateElement whose type is set later.
+        static string TypeOf(IHtmlInputElement input)
+        {
+            return (input.GetAttribute("type") ?? "text").ToLowerInvariant();
+        }
+
         internal void DoClick()
         {
             if (Disabled)
                 return;
             var input = El as IHtmlInputElement;
-            bool toggles = input != null && (input.Type == "checkbox" || input.Type == "radio");
+            bool toggles = input != null && (TypeOf(input) == "checkbox" || TypeOf(input) == "radio");
             bool was = toggles && input.IsChecked;
             if (toggles)
-                input.IsChecked = input.Type == "radio" || !was;
+                input.IsChecked = TypeOf(input) == "radio" || !was;
             var ev = new DomEvent("click", true, true);
             browser.Page.Run(() => El.Dispatch(ev));
             if (toggles && ev.IsDefaultPrevented)
@@ -372,7 +378,7 @@ namespace Mono.WebKit
             get {
                 foreach (var input in El.QuerySelectorAll("input").OfType<IHtmlInputElement>()) {
                     input.SetAttribute("value", input.Value);
-                    if (input.Type == "checkbox" || input.Type == "radio") {
+                    if (TypeOf(input) == "checkbox" || TypeOf(input) == "radio") {
                         bool on = input.IsChecked;
                         if (on) input.SetAttribute("checked", "checked"); else input.RemoveAttribute("checked");
                         input.IsChecked = on;

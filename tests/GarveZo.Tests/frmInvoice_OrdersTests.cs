@@ -33,7 +33,7 @@ namespace GarveZo.Tests
 
 
         [Fact]
-        public void Order_OpensAsAReceipt_Balance_ReceiptJoinedToTheOrder_Paid()
+        public void Order_OpensAsAReceipt_Balance_LinesOnInvoiceReceipt_JoinedToTheOrder_Paid()
         {
             CScreen s = new CScreen("frmInvoice", "order", "161");
             using (s)
@@ -44,9 +44,28 @@ namespace GarveZo.Tests
                 Assert.Equal("משה אברהם", s.Value("tbsUserFullName"));
                 Assert.Equal("1,020.00₪", s.Doc.GetElementById("lblReservationTotal").InnerHtml);
                 Assert.Equal("1,020.00₪", s.Doc.GetElementById("tdBalance").InnerHtml);
+                // An invoice-receipt brings back the two rooms and the extra, all ticked.
+                s.Choose("ddlInvoiceType", "2");
+                Assert.Equal("חדר 101,400.00;חדר 102,500.00;ארוחת בוקר,120.00", Lines(s));
+                Assert.Equal("1,020.00", s.Value("tbcPrice"));
                 string sKey = Issue(s, "1020");
-                Assert.Equal("1,161,161,1020", s.mdb.ExecuteScaler("select iInvoiceType||','||iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("2,161,161,1020", s.mdb.ExecuteScaler("select iInvoiceType||','||iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
                 Assert.Equal("1020,1", s.mdb.ExecuteScaler("select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 161"));
+            }
+        }
+
+        [Fact]
+        public void Client_TwoUnpaidOrders_OneInvoiceForBoth_BothPaid()
+        {
+            CScreen s = new CScreen("frmInvoice", "client", "162");
+            using (s)
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                s.Choose("ddlInvoiceType", "2");
+                Assert.Equal("הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", Lines(s));
+                string sKey = Issue(s, "950");
+                Assert.Equal("0,162,950", s.mdb.ExecuteScaler("select iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal("162:600:1;163:350:1", s.mdb.ExecuteScaler("select group_concat(iOrderId||':'||cPaid||':'||bPaid, ';') from Orders where iOrderId in (162, 163)"));
             }
         }
 

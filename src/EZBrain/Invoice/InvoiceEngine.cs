@@ -477,10 +477,11 @@ namespace EZBrain.Invoice
                 if (Invoice.cNikuyMasBaMakor != 0)
                     mdb.Execute("UPDATE InvoiceHeader SET cNikuyMasBaMakor = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2", Invoice.cNikuyMasBaMakor, _iItemId, iKey);
                 for (int i = 0; i < _lstLines.Count; i++)
-                    mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty)" +
-                        " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
+                    mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty," +
+                        " iResItemId, iBaseDocType, iBaseDocId) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14)",
                         _iItemId, iKey, _lstLines[i].iLineId, _lstLines[i].iRefType, _lstLines[i].iRefId, _lstLines[i].sDesc, _lstLines[i].iCurrency, _lstLines[i].cExchangeRate,
-                        _lstAmounts[i], _lstLines[i].cVat, _lstLines[i].iItemInternalKey, _lstLines[i].iQty);
+                        _lstAmounts[i], _lstLines[i].cVat, _lstLines[i].iItemInternalKey, _lstLines[i].iQty,
+                        _lstLines[i].iResItemId, (int)_lstLines[i].eTaxBaseDocType, _lstLines[i].iBaseDocId);
                 foreach (CInvoiceTenderLine TenderLine in _lstTenders)
                 {
                     string[] asDetails = (TenderLine.sDetails ?? "").Split(';');
@@ -572,6 +573,12 @@ namespace EZBrain.Invoice
             }
             if (_iOrderId > 0)
                 CPaidProcs.Upd_Paid_Marks(Data, _iItemId, User.ResItemId, _iOrderId, eResPaidMark_WhatChanged_t.eResPaidMark_WhatChanged_t_New_Invoice);
+            else
+                // A document for several orders (one invoice for a client's unpaid orders): each
+                // order its lines bill.
+                foreach (CInvoiceLine Line in _lstLines.Where(l => l.eTaxBaseDocType == eTaxBaseDocType_t.Order && l.iBaseDocId > 0)
+                    .GroupBy(l => new { l.iResItemId, l.iBaseDocId }).Select(g => g.First()))
+                    CPaidProcs.Upd_Paid_Marks(Data, _iItemId, Line.iResItemId, Line.iBaseDocId, eResPaidMark_WhatChanged_t.eResPaidMark_WhatChanged_t_New_Invoice);
         }
 
         /// <summary>
