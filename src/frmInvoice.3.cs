@@ -310,7 +310,7 @@ namespace GarveZo
                         eLoadType = eFrmInvoice_OpenParamType_t.ClientId;
                         bool bSuccess, bSuccess2;
                         List<COrderKey> l = GetUnpaidOrders(_GGlobals.iClientId, out bSuccess, out bSuccess2);
-                        // An empty unpaid-order list leaves the form empty with no message. Both
+                        // An empty unpaid-order list shows just the client, with no message. Both
                         // failure flags are checked only when at least one order came back.
                         if (l.Count > 0)
                         {
@@ -344,6 +344,8 @@ namespace GarveZo
                                 LoadByOrder(eLoadType, l[0]);
                             }
                         }
+                        else
+                            LoadClientByClientId(_GGlobals.Item.iParentItemId, _GGlobals.iClientId);
                     }
                     else if (_GGlobals.iOrderId > 0)
                     {

@@ -269,6 +269,16 @@ INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (149, 1, 'קבלה רגילה'),
     (150, 1, 'קבלה הסוגרת מסמכים פתוחים של הלקוח'),
     (1143, 1, 'לקזז מהסכום את הקבלות הקודמות?');
+-- Client 165 (order 165, its advance receipt 1999) also has an open price offer 4000 (171, 700);
+-- client 172 has no orders and two open documents: price offer 3999 (172, 600) and quote 5000 (173, 400).
+INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
+    (1, 172, 'דנה לוי', 1);
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iClientId, cAmount, dtCreated) VALUES
+    (1, 171, 4, 4000, 1, 0, 165, 700, datetime('now', '-15 days')),
+    (1, 172, 4, 3999, 1, 0, 172, 600, datetime('now', '-14 days')),
+    (1, 173, 5, 5000, 1, 0, 172, 400, datetime('now', '-13 days'));
+INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
+    (1149, 1, 'להזמנה קבלות קודמות: הן יקוזזו מהחשבונית');
 -- frmInvoice, issue 18:
 -- Client 181's invoice 1004 (two lines, paid by transfer) to credit and service invoice 1 to bill
 -- or cancel; client 182's delivery notes 1 and 2; coupon company 183's coupons on order 181's room

@@ -531,6 +531,9 @@ namespace EZBrain.Invoice
                 lstLinks.Add(Tuple.Create(User.ServiceInvoiceBasedOn, iKey, 0m));
             if (RecieptClosingInvoices != null && User.RecieptClosingInvoices)
                 lstLinks.AddRange(RecieptClosingInvoices.Select(b => Tuple.Create(b.iInvoiceInternalKey, iKey, 0m)));
+            // Earlier receipts deducted from the receipt (Msg 1143) pay the first invoice it closes.
+            if (RecieptClosingInvoices != null && RecieptClosingInvoices.Count > 0 && User.RecieptClosingInvoices && User.TakeInAccountPrevOpenReciepts && PrevReciepts != null)
+                lstLinks.AddRange(PrevReciepts.Select(p => Tuple.Create(RecieptClosingInvoices[0].iInvoiceInternalKey, p.iInvoiceInternalKey, 0m)));
             if (PrevReciepts != null && User.HasPrevReciepts)
             {
                 // The screen lists the earlier receipts in PrevReciepts' order, one row each.
