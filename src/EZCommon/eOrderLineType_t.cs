@@ -8,6 +8,7 @@ namespace EZCommon
         Reservation = 0,
         MainLine = 0,
         Rooms = 1,
-        eApp = 2
+        // The order's own lines: the receipt with details (frmInvoice.11.cs) refills the order by it.
+        eApp = 0
     }
 }

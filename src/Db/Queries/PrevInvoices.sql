@@ -19,11 +19,11 @@ WHERE IH.iResItemId = @iItemId AND IH.iOrderId = @iOrderId AND IH.iInvoiceType I
 ORDER BY IH.iInvoiceInternalKey, IL.iLineId
 ~-- PrevInvoices part 2: not read by these files.
 SELECT 0
-~-- PrevInvoices part 3: the receipts (type 1) of order @iOrderId of item @iItemId, in the columns
--- of part 1 (the receipt's amount on one row).
+~-- PrevInvoices part 3: the receipts (type 1) and credit notes (type 3) of order @iOrderId of item
+-- @iItemId, in the columns of part 1 (the document's amount on one row).
 SELECT IH.iInvoiceInternalKey, IH.iInvoiceId, IH.iInvoiceType, 0 AS cVat, 0 AS iRefType, 0 AS iRefId, IH.cAmount AS cAmount1,
     0 AS iCurrency, 0 AS bPriceWithNoVat,
     0 AS iRefRoomId, IH.iResItemId, 0 AS iItemInternalKey
 FROM InvoiceHeader AS IH
-WHERE IH.iResItemId = @iItemId AND IH.iOrderId = @iOrderId AND IH.iInvoiceType = 1
+WHERE IH.iResItemId = @iItemId AND IH.iOrderId = @iOrderId AND IH.iInvoiceType IN (1, 3)
 ORDER BY IH.iInvoiceInternalKey
