@@ -86,5 +86,40 @@ namespace GarveZo.Tests
                 Assert.Equal(sLines.Split(',')[0], s.mdb.ExecuteScaler("select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = " + sKey));
             }
         }
+
+        [Fact]
+        public void Order_EarlierReceiptListed_DeductedOnTheInvoice_JoinedToIt()
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "165");
+            using (s)
+            {
+                // The advance receipt 1999 (300) is listed ticked; the type becomes an
+                // invoice-receipt (Msg 1149) with the "Invoice + Receipt" option added.
+                Assert.Equal(s.mdb.Msg(1149, s.Token.eLang), CScreen.Answering(DialogResult.OK, () => s.Show()));
+                Assert.Equal(new[] { "קזז קבלה 1999", "300.00", "True", "2" }, new[] { s.Doc.GetElementById("lblReciept;0").InnerText,
+                    s.Value("tbcAdvance;0"), s.Doc.GetElementById("chkAdvance;0").GetAttribute("checked"), s.Value("ddlInvoiceType") });
+                Assert.Contains("<option value=\"4\">חשבונית + קבלה</option>", s.Doc.GetElementById("ddlInvoiceType").OuterHtml);
+                // An invoice deducts the ticked advance; issued, the receipt pays it.
+                CScreen.Answering(DialogResult.OK, () => s.Choose("ddlInvoiceType", "0"));
+                Assert.Equal("500.00", s.Value("tbcPrice"));
+                CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500));
+                Assert.Equal("0,165,800", s.mdb.ExecuteScaler("select iInvoiceType||','||iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("309:116", s.mdb.ExecuteScaler("select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from InvoiceJoin where iLineStatus = 1"));
+            }
+        }
+
+        [Fact]
+        public void ReceiptsOnly_DefaultReceipt_SuggestsThePriceLessWhatWasPaid()
+        {
+            CScreen s0 = new CScreen();
+            s0.mdb.SetParam(1, "bRecieptsOnly", "True");
+            s0.mdb.SetParam(1, "iDefaultInvoiceType", "1");
+            using (CScreen s = CScreen.Again(s0.sDbFile, "frmInvoice", "order", "165").Show())
+            {
+                Assert.Equal("1", s.Value("ddlInvoiceType"));
+                Assert.Equal(new[] { "800.00₪", "300.00₪", "500.00" }, new[] { s.Doc.GetElementById("lblReservationTotal").InnerHtml,
+                    s.Doc.GetElementById("tbResBalance").InnerHtml, s.Value("TendercPrice;0") });
+            }
+        }
     }
 }

@@ -137,5 +137,52 @@ namespace GarveZo.Tests
                 Assert.Null(s.Doc.GetElementById("tbsDesc;0"));
             }
         }
+
+        [Fact]
+        public void ClosingWithEarlierReceipts_Msg1143_YesDeducts_TheyPayTheFirstDocument()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "order", "165"))
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                // Order 165's advance receipt 116 (300) against client 165's price offer 4000 (171, 700).
+                Assert.Equal("options;" + s.mdb.Msg(1143, s.Token.eLang), Receipt(s, 2, "0"));
+                Assert.Equal(new[] { "תשלום חשבונית4000", "400.00" }, new[] { s.Value("tbsRemark"), s.Value("TendercPrice;0") });
+                Assert.Equal("", Issue(s));
+                Assert.Equal("1,400,165", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount||','||iClientId from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("171:309,171:116", s.mdb.ExecuteScaler("select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from (select * from InvoiceJoin where iLineStatus = 1 order by iLineId)"));
+            }
+        }
+
+        [Fact]
+        public void ReceiptWithDetails_OrderLinesRebuilt_EarlierReceiptAndCreditNoteNegativeLocked()
+        {
+            CScreen s0 = new CScreen();
+            s0.mdb.SetParam(1, "bPrintRecieptDetails", "True");
+            using (CScreen s = CScreen.Again(s0.sDbFile, "frmInvoice", "order", "166"))
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                Assert.Equal("options", Receipt(s, 1));
+                string sLines = "חדר 102,600.00;שולם - קבלה 1998,-200.00;זיכוי - חשבונית זיכוי 3000,-100.00";
+                Assert.Equal(sLines, string.Join(";", Enumerable.Range(0, 3).Select(i => s.Value("tbsDesc;" + i) + "," + s.Value("tbcPrice;" + i))));
+                Assert.Equal(new[] { "False", "True", "True" }, Enumerable.Range(0, 3).Select(i => s.Doc.GetElementById("tbcPrice;" + i).GetAttribute("readOnly")));
+                Assert.Equal(new[] { "הזמנה מספר: 166", "300.00" }, new[] { s.Value("tbsRemark"), s.Value("TendercPrice;0") });
+                Assert.Equal("", Issue(s));
+                Assert.Equal("300:" + sLines.Replace(".00", "").Replace(",", ":"), s.mdb.ExecuteScaler("select cAmount||':'||(select group_concat(sDesc||':'||cAmount, ';') from InvoiceLines L where L.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
+            }
+        }
+
+        [Fact]
+        public void ClientStart_OpensWithTheClient_ReceiptClosesTheChosenDocuments()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "client", "172").Show())
+            {
+                Assert.Equal("דנה לוי", s.Value("tbsUserFullName"));
+                Assert.Equal("options", Receipt(s, 2, "0", "1"));
+                Assert.Equal(new[] { "תשלום חשבונית3999;5000", "1,000.00" }, new[] { s.Value("tbsRemark"), s.Value("TendercPrice;0") });
+                Assert.Equal("", Issue(s));
+                Assert.Equal("1,1000,172", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount||','||iClientId from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("172:309,173:309", s.mdb.ExecuteScaler("select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from (select * from InvoiceJoin where iLineStatus = 1 order by iLineId)"));
+            }
+        }
     }
 }
