@@ -279,7 +279,7 @@ INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceI
     (1, 173, 5, 5000, 1, 0, 172, 400, datetime('now', '-13 days'));
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (1149, 1, 'להזמנה קבלות קודמות: הן יקוזזו מהחשבונית');
--- Order 166 (client 166): a room, an advance receipt 1998 (174, 200) and a credit note 3000 (175, -100).
+-- Order 166 (client 166): a room, an advance receipt 1998 (174, 200 by bank transfer) and a credit note 3000 (175, -100).
 INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
     (1, 166, 'אבי ששון', 1);
 INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission) VALUES
@@ -290,7 +290,7 @@ INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceI
     (1, 174, 1, 1998, 1, 0, 166, 166, 200, datetime('now', '-25 days')),
     (1, 175, 3, 3000, 1, 0, 166, 166, -100, datetime('now', '-20 days'));
 INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails) VALUES
-    (1, 174, 1661, 1, 200, 0, 1, '');
+    (1, 174, 1661, 4, 200, 0, 1, '');
 -- frmInvoice, issue 18:
 -- Client 181's invoice 1004 (two lines, paid by transfer) to credit and service invoice 1 to bill
 -- or cancel; client 182's delivery notes 1 and 2; coupon company 183's coupons on order 181's room
