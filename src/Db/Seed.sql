@@ -261,6 +261,17 @@ INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (1146, 1, 'ללקוח הזמנות שמתחילות בעוד יותר מ-4 ימים. לכלול אותן?'),
     (1983, 1, 'הסוכן משלם ללא מע"מ. להפיק חשבונית עם מע"מ?'),
     (2011, 1, 'בהזמנות הלקוח מחירים עם מע"מ ובלי מע"מ: אי אפשר להפיק להן חשבונית אחת');
+-- 166 (guest 166) booked through the agency whose client 167 pays it, before VAT, and the
+-- agency pays no VAT: the agent's non-VAT to VAT offer (Msg 1983).
+INSERT INTO Clients (iItemId, iClientId, sFullName, bNoVat, iLang) VALUES
+    (1, 166, 'דני כהן', 0, 1),
+    (1, 167, 'טל טורס', 1, 1);
+INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission, iAgentId, bPriceWithNoVat) VALUES
+    (1, 166, 1, 166, 167, 0, date('now', '-2 days'), date('now', '-1 days'), date('now', '-12 days'), 700, 0, 1, 1);
+INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRoomId, iClientId, dtStart, dtEnd, iLineStatus, iStatus, cPrice) VALUES
+    (1, 1661, 166, 0, 1, 0, 166, date('now', '-2 days'), date('now', '-2 days'), 1, 1, 600);
+INSERT INTO Adds (iItemId, iLineId, iOrderId, iLineType, iResLineId, iExtraId, sDesc, cPrice) VALUES
+    (1, 1662, 166, 0, 0, 1, 'ארוחת ערב', 100);
 -- frmInvoice, issue 17:
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Payment', 1, 'תשלום');

@@ -86,5 +86,38 @@ namespace GarveZo.Tests
                 Assert.Equal(sLines.Split(',')[0], s.mdb.ExecuteScaler("select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = " + sKey));
             }
         }
+
+        [Theory]
+        [InlineData(DialogResult.No, "חדר 101 - דני כהן,600.00;ארוחת ערב,100.00", "819.00")]
+        [InlineData(DialogResult.OK, "", "0.00")]
+        public void AgentOrderBeforeVat_NonVatToVatOffered_NoBillsTheOrder_YesTheBankInitBill(DialogResult eAnswer, string sLines, string sTotal)
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "166");
+            using (s)
+            {
+                // The agency pays, without VAT, the order's prices before VAT: the balance adds the VAT.
+                Assert.Equal(s.mdb.Msg(1983, s.Token.eLang), CScreen.Answering(eAnswer, () => s.Show()));
+                Assert.Equal("טל טורס", s.Value("tbsUserFullName"));
+                Assert.Equal("819.00₪", s.Doc.GetElementById("lblReservationTotal").InnerHtml);
+                s.Choose("ddlInvoiceType", "2");
+                Assert.Equal(sLines, Lines(s));
+                Assert.Equal(sTotal, s.Value("tbcPrice"));
+            }
+        }
+
+        [Theory]
+        [InlineData(DialogResult.OK, "הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", "950.00")]
+        [InlineData(DialogResult.No, "חדר 101,600.00", "600.00")]
+        public void OrderOfAClientWithOtherUnpaidOrders_AllOffered_YesCombines_NoTheOrder(DialogResult eAnswer, string sLines, string sTotal)
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "162");
+            using (s)
+            {
+                Assert.Equal(s.mdb.Msg(106, s.Token.eLang), CScreen.Answering(eAnswer, () => s.Show()));
+                s.Choose("ddlInvoiceType", "2");
+                Assert.Equal(sLines, Lines(s));
+                Assert.Equal(sTotal, s.Value("tbcPrice"));
+            }
+        }
     }
 }
