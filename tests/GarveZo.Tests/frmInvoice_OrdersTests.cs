@@ -119,5 +119,20 @@ namespace GarveZo.Tests
                 Assert.Equal(sTotal, s.Value("tbcPrice"));
             }
         }
+
+        [Fact]
+        public void OrderInDollars_Balance_InBothCurrencies_FollowsTheRateTyped()
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "168");
+            using (s)
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                System.Func<string, string> Html = sId => s.Doc.GetElementById(sId).InnerHtml;
+                // 500$ at today's 3.7; the invoice's 700₪ paid 189.19$ of it.
+                Assert.Equal("500.00$|189.19$<br>700.00₪|310.81$<br>1,150.00₪", Html("lblReservationTotal") + "|" + Html("tbResBalance") + "|" + Html("tdBalance"));
+                s.Type("tbcExchangeRate;1", "4");
+                Assert.Equal("310.81$<br>1,243.24₪", Html("tdBalance"));
+            }
+        }
     }
 }
