@@ -283,6 +283,10 @@ INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceI
     (1, 168, 0, 1968, 1, 0, 168, 168, 700, datetime('now', '-3 days'));
 INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iResItemId) VALUES
     (1, 168, 1, 1, 1681, 'חדר 101', 0, 1, 700, 17, 1);
+-- The order's documents report: its title and its window's print button.
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('RptOrderInvoices', 1, 'מסמכי ההזמנה'),
+    ('Print', 1, 'הדפסה');
 -- frmInvoice, issue 17:
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Payment', 1, 'תשלום');

@@ -12,7 +12,8 @@ using EZMisc;
 namespace EZResMgr
 {
     /// <summary>
-    /// Shows a report: its XML drawn by its stylesheet in a browser window.
+    /// Shows a report: its XML (or data set) drawn by its stylesheet in a browser window, with a
+    /// print button.
     /// </summary>
     public class frmSimpleHtml : Form
     {
@@ -31,8 +32,12 @@ namespace EZResMgr
             Height = 600;
             if (_Token.eLang == eLang_t.Hebrew)
                 RightToLeft = RightToLeft.Yes;
+            Name = "frmSimpleHtml";
             webBrowser1 = new WebBrowser { Name = "webBrowser1", Dock = DockStyle.Fill };
             Controls.Add(webBrowser1);
+            Button btPrint = new Button { Name = "btPrint", Text = _Token.Dictionary.Translate("Print", _Token.eLang), Dock = DockStyle.Top };
+            btPrint.Click += (s, e) => CHtmlPrinter.Print(webBrowser1, _Token);
+            Controls.Add(btPrint);
             Load += new EventHandler(frmSimpleHtml_Load);
         }
 
@@ -43,10 +48,25 @@ namespace EZResMgr
         }
 
         /// <summary>
-        /// Draws sXML with sXslPath; a width and height above 0 size the window.
+        /// Draws sXML (when empty, dsData with sRptName, sdtStart and sdtEnd) with sXslPath; a width
+        /// and height above 0 size the window.
         /// </summary>
         public void LoadHtml(int iWidth, int iHeight, CMdb a_mdb)
         {
+            string sData = sXML;
+            if (string.IsNullOrEmpty(sData) && dsData != null)
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(dsData.GetXml());
+                string[,] aHead = { { "sdtEnd", dtEnd.ToString("dd/MM/yyyy") }, { "sdtStart", dtStart.ToString("dd/MM/yyyy") }, { "sRptName", sRptName } };
+                for (int i = 0; i < aHead.GetLength(0); i++)
+                {
+                    XmlElement el = doc.CreateElement(aHead[i, 0]);
+                    el.InnerText = aHead[i, 1];
+                    doc.DocumentElement.PrependChild(el);
+                }
+                sData = doc.OuterXml;
+            }
             if (iWidth > 0)
                 Width = iWidth;
             if (iHeight > 0)
@@ -54,7 +74,7 @@ namespace EZResMgr
             XslCompiledTransform xsl = new XslCompiledTransform();
             xsl.Load(sXslPath);
             StringWriter sw = new StringWriter();
-            xsl.Transform(new XmlTextReader(new StringReader(sXML)), null, sw);
+            xsl.Transform(new XmlTextReader(new StringReader(sData)), null, sw);
             _sHtml = sw.ToString();
         }
 

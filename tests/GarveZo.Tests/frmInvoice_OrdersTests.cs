@@ -134,5 +134,31 @@ namespace GarveZo.Tests
                 Assert.Equal("310.81$<br>1,243.24₪", Html("tdBalance"));
             }
         }
+
+        [Fact]
+        public void OrderInvoicesReport_Printed_ReservationFormEventRaised()
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "168");
+            using (s)
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                System.DateTime dtBefore = System.DateTime.Now.AddSeconds(-1);
+                CScreen.When<EZResMgr.frmSimpleHtml>(f => true, f =>
+                {
+                    WebBrowser wb = (WebBrowser)CScreen.FindControl(f, c => c is WebBrowser);
+                    CScreen.Pump(() => wb.Document != null && wb.Document.Body != null && wb.Document.Body.InnerHtml.Length > 0, 5000);
+                    ((Button)CScreen.FindControl(f, c => c.Name == "btPrint")).PerformClick();
+                    f.Close();
+                });
+                s.Click("btOrderInvoices", 500);
+                string sFile = System.Linq.Enumerable.Single(System.IO.Directory.GetFiles(s.Token.sDataDir, "Print_frmSimpleHtml_*.htm"), f => System.IO.File.GetLastWriteTime(f) >= dtBefore);
+                Assert.Matches("מסמכי ההזמנה טיוטא</h3>.*<td>חשבונית</td><td>1968</td><td>ג׳ון סמית</td><td>700.00</td>", System.IO.File.ReadAllText(sFile));
+
+                string sEvent = null;
+                s.Token.GeneralEvent.Raised += (sName, sParams) => sEvent = sName + " " + sParams;
+                s.Click("btShowReservationForm_WithShowPaid");
+                Assert.Equal("btShowReservationForm_WithShowPaid 1;168;0", sEvent);
+            }
+        }
     }
 }
