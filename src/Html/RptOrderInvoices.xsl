@@ -1,7 +1,7 @@
 <?xml version="1.0" encoding="utf-8"?>
 <!-- An order's documents (CData.xmlInvoiceRpt, named query RptOrderInvoices part 0): NewDataSet{
      sRptName, sdtStart, sdtEnd, bHideDraftMarks, bShowRecieptsColumn (receipts only), Table{
-     iInvoiceInternalKey, iInvoiceId, iInvoiceType, sClientName, cInvoices, cReciepts, iStatus,
+     iInvoiceInternalKey, iInvoiceId, iInvoiceType, sClientName, cInvoices, cReciepts, iStatus (an invoice: 1 paid),
      sdtInvoice}}; an opening credit comes as a first Table with iInvoiceId 0. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
 <xsl:output method="html" encoding="utf-8" indent="no"/>
@@ -24,7 +24,7 @@
 <td><xsl:value-of select="sClientName"/></td>
 <td><xsl:value-of select="format-number(sum(cInvoices), '#,##0.00')"/></td>
 <xsl:if test="../bShowRecieptsColumn = 1"><td><xsl:value-of select="format-number(sum(cReciepts), '#,##0.00')"/></td></xsl:if>
-<td><xsl:if test="iStatus = 1">סגור</xsl:if><xsl:if test="iStatus != 1">פתוח</xsl:if></td>
+<td><xsl:if test="iInvoiceType = 0 and iStatus = 1">נפרעה</xsl:if><xsl:if test="iInvoiceType = 0 and iStatus != 1">לא נפרעה</xsl:if></td>
 </tr>
 </xsl:for-each>
 <tr><th colspan="4">סה"כ</th><th id="cTotal"><xsl:value-of select="format-number(sum(Table/cInvoices), '#,##0.00')"/></th>

@@ -160,5 +160,32 @@ namespace GarveZo.Tests
                 Assert.Equal("btShowReservationForm_WithShowPaid 1;168;0", sEvent);
             }
         }
+
+        [Fact]
+        public void OrderInvoicesReport_ListsTheClientsInvoiceWithThePartItBilledToTheOrder()
+        {
+            string sDb;
+            using (CScreen s1 = new CScreen("frmInvoice", "client", "162"))
+            {
+                CScreen.Answering(DialogResult.OK, () => s1.Show());
+                s1.Choose("ddlInvoiceType", "2");
+                Issue(s1, "950");
+                sDb = s1.sDbFile;
+            }
+            using (CScreen s = CScreen.Again(sDb, "frmInvoice", "order", "163"))
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                string sHtml = null;
+                CScreen.When<EZResMgr.frmSimpleHtml>(f => true, f =>
+                {
+                    WebBrowser wb = (WebBrowser)CScreen.FindControl(f, c => c is WebBrowser);
+                    CScreen.Pump(() => wb.Document != null && wb.Document.Body != null && wb.Document.Body.InnerHtml.Length > 0, 5000);
+                    sHtml = wb.Document.GetElementById("tblOrderInvoices").InnerText;
+                    f.Close();
+                });
+                s.Click("btOrderInvoices", 500);
+                Assert.Matches("חשבונית מס קבלה\\d+רותי שמעוני350.00", sHtml);
+            }
+        }
     }
 }

@@ -1,16 +1,20 @@
 -- RptOrderInvoices part 0: the documents of order @iOrderId of item @iResItemId (invoice item
 -- @iInvoiceItemId, every item's at a head office): cInvoices what a document billed (invoices,
 -- invoice-receipts, credits), cReciepts what it took in (receipts, invoice-receipts); iStatus 1
--- when an active link (InvoiceJoin) holds it.
+-- when an active link (InvoiceJoin) holds it. A document over several orders (its iOrderId 0)
+-- comes with what its lines billed to this order (iBaseDocType 100, iBaseDocId the order).
 SELECT IH.iItemId, IH.iOrderId, IH.iClientId, C.sFullName AS sClientName, IH.iInvoiceInternalKey, IH.iInvoiceId, IH.iInvoiceType,
-    CASE WHEN IH.iInvoiceType IN (0, 2, 3) THEN IH.cAmount ELSE 0 END AS cInvoices,
-    CASE WHEN IH.iInvoiceType IN (1, 2) THEN IH.cAmount ELSE 0 END AS cReciepts,
+    CASE WHEN IH.iInvoiceType IN (0, 2, 3) THEN ifnull(OL.cAmount, IH.cAmount) ELSE 0 END AS cInvoices,
+    CASE WHEN IH.iInvoiceType IN (1, 2) THEN ifnull(OL.cAmount, IH.cAmount) ELSE 0 END AS cReciepts,
     CASE WHEN EXISTS (SELECT 1 FROM InvoiceJoin AS IJ WHERE IJ.iItemId = IH.iItemId AND IJ.iLineStatus = 1
         AND (IJ.iBaseInvInternalKey = IH.iInvoiceInternalKey OR IJ.iInvInternalKey = IH.iInvoiceInternalKey)) THEN 1 ELSE 0 END AS iStatus,
     IH.dtCreated AS sdtInvoice
 FROM InvoiceHeader AS IH
 LEFT JOIN Clients AS C ON C.iItemId = (SELECT iParentItemId FROM Items WHERE iItemId = @iResItemId) AND C.iClientId = IH.iClientId
-WHERE IH.iItemId = @iInvoiceItemId AND (@bHeadOffice = 1 OR IH.iResItemId = @iResItemId) AND IH.iOrderId = @iOrderId
+LEFT JOIN (SELECT IL.iItemId, IL.iInvoiceInternalKey, sum(IL.cAmount) AS cAmount FROM InvoiceLines AS IL
+    WHERE IL.iResItemId = @iResItemId AND IL.iBaseDocType = 100 AND IL.iBaseDocId = @iOrderId
+    GROUP BY IL.iItemId, IL.iInvoiceInternalKey) AS OL ON IH.iOrderId = 0 AND OL.iItemId = IH.iItemId AND OL.iInvoiceInternalKey = IH.iInvoiceInternalKey
+WHERE IH.iItemId = @iInvoiceItemId AND (@bHeadOffice = 1 OR IH.iResItemId = @iResItemId) AND (IH.iOrderId = @iOrderId OR OL.iItemId IS NOT NULL)
 ORDER BY IH.dtCreated, IH.iInvoiceInternalKey
 ~-- RptOrderInvoices part 1: not read by these files.
 SELECT 0
