@@ -272,7 +272,7 @@ INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRo
     (1, 1661, 166, 0, 1, 0, 166, date('now', '-2 days'), date('now', '-2 days'), 1, 1, 600);
 INSERT INTO Adds (iItemId, iLineId, iOrderId, iLineType, iResLineId, iExtraId, sDesc, cPrice) VALUES
     (1, 1662, 166, 0, 0, 1, 'ארוחת ערב', 100);
--- 168 (client 168) priced in dollars at 3.5, 200$ of it billed by an invoice of 700 in shekels.
+-- 168 (client 168) priced in dollars (booked at 3.5), with invoice 968 of 700 in shekels already on it.
 INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
     (1, 168, 'ג׳ון סמית', 1);
 INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission, iCurrency, cExchangeRate) VALUES
@@ -280,7 +280,7 @@ INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineTy
 INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRoomId, iClientId, dtStart, dtEnd, iLineStatus, iStatus, cPrice) VALUES
     (1, 1681, 168, 0, 1, 0, 168, date('now', '-4 days'), date('now', '-3 days'), 1, 1, 500);
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iOrderId, iClientId, cAmount, dtCreated) VALUES
-    (1, 168, 0, 1968, 1, 0, 168, 168, 700, datetime('now', '-3 days'));
+    (1, 168, 0, 968, 1, 0, 168, 168, 700, datetime('now', '-3 days'));
 INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iResItemId) VALUES
     (1, 168, 1, 1, 1681, 'חדר 101', 0, 1, 700, 17, 1);
 -- The order's documents report: its title and its window's print button.

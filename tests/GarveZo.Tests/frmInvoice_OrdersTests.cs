@@ -152,7 +152,7 @@ namespace GarveZo.Tests
                 });
                 s.Click("btOrderInvoices", 500);
                 string sFile = System.Linq.Enumerable.Single(System.IO.Directory.GetFiles(s.Token.sDataDir, "Print_frmSimpleHtml_*.htm"), f => System.IO.File.GetLastWriteTime(f) >= dtBefore);
-                Assert.Matches("מסמכי ההזמנה טיוטא</h3>.*<td>חשבונית</td><td>1968</td><td>ג׳ון סמית</td><td>700.00</td>", System.IO.File.ReadAllText(sFile));
+                Assert.Matches("מסמכי ההזמנה טיוטא</h3>.*<td>חשבונית</td><td>968</td><td>ג׳ון סמית</td><td>700.00</td>", System.IO.File.ReadAllText(sFile));
 
                 string sEvent = null;
                 s.Token.GeneralEvent.Raised += (sName, sParams) => sEvent = sName + " " + sParams;
