@@ -261,6 +261,32 @@ INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (1146, 1, 'ללקוח הזמנות שמתחילות בעוד יותר מ-4 ימים. לכלול אותן?'),
     (1983, 1, 'הסוכן משלם ללא מע"מ. להפיק חשבונית עם מע"מ?'),
     (2011, 1, 'בהזמנות הלקוח מחירים עם מע"מ ובלי מע"מ: אי אפשר להפיק להן חשבונית אחת');
+-- 166 (guest 166) booked through the agency whose client 167 pays it, before VAT, and the
+-- agency pays no VAT: the agent's non-VAT to VAT offer (Msg 1983).
+INSERT INTO Clients (iItemId, iClientId, sFullName, bNoVat, iLang) VALUES
+    (1, 166, 'דני כהן', 0, 1),
+    (1, 167, 'טל טורס', 1, 1);
+INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission, iAgentId, bPriceWithNoVat) VALUES
+    (1, 166, 1, 166, 167, 0, date('now', '-2 days'), date('now', '-1 days'), date('now', '-12 days'), 700, 0, 1, 1);
+INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRoomId, iClientId, dtStart, dtEnd, iLineStatus, iStatus, cPrice) VALUES
+    (1, 1661, 166, 0, 1, 0, 166, date('now', '-2 days'), date('now', '-2 days'), 1, 1, 600);
+INSERT INTO Adds (iItemId, iLineId, iOrderId, iLineType, iResLineId, iExtraId, sDesc, cPrice) VALUES
+    (1, 1662, 166, 0, 0, 1, 'ארוחת ערב', 100);
+-- 168 (client 168) priced in dollars (booked at 3.5), with invoice 968 of 700 in shekels already on it.
+INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
+    (1, 168, 'ג׳ון סמית', 1);
+INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission, iCurrency, cExchangeRate) VALUES
+    (1, 168, 1, 168, 0, 0, date('now', '-4 days'), date('now', '-2 days'), date('now', '-30 days'), 500, 0, 1, 3.5);
+INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRoomId, iClientId, dtStart, dtEnd, iLineStatus, iStatus, cPrice) VALUES
+    (1, 1681, 168, 0, 1, 0, 168, date('now', '-4 days'), date('now', '-3 days'), 1, 1, 500);
+INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iOrderId, iClientId, cAmount, dtCreated) VALUES
+    (1, 168, 0, 968, 1, 0, 168, 168, 700, datetime('now', '-3 days'));
+INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iResItemId) VALUES
+    (1, 168, 1, 1, 1681, 'חדר 101', 0, 1, 700, 17, 1);
+-- The order's documents report: its title and its window's print button.
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('RptOrderInvoices', 1, 'מסמכי ההזמנה'),
+    ('Print', 1, 'הדפסה');
 -- frmInvoice, issue 17:
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('Payment', 1, 'תשלום');
@@ -279,18 +305,18 @@ INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceI
     (1, 173, 5, 5000, 1, 0, 172, 400, datetime('now', '-13 days'));
 INSERT OR IGNORE INTO Messages (iMsgId, iLang, sMsg) VALUES
     (1149, 1, 'להזמנה קבלות קודמות: הן יקוזזו מהחשבונית');
--- Order 166 (client 166): a room, an advance receipt 1998 (174, 200 by bank transfer) and a credit note 3000 (175, -100).
+-- Order 171 (client 171): a room, an advance receipt 1998 (174, 200 by bank transfer) and a credit note 3000 (175, -100).
 INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
-    (1, 166, 'אבי ששון', 1);
+    (1, 171, 'אבי ששון', 1);
 INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission) VALUES
-    (1, 166, 1, 166, 0, 0, date('now', '-8 days'), date('now', '-7 days'), date('now', '-30 days'), 600, 0);
+    (1, 171, 1, 171, 0, 0, date('now', '-8 days'), date('now', '-7 days'), date('now', '-30 days'), 600, 0);
 INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRoomId, iClientId, dtStart, dtEnd, iLineStatus, iStatus, cPrice) VALUES
-    (1, 1661, 166, 0, 2, 0, 166, date('now', '-8 days'), date('now', '-8 days'), 1, 1, 600);
+    (1, 1711, 171, 0, 2, 0, 171, date('now', '-8 days'), date('now', '-8 days'), 1, 1, 600);
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iOrderId, iClientId, cAmount, dtCreated) VALUES
-    (1, 174, 1, 1998, 1, 0, 166, 166, 200, datetime('now', '-25 days')),
-    (1, 175, 3, 3000, 1, 0, 166, 166, -100, datetime('now', '-20 days'));
+    (1, 174, 1, 1998, 1, 0, 171, 171, 200, datetime('now', '-25 days')),
+    (1, 175, 3, 3000, 1, 0, 171, 171, -100, datetime('now', '-20 days'));
 INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails) VALUES
-    (1, 174, 1661, 4, 200, 0, 1, '');
+    (1, 174, 1711, 4, 200, 0, 1, '');
 -- frmInvoice, issue 18:
 -- Client 181's invoice 1004 (two lines, paid by transfer) to credit and service invoice 1 to bill
 -- or cancel; client 182's delivery notes 1 and 2; coupon company 183's coupons on order 181's room

@@ -87,6 +87,107 @@ namespace GarveZo.Tests
             }
         }
 
+        [Theory]
+        [InlineData(DialogResult.No, "חדר 101 - דני כהן,600.00;ארוחת ערב,100.00", "819.00")]
+        [InlineData(DialogResult.OK, "", "0.00")]
+        public void AgentOrderBeforeVat_NonVatToVatOffered_NoBillsTheOrder_YesTheBankInitBill(DialogResult eAnswer, string sLines, string sTotal)
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "166");
+            using (s)
+            {
+                // The agency pays, without VAT, the order's prices before VAT: the balance adds the VAT.
+                Assert.Equal(s.mdb.Msg(1983, s.Token.eLang), CScreen.Answering(eAnswer, () => s.Show()));
+                Assert.Equal("טל טורס", s.Value("tbsUserFullName"));
+                Assert.Equal("819.00₪", s.Doc.GetElementById("lblReservationTotal").InnerHtml);
+                s.Choose("ddlInvoiceType", "2");
+                Assert.Equal(sLines, Lines(s));
+                Assert.Equal(sTotal, s.Value("tbcPrice"));
+            }
+        }
+
+        [Theory]
+        [InlineData(DialogResult.OK, "הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", "950.00")]
+        [InlineData(DialogResult.No, "חדר 101,600.00", "600.00")]
+        public void OrderOfAClientWithOtherUnpaidOrders_AllOffered_YesCombines_NoTheOrder(DialogResult eAnswer, string sLines, string sTotal)
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "162");
+            using (s)
+            {
+                Assert.Equal(s.mdb.Msg(106, s.Token.eLang), CScreen.Answering(eAnswer, () => s.Show()));
+                s.Choose("ddlInvoiceType", "2");
+                Assert.Equal(sLines, Lines(s));
+                Assert.Equal(sTotal, s.Value("tbcPrice"));
+            }
+        }
+
+        [Fact]
+        public void OrderInDollars_Balance_InBothCurrencies_FollowsTheRateTyped()
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "168");
+            using (s)
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                System.Func<string, string> Html = sId => s.Doc.GetElementById(sId).InnerHtml;
+                // 500$ at today's 3.7; the invoice's 700₪ paid 189.19$ of it.
+                Assert.Equal("500.00$|189.19$<br>700.00₪|310.81$<br>1,150.00₪", Html("lblReservationTotal") + "|" + Html("tbResBalance") + "|" + Html("tdBalance"));
+                s.Type("tbcExchangeRate;1", "4");
+                Assert.Equal("310.81$<br>1,243.24₪", Html("tdBalance"));
+            }
+        }
+
+        [Fact]
+        public void OrderInvoicesReport_Printed_ReservationFormEventRaised()
+        {
+            CScreen s = new CScreen("frmInvoice", "order", "168");
+            using (s)
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                System.DateTime dtBefore = System.DateTime.Now.AddSeconds(-1);
+                CScreen.When<EZResMgr.frmSimpleHtml>(f => true, f =>
+                {
+                    WebBrowser wb = (WebBrowser)CScreen.FindControl(f, c => c is WebBrowser);
+                    CScreen.Pump(() => wb.Document != null && wb.Document.Body != null && wb.Document.Body.InnerHtml.Length > 0, 5000);
+                    ((Button)CScreen.FindControl(f, c => c.Name == "btPrint")).PerformClick();
+                    f.Close();
+                });
+                s.Click("btOrderInvoices", 500);
+                string sFile = System.Linq.Enumerable.Single(System.IO.Directory.GetFiles(s.Token.sDataDir, "Print_frmSimpleHtml_*.htm"), f => System.IO.File.GetLastWriteTime(f) >= dtBefore);
+                Assert.Matches("מסמכי ההזמנה טיוטא</h3>.*<td>חשבונית</td><td>968</td><td>ג׳ון סמית</td><td>700.00</td>", System.IO.File.ReadAllText(sFile));
+
+                string sEvent = null;
+                s.Token.GeneralEvent.Raised += (sName, sParams) => sEvent = sName + " " + sParams;
+                s.Click("btShowReservationForm_WithShowPaid");
+                Assert.Equal("btShowReservationForm_WithShowPaid 1;168;0", sEvent);
+            }
+        }
+
+        [Fact]
+        public void OrderInvoicesReport_ListsTheClientsInvoiceWithThePartItBilledToTheOrder()
+        {
+            string sDb;
+            using (CScreen s1 = new CScreen("frmInvoice", "client", "162"))
+            {
+                CScreen.Answering(DialogResult.OK, () => s1.Show());
+                s1.Choose("ddlInvoiceType", "2");
+                Issue(s1, "950");
+                sDb = s1.sDbFile;
+            }
+            using (CScreen s = CScreen.Again(sDb, "frmInvoice", "order", "163"))
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                string sHtml = null;
+                CScreen.When<EZResMgr.frmSimpleHtml>(f => true, f =>
+                {
+                    WebBrowser wb = (WebBrowser)CScreen.FindControl(f, c => c is WebBrowser);
+                    CScreen.Pump(() => wb.Document != null && wb.Document.Body != null && wb.Document.Body.InnerHtml.Length > 0, 5000);
+                    sHtml = wb.Document.GetElementById("tblOrderInvoices").InnerText;
+                    f.Close();
+                });
+                s.Click("btOrderInvoices", 500);
+                Assert.Matches("חשבונית מס קבלה\\d+רותי שמעוני350.00", sHtml);
+            }
+        }
+
         [Fact]
         public void Order_EarlierReceiptListed_DeductedOnTheInvoice_JoinedToIt()
         {

@@ -158,14 +158,14 @@ namespace GarveZo.Tests
         {
             CScreen s0 = new CScreen();
             s0.mdb.SetParam(1, "bPrintRecieptDetails", "True");
-            using (CScreen s = CScreen.Again(s0.sDbFile, "frmInvoice", "order", "166"))
+            using (CScreen s = CScreen.Again(s0.sDbFile, "frmInvoice", "order", "171"))
             {
                 CScreen.Answering(DialogResult.OK, () => s.Show());
                 Assert.Equal("options", Receipt(s, 1));
                 string sLines = "חדר 102,600.00;שולם - קבלה 1998,-200.00;זיכוי - חשבונית זיכוי 3000,-100.00";
                 Assert.Equal(sLines, string.Join(";", Enumerable.Range(0, 3).Select(i => s.Value("tbsDesc;" + i) + "," + s.Value("tbcPrice;" + i))));
                 Assert.Equal(new[] { "False", "True", "True" }, Enumerable.Range(0, 3).Select(i => s.Doc.GetElementById("tbcPrice;" + i).GetAttribute("readOnly")));
-                Assert.Equal(new[] { "הזמנה מספר: 166", "300.00" }, new[] { s.Value("tbsRemark"), s.Value("TendercPrice;0") });
+                Assert.Equal(new[] { "הזמנה מספר: 171", "300.00" }, new[] { s.Value("tbsRemark"), s.Value("TendercPrice;0") });
                 Assert.Equal("", Issue(s));
                 Assert.Equal("300:" + sLines.Replace(".00", "").Replace(",", ":"), s.mdb.ExecuteScaler("select cAmount||':'||(select group_concat(sDesc||':'||cAmount, ';') from InvoiceLines L where L.iInvoiceInternalKey = H.iInvoiceInternalKey) from InvoiceHeader H where iInvoiceInternalKey = 309"));
             }
