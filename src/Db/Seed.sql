@@ -283,6 +283,12 @@ INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceI
     (1, 168, 0, 968, 1, 0, 168, 168, 700, datetime('now', '-3 days'));
 INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iResItemId) VALUES
     (1, 168, 1, 1, 1681, 'חדר 101', 0, 1, 700, 17, 1);
+-- 169 (client 169) in shekels and 170 (client 169) in dollars: no one invoice for both (Msg 117).
+INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
+    (1, 169, 'אלי ביטון', 1);
+INSERT INTO Orders (iItemId, iOrderId, iStatus, iClientId, iPayClientId, iLineType, dtStart, dtEnd, dtCreated, cPrice, cCommission, iCurrency, cExchangeRate) VALUES
+    (1, 169, 1, 169, 0, 0, date('now', '-6 days'), date('now', '-5 days'), date('now', '-20 days'), 400, 0, 0, 1),
+    (1, 170, 1, 169, 0, 0, date('now', '-3 days'), date('now', '-2 days'), date('now', '-20 days'), 100, 0, 1, 3.5);
 -- The order's documents report: its title and its window's print button.
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('RptOrderInvoices', 1, 'מסמכי ההזמנה'),

@@ -69,6 +69,17 @@ namespace GarveZo.Tests
             }
         }
 
+        [Fact]
+        public void Client_UnpaidOrdersInTwoCurrencies_Msg117_NothingLoaded()
+        {
+            CScreen s = new CScreen("frmInvoice", "client", "169");
+            using (s)
+            {
+                Assert.Equal(s.mdb.Msg(117, s.Token.eLang), CScreen.Answering(DialogResult.OK, () => s.Show()));
+                Assert.Equal("", Lines(s));
+            }
+        }
+
         [Theory]
         [InlineData(DialogResult.No, "283,1146", "סוויטה 201,900.00", "900")]
         [InlineData(DialogResult.OK, "283", "מקדמה,250.00", "250")]
