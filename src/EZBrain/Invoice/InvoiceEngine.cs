@@ -579,9 +579,9 @@ namespace EZBrain.Invoice
             else
                 // A document for several orders (one invoice for a client's unpaid orders): each
                 // order its lines bill.
-                foreach (CInvoiceLine Line in _lstLines.Where(l => l.eTaxBaseDocType == eTaxBaseDocType_t.Order && l.iBaseDocId > 0)
-                    .GroupBy(l => new { l.iResItemId, l.iBaseDocId }).Select(g => g.First()))
-                    CPaidProcs.Upd_Paid_Marks(Data, _iItemId, Line.iResItemId, Line.iBaseDocId, eResPaidMark_WhatChanged_t.eResPaidMark_WhatChanged_t_New_Invoice);
+                foreach (var Order in _lstLines.Where(l => l.eTaxBaseDocType == eTaxBaseDocType_t.Order && l.iBaseDocId > 0)
+                    .Select(l => new { l.iResItemId, l.iBaseDocId }).Distinct())
+                    CPaidProcs.Upd_Paid_Marks(Data, _iItemId, Order.iResItemId, Order.iBaseDocId, eResPaidMark_WhatChanged_t.eResPaidMark_WhatChanged_t_New_Invoice);
         }
 
         /// <summary>
