@@ -99,16 +99,18 @@ namespace GarveZo.Tests
         }
 
         [Theory]
-        [InlineData(DialogResult.No, "חדר 101 - דני כהן,600.00;ארוחת ערב,100.00", "819.00")]
-        [InlineData(DialogResult.OK, "", "0.00")]
-        public void AgentOrderBeforeVat_NonVatToVatOffered_NoBillsTheOrder_YesTheBankInitBill(DialogResult eAnswer, string sLines, string sTotal)
+        [InlineData(DialogResult.No, "טל טורס", "False", "חדר 101 - דני כהן,600.00;ארוחת ערב,100.00", "819.00")]
+        [InlineData(DialogResult.OK, "דני כהן", "True", "VAT,119.00", "119.00")]
+        public void AgentOrderBeforeVat_NonVatToVatOffered_NoBillsTheOrder_YesTheVatToTheBookingClient(DialogResult eAnswer, string sClient, string sVat100, string sLines, string sTotal)
         {
             CScreen s = new CScreen("frmInvoice", "order", "166");
             using (s)
             {
                 // The agency pays, without VAT, the order's prices before VAT: the balance adds the VAT.
+                // Yes: the agency is VAT-exempt, so the order's VAT (17% of 700) goes to the booking client.
                 Assert.Equal(s.mdb.Msg(1983, s.Token.eLang), CScreen.Answering(eAnswer, () => s.Show()));
-                Assert.Equal("טל טורס", s.Value("tbsUserFullName"));
+                Assert.Equal(sClient, s.Value("tbsUserFullName"));
+                Assert.Equal(sVat100, s.Doc.GetElementById("bVat100").GetAttribute("checked"));
                 Assert.Equal("819.00₪", s.Doc.GetElementById("lblReservationTotal").InnerHtml);
                 s.Choose("ddlInvoiceType", "2");
                 Assert.Equal(sLines, Lines(s));
