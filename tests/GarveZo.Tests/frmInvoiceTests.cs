@@ -63,13 +63,16 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
                 sDbFile = s.sDbFile;
+                CScreen.When<EZMiscForms.frmCalendar1>(f => true, f => { f.dt = new System.DateTime(2026, 1, 5); f.DialogResult = DialogResult.OK; });
+                s.Click("btdtValue", 500);
                 Document(s, "100", "35");
                 Assert.Equal("230.00", s.Value("tbcPriceAfterVat"));
                 Assert.Equal("229.50", s.Value("cTenderPriceTotal"));
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
                 Assert.Equal("2,2,230,ישראל ישראלי", s.mdb.ExecuteScaler("select iInvoiceType||','||iInvoiceId||','||cAmount||','||C.sFullName from InvoiceHeader H join Clients C on C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
-                Assert.Equal("כרטיס לשמורה,1,50,0;חדר 101,2,180,17", s.mdb.ExecuteScaler("select group_concat(sDesc||','||iQty||','||cAmount||','||cVat, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
+                Assert.Equal("2026-01-05,26.15,0,0,0,0,1", s.mdb.ExecuteScaler("select date(dtCreated)||','||round(cVat, 2)||','||cDiscount||','||bPriceWithNoVat||','||iAttribution||','||iCurrency||','||cExchangeRate from InvoiceHeader where iInvoiceInternalKey = 309"));
+                Assert.Equal("כרטיס לשמורה,1,50,0,50,0;חדר 101,2,180,17,100,20", s.mdb.ExecuteScaler("select group_concat(sDesc||','||iQty||','||cAmount||','||cVat||','||cUnitPrice||','||cDiscount, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
                 Assert.Equal("1,100,0,1;2,129.5,1,3.7", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount||','||iCurrency||','||cExchangeRate, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
                 Assert.Contains("חדר 101", System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_309.htm")));
             }
@@ -155,16 +158,23 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void PricesBeforeVat_VatAddedOnTop_Issued()
+        public void PricesBeforeVat_VatAddedOnTop_Issued_StoredAsSuch_CreditInTheSameMode()
         {
+            string sDbFile;
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
+                sDbFile = s.sDbFile;
                 s.Choose("ddlVatIncluded", "1");
                 OneRoomInvoice(s);
                 Assert.Equal("117.00", s.Value("tbcPriceAfterVat"));
                 Assert.Equal("17.00", s.Value("tbcVat"));
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
-                Assert.Equal("117,117", s.mdb.ExecuteScaler("select H.cAmount||','||L.cAmount from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 309"));
+                Assert.Equal("117,117,100,17,1", s.mdb.ExecuteScaler("select H.cAmount||','||L.cAmount||','||L.cUnitPrice||','||H.cVat||','||H.bPriceWithNoVat from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 309"));
+            }
+            using (CScreen s = CScreen.Again(sDbFile, "frmInvoice", "credit", "309").Show())
+            {
+                // The credit takes the invoice's prices-before-VAT mode from its header.
+                Assert.Equal("1", s.Value("ddlVatIncluded"));
             }
         }
 

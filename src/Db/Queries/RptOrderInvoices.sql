@@ -31,9 +31,11 @@ SELECT 0
 SELECT 0
 ~-- RptOrderInvoices part 5: the lines billed to order @iOrderId of item @iResItemId by the
 -- documents of invoice item @iInvoiceItemId (invoices, invoice-receipts, credits; types below 4):
--- cInvoices the line's amount (VAT included), iReservationsLineId the room line it bills.
+-- cInvoices the line's amount (VAT included; before VAT on a document whose prices are, as its
+-- bPriceWithNoVat says), iReservationsLineId the room line it bills.
 -- The screen may cut the text from its filter on and put its own, on IH.
-SELECT IH.iInvoiceType, IL.iLineId, IL.cAmount AS cInvoices, IL.cVat, 0 AS bPriceWithNoVat, 0 AS bCoupon,
+SELECT IH.iInvoiceType, IL.iLineId, CASE WHEN IH.bPriceWithNoVat = 1 THEN IL.cAmount * 100.0 / (100 + IL.cVat) ELSE IL.cAmount END AS cInvoices,
+    IL.cVat, ifnull(IH.bPriceWithNoVat, 0) AS bPriceWithNoVat, 0 AS bCoupon,
     CASE WHEN IL.iRefType = 1 THEN IL.iRefId ELSE 0 END AS iReservationsLineId,
     ifnull(IL.iCurrency, 0) AS iCurrency, ifnull(IL.cExchangeRate, 1) AS cExchangeRate
 FROM InvoiceHeader AS IH

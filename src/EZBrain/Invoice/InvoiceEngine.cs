@@ -463,7 +463,8 @@ namespace EZBrain.Invoice
         private bool Write()
         {
             CMdb mdb = Data.mdb;
-            string sNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            // The document carries the date chosen on the screen, at the time of issue.
+            string sCreated = Invoice.dtValue.Date.Add(DateTime.Now.TimeOfDay).ToString("yyyy-MM-dd HH:mm:ss");
             mdb.Execute("BEGIN IMMEDIATE");
             try
             {
@@ -471,17 +472,22 @@ namespace EZBrain.Invoice
                 int iInvoiceId = Convert.ToInt32(mdb.Scalar("SELECT ifnull(max(iInvoiceId), 0) + 1 FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceType = @p1 AND iHPIndex = @p2",
                     _iItemId, (int)_eType, Invoice.iHPIndex));
                 mdb.Execute("INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceId, iInvoiceType, iResItemId, iOrderId, iClientId, dtCreated, cAmount," +
-                    " iHPIndex, iClerkId, bLocationHeadOffice, iCashRegistrNo, bHasTenderLines) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13)",
-                    _iItemId, iKey, iInvoiceId, (int)_eType, _iResItemId, _iOrderId, Invoice.iClientId, sNow, _cAmount,
-                    Invoice.iHPIndex, User.Clerk, Invoice.bLocationHeadOffice, Invoice.iCashRegistrNo, _lstTenders.Count > 0);
+                    " iHPIndex, iClerkId, bLocationHeadOffice, iCashRegistrNo, bHasTenderLines, cVat, cDiscount, bPriceWithNoVat, iAttribution, iCurrency, cExchangeRate)" +
+                    " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18, @p19)",
+                    _iItemId, iKey, iInvoiceId, (int)_eType, _iResItemId, _iOrderId, Invoice.iClientId, sCreated, _cAmount,
+                    Invoice.iHPIndex, User.Clerk, Invoice.bLocationHeadOffice, Invoice.iCashRegistrNo, _lstTenders.Count > 0,
+                    Invoice.cVat, Invoice.cDiscount, Invoice.bPriceWithNoVat, (int)Invoice.eAttribution, Invoice.iCurrency, Invoice.cExchangeRate);
                 if (Invoice.cNikuyMasBaMakor != 0)
                     mdb.Execute("UPDATE InvoiceHeader SET cNikuyMasBaMakor = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2", Invoice.cNikuyMasBaMakor, _iItemId, iKey);
                 for (int i = 0; i < _lstLines.Count; i++)
+                    // The unit price as typed (line currency, before VAT when the prices are) and the
+                    // line's discount in money over its quantity (none without a unit price).
                     mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty," +
-                        " iResItemId, iBaseDocType, iBaseDocId) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14)",
+                        " iResItemId, iBaseDocType, iBaseDocId, cUnitPrice, cDiscount) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16)",
                         _iItemId, iKey, _lstLines[i].iLineId, _lstLines[i].iRefType, _lstLines[i].iRefId, _lstLines[i].sDesc, _lstLines[i].iCurrency, _lstLines[i].cExchangeRate,
                         _lstAmounts[i], _lstLines[i].cVat, _lstLines[i].iItemInternalKey, _lstLines[i].iQty,
-                        _lstLines[i].iResItemId, (int)_lstLines[i].eTaxBaseDocType, _lstLines[i].iBaseDocId);
+                        _lstLines[i].iResItemId, (int)_lstLines[i].eTaxBaseDocType, _lstLines[i].iBaseDocId,
+                        _lstLines[i].cUnitPrice, _lstLines[i].cUnitPrice != 0 ? _lstLines[i].cDiscount : 0);
                 foreach (CInvoiceTenderLine TenderLine in _lstTenders)
                 {
                     string[] asDetails = (TenderLine.sDetails ?? "").Split(';');
