@@ -119,17 +119,22 @@ namespace GarveZo.Tests
         }
 
         [Theory]
-        [InlineData(DialogResult.OK, "הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", "950.00")]
-        [InlineData(DialogResult.No, "חדר 101,600.00", "600.00")]
-        public void OrderOfAClientWithOtherUnpaidOrders_AllOffered_YesCombines_NoTheOrder(DialogResult eAnswer, string sLines, string sTotal)
+        [InlineData(DialogResult.OK, "הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", "950", "0", "162:600:1;163:350:1")]
+        [InlineData(DialogResult.No, "חדר 102,350.00", "350", "163", "162:0:0;163:350:1")]
+        public void OrderOfAClientWithOtherUnpaidOrders_AllOffered_YesCombines_NoTheOrder(DialogResult eAnswer, string sLines, string sTotal, string sOrderId, string sPaid)
         {
-            CScreen s = new CScreen("frmInvoice", "order", "162");
+            CScreen s = new CScreen("frmInvoice", "order", "163");
             using (s)
             {
                 Assert.Equal(s.mdb.Msg(106, s.Token.eLang), CScreen.Answering(eAnswer, () => s.Show()));
                 s.Choose("ddlInvoiceType", "2");
                 Assert.Equal(sLines, Lines(s));
-                Assert.Equal(sTotal, s.Value("tbcPrice"));
+                Assert.Equal(sTotal + ".00", s.Value("tbcPrice"));
+                // The combined bill is the client's, not the order's it was opened from: each order
+                // its lines bill is paid its part.
+                string sKey = Issue(s, sTotal);
+                Assert.Equal(sOrderId + "," + sTotal, s.mdb.ExecuteScaler("select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal(sPaid, s.mdb.ExecuteScaler("select group_concat(iOrderId||':'||cPaid||':'||bPaid, ';') from Orders where iOrderId in (162, 163)"));
             }
         }
 
@@ -175,7 +180,7 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void OrderInvoicesReport_ListsTheClientsInvoiceWithThePartItBilledToTheOrder()
+        public void BalancePanelAndOrderInvoicesReport_CountTheClientsInvoiceWithThePartItBilledToTheOrder()
         {
             string sDb;
             using (CScreen s1 = new CScreen("frmInvoice", "client", "162"))
@@ -185,9 +190,12 @@ namespace GarveZo.Tests
                 Issue(s1, "950");
                 sDb = s1.sDbFile;
             }
-            using (CScreen s = CScreen.Again(sDb, "frmInvoice", "order", "163"))
+            using (CScreen s = CScreen.Again(sDb, "frmInvoice", "order", "162"))
             {
                 CScreen.Answering(DialogResult.OK, () => s.Show());
+                // The panel: the order's total, what the client's document paid of it, the balance.
+                Assert.Equal("600.00₪|600.00₪|0.00₪", s.Doc.GetElementById("lblReservationTotal").InnerHtml + "|" +
+                    s.Doc.GetElementById("tbResBalance").InnerHtml + "|" + s.Doc.GetElementById("tdBalance").InnerHtml);
                 string sHtml = null;
                 CScreen.When<EZResMgr.frmSimpleHtml>(f => true, f =>
                 {
@@ -197,7 +205,7 @@ namespace GarveZo.Tests
                     f.Close();
                 });
                 s.Click("btOrderInvoices", 500);
-                Assert.Matches("חשבונית מס קבלה\\d+רותי שמעוני350.00", sHtml);
+                Assert.Matches("חשבונית מס קבלה\\d+רותי שמעוני600.00", sHtml);
             }
         }
 

@@ -40,7 +40,9 @@ SELECT IH.iInvoiceType, IL.iLineId, CASE WHEN IH.bPriceWithNoVat = 1 THEN IL.cAm
     ifnull(IL.iCurrency, 0) AS iCurrency, ifnull(IL.cExchangeRate, 1) AS cExchangeRate
 FROM InvoiceHeader AS IH
 INNER JOIN InvoiceLines AS IL ON IL.iItemId = IH.iItemId AND IL.iInvoiceInternalKey = IH.iInvoiceInternalKey
-WHERE IH.iItemId = @iInvoiceItemId AND IH.iResItemId = @iResItemId AND IH.iOrderId = @iOrderId AND IH.iInvoiceType IN (0, 2, 3)
+WHERE IH.iItemId = @iInvoiceItemId AND IH.iResItemId = @iResItemId AND IH.iInvoiceType IN (0, 2, 3)
+    -- as in part 0, a document over several orders (its iOrderId 0) by its lines that bill this one
+    AND (IH.iOrderId = @iOrderId OR (IH.iOrderId = 0 AND IL.iResItemId = @iResItemId AND IL.iBaseDocType = 100 AND IL.iBaseDocId = @iOrderId))
 ~-- RptOrderInvoices part 6: what the receipts (type 1) of invoice item @iInvoiceItemId took in for
 -- order @iOrderId of item @iResItemId, one row a receipt, in the columns of part 5.
 SELECT IH.iInvoiceType, IH.iInvoiceInternalKey AS iLineId, IH.cAmount AS cInvoices, 0 AS cVat, 0 AS bPriceWithNoVat, 0 AS bCoupon,

@@ -130,7 +130,7 @@ namespace EZBrain.Invoice
         private bool Fill(bool bDraft)
         {
             _eType = User._eInvoiceType;
-            _iOrderId = Invoice.OrderId > 0 ? Invoice.OrderId : User.GGlobalsOrderId;
+            _iOrderId = User.GGlobalsOrderId;
             if (User.InvoiceCreditBasedOn > 0)
                 _iOrderId = Try(() => User.ExistInvoiceOrderId(User.InvoiceItemId, User.InvoiceCreditBasedOn), 0);
             _iItemId = _iOrderId > 0 ? User.GlobalsiResItemIdiInvoiceItemId : User.InvoiceItemId;
