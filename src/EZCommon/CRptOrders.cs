@@ -31,11 +31,21 @@ namespace EZCommon
                 "LEFT JOIN Clients AS C ON C.iItemId = (SELECT iParentItemId FROM Items WHERE iItemId = O.iItemId) AND C.iClientId = O.iClientId " +
                 "WHERE O.iItemId = @p0 AND " + sDate + " >= @p1 AND " + sDate + " < @p2 AND (@p3 = -1 OR O.iLineType = @p3) " +
                 "AND (@p4 = 0 OR O.iClientId = @p4) AND (@p5 = 0 OR O.iOrderId = @p5) AND (@p6 = 1 OR O.iStatus = 1)";
+            List<object> lstArgs = new List<object> { (int)iItemId, dtStart.ToString("yyyy-MM-dd"), dtEnd.ToString("yyyy-MM-dd"), (int)eLineType, iClientId, iOrderId,
+                bAllStatuses ? 1 : 0 };
             if (bFilterByIds)
-                sSql += " AND O.iOrderId IN (" + string.Join(",", lstOrderIds.ConvertAll(i => i.ToString()).ToArray()) + ")";
+            {
+                // One parameter an order: @p7, @p8, ...
+                List<string> lstNames = new List<string>();
+                foreach (int iId in lstOrderIds)
+                {
+                    lstNames.Add("@p" + lstArgs.Count);
+                    lstArgs.Add(iId);
+                }
+                sSql += " AND O.iOrderId IN (" + string.Join(",", lstNames.ToArray()) + ")";
+            }
             sSql += " ORDER BY " + sDate + ", O.iOrderId";
-            return _db.mdb.ds(sSql, (int)iItemId, dtStart.ToString("yyyy-MM-dd"), dtEnd.ToString("yyyy-MM-dd"), (int)eLineType, iClientId, iOrderId,
-                bAllStatuses ? 1 : 0).Tables[0];
+            return _db.mdb.ds(sSql, lstArgs.ToArray()).Tables[0];
         }
     }
 }

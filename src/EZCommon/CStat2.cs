@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 
 namespace EZCommon
@@ -31,16 +32,13 @@ namespace EZCommon
             bool bShowCancelOrders_Refused, int iClientId)
         {
             string sSql = _db.mdb.SQLQuery("Income_Detailed").Split('~')[0];
-            sSql = sSql.Replace("@iItemId", iItemId.ToString());
-            sSql = sSql.Replace("@iFillSource", ((int)eFillSource).ToString());
-            sSql = sSql.Replace("@dtStart", dtStart.ToString("yyyy-MM-dd"));
-            sSql = sSql.Replace("@dtEnd", dtEnd.AddDays(-1).ToString("yyyy-MM-dd"));
-            sSql = sSql.Replace("@iClientId", iClientId.ToString());
-            sSql = sSql.Replace("@bCancelManual", bShowCancelOrders_Manual ? "1" : "0");
-            sSql = sSql.Replace("@bCancelCode", bShowCancelOrders_Code ? "1" : "0");
-            sSql = sSql.Replace("@bCancelTurist", bShowCancelOrders_Turist ? "1" : "0");
-            sSql = sSql.Replace("@bCancelRefused", bShowCancelOrders_Refused ? "1" : "0");
-            return _db.mdb.ds(sSql);
+            return _db.mdb.ds(sSql, new Dictionary<string, object>
+            {
+                { "@iItemId", (int)iItemId }, { "@iFillSource", (int)eFillSource }, { "@dtStart", dtStart.ToString("yyyy-MM-dd") },
+                { "@dtEnd", dtEnd.AddDays(-1).ToString("yyyy-MM-dd") }, { "@iClientId", iClientId }, { "@bCancelManual", bShowCancelOrders_Manual ? 1 : 0 },
+                { "@bCancelCode", bShowCancelOrders_Code ? 1 : 0 }, { "@bCancelTurist", bShowCancelOrders_Turist ? 1 : 0 },
+                { "@bCancelRefused", bShowCancelOrders_Refused ? 1 : 0 }
+            });
         }
 
         /// <summary>

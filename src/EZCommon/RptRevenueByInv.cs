@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using EZdb;
 
@@ -21,24 +22,28 @@ namespace EZCommon
         public DataSet dsLines(short iItemId, DateTime dtStart, DateTime dtEnd, eIncludeCouponsAndMimushim_t eInclude, bool bResetCashierShift,
             short iCashRegNo, short iResItemId, short iExtraId)
         {
-            string sSql = Query(0, iItemId, bResetCashierShift, iCashRegNo, iResItemId, iExtraId);
-            return _db.mdb.ds(sSql.Replace("@dtStart", dtStart.ToString("yyyy-MM-dd")).Replace("@dtEnd", dtEnd.ToString("yyyy-MM-dd")));
+            Dictionary<string, object> dicArgs = Args(iItemId, bResetCashierShift, iCashRegNo, iResItemId, iExtraId);
+            dicArgs.Add("@dtStart", dtStart.ToString("yyyy-MM-dd"));
+            dicArgs.Add("@dtEnd", dtEnd.ToString("yyyy-MM-dd"));
+            return _db.mdb.ds(_db.mdb.SQLQuery("RptRevenueByInv").Split('~')[0], dicArgs);
         }
 
         public DataSet dsLines(short iItemId, int iMinInvoiceInternalKey, int iMaxInvoiceInternalKey, eIncludeCouponsAndMimushim_t eInclude, bool bResetCashierShift,
             short iCashRegNo, short iResItemId, short iExtraId)
         {
-            string sSql = Query(1, iItemId, bResetCashierShift, iCashRegNo, iResItemId, iExtraId);
-            return _db.mdb.ds(sSql.Replace("@iMinInvoiceInternalKey", iMinInvoiceInternalKey.ToString()).Replace("@iMaxInvoiceInternalKey", iMaxInvoiceInternalKey.ToString()));
+            Dictionary<string, object> dicArgs = Args(iItemId, bResetCashierShift, iCashRegNo, iResItemId, iExtraId);
+            dicArgs.Add("@iMinInvoiceInternalKey", iMinInvoiceInternalKey);
+            dicArgs.Add("@iMaxInvoiceInternalKey", iMaxInvoiceInternalKey);
+            return _db.mdb.ds(_db.mdb.SQLQuery("RptRevenueByInv").Split('~')[1], dicArgs);
         }
 
-        private string Query(int iPart, short iItemId, bool bResetCashierShift, short iCashRegNo, short iResItemId, short iExtraId)
+        private Dictionary<string, object> Args(short iItemId, bool bResetCashierShift, short iCashRegNo, short iResItemId, short iExtraId)
         {
-            return _db.mdb.SQLQuery("RptRevenueByInv").Split('~')[iPart]
-                .Replace("@iItemId", iItemId.ToString())
-                .Replace("@iCashRegNo", (bResetCashierShift ? iCashRegNo : (short)0).ToString())
-                .Replace("@iResItemId", iResItemId.ToString())
-                .Replace("@iExtraId", iExtraId.ToString());
+            return new Dictionary<string, object>
+            {
+                { "@iItemId", (int)iItemId }, { "@iCashRegNo", bResetCashierShift ? (int)iCashRegNo : 0 },
+                { "@iResItemId", (int)iResItemId }, { "@iExtraId", (int)iExtraId }
+            };
         }
     }
 }

@@ -84,7 +84,7 @@ namespace EZResMgr
         public DataSet DBInsert(CItem Item, int iUserId, int iTransType)
         {
             InsHeader(Item.iInvoiceItemId, Item.iItemId, iUserId);
-            int iLineId = _mdb.ExecuteIntScalar("SELECT max(iLineId) FROM InvoiceTender WHERE iItemId = " + Item.iInvoiceItemId);
+            int iLineId = Convert.ToInt32(_mdb.Scalar("SELECT ifnull(max(iLineId), 0) FROM InvoiceTender WHERE iItemId = @p0", (int)Item.iInvoiceItemId));
             foreach (CInvoiceTenderLine line in lstTenderLines ?? new List<CInvoiceTenderLine>())
             {
                 _mdb.Execute("INSERT INTO InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate," +
@@ -106,7 +106,7 @@ namespace EZResMgr
 
         private void InsHeader(short iInvoiceItemId, short iSaleItemId, int iUserId)
         {
-            iInvoiceInternalKey = _mdb.ExecuteIntScalar("SELECT max(iInvoiceInternalKey) FROM InvoiceHeader WHERE iItemId = " + iInvoiceItemId) + 1;
+            iInvoiceInternalKey = Convert.ToInt32(_mdb.Scalar("SELECT ifnull(max(iInvoiceInternalKey), 0) + 1 FROM InvoiceHeader WHERE iItemId = @p0", (int)iInvoiceItemId));
             int iInvoiceId = Convert.ToInt32(_mdb.Scalar("SELECT ifnull(max(iInvoiceId), 0) + 1 FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceType = @p1 AND iHPIndex = @p2",
                 (int)iInvoiceItemId, (int)InvoiceType, iHPIndex));
             _mdb.Execute("INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceId, iInvoiceType, iResItemId, iOrderId, iClientId, dtCreated," +

@@ -1,5 +1,6 @@
 using EZBrain.RoomsBoard;
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Xml;
 using EZdb;
@@ -21,15 +22,25 @@ namespace EZResMgr
         private static DataSet dsRpt(CMdb a_mdb, bool bHeadOffice, short iInvoiceItemId, short iItemId, int iHPIndex, string sRptName,
             int iUserId, DateTime dtStart, DateTime dtEnd, int iClientId, int iOrderId, int iInvoiceInternalKey, int iResLine, CLstReservationLines lstReservationLines)
         {
-            string sSql = a_mdb.SQLQuery(sRptName).Split('~')[0];
-            string sResLines = lstReservationLines == null || lstReservationLines.Count == 0 ? "0" : string.Join(",", lstReservationLines.lst);
-            sSql = sSql.Replace("@bHeadOffice", bHeadOffice ? "1" : "0").Replace("@iInvoiceItemId", iInvoiceItemId.ToString())
-                .Replace("@iResItemId", iItemId.ToString()).Replace("@iItemId", iItemId.ToString()).Replace("@iHPIndex", iHPIndex.ToString())
-                .Replace("@dtStart", dtStart.ToString("yyyy-MM-dd")).Replace("@dtEnd", dtEnd.ToString("yyyy-MM-dd"))
-                .Replace("@iUserId", iUserId.ToString()).Replace("@iClientId", iClientId.ToString()).Replace("@iOrderId", iOrderId.ToString())
-                .Replace("@iInvoiceInternalKey", iInvoiceInternalKey.ToString()).Replace("@iInvoiceType", "-1").Replace("@iInvoiceId", "0")
-                .Replace("@iResLine", iResLine.ToString()).Replace("@lstResLines", sResLines);
-            DataSet ds = a_mdb.ds(sSql);
+            // Invoices keeps its dates in quotes for the screens that write them into its text.
+            string sSql = a_mdb.SQLQuery(sRptName).Split('~')[0].Replace("'@dtStart'", "@dtStart").Replace("'@dtEnd'", "@dtEnd");
+            Dictionary<string, object> dicArgs = new Dictionary<string, object>
+            {
+                { "@bHeadOffice", bHeadOffice ? 1 : 0 }, { "@iInvoiceItemId", (int)iInvoiceItemId }, { "@iResItemId", (int)iItemId },
+                { "@iItemId", (int)iItemId }, { "@iHPIndex", iHPIndex }, { "@dtStart", dtStart.ToString("yyyy-MM-dd") },
+                { "@dtEnd", dtEnd.ToString("yyyy-MM-dd") }, { "@iUserId", iUserId }, { "@iClientId", iClientId }, { "@iOrderId", iOrderId },
+                { "@iInvoiceInternalKey", iInvoiceInternalKey }, { "@iInvoiceType", -1 }, { "@iInvoiceId", 0 }, { "@iResLine", iResLine }
+            };
+            // One parameter a line: @lstResLines0, @lstResLines1, ...
+            List<int> lstResLines = lstReservationLines == null || lstReservationLines.Count == 0 ? new List<int> { 0 } : lstReservationLines.lst;
+            List<string> lstNames = new List<string>();
+            for (int i = 0; i < lstResLines.Count; i++)
+            {
+                lstNames.Add("@lstResLines" + i);
+                dicArgs.Add(lstNames[i], lstResLines[i]);
+            }
+            sSql = sSql.Replace("@lstResLines", string.Join(", ", lstNames.ToArray()));
+            DataSet ds = a_mdb.ds(sSql, dicArgs);
             ds.DataSetName = "NewDataSet";
             return ds;
         }
@@ -93,13 +104,11 @@ namespace EZResMgr
             string sRptName, string sTitle, int iUserId, DateTime dtStart, DateTime dtEnd, bool bHideDraftMarks)
         {
             string sSql = a_mdb.SQLQuery(sRptName).Split('~')[0];
-            sSql = sSql.Replace("@bHeadOffice", bHeadOffice ? "1" : "0");
-            sSql = sSql.Replace("@iInvoiceItemId", iInvoiceItemId.ToString());
-            sSql = sSql.Replace("@iItemId", iItemId.ToString());
-            sSql = sSql.Replace("@iHPIndex", iHPIndex.ToString());
-            sSql = sSql.Replace("@dtStart", dtStart.ToString("yyyy-MM-dd"));
-            sSql = sSql.Replace("@dtEnd", dtEnd.ToString("yyyy-MM-dd"));
-            DataSet ds = a_mdb.ds(sSql);
+            DataSet ds = a_mdb.ds(sSql, new Dictionary<string, object>
+            {
+                { "@bHeadOffice", bHeadOffice ? 1 : 0 }, { "@iInvoiceItemId", (int)iInvoiceItemId }, { "@iItemId", (int)iItemId },
+                { "@iHPIndex", (int)iHPIndex }, { "@dtStart", dtStart.ToString("yyyy-MM-dd") }, { "@dtEnd", dtEnd.ToString("yyyy-MM-dd") }
+            });
             ds.DataSetName = "NewDataSet";
 
             XmlDocument doc = new XmlDocument();

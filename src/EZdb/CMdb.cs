@@ -91,6 +91,22 @@ namespace EZdb
             return ds;
         }
 
+        /// <summary>
+        /// The rows of a named query whose values come as parameters by the names it uses (@iItemId, @dtStart, ...).
+        /// </summary>
+        public DataSet ds(string sSql, Dictionary<string, object> dicArgs)
+        {
+            DataSet ds = new DataSet();
+            using (SqliteCommand cmd = new SqliteCommand(sSql, _conn))
+            {
+                foreach (KeyValuePair<string, object> kv in dicArgs)
+                    cmd.Parameters.AddWithValue(kv.Key, kv.Value);
+                using (SqliteDataAdapter da = new SqliteDataAdapter(cmd))
+                    da.Fill(ds);
+            }
+            return ds;
+        }
+
         public string ExecuteScaler(string sSql)
         {
             object o = Scalar(sSql);

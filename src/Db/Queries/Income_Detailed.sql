@@ -5,7 +5,7 @@ SELECT R.iItemId, R.iOrderId, 1 AS iSource, R.iLineId, R.cPrice AS cAmount, R.bC
 FROM Reservations AS R
 INNER JOIN Orders AS O ON O.iItemId = R.iItemId AND O.iOrderId = R.iOrderId
 WHERE R.iItemId = @iItemId AND R.iLineStatus = 1 AND (@iFillSource & 1) = 1
-  AND date(R.dtStart) >= '@dtStart' AND date(R.dtStart) <= '@dtEnd'
+  AND date(R.dtStart) >= @dtStart AND date(R.dtStart) <= @dtEnd
   AND (@iClientId = 0 OR O.iClientId = @iClientId)
   AND (ifnull(O.iCancelType, 0) = 0 OR O.iCancelType = 1 AND @bCancelManual = 1 OR O.iCancelType = 2 AND @bCancelCode = 1
        OR O.iCancelType = 3 AND @bCancelTurist = 1 OR O.iCancelType = 4 AND @bCancelRefused = 1)
@@ -15,7 +15,7 @@ FROM Adds AS A
 INNER JOIN Reservations AS R ON R.iItemId = A.iItemId AND R.iLineId = A.iResLineId
 INNER JOIN Orders AS O ON O.iItemId = A.iItemId AND O.iOrderId = A.iOrderId
 WHERE A.iItemId = @iItemId AND R.iLineStatus = 1 AND (@iFillSource & 2) = 2
-  AND date(R.dtStart) >= '@dtStart' AND date(R.dtStart) <= '@dtEnd'
+  AND date(R.dtStart) >= @dtStart AND date(R.dtStart) <= @dtEnd
   AND (@iClientId = 0 OR O.iClientId = @iClientId)
   AND (ifnull(O.iCancelType, 0) = 0 OR O.iCancelType = 1 AND @bCancelManual = 1 OR O.iCancelType = 2 AND @bCancelCode = 1
        OR O.iCancelType = 3 AND @bCancelTurist = 1 OR O.iCancelType = 4 AND @bCancelRefused = 1)

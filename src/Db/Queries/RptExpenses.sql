@@ -9,5 +9,5 @@ FROM tblExpenses E
     LEFT JOIN tblSIRoomsNames RN ON RN.iItemId = E.iItemId AND RN.iSubItemId = E.iSubItemId AND RN.iRoomId = E.iRoomId
     LEFT JOIN tblRemarks R ON R.iItemId = E.iItemId AND R.iRefType = 1 AND R.iRefId = E.iLineId
 WHERE (@bHeadOffice = 1 OR E.iItemId = @iItemId) AND E.iHPIndex = @iHPIndex
-    AND E.dtValue >= '@dtStart' AND E.dtValue < '@dtEnd'
+    AND E.dtValue >= @dtStart AND E.dtValue < @dtEnd
 ORDER BY E.dtValue, E.iItemId, E.iLineId

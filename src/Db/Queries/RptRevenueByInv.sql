@@ -8,7 +8,7 @@ SELECT IH.iItemId, IH.iInvoiceInternalKey, IH.iInvoiceId, IH.iInvoiceType, IH.dt
 FROM InvoiceHeader IH
 INNER JOIN InvoiceLines IL ON IL.iItemId = IH.iItemId AND IL.iInvoiceInternalKey = IH.iInvoiceInternalKey
 WHERE IH.iItemId = @iItemId AND IH.iInvoiceType IN (0, 2, 3)
-    AND IH.dtCreated >= '@dtStart' AND IH.dtCreated < '@dtEnd'
+    AND IH.dtCreated >= @dtStart AND IH.dtCreated < @dtEnd
     AND (@iCashRegNo = 0 OR IH.iCashRegistrNo = @iCashRegNo)
     AND (@iResItemId = 0 OR IH.iResItemId = @iResItemId)
     AND (@iExtraId = 0 OR IL.iItemInternalKey = @iExtraId)
