@@ -40,6 +40,14 @@ namespace EZdb
             }
         }
 
+        /// <summary>
+        /// Closes the connection (its owner is done with the database).
+        /// </summary>
+        public void Close()
+        {
+            _conn.Close();
+        }
+
         private SqliteCommand Command(string sSql, object[] args)
         {
             SqliteCommand cmd = new SqliteCommand(sSql, _conn);

@@ -1,16 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using EZdb;
 using EZMisc;
 using GarveZo;
+using Mono.Data.Sqlite;
+
+[assembly: GarveZo.Tests.CScreen.RemoveFolders]
 
 namespace GarveZo.Tests
 {
     /// <summary>
     /// A screen as the start builds it, on a new database made from src/Db, shown and pumped
-    /// until its page is loaded. Tests act on the page through Document.
+    /// until its page is loaded. Tests act on the page through Document. Each screen has its own
+    /// data folder holding its database (Again reuses them); when the test ends they are removed.
     /// </summary>
     public class CScreen : IDisposable
     {
@@ -18,6 +24,7 @@ namespace GarveZo.Tests
         public CInfoToken Token;
         public Form form;
         public string sDbFile;
+        private static List<CScreen> lstScreens = new List<CScreen>();
 
         public CScreen(params string[] args) : this(null, args) { }
 
@@ -31,12 +38,13 @@ namespace GarveZo.Tests
 
         private CScreen(string a_sDbFile, string[] args)
         {
-            sDbFile = a_sDbFile ?? Path.Combine(Path.GetTempPath(), "GarveZo_" + Guid.NewGuid().ToString("N") + ".db");
+            sDbFile = a_sDbFile ?? Path.Combine(Path.GetTempPath(), "GarveZo_" + Guid.NewGuid().ToString("N"), "GarveZo.db");
             NameValueCollection settings = new NameValueCollection
             {
-                { "DbFile", sDbFile }, { "DataDir", Path.Combine(Path.GetTempPath(), "GarveZoData") }, { "HtmlDir", "Html" },
+                { "DbFile", sDbFile }, { "DataDir", Path.GetDirectoryName(sDbFile) }, { "HtmlDir", "Html" },
                 { "ItemId", "1" }, { "ClerkId", "1" }, { "Lang", "Hebrew" }, { "Culture", "he-IL" }
             };
+            lstScreens.Add(this);
             Token = Program.Start(settings, out mdb);
             if (args.Length > 0)
                 form = Program.Screen(args, Token, mdb);
@@ -183,6 +191,27 @@ namespace GarveZo.Tests
         {
             if (form != null && !form.IsDisposed)
                 form.Dispose();
+            if (mdb != null)
+                mdb.Close();
+        }
+
+        /// <summary>
+        /// After each test: its screens are disposed, their data folders and databases removed
+        /// (a second start, Again, may follow a disposed screen within the test).
+        /// </summary>
+        [AttributeUsage(AttributeTargets.Assembly)]
+        public class RemoveFolders : Xunit.Sdk.BeforeAfterTestAttribute
+        {
+            public override void After(MethodInfo methodUnderTest)
+            {
+                foreach (CScreen s in lstScreens)
+                    s.Dispose();
+                SqliteConnection.ClearAllPools();
+                foreach (CScreen s in lstScreens)
+                    if (Directory.Exists(Path.GetDirectoryName(s.sDbFile)))
+                        Directory.Delete(Path.GetDirectoryName(s.sDbFile), true);
+                lstScreens.Clear();
+            }
         }
     }
 }

@@ -19,7 +19,7 @@ namespace GarveZo.Tests
         {
             CScreen s = new CScreen();
             s.Token = new CInfoToken(s.mdb, 2, 1, eLang_t.Hebrew, AppMode.Local,
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Html"), Path.GetTempPath());
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Html"), s.Token.sDataDir);
             s.form = Program.Screen(new[] { "HashExport_Settings" }, s.Token, s.mdb);
             CScreen.Answer(eAnswer);
             return s.Show();
@@ -32,7 +32,7 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("HashExport_Settings").Show())
             {
                 sDb = s.sDbFile;
-                Assert.Equal(Path.Combine(Path.GetTempPath(), "GarveZoData", "Hash"), Attr(s, "tbsHashExportDir", "value"));
+                Assert.Equal(Path.Combine(Path.GetDirectoryName(sDb), "Hash"), Attr(s, "tbsHashExportDir", "value"));
                 Assert.Equal("True", Attr(s, "bReverseHeb", "checked"));
                 s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", "/tmp/HashOut");
                 s.Click("bArdani");
