@@ -40,6 +40,14 @@ namespace EZdb
             }
         }
 
+        /// <summary>
+        /// Closes the connection (its owner is done with the database).
+        /// </summary>
+        public void Close()
+        {
+            _conn.Close();
+        }
+
         private SqliteCommand Command(string sSql, object[] args)
         {
             SqliteCommand cmd = new SqliteCommand(sSql, _conn);
@@ -88,6 +96,22 @@ namespace EZdb
             using (SqliteCommand cmd = Command(sSql, args))
             using (SqliteDataAdapter da = new SqliteDataAdapter(cmd))
                 da.Fill(ds);
+            return ds;
+        }
+
+        /// <summary>
+        /// The rows of a named query whose values come as parameters by the names it uses (@iItemId, @dtStart, ...).
+        /// </summary>
+        public DataSet ds(string sSql, Dictionary<string, object> dicArgs)
+        {
+            DataSet ds = new DataSet();
+            using (SqliteCommand cmd = new SqliteCommand(sSql, _conn))
+            {
+                foreach (KeyValuePair<string, object> kv in dicArgs)
+                    cmd.Parameters.AddWithValue(kv.Key, kv.Value);
+                using (SqliteDataAdapter da = new SqliteDataAdapter(cmd))
+                    da.Fill(ds);
+            }
             return ds;
         }
 
