@@ -350,9 +350,9 @@ namespace GarveZo
                             this._cTotal_PriceAfterVat = cBeforeVat + cVatTotal;
                             cPrice = cBeforeVat + cVatTotal;
                             decimal cAdvances = default(decimal);
-                            if (this._eInvoiceType == eInvoiceType_t.Invoice)
+                            if (this._eInvoiceType == eInvoiceType_t.eInvoiceReciept)
                             {
-                                // Advances are deducted only on a regular invoice. The first
+                                // Advances are deducted only on an invoice-receipt. The first
                                 // lookup only checks that row 0 exists. The loop walks rows 0, 1,
                                 // ... until an id is missing, and adds each checked row's amount.
                                 // Unreadable values count as 0.
@@ -391,7 +391,7 @@ namespace GarveZo
                             // proforma invoice this depends on its checkbox. On a receipt it
                             // depends on mixed or detailed mode and on having no closing-invoice
                             // list.
-                            if (this._eInvoiceType == eInvoiceType_t.Credit || this._eInvoiceType == eInvoiceType_t.Invoice || (this._eInvoiceType == eInvoiceType_t.Invoice_Proforma && webBrowser1.Document.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") == true.ToString()) || (this._eInvoiceType == eInvoiceType_t.Reciept && (_Params.bRecieptsMixMode || _Params.bPrintRecieptDetails) && this._lstRecieptClosingInvoices == null))
+                            if (this._eInvoiceType == eInvoiceType_t.Refaund || this._eInvoiceType == eInvoiceType_t.eInvoiceReciept || (this._eInvoiceType == eInvoiceType_t.eCreditInvoice && webBrowser1.Document.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") == true.ToString()) || (this._eInvoiceType == eInvoiceType_t.Reciept && (_Params.bRecieptsMixMode || _Params.bPrintRecieptDetails) && this._lstRecieptClosingInvoices == null))
                             {
                                 htmlElement2 = webBrowser1.Document.GetElementById("TendercPrice;0");
                                 if (htmlElement2 != null)
@@ -455,7 +455,7 @@ namespace GarveZo
                         htmlElement.SetAttribute("name", iCurrency.ToString());
                         Fill_Params_LstExchangeRate();
                         iLine = Convert.ToInt32(asId[1]);
-                        bool bShowTenderArea = this._eInvoiceType == eInvoiceType_t.Credit || this._eInvoiceType == eInvoiceType_t.Invoice || (this._eInvoiceType == eInvoiceType_t.Invoice_Proforma && webBrowser1.Document.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") == true.ToString());
+                        bool bShowTenderArea = this._eInvoiceType == eInvoiceType_t.Refaund || this._eInvoiceType == eInvoiceType_t.eInvoiceReciept || (this._eInvoiceType == eInvoiceType_t.eCreditInvoice && webBrowser1.Document.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") == true.ToString());
                         if (bShowTenderArea || (this._eInvoiceType == eInvoiceType_t.Reciept && _Params.bRecieptsMixMode && this._lstCouponsForInvoice == null))
                         {
                             // Tenders after the edited one are emptied, unless validated, so the

@@ -103,6 +103,7 @@ namespace GarveZo.MyClasses
         private decimal _ccUnitPrice;
         private decimal _ccDiscount;
         private decimal _cDiscount_Original;
+        private bool _bZeroed;
         private int _iRefId;
         private int _iRefId2;
         private int _iItemInternalKey;
@@ -155,19 +156,21 @@ namespace GarveZo.MyClasses
                 {
                     element.SetAttribute("checked", value ? "checked" : "");
                     // Deactivating a priced line stores its price, unit price and discount, then
-                    // zeroes price and unit price. The discount is left as is. Reactivating
-                    // restores all three when a stored price exists.
+                    // zeroes price and unit price. The discount is left as is. Reactivating a line
+                    // that deactivation zeroed restores all three; an active line keeps its own.
                     if (!value && cPrice != 0)
                     {
                         _cPrice_Original = cPrice;
                         _cUnitPrice_Original = cUnitPrice;
                         _cDiscount_Original = cDiscount;
                         cPrice = cUnitPrice = 0;
+                        _bZeroed = true;
                     }
                     else
                     {
-                        if (cPrice_Original != 0)
+                        if (value && _bZeroed)
                         {
+                            _bZeroed = false;
                             cUnitPrice = _cUnitPrice_Original;
                             cPrice = cPrice_Original;
                             cDiscount = _cDiscount_Original;

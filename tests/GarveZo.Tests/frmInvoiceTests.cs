@@ -39,14 +39,21 @@ namespace GarveZo.Tests
         }
 
         /// <summary>
-        /// A walk-in client, two lines (the reserve's ticket, 50 with no VAT, and a room, 2 x 100
-        /// less 10%) and the given payments; the cheque row gets its bank details.
+        /// A walk-in client and two lines: a room, 2 x 100 less 10%, and the reserve's ticket, 50
+        /// with no VAT.
         /// </summary>
-        private static void Document(CScreen s, string sCash, string sChequeUsd)
+        private static void Lines(CScreen s)
         {
             s.Type("tbsUserFullName", "ישראל ישראלי");
-            Line(s, 0, "1~2~2", "כרטיס לשמורה", "1", "50", "0");
-            Line(s, 1, "1~1~1", "חדר 101", "2", "100", "10");
+            Line(s, 0, "1~1~1", "חדר 101", "2", "100", "10");
+            Line(s, 1, "1~2~2", "כרטיס לשמורה", "1", "50", "0");
+        }
+
+        /// <summary>
+        /// The payments: cash in shekels, a cheque in dollars with its bank details.
+        /// </summary>
+        private static void Payments(CScreen s, string sCash, string sChequeUsd)
+        {
             Payment(s, 0, "1", sCash, "0");
             Payment(s, 1, "2", sChequeUsd, "1");
             string[] asCheque = { "12", "345", "678901", "1001", System.DateTime.Today.ToString("dd/MM/yyyy") };
@@ -54,7 +61,11 @@ namespace GarveZo.Tests
                 s.Type("tbs;" + k + ";1", asCheque[k]);
         }
 
-
+        private static void Document(CScreen s, string sCash, string sChequeUsd)
+        {
+            Lines(s);
+            Payments(s, sCash, sChequeUsd);
+        }
 
         [Fact]
         public void InvoiceReceipt_TwoLinesTwoPayments_Written_Printed_NextNumberOnNextStart()
@@ -65,14 +76,27 @@ namespace GarveZo.Tests
                 sDbFile = s.sDbFile;
                 CScreen.When<EZMiscForms.frmCalendar1>(f => true, f => { f.dt = new System.DateTime(2026, 1, 5); f.DialogResult = DialogResult.OK; });
                 s.Click("btdtValue", 500);
-                Document(s, "100", "35");
+                Lines(s);
+                // The invoice-receipt's first payment row gets the amount due.
+                Assert.Equal("230.00", s.Value("TendercPrice;0"));
+                // The client's no-VAT box, then the room's own box (VAT again): the room keeps
+                // its discount.
+                s.Click("chkbNoVat");
+                s.Click("chkNoVat;0");
+                Assert.Equal(new[] { "180.00", "10", "True", "False" }, new[] { s.Value("tbcPrice;0"), s.Value("tbcDiscount;0"),
+                    s.Doc.GetElementById("chkNoVat;1").GetAttribute("checked"), s.Doc.GetElementById("chkNoVat;0").GetAttribute("checked") });
+                // 100 paid in cash: the rest goes to the next row.
+                s.Choose("TenderId;0", "1");
+                s.Type("TendercPrice;0", "100");
+                Assert.Equal("130.00", s.Value("TendercPrice;1"));
+                Payments(s, "100", "35");
                 Assert.Equal("230.00", s.Value("tbcPriceAfterVat"));
                 Assert.Equal("229.50", s.Value("cTenderPriceTotal"));
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
                 Assert.Equal("2,2,230,ישראל ישראלי", s.mdb.ExecuteScaler("select iInvoiceType||','||iInvoiceId||','||cAmount||','||C.sFullName from InvoiceHeader H join Clients C on C.iClientId = H.iClientId where iInvoiceInternalKey = 309"));
                 Assert.Equal("2026-01-05,26.15,0,0,0,0,1", s.mdb.ExecuteScaler("select date(dtCreated)||','||round(cVat, 2)||','||cDiscount||','||bPriceWithNoVat||','||iAttribution||','||iCurrency||','||cExchangeRate from InvoiceHeader where iInvoiceInternalKey = 309"));
-                Assert.Equal("כרטיס לשמורה,1,50,0,50,0;חדר 101,2,180,17,100,20", s.mdb.ExecuteScaler("select group_concat(sDesc||','||iQty||','||cAmount||','||cVat||','||cUnitPrice||','||cDiscount, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
+                Assert.Equal("חדר 101,2,180,17,100,20;כרטיס לשמורה,1,50,0,50,0", s.mdb.ExecuteScaler("select group_concat(sDesc||','||iQty||','||cAmount||','||cVat||','||cUnitPrice||','||cDiscount, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
                 Assert.Equal("1,100,0,1;2,129.5,1,3.7", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount||','||iCurrency||','||cExchangeRate, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
                 Assert.Contains("חדר 101", System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_309.htm")));
             }
@@ -99,12 +123,16 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void PaymentsShortOfTheTotal_RefusedWithMsg38_NothingWritten()
+        public void PaymentsOtherThanTheTotal_OrNoClient_RefusedWithTheirTexts_NothingWritten()
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
-                Document(s, "100", "10");
-                Assert.Equal(s.mdb.Msg(38, s.Token.eLang), CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
+                Document(s, "100", "50");
+                Assert.Equal("סכום התשלומים אינו שווה לסכום לתשלום", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
+                s.Type("tbsUserFullName", "");
+                // The screen takes no second issue within 3 seconds of the last.
+                CScreen.Pump(() => false, 3100);
+                Assert.Equal("חובה - לקוח", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal("308", s.mdb.ExecuteScaler("select max(iInvoiceInternalKey) from InvoiceHeader"));
                 Assert.Equal(DialogResult.None, s.form.DialogResult);
             }
