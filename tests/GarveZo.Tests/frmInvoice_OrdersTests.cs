@@ -213,9 +213,11 @@ namespace GarveZo.Tests
                 Assert.Equal(new[] { "קזז קבלה 1999", "300.00", "True", "2" }, new[] { s.Doc.GetElementById("lblReciept;0").InnerText,
                     s.Value("tbcAdvance;0"), s.Doc.GetElementById("chkAdvance;0").GetAttribute("checked"), s.Value("ddlInvoiceType") });
                 Assert.Contains("<option value=\"4\">חשבונית + קבלה</option>", s.Doc.GetElementById("ddlInvoiceType").OuterHtml);
-                // An invoice deducts the ticked advance; issued, the receipt pays it.
+                // The invoice-receipt asks for the price less the ticked advance; an invoice bills
+                // the whole and, issued, the receipt pays it.
+                Assert.Equal(new[] { "500.00", "500.00" }, new[] { s.Value("tbcPrice"), s.Value("TendercPrice;0") });
                 CScreen.Answering(DialogResult.OK, () => s.Choose("ddlInvoiceType", "0"));
-                Assert.Equal("500.00", s.Value("tbcPrice"));
+                Assert.Equal("800.00", s.Value("tbcPrice"));
                 CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500));
                 Assert.Equal("0,165,800", s.mdb.ExecuteScaler("select iInvoiceType||','||iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 309"));
                 Assert.Equal("309:116", s.mdb.ExecuteScaler("select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from InvoiceJoin where iLineStatus = 1"));
