@@ -45,7 +45,6 @@ namespace GarveZo
             string sDataDir = Path.Combine(sBase, settings["DataDir"]) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(sDataDir);
             mdb = new CMdb(Path.Combine(sBase, settings["DbFile"]), Path.Combine(sBase, "Db"));
-            EZBrain.CreditCard.CreditCard.mdb = mdb;
             // The banks' rate feeds are local files (automatic rates).
             EZMiscForms.CBankIsraelRates.sFeedFile = settings["BankIsraelRatesFile"] == null ? null : Path.Combine(sBase, settings["BankIsraelRatesFile"]);
             EZMiscForms.CBankITurkish.sFeedFile = settings["TurkishBankRatesFile"] == null ? null : Path.Combine(sBase, settings["TurkishBankRatesFile"]);

@@ -668,6 +668,11 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 		webBrowser1.Document.GetElementById(Name + ";" + Tender).SetAttribute(Attr, Value);
 	}
 
+	public string GetItemAttribute(string Name, int Tender, string Attr)
+	{
+		return webBrowser1.Document.GetElementById(Name + ";" + Tender).GetAttribute(Attr);
+	}
+
 	public short TokenItemId => _Token.iItemId;
 
 	public EZCommon.eOrderLineType_t ReservationLineType => _Params.m_Reservation.eLineType;

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
+using EZBrain.CreditCard;
+using EzModel.Data.Types;
 using Xunit;
 
 namespace GarveZo.Tests
@@ -10,8 +13,8 @@ namespace GarveZo.Tests
     /// <summary>
     /// Card payments on the invoice screen ("GarveZo.exe frmInvoice"): a card picked, typed or
     /// swiped into a payment row, cleared at issue through EZCredit and the ZCredit stand-in (the
-    /// seed's item has no Gold bit: the action is CancelLastTransaction), slips, drawer, and the
-    /// receipt for the charges cleared before a failure.
+    /// seed's item has no Gold bit: the action is CancelLastTransaction, which cancels the terminal's
+    /// last charge), slips, drawer, and the receipt for the charges cleared before a failure.
     /// </summary>
     public class frmInvoice_CreditCardTests
     {
@@ -103,21 +106,52 @@ namespace GarveZo.Tests
             return File.Exists(sFile) ? File.ReadAllText(sFile) : "";
         }
 
+        /// <summary>
+        /// A charge made earlier at the terminal (from another station): its approval number.
+        /// </summary>
+        private static string EarlierCharge(string sTerminal, string sAction = "Regular", string sAuthNum = "")
+        {
+            return ZCreditTerminal.Commit(new ZCreditCommitRequest { TerminalNumber = sTerminal, Password = "pwd", Action = sAction, CardNumber = "5555555555554444",
+                ExpDate_MMYY = "1230", TransactionSum = 80, Currency = 0, NumberOfPayments = 1, AuthNum = sAuthNum }).ApprovalNumber;
+        }
+
+        /// <summary>
+        /// Today's Z report (CData): bVerified and iVerifiedStatus of the card line with this validation number.
+        /// </summary>
+        private static string Verified(CScreen s, string sValidation)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(CData.sXmlRptZ(s.Token, s.mdb, false, 1, 1, 0, "Z", DateTime.Today, DateTime.Today.AddDays(1), false, EZMiscForms.eLocation_t.All, false));
+            XmlNode node = doc.SelectSingleNode("//*[sValidationNumber='" + sValidation + "']");
+            return node["bVerified"].InnerText + "," + node["iVerifiedStatus"].InnerText;
+        }
+
         [Fact]
-        public void TypedCard_ClearedAsCancelLastTransaction_DocumentKeepsTheAnswer_SlipShownAndFiled()
+        public void TypedCard_SentAsCancelLastTransaction_CancelsTheTerminalsLastCharge_SlipShownAndFiled_ZReportChecksTheTerminalsList()
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
+                string sCharge = EarlierCharge(EzCreditService.EzTerminalNumber);
+                int iJournal = Journal(s).Length;
                 Document(s, "1");
                 CardRow(s, 0, "50", sVisa, "12/30");
                 Assert.Equal("slip", ClickAnswering(s, "btUpdate"));
                 Assert.Equal(DialogResult.OK, s.form.DialogResult);
                 string[] asDetails = s.mdb.ExecuteScaler("select sDetails from InvoiceTender where iInvoiceInternalKey = 309 and iTenderId = 3 and cAmount = 50").Split(';');
-                // company 2 (Visa), one payment of 50, the masked number, expiry, the approval number.
-                Assert.Equal("2,1,50,XXXXXXXXXXXX1111,1230", string.Join(",", asDetails[0], asDetails[2], asDetails[3], asDetails[5], asDetails[6]));
+                // company 2 (Visa), one payment, nothing charged, the masked number, expiry, the cancel's approval number.
+                Assert.Equal("2,1,0,XXXXXXXXXXXX1111,1230", string.Join(",", asDetails[0], asDetails[2], asDetails[3], asDetails[5], asDetails[6]));
                 Assert.Matches("^[0-9]{7}$", asDetails[9]);
-                Assert.Contains(";CancelLastTransaction;1111;50;0;1;000;" + asDetails[9], Journal(s));
+                // One request reached the terminal: the cancel of its last charge, no new charge.
+                Assert.Matches("^[0-9: -]+;;CancelLastTransaction;1111;50;0;1;000;" + asDetails[9] + ";" + sCharge + "\r?\n$", Journal(s).Substring(iJournal));
                 Assert.Contains(asDetails[9], File.ReadAllText(Path.Combine(s.Token.sDataDir, "EZreditSlip.dat")));
+
+                // The Z report checks the card line against the item's terminal's own list: the
+                // document's row alone verifies nothing; a charge there on that number does.
+                string sTerminal = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                s.mdb.Execute("INSERT INTO Params (iItemId, sName, sValue) VALUES (1, 'sEZCredit_TermId', @p0), (1, 'sEZCredit_TermPwd', 'pwd')", sTerminal);
+                Assert.Equal("0,0", Verified(s, asDetails[9]));
+                EarlierCharge(sTerminal, "Goodwill", asDetails[9]);
+                Assert.Equal("1,1", Verified(s, asDetails[9]));
             }
         }
 
@@ -146,6 +180,7 @@ namespace GarveZo.Tests
             }
             using (CScreen s = CScreen.Again(sDbFile, "frmInvoice").Show())
             {
+                EarlierCharge(EzCreditService.EzTerminalNumber);
                 string sPrinter = s.Token.PrintSettings.sPosPrinterName;
                 Document(s, "2");
                 s.Choose("TenderId;0", "1");
@@ -162,22 +197,27 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void SecondCardRefused_ReceiptForTheClearedCharge_Msg189_NotChargedAgain()
+        public void SecondCard_NothingLeftToCancel_Refused_ReceiptForTheClearedCard_Msg189_NotSentAgain()
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
+                string sCharge = EarlierCharge(EzCreditService.EzTerminalNumber);
+                int iJournal = Journal(s).Length;
                 Document(s, "1");
                 CardRow(s, 0, "30", sVisa, "12/30");
-                CardRow(s, 1, "20", "5555555555554445", "12/30");
-                Assert.Equal("Invalid card number (003)", ClickAnswering(s, "btUpdate"));
+                CardRow(s, 1, "20", "5555555555554444", "12/30");
+                // The first card cancelled the terminal's last charge: none is left for the second.
+                Assert.Equal("No transaction to cancel (904)", ClickAnswering(s, "btUpdate"));
                 Assert.NotEqual("", s.Doc.GetElementById("TendercPrice;0").GetAttribute("sValidationNumber"));
                 Assert.DoesNotContain("display:none", s.Doc.GetElementById("btCCCleared_CreateReciept").GetAttribute("style"));
-                int iCharges = Journal(s).Split('\n').Count(l => l.Contains(";1111;30;") && l.Contains(";000;"));
                 CScreen.Pump(() => false, 3000);
                 Assert.Contains(s.mdb.Msg(189, s.Token.eLang), ClickAnswering(s, "btCCCleared_CreateReciept"));
                 Assert.Equal("1,30", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 309"));
                 Assert.Equal("3,30", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
-                Assert.Equal(iCharges, Journal(s).Split('\n').Count(l => l.Contains(";1111;30;") && l.Contains(";000;")));
+                // The cancel and the refusal, each once, and never a charge.
+                string[] asSent = Journal(s).Substring(iJournal).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => string.Join(";", l.Trim().Split(';').Skip(1))).ToArray();
+                Assert.Equal(new[] { ";CancelLastTransaction;1111;30;0;1;000;" + s.Doc.GetElementById("TendercPrice;0").GetAttribute("sValidationNumber") + ";" + sCharge,
+                    ";CancelLastTransaction;4444;20;0;1;904;" }, asSent);
             }
         }
 
@@ -196,6 +236,7 @@ namespace GarveZo.Tests
                 // The client picked from the name search's list.
                 ((frmInvoice)s.form).bt_Click("lst;2");
                 CScreen.When<EZCommon.SelectionForm>(f => true, f => { f.Selected = 0; f.DialogResult = DialogResult.OK; });
+                EarlierCharge(EzCreditService.EzTerminalNumber);
                 CardRow(s, 0, "50", null, null);
                 Assert.Contains("XXXX0005", s.Doc.GetElementById("TenderLineCell;Col;1;Row;0").InnerHtml);
                 Assert.Equal("slip", ClickAnswering(s, "btUpdate"));
@@ -221,7 +262,7 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void Swipe_FillsNumberAndExpiry_IsracardThroughTheTokenRequest()
+        public void Swipe_FillsNumberAndExpiry_IsracardThroughTheTokenRequest_ItsFullNumberSentAtIssue()
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
@@ -236,6 +277,13 @@ namespace GarveZo.Tests
                 f.On_KeyDown("tbs;5;1", "13");
                 Assert.Equal("XXXXX6789,11/30,123456789", s.Value("tbs;5;1") + "," + s.Value("tbs;6;1") + "," + s.Doc.GetElementById("tbs;5;1").GetAttribute("CCNumber"));
                 Assert.Contains(";GetToken;6789;0;0;0;000;", Journal(s));
+
+                // The Isracard row pays it all: the terminal gets the full number the row keeps.
+                s.Type("TendercPrice;0", "0");
+                s.Type("TendercPrice;1", "50");
+                EarlierCharge(EzCreditService.EzTerminalNumber);
+                Assert.Equal("slip", ClickAnswering(s, "btUpdate"));
+                Assert.Contains(";CancelLastTransaction;6789;50;0;1;000;", Journal(s));
             }
         }
     }

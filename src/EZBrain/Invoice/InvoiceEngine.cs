@@ -413,13 +413,17 @@ namespace EZBrain.Invoice
 
         /// <summary>
         /// The card typed (or swiped) into payment row iRow: type (field 0), number (5), expiry
-        /// MM/YY (6), owner id (7); null when no number was typed.
+        /// MM/YY (6), owner id (7); null when no number was typed. A masked number (a swipe's token
+        /// request) is replaced by the full one the row keeps in CCNumber, as frmInvoice.10 does.
         /// </summary>
         private TenderCard TypedCard(int iRow)
         {
             string sCardNo = (Try(() => User.PaymentLineField(iRow, 5), "") ?? "").Trim();
             if (sCardNo.Length == 0)
                 return null;
+            string sCCNumber = Try(() => User.GetItemAttribute("tbs;5", iRow, "CCNumber"), "") ?? "";
+            if (sCardNo.Contains("XXXX") && sCCNumber.Length > 0)
+                sCardNo = sCCNumber;
             TenderCard Card = new TenderCard((short)iRow);
             Card.sCardNo = sCardNo;
             Card.sExp = (Try(() => User.PaymentLineField(iRow, 6), "") ?? "").Trim();

@@ -101,6 +101,7 @@ namespace EZBrain.Invoice
         string SetDefaultPrinter(string AltPrn_EZCreditSlip);
         void SetDefalutPrinter(string DefaultPrinter);
         void SetItemAttribute(string Name, int Tender, string Attr, string Value);
+        string GetItemAttribute(string Name, int Tender, string Attr);
         void Clearsucceeded();
 
         // Issuing

@@ -1,10 +1,16 @@
 // Stand-in for the ZCredit card-clearing service that the card dialog (EZResMgr.Forms.EZCredit)
-// and the swipe's token request (EZCommon.CCreditCard) talk to. It checks the card: a number whose
-// check digit is wrong (Luhn; an 8-9 digit Isracard by its weighted mod 11), a past expiry or, for
-// a charge, a zero sum is refused. Otherwise it answers an approval number it makes from the
-// request (and, for GetToken, a token and the card read from the track). Every request and its
-// answer is appended to the journal file the setting EZCreditJournal names (in the data folder).
+// and the swipe's token request (EZCommon.CCreditCard) talk to. It checks the card of every request:
+// a number whose check digit is wrong (Luhn; an 8-9 digit Isracard by its weighted mod 11) or a past
+// expiry is refused. Then it does what the action names: Regular charges the sum (a zero sum is
+// refused) under an approval number it makes from the request; Goodwill charges it on the
+// authorisation number given; CancelLastTransaction charges nothing and cancels the terminal's last
+// charge found in its journal (refused when there is none to cancel); GetToken makes the token (and
+// reads the card from the track). Other actions are refused. Every request and its answer is appended
+// to the journal file the setting EZCreditJournal names (in the data folder): time; terminal; action;
+// card's last 4; sum; currency; payments; return code; approval number; for a cancel, the approval
+// number of the charge it cancelled.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -31,28 +37,39 @@ namespace EZBrain.CreditCard
                     sExp = sTrack.Substring(iSep + 3, 2) + sTrack.Substring(iSep + 1, 2);
             }
             bool bToken = sCardNo.Length == 0 && !string.IsNullOrEmpty(Request.Token);
+            bool bCharge = Request.Action == "Regular" || Request.Action == "Goodwill";
+            bool bCancel = Request.Action == "CancelLastTransaction";
+            string sCancelled = bCancel ? LastCharge(Request.TerminalNumber) : null;
             if (!bToken && !CheckDigitOk(sCardNo))
                 Refuse(Response, "003", "Invalid card number");
             else if (!ExpiryOk(sExp))
                 Refuse(Response, "036", "Card expired");
-            else if (Request.Action != "GetToken" && Request.TransactionSum <= 0)
+            else if (!bCharge && !bCancel && Request.Action != "GetToken")
+                Refuse(Response, "902", "Invalid action");
+            else if (bCharge && Request.TransactionSum <= 0)
                 Refuse(Response, "014", "Invalid sum");
+            else if (Request.Action == "Goodwill" && string.IsNullOrEmpty(Request.AuthNum))
+                Refuse(Response, "011", "Authorization number missing");
+            else if (bCancel && sCancelled == null)
+                Refuse(Response, "904", "No transaction to cancel");
             else
             {
                 string sKey = string.Join("|", Request.TerminalNumber, Request.Action, sCardNo, Request.Token, sExp,
                     Request.TransactionSum.ToString(CultureInfo.InvariantCulture), Request.Currency, Request.NumberOfPayments, Request.AuthNum, DateTime.Now.Ticks);
                 uint iHash = Hash(sKey);
-                Response.ApprovalNumber = (iHash % 10000000).ToString("0000000");
+                Response.ApprovalNumber = Request.Action == "Goodwill" ? Request.AuthNum : (iHash % 10000000).ToString("0000000");
                 Response.CardNumber = bToken ? "" : sCardNo;
                 Response.ExpDate_MMYY = sExp;
                 Response.Token = bToken ? Request.Token : Hash(sCardNo + sExp).ToString("x8") + Hash(sExp + sCardNo).ToString("x8");
                 Response.CardIssuerCode = Issuer(sCardNo);
                 Response.CardName = new[] { "", "ישראכרט", "ויזה כ.א.ל", "דיינרס", "אמריקן אקספרס", "", "", "אחר" }[Response.CardIssuerCode];
+                // A cancel charges nothing.
+                decimal cSum = bCharge ? Request.TransactionSum : 0;
                 int iPayments = Math.Max(1, Request.NumberOfPayments);
-                Response.OtherPaymentsSum = iPayments > 1 ? Math.Floor(Request.TransactionSum / iPayments * 100) / 100 : 0;
-                Response.FirstPaymentSum = Request.TransactionSum - (iPayments - 1) * Response.OtherPaymentsSum;
+                Response.OtherPaymentsSum = iPayments > 1 ? Math.Floor(cSum / iPayments * 100) / 100 : 0;
+                Response.FirstPaymentSum = cSum - (iPayments - 1) * Response.OtherPaymentsSum;
             }
-            Journal(Request, sCardNo, Response);
+            Journal(Request, sCardNo, Response, Response.HasError ? null : sCancelled);
             return Response;
         }
 
@@ -123,13 +140,44 @@ namespace EZBrain.CreditCard
             return h;
         }
 
-        private static void Journal(ZCreditCommitRequest Request, string sCardNo, ZCreditCommitResponse Response)
+        private static void Journal(ZCreditCommitRequest Request, string sCardNo, ZCreditCommitResponse Response, string sCancelled)
         {
             if (string.IsNullOrEmpty(sJournal))
                 return;
             string sLast4 = sCardNo.Length > 4 ? sCardNo.Substring(sCardNo.Length - 4) : sCardNo;
-            File.AppendAllText(sJournal, string.Join(";", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Request.TerminalNumber, Request.Action, sLast4,
-                Request.TransactionSum.ToString(CultureInfo.InvariantCulture), Request.Currency, Request.NumberOfPayments, Response.ReturnCode, Response.ApprovalNumber) + Environment.NewLine, Encoding.UTF8);
+            string sLine = string.Join(";", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), Request.TerminalNumber, Request.Action, sLast4,
+                Request.TransactionSum.ToString(CultureInfo.InvariantCulture), Request.Currency, Request.NumberOfPayments, Response.ReturnCode, Response.ApprovalNumber);
+            File.AppendAllText(sJournal, sLine + (sCancelled == null ? "" : ";" + sCancelled) + Environment.NewLine, Encoding.UTF8);
+        }
+
+        /// <summary>
+        /// The approved charges and cancels of the terminal in its journal, oldest first: each line's fields
+        /// (time, terminal, action, last 4, sum, currency, payments, return code, approval number[, cancelled]).
+        /// </summary>
+        public static List<string[]> Cleared(string sTerminal)
+        {
+            List<string[]> lst = new List<string[]>();
+            if (string.IsNullOrEmpty(sJournal) || !File.Exists(sJournal))
+                return lst;
+            foreach (string sLine in File.ReadAllLines(sJournal, Encoding.UTF8))
+            {
+                string[] asFields = sLine.Split(';');
+                if (asFields.Length >= 9 && asFields[1] == (sTerminal ?? "") && asFields[7] == "000" &&
+                    (asFields[2] == "Regular" || asFields[2] == "Goodwill" || asFields[2] == "CancelLastTransaction"))
+                    lst.Add(asFields);
+            }
+            return lst;
+        }
+
+        /// <summary>
+        /// The approval number of the terminal's last charge, null when there is none or it was cancelled.
+        /// </summary>
+        private static string LastCharge(string sTerminal)
+        {
+            string sLast = null;
+            foreach (string[] asFields in Cleared(sTerminal))
+                sLast = asFields[2] == "CancelLastTransaction" ? null : asFields[8];
+            return sLast;
         }
     }
 }
