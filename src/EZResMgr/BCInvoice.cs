@@ -98,9 +98,9 @@ namespace EZResMgr
             DataSet dsRow = _mdb.ds("SELECT * FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", (int)Item.iInvoiceItemId, iInvoiceInternalKey);
             DataSet dsRetVal = new DataSet();
             dsRetVal.Tables.Add(dsName.Tables[0].Copy());
-            dsRetVal.Tables[0].TableName = "Table";
-            dsRetVal.Tables.Add(dsRow.Tables[0].Copy());
-            dsRetVal.Tables[1].TableName = "Table1";
+            DataTable dtRow = dsRow.Tables[0].Copy();
+            dtRow.TableName = "Table1";
+            dsRetVal.Tables.Add(dtRow);
             return dsRetVal;
         }
 
