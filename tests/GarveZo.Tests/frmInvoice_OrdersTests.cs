@@ -209,6 +209,27 @@ namespace GarveZo.Tests
             }
         }
 
+        [Theory]
+        [InlineData("165", "800", "300", "116")]
+        [InlineData("171", "600", "200", "174")]
+        public void Order_AdvanceReceiptDeducted_InvoiceReceiptPaysTheRest_TheOrderPaidItsPrice(string sOrderId, string sPrice, string sAdvance, string sReceiptKey)
+        {
+            using (CScreen s = new CScreen("frmInvoice", "order", sOrderId))
+            {
+                Assert.Equal(s.mdb.Msg(1149, s.Token.eLang), CScreen.Answering(DialogResult.OK, () => s.Show()));
+                // The total shown and the payment asked are the price less the ticked advance; the
+                // engine takes that payment, the document bills the price.
+                string sDue = (decimal.Parse(sPrice) - decimal.Parse(sAdvance)).ToString();
+                Assert.Equal(new[] { "2", sAdvance + ".00", sDue + ".00", sDue + ".00" }, new[] { s.Value("ddlInvoiceType"), s.Value("tbcAdvance;0"),
+                    s.Value("tbcPrice"), s.Value("TendercPrice;0") });
+                string sKey = Issue(s, sDue);
+                Assert.Equal("2," + sPrice + "," + sDue + "," + sReceiptKey + ":" + sAdvance, s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount||','||(select sum(cAmount) from InvoiceTender as T where T.iInvoiceInternalKey = IH.iInvoiceInternalKey)" +
+                    "||','||(select group_concat(iInvInternalKey||':'||cAmount) from InvoiceJoin as IJ where IJ.iBaseInvInternalKey = IH.iInvoiceInternalKey) from InvoiceHeader as IH where iInvoiceInternalKey = " + sKey));
+                // The advance receipt and the invoice-receipt's own payment, each once.
+                Assert.Equal(sPrice + ",1", s.mdb.ExecuteScaler("select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = " + sOrderId));
+            }
+        }
+
         [Fact]
         public void Order_EarlierReceiptListed_DeductedOnTheInvoice_JoinedToIt()
         {
