@@ -19,6 +19,7 @@ namespace GarveZo
 {
     public partial class frmInvoice : Form, InvoiceUser
     {
+        private eInvoiceType_t _eLastInvoiceType; // the type ddl_Change last set up (the drop-down already holds the new one)
 
         public void ddl_Change(string sId)
         {
@@ -36,13 +37,14 @@ namespace GarveZo
                 if (sId == "ddlInvoiceType")
                 {
                     oHElement = webBrowser1.Document.GetElementById("ddlInvoiceType");
-                    eOldInvoiceType = _eInvoiceType;
+                    eOldInvoiceType = _eLastInvoiceType;
 
                     // If receipts already exist for an invoice-receipt, the user is told, and the
                     // choice may fall back to a plain receipt.
                     if (_bHasPrevReciepts && _eInvoiceType == eInvoiceType_t.eInvoiceReciept)
                         if (CMsg.Show(_Token, _mdb.Msg(1149, _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Information) != DialogResult.OK)
                             oHElement.SetAttribute("value", ((int)eInvoiceType_t.eReciept).ToString());
+                    _eLastInvoiceType = _eInvoiceType;
                     
                     if (_eInvoiceType == eInvoiceType_t.eInvoice
                         || _eInvoiceType == eInvoiceType_t.eCreditInvoice

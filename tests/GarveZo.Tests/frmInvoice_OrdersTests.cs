@@ -48,6 +48,11 @@ namespace GarveZo.Tests
                 s.Choose("ddlInvoiceType", "2");
                 Assert.Equal("חדר 101,400.00;חדר 102,500.00;ארוחת בוקר,120.00", Lines(s));
                 Assert.Equal("1,020.00", s.Value("tbcPrice"));
+                // The lines the receipt's markup rebuilt still count: untick the second and back.
+                s.Click("chkYesno;1");
+                Assert.Equal("520.00", s.Value("tbcPrice"));
+                s.Click("chkYesno;1");
+                Assert.Equal("1,020.00", s.Value("tbcPrice"));
                 string sKey = Issue(s, "1020");
                 Assert.Equal("2,161,161,1020", s.mdb.ExecuteScaler("select iInvoiceType||','||iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
                 Assert.Equal("1020,1", s.mdb.ExecuteScaler("select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 161"));
