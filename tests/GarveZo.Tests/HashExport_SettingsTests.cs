@@ -34,7 +34,7 @@ namespace GarveZo.Tests
                 sDb = s.sDbFile;
                 Assert.Equal(Path.Combine(Path.GetDirectoryName(sDb), "Hash"), Attr(s, "tbsHashExportDir", "value"));
                 Assert.Equal("True", Attr(s, "bReverseHeb", "checked"));
-                s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", "/tmp/HashOut");
+                s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", Path.Combine(Path.GetDirectoryName(sDb), "HashOut"));
                 s.Click("bArdani");
                 s.Click("bReverseHeb");
                 s.Click("btUpdate");
@@ -43,7 +43,7 @@ namespace GarveZo.Tests
             }
             using (CScreen s = CScreen.Again(sDb, "HashExport_Settings").Show())
             {
-                Assert.Equal("/tmp/HashOut", Attr(s, "tbsHashExportDir", "value"));
+                Assert.Equal(Path.Combine(Path.GetDirectoryName(sDb), "HashOut"), Attr(s, "tbsHashExportDir", "value"));
                 Assert.Equal("True", Attr(s, "bArdani", "checked"));
                 Assert.Equal("False", Attr(s, "bReverseHeb", "checked"));
             }
@@ -76,11 +76,16 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("HashExport_Settings").Show())
             {
-                string sDir = Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
-                s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", sDir);
-                CScreen.When<Form>(f => f != s.form, f => ((IButtonControl)f.AcceptButton).PerformClick());
+                // Typed: the screen's own folder; chosen in the dialog's tree: the home folder.
+                s.Doc.GetElementById("tbsHashExportDir").SetAttribute("value", Path.GetDirectoryName(s.sDbFile));
+                CScreen.When<Form>(f => f != s.form, f =>
+                {
+                    TreeView tv = (TreeView)CScreen.FindControl(f, c => c is TreeView);
+                    tv.SelectedNode = System.Linq.Enumerable.Single(System.Linq.Enumerable.Cast<TreeNode>(tv.Nodes[0].Nodes), n => n.Text == "Personal");
+                    ((IButtonControl)f.AcceptButton).PerformClick();
+                });
                 s.Click("btSearchExportDir");
-                Assert.Equal(sDir, Attr(s, "tbsHashExportDir", "value"));
+                Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Attr(s, "tbsHashExportDir", "value"));
             }
         }
 

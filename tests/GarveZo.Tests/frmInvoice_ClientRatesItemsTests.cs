@@ -69,10 +69,10 @@ namespace GarveZo.Tests
         [Fact]
         public void AutoRates_FromTheBankFeedFile_TotalsFollow_AgainOnTheNextStart()
         {
-            string sFeed = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "BankIsraelRates_" + System.Guid.NewGuid().ToString("N") + ".xml");
+            CScreen s = new CScreen("frmInvoice");
+            string sFeed = System.IO.Path.Combine(s.Token.sDataDir, "BankIsraelRates.xml");
             System.IO.File.WriteAllText(sFeed, "<CURRENCIES><CURRENCY><UNIT>1</UNIT><CURRENCYCODE>USD</CURRENCYCODE><RATE>3.900</RATE></CURRENCY>" +
                 "<CURRENCY><UNIT>100</UNIT><CURRENCYCODE>EUR</CURRENCYCODE><RATE>425.00</RATE></CURRENCY></CURRENCIES>");
-            CScreen s = new CScreen("frmInvoice");
             EZMiscForms.CBankIsraelRates.sFeedFile = sFeed;
             using (s.Show())
             {

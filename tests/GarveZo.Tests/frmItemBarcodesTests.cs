@@ -1,8 +1,6 @@
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using EZBrain;
 using Xunit;
 
 namespace GarveZo.Tests
@@ -74,9 +72,13 @@ namespace GarveZo.Tests
         [Fact]
         public void Export_WritesLinePerItem()
         {
-            string sFile = Path.Combine(Path.GetTempPath(), "GarveZo_items_" + System.Guid.NewGuid().ToString("N") + ".csv");
-            using (CScreen s = new CScreen("frmItemBarcodes").Show())
+            string sFile;
+            using (CScreen s = new CScreen("frmItemBarcodes"))
             {
+                // A name with a comma and quotes is quoted, its quotes doubled.
+                s.mdb.Execute("update SubItems set sName = @p0 where iItemId = 1 and iSubItemId = 1", "חדר 101, \"ים\"");
+                s.Show();
+                sFile = Path.Combine(s.Token.sDataDir, "items.csv");
                 // Answers the save dialog with the file name.
                 CScreen.When<Form>(f => FileBox(f) != null && f.AcceptButton is Button, f =>
                 {
@@ -88,20 +90,7 @@ namespace GarveZo.Tests
             string[] lines = File.ReadAllLines(sFile);
             Assert.Equal(9, lines.Length);
             Assert.Equal("iItemType,iItemInternalKey,iRoomId,iItemId,sDesc,sBarcode,sBarcode2,sProfitCenter", lines[0]);
-            Assert.Equal("1,1,0,1,חדר 101,,,", lines[1]);
-        }
-
-        [Fact]
-        public void Csv_QuotesCommaAndQuote()
-        {
-            DataSet ds = new DataSet();
-            DataTable dt = ds.Tables.Add();
-            dt.Columns.Add("sDesc");
-            dt.Columns.Add("sCode");
-            dt.Rows.Add("Room, sea view", "say \"hi\"");
-            string sFile = Path.GetTempFileName();
-            Assert.True(new CFileIO().DsToCsvFile(null, null, sFile, ds));
-            Assert.Equal("sDesc,sCode\r\n\"Room, sea view\",\"say \"\"hi\"\"\"\r\n", File.ReadAllText(sFile));
+            Assert.Equal("1,1,0,1,\"חדר 101, \"\"ים\"\"\",,,", lines[1]);
         }
     }
 }
