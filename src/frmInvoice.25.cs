@@ -324,6 +324,11 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 		return System.Linq.Enumerable.ToList<GarveZo.MyClasses.CGui_InvLine>(FrmGui.Lines.lst.Values)[Line].iItemInternalKey;
 	}
 
+	public string InvoiceLineItem(int Line)
+	{
+		return System.Linq.Enumerable.ToList<GarveZo.MyClasses.CGui_InvLine>(FrmGui.Lines.lst.Values)[Line].sItemInternalKey;
+	}
+
 	public EZCommon.eTaxBaseDocType_t InvoiceLineTaxBaseDocType(int Line)
 	{
 		return System.Linq.Enumerable.ToList<GarveZo.MyClasses.CGui_InvLine>(FrmGui.Lines.lst.Values)[Line].eTaxBaseDocType;

@@ -281,8 +281,8 @@ INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRo
     (1, 1681, 168, 0, 1, 0, 168, date('now', '-4 days'), date('now', '-3 days'), 1, 1, 500);
 INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceId, iResItemId, iHPIndex, iOrderId, iClientId, cAmount, dtCreated) VALUES
     (1, 168, 0, 968, 1, 0, 168, 168, 700, datetime('now', '-3 days'));
-INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iResItemId) VALUES
-    (1, 168, 1, 1, 1681, 'חדר 101', 0, 1, 700, 17, 1);
+INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iResItemId, iItemInternalKey) VALUES
+    (1, 168, 1, 1, 1681, 'חדר 101', 0, 1, 700, 17, 1, 1);
 -- 169 (client 169) in shekels and 170 (client 169) in dollars: no one invoice for both (Msg 117).
 INSERT INTO Clients (iItemId, iClientId, sFullName, iLang) VALUES
     (1, 169, 'אלי ביטון', 1);

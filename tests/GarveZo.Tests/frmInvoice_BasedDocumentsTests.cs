@@ -72,7 +72,7 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void Credit_FromInvoice_TypeLocked_CancelLinesAndTender_IssuedLinkedToIt()
+        public void Credit_FromInvoice_TypeLocked_CancelLinesAndTender_IssuedNegatedLinkedToIt()
         {
             using (CScreen s = new CScreen("frmInvoice", "credit", "181").Show())
             {
@@ -80,9 +80,26 @@ namespace GarveZo.Tests
                     new[] { s.Value("ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled"), s.Value("tbsUserFullName"), s.Value("tbsRemark") });
                 Assert.Equal("1~2~1|ביטול - ארוחת בוקר|3|175.50", Line(s, 0));
                 Assert.Equal("1~2~2|ביטול - כרטיס לשמורה|2|117.00", Line(s, 1));
-                Assert.Equal(new[] { "4", "292.50" }, new[] { s.Value("TenderId;0"), s.Value("TendercPrice;0") });
+                // The base's transfer, with the credit's payment area ticked.
+                Assert.Equal(new[] { "4", "292.50", "True" }, new[] { s.Value("TenderId;0"), s.Value("TendercPrice;0"), s.Doc.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") });
                 Assert.Equal("", Issue(s));
-                Assert.Equal(new[] { "3,3002,292.5,181", "ביטול - ארוחת בוקר,3,175.5;ביטול - כרטיס לשמורה,2,117", "181:309" }, Issued(s));
+                Assert.Equal(new[] { "3,3002,-292.5,181", "ביטול - ארוחת בוקר,3,-175.5;ביטול - כרטיס לשמורה,2,-117", "181:309" }, Issued(s));
+                Assert.Equal("4,-292.5", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount, ';') from InvoiceTender where iItemId = 1 and iInvoiceInternalKey = 309"));
+            }
+        }
+
+        [Fact]
+        public void OrderSwitchedToCredit_Msg92Yes_TheOrdersLastInvoiceCreditedAndIssued()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "order", "168"))
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                s.Doc.GetElementById("ddlInvoiceType").SetAttribute("value", "3");
+                Assert.Equal(s.mdb.Msg(114, s.Token.eLang) + ";" + s.mdb.Msg(92, s.Token.eLang),
+                    Answering(() => { s.Doc.GetElementById("ddlInvoiceType").RaiseEvent("onchange"); CScreen.Pump(() => false, 1000); }));
+                Assert.Equal("1~1~1|ביטול - חדר 101|1|700.00", Line(s, 0));
+                Assert.Equal("", Issue(s));
+                Assert.Equal(new[] { "3,3002,-700,168", "ביטול - חדר 101,1,-700", "168:309" }, Issued(s));
             }
         }
 
@@ -148,14 +165,21 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void PropertyOwnerMonthlyLines_InvoiceToTheOwner()
+        public void PropertyOwnerMonthlyLines_InvoiceToTheOwner_ChargesMarked_NotOfferedAgain()
         {
+            string sDbFile;
             using (CScreen s = new CScreen("frmInvoice", "owners", "182").Show())
             {
+                sDbFile = s.sDbFile;
                 Assert.Equal("1~2~1|ניקיון חודשי|1|400.00", Line(s, 1));
                 Assert.Equal("", Issue(s));
                 Assert.Equal(new[] { "0,1005,800,181", "ניקיון חודשי,1,400;ניקיון חודשי,1,400", "" }, Issued(s));
+                // Each line keeps its charge (the extra and the payment index), and the charges are marked.
+                Assert.Equal("20:181:0;20:181:1", s.mdb.ExecuteScaler("select group_concat(iRefType||':'||iRefId||':'||iRefId2, ';') from InvoiceLines where iItemId = 1 and iInvoiceInternalKey = 309"));
+                Assert.Equal("309,309", s.mdb.ExecuteScaler("select group_concat(iInvoiceInternalKey) from ResMonthlyPayments where iItemId = 1 and iOrderId = 182"));
             }
+            using (CScreen s = CScreen.Again(sDbFile, "frmInvoice", "owners", "182").Show())
+                Assert.Equal("", s.Value("tbsDesc;0") + s.Value("tbsDesc;1"));
         }
 
         [Fact]

@@ -104,20 +104,21 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void Withholding_PaymentIsTheTotalLessThePercentage_WithheldShownAndStored()
+        public void Withholding_PaymentIsTheTotalLessThePercentage_StoredForTheTotalWithTheWithheld()
         {
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
-                s.mdb.SetParam(1, "cNikuyMasBaMakor", "2");
+                s.mdb.SetParam(1, "cNikuyMasBaMakor", "5");
                 Receipt(s, 2, "0", "1");
-                Assert.Equal("1,764.00", s.Value("TendercPrice;0"));
-                Assert.Equal("36.00", s.Value("cNikuyMasBaMakor"));
+                Assert.Equal("1,710.00", s.Value("TendercPrice;0"));
+                Assert.Equal("90.00", s.Value("cNikuyMasBaMakor"));
                 s.Click("bNikuyMasBaMakor");
                 Assert.Equal("", s.Value("cNikuyMasBaMakor"));
                 s.Click("bNikuyMasBaMakor");
-                Assert.Equal(new[] { "1,764.00", "36.00" }, new[] { s.Value("TendercPrice;0"), s.Value("cNikuyMasBaMakor") });
+                Assert.Equal(new[] { "1,710.00", "90.00" }, new[] { s.Value("TendercPrice;0"), s.Value("cNikuyMasBaMakor") });
                 Assert.Equal("", Issue(s));
-                Assert.Equal("1764,36", s.mdb.ExecuteScaler("select cAmount||','||cNikuyMasBaMakor from InvoiceHeader where iInvoiceInternalKey = 309"));
+                // The receipt closes 1,800: 1,710 paid and 90 withheld.
+                Assert.Equal("1800,90", s.mdb.ExecuteScaler("select cAmount||','||cNikuyMasBaMakor from InvoiceHeader where iInvoiceInternalKey = 309"));
             }
         }
 

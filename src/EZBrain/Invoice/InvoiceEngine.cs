@@ -136,7 +136,9 @@ namespace EZBrain.Invoice
             _iItemId = _iOrderId > 0 ? User.GlobalsiResItemIdiInvoiceItemId : User.InvoiceItemId;
             _iResItemId = _iOrderId > 0 ? User.ResItemId : User.GGlobalsItemItemId;
             bool bReceipt = _eType == eInvoiceType_t.Receipt;
-            bool bPayments = !bDraft && (bReceipt || _eType == eInvoiceType_t.eInvoiceReciept);
+            bool bCredit = _eType == eInvoiceType_t.CreditInvoice;
+            // A credit invoice's payment area counts when its box is ticked (frmInvoice.11.cs:93).
+            bool bPayments = !bDraft && (bReceipt || _eType == eInvoiceType_t.eInvoiceReciept || bCredit && Try(() => User.InvoiceCreadit_ShowTenderArea, false));
             bool bLines = !bReceipt || User.ReceiptWithDetails;
 
             if (Try(() => User.UserFullName, "").Trim().Length == 0)
@@ -172,7 +174,21 @@ namespace EZBrain.Invoice
             if (!bDraft && User.InvMustHaveID && !bReceipt && cTotal >= User.InvMustHaveIDAmoint && Try(() => User.ID, "").Trim().Length <= 1)
                 return Refuse(Word("mandatory") + " - " + Word("ID") + " / " + Word("business No."), MessageBoxIcon.Exclamation);
 
-            _cAmount = bReceipt ? cPaid : cTotal;
+            // A receipt's amount is what it closes: its payments and the tax withheld beside them.
+            _cAmount = bReceipt ? cPaid + cWithheld : cTotal;
+            // A credit invoice is stored with its sign (the seed's credits, frmInvoice.20.cs:659):
+            // the amount, lines and payment lines the screen shows positive are negated.
+            if (bCredit)
+            {
+                _cAmount = -_cAmount;
+                for (int i = 0; i < _lstLines.Count; i++)
+                {
+                    _lstAmounts[i] = -_lstAmounts[i];
+                    _lstLines[i].cPrice = -_lstLines[i].cPrice;
+                }
+                foreach (CInvoiceTenderLine TenderLine in _lstTenders)
+                    TenderLine.cAmount = -TenderLine.cAmount;
+            }
             // The lines' business item, when all lines name the same one.
             List<short> lstResItems = _lstLines.Where(l => l.iResItemId > 0).Select(l => l.iResItemId).Distinct().ToList();
             if (lstResItems.Count == 1)
@@ -191,7 +207,7 @@ namespace EZBrain.Invoice
             Invoice.bPriceWithNoVat = Try(() => User.VatIncluded, "") == "1";
             Invoice.bClientNoVat = Try(() => User.NoVat, "") == true.ToString();
             Invoice.cAmount = _cAmount;
-            Invoice.cVat = bLines ? Try(() => User.TotalVat, 0m) : 0;
+            Invoice.cVat = (bLines ? Try(() => User.TotalVat, 0m) : 0) * (bCredit ? -1 : 1);
             Invoice.cDiscount = Try(() => User.Discount, 0m);
             Invoice.cAdvance = cDeducted;
             Invoice.cNikuyMasBaMakor = cWithheld;
@@ -271,6 +287,8 @@ namespace EZBrain.Invoice
             _lstAmounts = new List<decimal>();
             bool bVatOnTop = Try(() => User.VatIncluded, "") == "1";
             decimal cDiscount = Try(() => User.Discount, 0m);
+            // The lines a loader gave references the page does not hold (Invoice.lstInvoiceLines).
+            List<CInvoiceLine> lstLoaded = (Invoice.lstInvoiceLines ?? new List<CInvoiceLine>()).Where(l => l.iRefId > 0).ToList();
             for (int iLine = 0; iLine < User.InvoiceLines; iLine++)
             {
                 if (!User.InvoiceLineActive(iLine))
@@ -282,7 +300,8 @@ namespace EZBrain.Invoice
                     User.InvoiceLineAlertDesc(iLine);
                     return Refuse(Msg(96), MessageBoxIcon.Information);
                 }
-                if (bCheck && sDesc.Length > 0 && User.InvoiceLineItemInternalKey(iLine) == 0)
+                // The screen's rule (frmInvoice.9.cs:618): a ticked line's item must not read "0".
+                if (bCheck && sDesc.Length > 0 && Try(() => User.InvoiceLineItem(iLine), "") == "0")
                     return Refuse(Msg(91), MessageBoxIcon.Information);
                 if (sDesc.Length == 0 || cPrice == 0)
                     continue;
@@ -304,6 +323,17 @@ namespace EZBrain.Invoice
                 Line.iResItemId = User.InvoiceLineResItemId(iLine);
                 Line.eRefType = User.InvoiceLineRefType(iLine);
                 Line.iRefId = User.InvoiceLineRefId(iLine);
+                Line.iRefId2 = User.InvoiceLineRefId2(iLine);
+                // A line without references of its own keeps those its loader gave it (the
+                // owners' monthly charges: the extra and the payment index).
+                CInvoiceLine Loaded = Line.iRefId > 0 ? null : lstLoaded.FirstOrDefault(l => l.sDesc == sDesc && l.cPrice == cPrice);
+                if (Loaded != null)
+                {
+                    lstLoaded.Remove(Loaded);
+                    Line.eRefType = Loaded.eRefType;
+                    Line.iRefId = Loaded.iRefId;
+                    Line.iRefId2 = Loaded.iRefId2;
+                }
                 Line.iItemInternalKey = User.InvoiceLineItemInternalKey(iLine);
                 Line.eTaxBaseDocType = User.InvoiceLineTaxBaseDocType(iLine);
                 Line.iBaseDocId = User.InvoiceLineBaseDocId(iLine);
@@ -478,10 +508,16 @@ namespace EZBrain.Invoice
                     mdb.Execute("UPDATE InvoiceHeader SET cNikuyMasBaMakor = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2", Invoice.cNikuyMasBaMakor, _iItemId, iKey);
                 for (int i = 0; i < _lstLines.Count; i++)
                     mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty," +
-                        " iResItemId, iBaseDocType, iBaseDocId) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14)",
+                        " iResItemId, iBaseDocType, iBaseDocId, iRefId2) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15)",
                         _iItemId, iKey, _lstLines[i].iLineId, _lstLines[i].iRefType, _lstLines[i].iRefId, _lstLines[i].sDesc, _lstLines[i].iCurrency, _lstLines[i].cExchangeRate,
                         _lstAmounts[i], _lstLines[i].cVat, _lstLines[i].iItemInternalKey, _lstLines[i].iQty,
-                        _lstLines[i].iResItemId, (int)_lstLines[i].eTaxBaseDocType, _lstLines[i].iBaseDocId);
+                        _lstLines[i].iResItemId, (int)_lstLines[i].eTaxBaseDocType, _lstLines[i].iBaseDocId, _lstLines[i].iRefId2);
+                // The owners' monthly charges a document bills are marked with it, so the start
+                // (Program.cs, owners) offers them no more; a credit bills none.
+                if (_eType != eInvoiceType_t.CreditInvoice)
+                    foreach (CInvoiceLine Line in _lstLines.Where(l => l.eRefType == eRefType_t.RecurringExtraCharge && l.iRefId > 0))
+                        mdb.Execute("UPDATE ResMonthlyPayments SET iInvoiceInternalKey = @p0 WHERE iItemId = @p1 AND iRefType = 2 AND iRefId = @p2 AND iPaymentIndex = @p3",
+                            iKey, Line.iResItemId, Line.iRefId, Line.iRefId2);
                 foreach (CInvoiceTenderLine TenderLine in _lstTenders)
                 {
                     string[] asDetails = (TenderLine.sDetails ?? "").Split(';');

@@ -63,7 +63,9 @@ namespace EZBrain.Invoice
         short InvoiceLineResItemId(int Line);
         eRefType_t InvoiceLineRefType(int Line);
         int InvoiceLineRefId(int Line);
+        int InvoiceLineRefId2(int Line);
         int InvoiceLineItemInternalKey(int Line);
+        string InvoiceLineItem(int Line);
         eTaxBaseDocType_t InvoiceLineTaxBaseDocType(int Line);
         int InvoiceLineBaseDocId(int Line);
         void InvoiceLineAlertDesc(int Line);
@@ -81,6 +83,7 @@ namespace EZBrain.Invoice
         // The base documents
         int InvoiceCreditBasedOn { get; }
         int ServiceInvoiceBasedOn { get; }
+        bool InvoiceCreadit_ShowTenderArea { get; }
         int ExistInvoiceOrderId(short ItemId, int InvoiceInternalKey);
         bool HasPrevReciepts { get; }
         List<Reciept> Reciepts { get; }
