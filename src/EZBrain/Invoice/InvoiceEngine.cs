@@ -300,8 +300,9 @@ namespace EZBrain.Invoice
                     User.InvoiceLineAlertDesc(iLine);
                     return Refuse(Msg(96), MessageBoxIcon.Information);
                 }
-                // The screen's rule (frmInvoice.9.cs:618): a ticked line's item must not read "0".
-                if (bCheck && sDesc.Length > 0 && Try(() => User.InvoiceLineItem(iLine), "") == "0")
+                // The screen's rule (frmInvoice.9.cs:618): a ticked line's item must not read "0",
+                // unless its loader gave it an item the list lacks (an order's deposit line).
+                if (bCheck && sDesc.Length > 0 && Try(() => User.InvoiceLineItem(iLine), "") == "0" && User.InvoiceLineItemInternalKey(iLine) == 0)
                     return Refuse(Msg(91), MessageBoxIcon.Information);
                 if (sDesc.Length == 0 || cPrice == 0)
                     continue;
