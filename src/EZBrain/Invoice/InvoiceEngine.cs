@@ -444,13 +444,17 @@ namespace EZBrain.Invoice
 
         /// <summary>
         /// The card typed (or swiped) into payment row iRow: type (field 0), number (5), expiry
-        /// MM/YY (6), owner id (7); null when no number was typed.
+        /// MM/YY (6), owner id (7); null when no number was typed. A masked number (a swipe's token
+        /// request) is replaced by the full one the row keeps in CCNumber, as frmInvoice.10 does.
         /// </summary>
         private TenderCard TypedCard(int iRow)
         {
             string sCardNo = (Try(() => User.PaymentLineField(iRow, 5), "") ?? "").Trim();
             if (sCardNo.Length == 0)
                 return null;
+            string sCCNumber = Try(() => User.GetItemAttribute("tbs;5", iRow, "CCNumber"), "") ?? "";
+            if (sCardNo.Contains("XXXX") && sCCNumber.Length > 0)
+                sCardNo = sCCNumber;
             TenderCard Card = new TenderCard((short)iRow);
             Card.sCardNo = sCardNo;
             Card.sExp = (Try(() => User.PaymentLineField(iRow, 6), "") ?? "").Trim();
@@ -494,7 +498,8 @@ namespace EZBrain.Invoice
         private bool Write()
         {
             CMdb mdb = Data.mdb;
-            string sNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            // The document carries the date chosen on the screen, at the time of issue.
+            string sCreated = Invoice.dtValue.Date.Add(DateTime.Now.TimeOfDay).ToString("yyyy-MM-dd HH:mm:ss");
             mdb.Execute("BEGIN IMMEDIATE");
             try
             {
@@ -502,17 +507,22 @@ namespace EZBrain.Invoice
                 int iInvoiceId = Convert.ToInt32(mdb.Scalar("SELECT ifnull(max(iInvoiceId), 0) + 1 FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceType = @p1 AND iHPIndex = @p2",
                     _iItemId, (int)_eType, Invoice.iHPIndex));
                 mdb.Execute("INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceId, iInvoiceType, iResItemId, iOrderId, iClientId, dtCreated, cAmount," +
-                    " iHPIndex, iClerkId, bLocationHeadOffice, iCashRegistrNo, bHasTenderLines) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13)",
-                    _iItemId, iKey, iInvoiceId, (int)_eType, _iResItemId, _iOrderId, Invoice.iClientId, sNow, _cAmount,
-                    Invoice.iHPIndex, User.Clerk, Invoice.bLocationHeadOffice, Invoice.iCashRegistrNo, _lstTenders.Count > 0);
+                    " iHPIndex, iClerkId, bLocationHeadOffice, iCashRegistrNo, bHasTenderLines, cVat, cDiscount, bPriceWithNoVat, iAttribution, iCurrency, cExchangeRate)" +
+                    " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18, @p19)",
+                    _iItemId, iKey, iInvoiceId, (int)_eType, _iResItemId, _iOrderId, Invoice.iClientId, sCreated, _cAmount,
+                    Invoice.iHPIndex, User.Clerk, Invoice.bLocationHeadOffice, Invoice.iCashRegistrNo, _lstTenders.Count > 0,
+                    Invoice.cVat, Invoice.cDiscount, Invoice.bPriceWithNoVat, (int)Invoice.eAttribution, Invoice.iCurrency, Invoice.cExchangeRate);
                 if (Invoice.cNikuyMasBaMakor != 0)
                     mdb.Execute("UPDATE InvoiceHeader SET cNikuyMasBaMakor = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2", Invoice.cNikuyMasBaMakor, _iItemId, iKey);
                 for (int i = 0; i < _lstLines.Count; i++)
+                    // The unit price as typed (line currency, before VAT when the prices are) and the
+                    // line's discount in money over its quantity (none without a unit price).
                     mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty," +
-                        " iResItemId, iBaseDocType, iBaseDocId, iRefId2) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15)",
+                        " iResItemId, iBaseDocType, iBaseDocId, cUnitPrice, cDiscount, iRefId2) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17)",
                         _iItemId, iKey, _lstLines[i].iLineId, _lstLines[i].iRefType, _lstLines[i].iRefId, _lstLines[i].sDesc, _lstLines[i].iCurrency, _lstLines[i].cExchangeRate,
                         _lstAmounts[i], _lstLines[i].cVat, _lstLines[i].iItemInternalKey, _lstLines[i].iQty,
-                        _lstLines[i].iResItemId, (int)_lstLines[i].eTaxBaseDocType, _lstLines[i].iBaseDocId, _lstLines[i].iRefId2);
+                        _lstLines[i].iResItemId, (int)_lstLines[i].eTaxBaseDocType, _lstLines[i].iBaseDocId,
+                        _lstLines[i].cUnitPrice, _lstLines[i].cUnitPrice != 0 ? _lstLines[i].cDiscount : 0, _lstLines[i].iRefId2);
                 // The owners' monthly charges a document bills are marked with it, so the start
                 // (Program.cs, owners) offers them no more; a credit bills none.
                 if (_eType != eInvoiceType_t.CreditInvoice)
