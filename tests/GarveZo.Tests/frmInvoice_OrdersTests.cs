@@ -119,17 +119,22 @@ namespace GarveZo.Tests
         }
 
         [Theory]
-        [InlineData(DialogResult.OK, "הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", "950.00")]
-        [InlineData(DialogResult.No, "חדר 101,600.00", "600.00")]
-        public void OrderOfAClientWithOtherUnpaidOrders_AllOffered_YesCombines_NoTheOrder(DialogResult eAnswer, string sLines, string sTotal)
+        [InlineData(DialogResult.OK, "הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", "950", "0", "162:600:1;163:350:1")]
+        [InlineData(DialogResult.No, "חדר 102,350.00", "350", "163", "162:0:0;163:350:1")]
+        public void OrderOfAClientWithOtherUnpaidOrders_AllOffered_YesCombines_NoTheOrder(DialogResult eAnswer, string sLines, string sTotal, string sOrderId, string sPaid)
         {
-            CScreen s = new CScreen("frmInvoice", "order", "162");
+            CScreen s = new CScreen("frmInvoice", "order", "163");
             using (s)
             {
                 Assert.Equal(s.mdb.Msg(106, s.Token.eLang), CScreen.Answering(eAnswer, () => s.Show()));
                 s.Choose("ddlInvoiceType", "2");
                 Assert.Equal(sLines, Lines(s));
-                Assert.Equal(sTotal, s.Value("tbcPrice"));
+                Assert.Equal(sTotal + ".00", s.Value("tbcPrice"));
+                // The combined bill is the client's, not the order's it was opened from: each order
+                // its lines bill is paid its part.
+                string sKey = Issue(s, sTotal);
+                Assert.Equal(sOrderId + "," + sTotal, s.mdb.ExecuteScaler("select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                Assert.Equal(sPaid, s.mdb.ExecuteScaler("select group_concat(iOrderId||':'||cPaid||':'||bPaid, ';') from Orders where iOrderId in (162, 163)"));
             }
         }
 
@@ -175,7 +180,7 @@ namespace GarveZo.Tests
         }
 
         [Fact]
-        public void OrderInvoicesReport_ListsTheClientsInvoiceWithThePartItBilledToTheOrder()
+        public void BalancePanelAndOrderInvoicesReport_CountTheClientsInvoiceWithThePartItBilledToTheOrder()
         {
             string sDb;
             using (CScreen s1 = new CScreen("frmInvoice", "client", "162"))
@@ -185,9 +190,12 @@ namespace GarveZo.Tests
                 Issue(s1, "950");
                 sDb = s1.sDbFile;
             }
-            using (CScreen s = CScreen.Again(sDb, "frmInvoice", "order", "163"))
+            using (CScreen s = CScreen.Again(sDb, "frmInvoice", "order", "162"))
             {
                 CScreen.Answering(DialogResult.OK, () => s.Show());
+                // The panel: the order's total, what the client's document paid of it, the balance.
+                Assert.Equal("600.00₪|600.00₪|0.00₪", s.Doc.GetElementById("lblReservationTotal").InnerHtml + "|" +
+                    s.Doc.GetElementById("tbResBalance").InnerHtml + "|" + s.Doc.GetElementById("tdBalance").InnerHtml);
                 string sHtml = null;
                 CScreen.When<EZResMgr.frmSimpleHtml>(f => true, f =>
                 {
@@ -197,7 +205,7 @@ namespace GarveZo.Tests
                     f.Close();
                 });
                 s.Click("btOrderInvoices", 500);
-                Assert.Matches("חשבונית מס קבלה\\d+רותי שמעוני350.00", sHtml);
+                Assert.Matches("חשבונית מס קבלה\\d+רותי שמעוני600.00", sHtml);
             }
         }
 
@@ -213,9 +221,11 @@ namespace GarveZo.Tests
                 Assert.Equal(new[] { "קזז קבלה 1999", "300.00", "True", "2" }, new[] { s.Doc.GetElementById("lblReciept;0").InnerText,
                     s.Value("tbcAdvance;0"), s.Doc.GetElementById("chkAdvance;0").GetAttribute("checked"), s.Value("ddlInvoiceType") });
                 Assert.Contains("<option value=\"4\">חשבונית + קבלה</option>", s.Doc.GetElementById("ddlInvoiceType").OuterHtml);
-                // An invoice deducts the ticked advance; issued, the receipt pays it.
+                // The invoice-receipt asks for the price less the ticked advance; an invoice bills
+                // the whole and, issued, the receipt pays it.
+                Assert.Equal(new[] { "500.00", "500.00" }, new[] { s.Value("tbcPrice"), s.Value("TendercPrice;0") });
                 CScreen.Answering(DialogResult.OK, () => s.Choose("ddlInvoiceType", "0"));
-                Assert.Equal("500.00", s.Value("tbcPrice"));
+                Assert.Equal("800.00", s.Value("tbcPrice"));
                 CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500));
                 Assert.Equal("0,165,800", s.mdb.ExecuteScaler("select iInvoiceType||','||iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 309"));
                 Assert.Equal("309:116", s.mdb.ExecuteScaler("select group_concat(iBaseInvInternalKey||':'||iInvInternalKey) from InvoiceJoin where iLineStatus = 1"));
