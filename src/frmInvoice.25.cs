@@ -242,6 +242,24 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 		}
 	}
 
+	public string InvoiceTypeName
+	{
+		get
+		{
+			// The text of the type list's chosen option.
+			var htmlElement = webBrowser1.Document.GetElementById("ddlInvoiceType");
+			foreach (System.Windows.Forms.HtmlElement Option in htmlElement.Children)
+			{
+				if (Option.GetAttribute("value") == htmlElement.GetAttribute("value"))
+				{
+					return Option.InnerText;
+				}
+			}
+
+			return "";
+		}
+	}
+
 	public string Date
 	{
 		get

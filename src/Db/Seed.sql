@@ -94,7 +94,13 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('POS number', 1, 'מספר קופה'),
     ('ID', 1, 'ת.ז.'),
     ('business No.', 1, 'ח.פ.'),
-    ('Type', 1, 'סוג');
+    ('Type', 1, 'סוג'),
+    -- the payment rows' lists and labels (frmInvoice.12.cs), which the printout names too
+    ('PaymentMethod', 1, 'אמצעי תשלום'),
+    ('curr', 1, 'מטבע'),
+    ('NIS', 1, 'ש"ח'),
+    ('USD', 1, 'דולר'),
+    ('EURO', 1, 'אירו');
 
 INSERT INTO ExpensesTypes (iItemId, iExpenseId, sDesc, iExpenseType, cPartiality, cDepreciation, cVatPartiality, cPropOwner) VALUES
     (1, 1, 'חשמל', 0, 100, 0, 100, 100),

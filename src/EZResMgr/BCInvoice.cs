@@ -116,12 +116,12 @@ namespace EZResMgr
         }
 
         /// <summary>
-        /// The document's rows as XML: NewDataSet{InvoiceHeader, InvoiceLines..., InvoiceTender...}.
+        /// The document's rows: NewDataSet{InvoiceHeader, InvoiceLines..., InvoiceTender...}.
         /// </summary>
-        private string sXml(short iInvoiceItemId, int iKey)
+        private DataSet dsDoc(short iInvoiceItemId, int iKey)
         {
             if (iKey == 0)
-                return sXmlUnwritten();
+                return dsUnwritten();
             DataSet ds = new DataSet("NewDataSet");
             foreach (string sTable in new[] { "InvoiceHeader", "InvoiceLines", "InvoiceTender" })
             {
@@ -129,19 +129,21 @@ namespace EZResMgr
                 dt.TableName = sTable;
                 ds.Tables.Add(dt);
             }
-            return ds.GetXml();
+            return ds;
         }
 
         /// <summary>
         /// A document not written (a draft) in the same shape, from its own lines and payments.
         /// </summary>
-        private string sXmlUnwritten()
+        private DataSet dsUnwritten()
         {
             DataSet ds = new DataSet("NewDataSet");
             DataTable dtHeader = ds.Tables.Add("InvoiceHeader");
             dtHeader.Columns.Add("iInvoiceType", typeof(int));
             dtHeader.Columns.Add("cAmount", typeof(decimal));
-            dtHeader.Rows.Add((int)InvoiceType, cAmount);
+            dtHeader.Columns.Add("cVat", typeof(decimal));
+            dtHeader.Columns.Add("dtCreated", typeof(DateTime));
+            dtHeader.Rows.Add((int)InvoiceType, cAmount, cVat, dtValue);
             DataTable dtLines = ds.Tables.Add("InvoiceLines");
             dtLines.Columns.Add("sDesc");
             dtLines.Columns.Add("iQty", typeof(int));
@@ -153,9 +155,43 @@ namespace EZResMgr
             dtTender.Columns.Add("iTenderId", typeof(int));
             dtTender.Columns.Add("cAmount", typeof(decimal));
             dtTender.Columns.Add("iCurrency", typeof(int));
+            dtTender.Columns.Add("cExchangeRate", typeof(decimal));
             foreach (CInvoiceTenderLine TenderLine in lstTenderLines ?? new List<CInvoiceTenderLine>())
-                dtTender.Rows.Add(TenderLine.iTenderId, TenderLine.cAmount, TenderLine.iCurrency);
-            return ds.GetXml();
+                dtTender.Rows.Add(TenderLine.iTenderId, TenderLine.cAmount, TenderLine.iCurrency, TenderLine.cExchangeRate);
+            return ds;
+        }
+
+        /// <summary>
+        /// What the printout shows beside the rows, as the screen shows it: the type's name, the
+        /// business name and HP number, the client, the date; each payment's method and currency by
+        /// the names of the screen's payment lists (frmInvoice.12.cs) and its amount in that currency.
+        /// </summary>
+        private void AddNames(DataSet ds, InvoiceUser User, CItem Item, int iKey)
+        {
+            DataRow drHeader = ds.Tables["InvoiceHeader"].Rows[0];
+            string sClient = iKey == 0 ? (User == null ? "" : User.UserFullName) :
+                Convert.ToString(_mdb.Scalar("SELECT sFullName FROM Clients WHERE iItemId = @p0 AND iClientId = @p1", (int)Item.iParentItemId, drHeader["iClientId"]));
+            DataTable dtPrint = ds.Tables.Add("Print");
+            foreach (string sColumn in new[] { "sTypeName", "sBusinessName", "sHPNumber", "sClientName", "sDate" })
+                dtPrint.Columns.Add(sColumn);
+            dtPrint.Rows.Add(User == null ? "" : User.InvoiceTypeName, User == null ? "" : User.InvoiceBusinessName, User == null ? "" : User.HPNumber,
+                sClient, Convert.ToDateTime(drHeader["dtCreated"]).ToString("dd/MM/yyyy"));
+            DataTable dtTender = ds.Tables["InvoiceTender"];
+            dtTender.Columns.Add("sTenderName");
+            dtTender.Columns.Add("sCurrencyName");
+            dtTender.Columns.Add("cCurrencyAmount", typeof(decimal));
+            string[] asTenders = { "", "Cash", "check_payMath", "credit card", "bank transfer", "Vouchers" };
+            string[] asCurrencies = { "NIS", "USD", "EURO", "LIST" };
+            foreach (DataRow dr in dtTender.Rows)
+            {
+                int iTenderId = Convert.ToInt32(dr["iTenderId"]);
+                int iCurrency = Convert.ToInt32(dr["iCurrency"]);
+                decimal cRate = dr["cExchangeRate"] == DBNull.Value ? 1 : Convert.ToDecimal(dr["cExchangeRate"]);
+                dr["sTenderName"] = iTenderId > 0 && iTenderId < asTenders.Length ? _Token.Dictionary.Translate(asTenders[iTenderId], _Token.eLang) : iTenderId.ToString();
+                dr["sCurrencyName"] = iCurrency >= 0 && iCurrency < asCurrencies.Length ? _Token.Dictionary.Translate(asCurrencies[iCurrency], _Token.eLang) :
+                    Convert.ToString(_mdb.Scalar("SELECT sShortDesc FROM Currencies WHERE iCurrencyId = @p0", iCurrency));
+                dr["cCurrencyAmount"] = Math.Round(Convert.ToDecimal(dr["cAmount"]) / (cRate != 0 ? cRate : 1), 2);
+            }
         }
 
         /// <summary>
@@ -163,11 +199,19 @@ namespace EZResMgr
         /// </summary>
         public void PosPrinterPrint(BCDictionary Dictionary, CItem Item, int iKey, eLang_t eLang)
         {
+            PosPrinterPrint(Dictionary, Item, iKey, eLang, null);
+        }
+
+        /// <summary>
+        /// As above, headed with sTypeName, the type's name as the screen's type list shows it.
+        /// </summary>
+        public void PosPrinterPrint(BCDictionary Dictionary, CItem Item, int iKey, eLang_t eLang, string sTypeName)
+        {
             DataTable dt = _mdb.ds("SELECT iInvoiceId, iInvoiceType, cAmount, dtCreated FROM InvoiceHeader WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", (int)Item.iInvoiceItemId, iKey).Tables[0];
             if (dt.Rows.Count == 0)
                 return;
             DataRow dr = dt.Rows[0];
-            List<string> lstText = new List<string> { Item.sName, Dictionary.Translate(((eInvoiceType_t)Convert.ToInt32(dr["iInvoiceType"])).ToString(), eLang) + " " + dr["iInvoiceId"],
+            List<string> lstText = new List<string> { Item.sName, (string.IsNullOrEmpty(sTypeName) ? Dictionary.Translate(((eInvoiceType_t)Convert.ToInt32(dr["iInvoiceType"])).ToString(), eLang) : sTypeName) + " " + dr["iInvoiceId"],
                 Convert.ToDateTime(dr["dtCreated"]).ToString("dd/MM/yyyy HH:mm") };
             foreach (DataRow drLine in _mdb.ds("SELECT sDesc, iQty, cAmount FROM InvoiceLines WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1 ORDER BY iLineId", (int)Item.iInvoiceItemId, iKey).Tables[0].Rows)
                 lstText.Add(string.Format("{0} x{1} {2:0.00}", drLine["sDesc"], drLine["iQty"], drLine["cAmount"]));
@@ -178,11 +222,13 @@ namespace EZResMgr
         /// <summary>
         /// The document's printout: its rows drawn by Invoice.xsl into Invoice_<key>.htm in the data
         /// folder (the rows' XML in Invoice_<key>.xml when there is no stylesheet). bFirstPrint false
-        /// marks a copy.
+        /// marks a copy. The screen printing it (Owner) gives the names it shows.
         /// </summary>
         public void Print(Form Owner, CItem Item, int iKey, bool bPrint, object oAltPrn, bool bFirstPrint)
         {
-            string sDocXml = sXml(Item.iInvoiceItemId, iKey);
+            DataSet ds = dsDoc(Item.iInvoiceItemId, iKey);
+            AddNames(ds, Owner as InvoiceUser, Item, iKey);
+            string sDocXml = ds.GetXml();
             if (!bFirstPrint)
                 sDocXml = sDocXml.Replace("</NewDataSet>", "<bCopy>1</bCopy></NewDataSet>");
             string sXslPath = EZMiscForms.XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, "Invoice.xsl");

@@ -98,7 +98,13 @@ namespace GarveZo.Tests
                 Assert.Equal("2026-01-05,26.15,0,0,0,0,1", s.mdb.ExecuteScaler("select date(dtCreated)||','||round(cVat, 2)||','||cDiscount||','||bPriceWithNoVat||','||iAttribution||','||iCurrency||','||cExchangeRate from InvoiceHeader where iInvoiceInternalKey = 309"));
                 Assert.Equal("חדר 101,2,180,17,100,20;כרטיס לשמורה,1,50,0,50,0", s.mdb.ExecuteScaler("select group_concat(sDesc||','||iQty||','||cAmount||','||cVat||','||cUnitPrice||','||cDiscount, ';') from InvoiceLines where iInvoiceInternalKey = 309"));
                 Assert.Equal("1,100,0,1;2,129.5,1,3.7", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount||','||iCurrency||','||cExchangeRate, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
-                Assert.Contains("חדר 101", System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_309.htm")));
+                // The printout: business name and HP number, type and number, date, client,
+                // lines, VAT, total, the payments by their names and currencies.
+                string sPrint = System.Text.RegularExpressions.Regex.Replace(System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_309.htm")), @"\s*<[^>]+>\s*", "|");
+                foreach (string sShown in new[] { "מלון הים בע\"מ", "512345678", "חשבונית מס קבלה 2", "05/01/2026", "ישראל ישראלי", "|חדר 101||2||180.00|",
+                    "|כרטיס לשמורה||1||50.00|", "מע\"מ: 26.15", "סה\"כ: 230.00", "|מזומן||ש\"ח||100.00|", "|צ'ק||דולר||35.00|" })
+                    Assert.Contains(sShown, sPrint);
+                Assert.DoesNotContain("העתק", sPrint);
             }
             using (CScreen s = CScreen.Again(sDbFile, "frmInvoice").Show())
             {
@@ -117,6 +123,10 @@ namespace GarveZo.Tests
                 CScreen.Answering(DialogResult.OK, () => s.Click("btPrintDraft", 1500));
                 string sDraft = System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_0.htm"));
                 Assert.Contains("טיוטה", sDraft);
+                // A draft, not a copy, with the payment rows typed.
+                Assert.DoesNotContain("העתק", sDraft);
+                Assert.Contains("מזומן", sDraft);
+                Assert.Contains("דולר", sDraft);
                 Assert.Contains("חדר 101", sDraft);
                 Assert.Equal("308", s.mdb.ExecuteScaler("select max(iInvoiceInternalKey) from InvoiceHeader"));
             }

@@ -192,6 +192,8 @@ namespace GarveZo.Tests
                 string sPos = File.ReadAllText(Path.Combine(s.Token.sDataDir, "PosPrinter.txt"));
                 Assert.Contains("מספר אישור: " + sValidation, sPos);
                 Assert.Contains("סכום: 60.00", sPos);
+                // The document headed with its type's name as the screen's type list shows it.
+                Assert.Contains("חשבונית מס קבלה 2", sPos);
                 Assert.Contains("[cash drawer opened]", sPos.Substring(sPos.IndexOf(sValidation)));
             }
         }

@@ -125,7 +125,8 @@ namespace EZBrain.Invoice
 
         /// <summary>
         /// Reads and checks the document the way the screen's own checks (IsValidate) do, and
-        /// fills Invoice with it. A draft skips the POS number, the payments and the ID checks.
+        /// fills Invoice with it. A draft skips the POS number, the payments and the ID checks; it
+        /// shows the payment rows as typed.
         /// </summary>
         private bool Fill(bool bDraft)
         {
@@ -138,14 +139,14 @@ namespace EZBrain.Invoice
             bool bReceipt = _eType == eInvoiceType_t.Receipt;
             bool bCredit = _eType == eInvoiceType_t.CreditInvoice;
             // A credit invoice's payment area counts when its box is ticked (frmInvoice.11.cs:93).
-            bool bPayments = !bDraft && (bReceipt || _eType == eInvoiceType_t.eInvoiceReciept || bCredit && Try(() => User.InvoiceCreadit_ShowTenderArea, false));
+            bool bPayments = bReceipt || _eType == eInvoiceType_t.eInvoiceReciept || bCredit && Try(() => User.InvoiceCreadit_ShowTenderArea, false);
             bool bLines = !bReceipt || User.ReceiptWithDetails;
 
             if (Try(() => User.UserFullName, "").Trim().Length == 0)
                 return Refuse(Word("mandatory") + " - " + Word("Client"), MessageBoxIcon.Exclamation);
             if (!bDraft && User.CashRegistrNo == -1)
                 return Refuse(Word("mandatory") + " - " + Word("POS number"), MessageBoxIcon.Exclamation);
-            if (!ReadTenders(bPayments) || !ReadLines(!bReceipt, bLines))
+            if (!ReadTenders(bPayments, bDraft) || !ReadLines(!bReceipt, bLines))
                 return false;
 
             decimal cLines = _lstAmounts.Sum();
@@ -165,11 +166,11 @@ namespace EZBrain.Invoice
 
             if (!bReceipt && cTotal <= 0)
                 return Refuse(Word("mandatory") + " - " + Word("amount"), MessageBoxIcon.Exclamation);
-            if (bPayments && cPaid <= 0)
+            if (!bDraft && bPayments && cPaid <= 0)
                 return Refuse(Word("mandatory") + " - " + Word("amount"), MessageBoxIcon.Exclamation);
             // Msg 38: an invoice-receipt, and a receipt that closes invoices or lists lines, must
             // be paid in full (within 1).
-            if (bPayments && (!bReceipt || User.RecieptClosingInvoices || (bLines && cTotal > 0)) && Math.Abs(cPaid - cDue) >= 1)
+            if (!bDraft && bPayments && (!bReceipt || User.RecieptClosingInvoices || (bLines && cTotal > 0)) && Math.Abs(cPaid - cDue) >= 1)
                 return Refuse(Msg(38), MessageBoxIcon.Information);
             if (!bDraft && User.InvMustHaveID && !bReceipt && cTotal >= User.InvMustHaveIDAmoint && Try(() => User.ID, "").Trim().Length <= 1)
                 return Refuse(Word("mandatory") + " - " + Word("ID") + " / " + Word("business No."), MessageBoxIcon.Exclamation);
@@ -225,9 +226,10 @@ namespace EZBrain.Invoice
         /// <summary>
         /// The payment rows with an amount, in the country's currency. Detail fields per type:
         /// cash 1 (remark), cheque 5 (number, bank, branch, account, date), transfer 2, voucher 2
-        /// (type, number); they are kept joined by ';'.
+        /// (type, number); they are kept joined by ';'. A draft refuses none: it leaves out a row
+        /// it cannot read.
         /// </summary>
-        private bool ReadTenders(bool bPayments)
+        private bool ReadTenders(bool bPayments, bool bDraft)
         {
             _lstTenders = new List<CInvoiceTenderLine>();
             _lstTenderRows = new List<int>();
@@ -238,11 +240,13 @@ namespace EZBrain.Invoice
             for (int iRow = 0; iRow < lstPayments.Count; iRow++)
             {
                 Payment Pay = lstPayments[iRow];
-                if (Pay.Type == 0 && Pay.Amount != 0)
+                if (Pay.Type == 0 && Pay.Amount != 0 && !bDraft)
                     return Refuse(Msg(116), MessageBoxIcon.Information);
                 if (Pay.Type == 0 || Pay.Amount <= 0)
                     continue;
                 decimal cRate = Rate(Pay.Currency);
+                if (cRate == 0 && bDraft)
+                    continue;
                 if (cRate == 0)
                     return Refuse(Msg(84), MessageBoxIcon.Information);
                 int iFields = 0;
@@ -257,9 +261,9 @@ namespace EZBrain.Invoice
                 for (int iField = 0; iField < iFields; iField++)
                     asFields[iField] = Try(() => User.PaymentLineField(iRow, iField), "") ?? "";
                 DateTime dtCheque;
-                if (Pay.Type == (int)eTenderType_t.Check && !DateTime.TryParse(asFields[4], out dtCheque))
+                if (!bDraft && Pay.Type == (int)eTenderType_t.Check && !DateTime.TryParse(asFields[4], out dtCheque))
                     return Refuse(Word("mandatory") + " - " + Word("date"), MessageBoxIcon.Exclamation);
-                if (Pay.Type == (int)eTenderType_t.Voucher && asFields[0].Length <= 1)
+                if (!bDraft && Pay.Type == (int)eTenderType_t.Voucher && asFields[0].Length <= 1)
                     return Refuse(Word("Vouchers") + " - " + Word("Type") + ", - " + Word("mandatory"), MessageBoxIcon.Exclamation);
 
                 CInvoiceTenderLine TenderLine = new CInvoiceTenderLine();
@@ -633,7 +637,7 @@ namespace EZBrain.Invoice
 
         /// <summary>
         /// Prints the document: to the POS printer when the settings ask for it for this kind of
-        /// slip, otherwise as the screen's printout (a draft is never the first print).
+        /// slip, otherwise as the screen's printout (a draft is marked a draft, not a copy).
         /// </summary>
         private bool Print(bool bDraft)
         {
@@ -642,9 +646,9 @@ namespace EZBrain.Invoice
                 ePrnSlipType_t eSlip = _eType == eInvoiceType_t.Receipt ? ePrnSlipType_t.ePrnSlipType_Receipt :
                     _eType == eInvoiceType_t.eInvoiceReciept ? ePrnSlipType_t.ePrnSlipType_Invoice_Receipt : ePrnSlipType_t.ePrnSlipType_Invoice;
                 if (!bDraft && User.PosPrinter && User.PosPrint(eSlip))
-                    Invoice.PosPrinterPrint(User.Dictionary, User.GetItem(User.GGlobalsItemItemId), Invoice.iInvoiceInternalKey, (eLang_t)User.Lang);
+                    Invoice.PosPrinterPrint(User.Dictionary, User.GetItem(User.GGlobalsItemItemId), Invoice.iInvoiceInternalKey, (eLang_t)User.Lang, Try(() => User.InvoiceTypeName, ""));
                 else
-                    User.InvoicePrint(Invoice, true, !bDraft, 0);
+                    User.InvoicePrint(Invoice, true, true, 0);
                 return true;
             }
             catch (Exception e)

@@ -26,6 +26,10 @@ namespace EZBrain.Invoice
         int Clerk { get; }
         short Lang { get; }
         BCDictionary Dictionary { get; }
+        // The names the screen shows: its type list's choice, the business name and HP number.
+        string InvoiceTypeName { get; }
+        string InvoiceBusinessName { get; }
+        string HPNumber { get; }
         CItem GetItem(short ItemId);
         string Reference { get; }
         string Date { get; }
