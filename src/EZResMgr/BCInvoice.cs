@@ -115,6 +115,11 @@ namespace EZResMgr
                 iClientId, DateTime.Now, cAmount, iHPIndex, iUserId, bLocationHeadOffice, iCashRegistrNo);
         }
 
+        // A stored line's amount (IL.cAmount: its price in its currency, the document's VAT basis,
+        // before the document's discount) in the country's currency, VAT included, after the discount.
+        private const string sLineAmount = "round(IL.cAmount * ifnull(IL.cExchangeRate, 1) * (1 - ifnull(IH.cDiscount, 0) / 100.0)" +
+            " * CASE WHEN IH.bPriceWithNoVat = 1 THEN 1 + ifnull(IL.cVat, 0) / 100.0 ELSE 1 END, 2)";
+
         /// <summary>
         /// The document's rows: NewDataSet{InvoiceHeader, InvoiceLines..., InvoiceTender...}.
         /// </summary>
@@ -129,6 +134,17 @@ namespace EZResMgr
                 dt.TableName = sTable;
                 ds.Tables.Add(dt);
             }
+            // A line prints its amount in the country's currency, VAT included, after the document's
+            // discount: its stored price (its currency, the document's VAT basis) converted.
+            DataTable dtLines = ds.Tables["InvoiceLines"];
+            DataTable dtAmounts = _mdb.ds("SELECT " + sLineAmount + " AS cLineAmount FROM InvoiceLines AS IL INNER JOIN InvoiceHeader AS IH ON IH.iItemId = IL.iItemId" +
+                " AND IH.iInvoiceInternalKey = IL.iInvoiceInternalKey WHERE IL.iItemId = @p0 AND IL.iInvoiceInternalKey = @p1 ORDER BY IL.iLineId", (int)iInvoiceItemId, iKey).Tables[0];
+            int iOrdinal = dtLines.Columns["cAmount"].Ordinal;
+            dtLines.Columns.Remove("cAmount");
+            dtLines.Columns.Add("cAmount", typeof(decimal)).SetOrdinal(iOrdinal);
+            DataView dvLines = new DataView(dtLines, "", "iLineId", DataViewRowState.CurrentRows);
+            for (int i = 0; i < dvLines.Count && i < dtAmounts.Rows.Count; i++)
+                dvLines[i]["cAmount"] = Convert.ToDecimal(dtAmounts.Rows[i]["cLineAmount"]);
             return ds;
         }
 
@@ -213,7 +229,8 @@ namespace EZResMgr
             DataRow dr = dt.Rows[0];
             List<string> lstText = new List<string> { Item.sName, (string.IsNullOrEmpty(sTypeName) ? Dictionary.Translate(((eInvoiceType_t)Convert.ToInt32(dr["iInvoiceType"])).ToString(), eLang) : sTypeName) + " " + dr["iInvoiceId"],
                 Convert.ToDateTime(dr["dtCreated"]).ToString("dd/MM/yyyy HH:mm") };
-            foreach (DataRow drLine in _mdb.ds("SELECT sDesc, iQty, cAmount FROM InvoiceLines WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1 ORDER BY iLineId", (int)Item.iInvoiceItemId, iKey).Tables[0].Rows)
+            foreach (DataRow drLine in _mdb.ds("SELECT IL.sDesc, IL.iQty, " + sLineAmount + " AS cAmount FROM InvoiceLines AS IL INNER JOIN InvoiceHeader AS IH ON IH.iItemId = IL.iItemId" +
+                " AND IH.iInvoiceInternalKey = IL.iInvoiceInternalKey WHERE IL.iItemId = @p0 AND IL.iInvoiceInternalKey = @p1 ORDER BY IL.iLineId", (int)Item.iInvoiceItemId, iKey).Tables[0].Rows)
                 lstText.Add(string.Format("{0} x{1} {2:0.00}", drLine["sDesc"], drLine["iQty"], drLine["cAmount"]));
             lstText.Add(Dictionary.Translate("Total", eLang) + " " + Convert.ToDecimal(dr["cAmount"]).ToString("0.00"));
             MyClasses.CPrintingProcs.PosPrintLines(_Token, _mdb, lstText);

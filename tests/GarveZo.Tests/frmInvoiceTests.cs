@@ -207,12 +207,16 @@ namespace GarveZo.Tests
                 Assert.Equal("117.00", s.Value("tbcPriceAfterVat"));
                 Assert.Equal("17.00", s.Value("tbcVat"));
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
-                Assert.Equal("117,117,100,17,1", s.mdb.ExecuteScaler("select H.cAmount||','||L.cAmount||','||L.cUnitPrice||','||H.cVat||','||H.bPriceWithNoVat from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 309"));
+                // The line keeps its price as the screen shows it, before VAT.
+                Assert.Equal("117,100,100,17,1", s.mdb.ExecuteScaler("select H.cAmount||','||L.cAmount||','||L.cUnitPrice||','||H.cVat||','||H.bPriceWithNoVat from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 309"));
             }
             using (CScreen s = CScreen.Again(sDbFile, "frmInvoice", "credit", "309").Show())
             {
-                // The credit takes the invoice's prices-before-VAT mode from its header.
-                Assert.Equal("1", s.Value("ddlVatIncluded"));
+                // The credit takes the invoice's prices-before-VAT mode from its header, its line's
+                // unit price and price, and credits what the invoice billed.
+                Assert.Equal(new[] { "1", "100.00", "100.00", "117.00" }, new[] { s.Value("ddlVatIncluded"), s.Value("tbcUnitPrice;0"), s.Value("tbcPrice;0"), s.Value("tbcPriceAfterVat") });
+                Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
+                Assert.Equal("3,-117,-100,-17,1", s.mdb.ExecuteScaler("select H.iInvoiceType||','||H.cAmount||','||L.cAmount||','||H.cVat||','||H.bPriceWithNoVat from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 310"));
             }
         }
 

@@ -96,10 +96,11 @@ SELECT 0
 SELECT 0
 ~
 -- Part 26: the documents issued on the orders in tmpIncomeDetailed_GroupBy (the order's item is
--- the document's iResItemId): the VAT amount their lines hold, and whether the order's client
--- pays no VAT.
+-- the document's iResItemId): the VAT amount their lines hold (each line's price, stored in its
+-- currency and the document's VAT basis, in the country's currency with VAT, after the document's
+-- discount), and whether the order's client pays no VAT.
 SELECT T.iItemId, T.iOrderId, IH.iInvoiceType, IH.cAmount,
-       ifnull((SELECT sum(IL.cAmount * IL.cVat / (100 + IL.cVat)) FROM InvoiceLines AS IL
+       ifnull((SELECT sum(round(IL.cAmount * ifnull(IL.cExchangeRate, 1) * (1 - ifnull(IH.cDiscount, 0) / 100.0) * CASE WHEN IH.bPriceWithNoVat = 1 THEN 1 + ifnull(IL.cVat, 0) / 100.0 ELSE 1 END, 2) * IL.cVat / (100 + IL.cVat)) FROM InvoiceLines AS IL
                WHERE IL.iItemId = IH.iItemId AND IL.iInvoiceInternalKey = IH.iInvoiceInternalKey), 0) AS cVat,
        ifnull((SELECT C.bNoVat FROM Orders AS O
                INNER JOIN Clients AS C ON C.iItemId = (SELECT iParentItemId FROM Items WHERE iItemId = O.iItemId) AND C.iClientId = O.iClientId

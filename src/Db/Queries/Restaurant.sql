@@ -13,6 +13,8 @@ SELECT 0
 -- A meal given in the board price (amount 0) counts at its configured price per meal: the code
 -- rewrites the "then 0" of its placeholder key (-1 to -4) to the item and price. Ends in its
 -- WHERE clause, which the code extends by the item or sub-department filter.
+-- IL.cAmount: a line's amount in the country's currency, VAT included, after the document's discount
+-- (its stored price, in its currency and the document's VAT basis, converted).
 SELECT IH.iResItemId AS iItemId, IH.iInvoiceId, IH.iInvoiceType, IH.dtCreated, IL.iItemInternalKey,
     ifnull(EX.sDesc, IL.sDesc) AS sItemName, ifnull(EX.iSubDeptId, 0) AS iSubDeptId, D.sDesc AS sSubDeptName, IL.iQty,
     IL.cAmount + IL.iQty * CASE
@@ -22,7 +24,10 @@ SELECT IH.iResItemId AS iItemId, IH.iInvoiceId, IH.iInvoiceType, IH.dtCreated, I
         when IL.cAmount = 0 and IL.iItemInternalKey = -4 then 0
         ELSE 0 END AS cAmount
 FROM InvoiceHeader AS IH
-INNER JOIN InvoiceLines AS IL ON IL.iItemId = IH.iItemId AND IL.iInvoiceInternalKey = IH.iInvoiceInternalKey
+INNER JOIN (SELECT L.iItemId, L.iInvoiceInternalKey, L.iItemInternalKey, L.sDesc, L.iQty,
+        round(L.cAmount * ifnull(L.cExchangeRate, 1) * (1 - ifnull(H.cDiscount, 0) / 100.0) * CASE WHEN H.bPriceWithNoVat = 1 THEN 1 + ifnull(L.cVat, 0) / 100.0 ELSE 1 END, 2) AS cAmount
+    FROM InvoiceLines AS L INNER JOIN InvoiceHeader AS H ON H.iItemId = L.iItemId AND H.iInvoiceInternalKey = L.iInvoiceInternalKey) AS IL
+    ON IL.iItemId = IH.iItemId AND IL.iInvoiceInternalKey = IH.iInvoiceInternalKey
 LEFT JOIN Extras AS EX ON EX.iItemId = IH.iResItemId AND EX.iExtraId = IL.iItemInternalKey
 LEFT JOIN Departments AS D ON D.iItemId = EX.iItemId AND D.iDepartmentId = EX.iSubDeptId
 WHERE (@bHeadOffice = 1 OR IH.iResItemId = @iItemId) AND IH.iHPIndex = @iHPIndex
@@ -33,7 +38,10 @@ WHERE (@bHeadOffice = 1 OR IH.iResItemId = @iItemId) AND IH.iHPIndex = @iHPIndex
 -- same documents, most sold first.
 SELECT IL.iItemInternalKey, ifnull(EX.sDesc, max(IL.sDesc)) AS sItemName, sum(IL.iQty) AS iQty, sum(IL.cAmount) AS cAmount
 FROM InvoiceHeader AS IH
-INNER JOIN InvoiceLines AS IL ON IL.iItemId = IH.iItemId AND IL.iInvoiceInternalKey = IH.iInvoiceInternalKey
+INNER JOIN (SELECT L.iItemId, L.iInvoiceInternalKey, L.iItemInternalKey, L.sDesc, L.iQty,
+        round(L.cAmount * ifnull(L.cExchangeRate, 1) * (1 - ifnull(H.cDiscount, 0) / 100.0) * CASE WHEN H.bPriceWithNoVat = 1 THEN 1 + ifnull(L.cVat, 0) / 100.0 ELSE 1 END, 2) AS cAmount
+    FROM InvoiceLines AS L INNER JOIN InvoiceHeader AS H ON H.iItemId = L.iItemId AND H.iInvoiceInternalKey = L.iInvoiceInternalKey) AS IL
+    ON IL.iItemId = IH.iItemId AND IL.iInvoiceInternalKey = IH.iInvoiceInternalKey
 LEFT JOIN Extras AS EX ON EX.iItemId = IH.iResItemId AND EX.iExtraId = IL.iItemInternalKey
 WHERE (@bHeadOffice = 1 OR IH.iResItemId = @iItemId) AND IH.iHPIndex = @iHPIndex
     AND IH.dtCreated >= '@dtStart' AND IH.dtCreated < '@dtEnd'

@@ -519,12 +519,14 @@ namespace EZBrain.Invoice
                 if (Invoice.cNikuyMasBaMakor != 0)
                     mdb.Execute("UPDATE InvoiceHeader SET cNikuyMasBaMakor = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2", Invoice.cNikuyMasBaMakor, _iItemId, iKey);
                 for (int i = 0; i < _lstLines.Count; i++)
-                    // The unit price as typed (line currency, before VAT when the prices are) and the
-                    // line's discount in money over its quantity (none without a unit price).
+                    // The line's price as the screen shows it (its currency, before VAT when the
+                    // prices are, after its own discount, before the document's; with the document's
+                    // sign), as the files read it back (frmInvoiceInvCreadit.cs); the unit price as
+                    // typed and the line's discount in money over its quantity (none without a unit price).
                     mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty," +
                         " iResItemId, iBaseDocType, iBaseDocId, cUnitPrice, cDiscount, iRefId2) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17)",
                         _iItemId, iKey, _lstLines[i].iLineId, _lstLines[i].iRefType, _lstLines[i].iRefId, _lstLines[i].sDesc, _lstLines[i].iCurrency, _lstLines[i].cExchangeRate,
-                        _lstAmounts[i], _lstLines[i].cVat, _lstLines[i].iItemInternalKey, _lstLines[i].iQty,
+                        Math.Round(_lstLines[i].cPrice, 2), _lstLines[i].cVat, _lstLines[i].iItemInternalKey, _lstLines[i].iQty,
                         _lstLines[i].iResItemId, (int)_lstLines[i].eTaxBaseDocType, _lstLines[i].iBaseDocId,
                         _lstLines[i].cUnitPrice, _lstLines[i].cUnitPrice != 0 ? _lstLines[i].cDiscount : 0, _lstLines[i].iRefId2);
                 // The owners' monthly charges a document bills are marked with it, so the start
