@@ -158,7 +158,7 @@ CREATE TABLE InvoiceLines (
     sDesc nvarchar(200),
     iCurrency smallint,
     cExchangeRate money,
-    cAmount money,                     -- VAT included
+    cAmount money,                     -- the price as the screen shows it: line currency, before VAT when the header's prices are, before its discount
     cVat money,                        -- VAT percent
     iItemInternalKey int DEFAULT 0,    -- the item sold (Extras.iExtraId), 0: none
     iQty smallint DEFAULT 1,
