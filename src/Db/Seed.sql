@@ -432,3 +432,20 @@ INSERT INTO Clients (iItemId, iClientId, sFullName, bNoVat, sTel1, sEmailAdd, sA
     (1, 21, 'שרה פרץ', 0, '04-6371234', '', '', '');
 -- the country's currency by its code, as the Bank of Israel's rates (automatic rates) need it
 UPDATE Currencies SET sShortDesc = 'ILS' WHERE iItemId = 1 AND iCurrencyId = 0;
+
+-- The other words the screens and reports translate (Translate("...")).
+INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
+    ('Adult', 1, 'מבוגר'), ('Child', 1, 'ילד'), ('Amount', 1, 'סכום'), ('Balance', 1, 'יתרה'),
+    ('Balance refund', 1, 'החזר יתרה'), ('CouponCompany', 1, 'חברת שוברים'),
+    ('Credit - invoice credit', 1, 'זיכוי - חשבונית'), ('EOD', 1, 'סוף יום'),
+    ('InvoiceLine', 1, 'שורת חשבונית'), ('LIST', 1, 'רשימה'), ('Line Discount', 1, 'הנחת שורה'),
+    ('MonthlyPayment', 1, 'תשלום חודשי'), ('MoreInfo', 1, 'פרטים נוספים'), ('Next', 1, 'הבא'),
+    ('NoVat', 1, 'ללא מע"מ'), ('Note', 1, 'שים לב'), ('Notice', 1, 'הודעה'), ('Only', 1, 'בלבד'),
+    ('Paid - by Reciept', 1, 'שולם - בקבלה'), ('Paid - by invoice', 1, 'שולם - בחשבונית'),
+    ('Paid - by invoice reciept', 1, 'שולם - בחשבונית מס קבלה'), ('Percent', 1, 'אחוז'),
+    ('Reciepts', 1, 'קבלות'), ('Site', 1, 'אתר'), ('VAT', 1, 'מע"מ'), ('acc_short', 1, 'חשבון'),
+    ('bank_short', 1, 'בנק'), ('br_short', 1, 'סניף'), ('check #', 1, 'מס'' שיק'),
+    ('check date', 1, 'תאריך שיק'), ('dates range', 1, 'טווח תאריכים'), ('item', 1, 'פריט'),
+    ('month', 1, 'חודש'), ('ref', 1, 'אסמכתא'), ('rooms', 1, 'חדרים'),
+    ('tempOffLine', 1, 'עבודה זמנית ללא חיבור לשרת'), ('thisMonth', 1, 'החודש'), ('type', 1, 'סוג'),
+    ('all', 1, 'הכל'), ('and', 1, 'וגם');

@@ -105,7 +105,7 @@ namespace GarveZo.Tests
 
         [Theory]
         [InlineData(DialogResult.No, "טל טורס", "False", "חדר 101 - דני כהן,600.00;ארוחת ערב,100.00", "819.00")]
-        [InlineData(DialogResult.OK, "דני כהן", "True", "VAT,119.00", "119.00")]
+        [InlineData(DialogResult.OK, "דני כהן", "True", "מע\"מ,119.00", "119.00")]
         public void AgentOrderBeforeVat_NonVatToVatOffered_NoBillsTheOrder_YesTheVatToTheBookingClient(DialogResult eAnswer, string sClient, string sVat100, string sLines, string sTotal)
         {
             CScreen s = new CScreen("frmInvoice", "order", "166");
