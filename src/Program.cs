@@ -31,6 +31,7 @@ namespace GarveZo
             token.GeneralEvent.Raised += (sEvent, sParams) => CLogger.Log("GeneralEvent " + sEvent + " " + sParams);
             // Shown modal, as the screens are dialogs that close by setting DialogResult.
             Screen(args, token, mdb).ShowDialog();
+            mdb.Close();
         }
 
         /// <summary>

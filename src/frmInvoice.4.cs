@@ -388,7 +388,7 @@ namespace GarveZo
                                 htmlElement2.SetAttribute("value", (cPrice - cAdvances).ToString("N2"));
                             }
                             // Tender 0 gets the amount due only where a tender area applies. On a
-                            // proforma invoice this depends on its checkbox. On a receipt it
+                            // credit invoice this depends on its checkbox. On a receipt it
                             // depends on mixed or detailed mode and on having no closing-invoice
                             // list.
                             if (this._eInvoiceType == eInvoiceType_t.Refaund || this._eInvoiceType == eInvoiceType_t.eInvoiceReciept || (this._eInvoiceType == eInvoiceType_t.eCreditInvoice && webBrowser1.Document.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") == true.ToString()) || (this._eInvoiceType == eInvoiceType_t.Reciept && (_Params.bRecieptsMixMode || _Params.bPrintRecieptDetails) && this._lstRecieptClosingInvoices == null))

@@ -182,11 +182,8 @@ namespace EZBrain.Invoice
             if (bCredit)
             {
                 _cAmount = -_cAmount;
-                for (int i = 0; i < _lstLines.Count; i++)
-                {
-                    _lstAmounts[i] = -_lstAmounts[i];
-                    _lstLines[i].cPrice = -_lstLines[i].cPrice;
-                }
+                foreach (CInvoiceLine Line in _lstLines)
+                    Line.cPrice = -Line.cPrice;
                 foreach (CInvoiceTenderLine TenderLine in _lstTenders)
                     TenderLine.cAmount = -TenderLine.cAmount;
             }
