@@ -30,7 +30,7 @@ namespace EZBrain
                 mdb.Execute("UPDATE Orders SET cPaid = (SELECT ifnull(sum(IH.cAmount - CASE WHEN IH.iInvoiceType = 2 THEN (SELECT ifnull(sum(IJ.cAmount), 0) FROM InvoiceJoin AS IJ" +
                     " WHERE IJ.iItemId = IH.iItemId AND IJ.iBaseInvInternalKey = IH.iInvoiceInternalKey AND IJ.iLineStatus = 1) ELSE 0 END), 0)" +
                     " FROM InvoiceHeader AS IH WHERE IH.iItemId = @p0 AND IH.iOrderId = @p2 AND IH.iInvoiceType IN (1, 2))" +
-                    " + (SELECT ifnull(sum(round(IL.cAmount * ifnull(IL.cExchangeRate, 1) * (1 - ifnull(IH.cDiscount, 0) / 100.0) * CASE WHEN IH.bPriceWithNoVat = 1 THEN 1 + ifnull(IL.cVat, 0) / 100.0 ELSE 1 END, 2)), 0) FROM InvoiceHeader AS IH INNER JOIN InvoiceLines AS IL ON IH.iItemId = IL.iItemId AND IH.iInvoiceInternalKey = IL.iInvoiceInternalKey" +
+                    " + (SELECT ifnull(sum(" + EZResMgr.BCInvoice.sLineAmount + "), 0) FROM InvoiceHeader AS IH INNER JOIN InvoiceLines AS IL ON IH.iItemId = IL.iItemId AND IH.iInvoiceInternalKey = IL.iInvoiceInternalKey" +
                     " WHERE IH.iItemId = @p0 AND IH.iOrderId = 0 AND IH.iInvoiceType IN (1, 2) AND IL.iResItemId = @p1 AND IL.iBaseDocType = 100 AND IL.iBaseDocId = @p2)" +
                     " WHERE iItemId = @p1 AND iOrderId = @p2 AND iLineType = 0", (int)iInvoiceItemId, iItemId, iOrderId);
                 mdb.Execute("UPDATE Orders SET bPaid = (cPaid > 0 AND cPaid >= ifnull(cPrice, 0))" +

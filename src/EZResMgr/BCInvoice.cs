@@ -117,7 +117,7 @@ namespace EZResMgr
 
         // A stored line's amount (IL.cAmount: its price in its currency, the document's VAT basis,
         // before the document's discount) in the country's currency, VAT included, after the discount.
-        private const string sLineAmount = "round(IL.cAmount * ifnull(IL.cExchangeRate, 1) * (1 - ifnull(IH.cDiscount, 0) / 100.0)" +
+        public const string sLineAmount = "round(IL.cAmount * ifnull(IL.cExchangeRate, 1) * (1 - ifnull(IH.cDiscount, 0) / 100.0)" +
             " * CASE WHEN IH.bPriceWithNoVat = 1 THEN 1 + ifnull(IL.cVat, 0) / 100.0 ELSE 1 END, 2)";
 
         /// <summary>
