@@ -53,6 +53,9 @@ namespace GarveZo
             CInfoToken token = new CInfoToken(mdb, Convert.ToInt16(settings["ItemId"]), Convert.ToInt32(settings["ClerkId"]),
                 (eLang_t)Enum.Parse(typeof(eLang_t), settings["Lang"]), AppMode.Local,
                 Path.Combine(sBase, settings["HtmlDir"]), sDataDir);
+            // The station's card terminal and its password: the item's parameters, as the Z report reads them.
+            EZBrain.CreditCard.EzCreditService.EzTerminalNumber = mdb.GetParam(token.iItemId, eParam.sEZCredit_TermId.ToString());
+            EZBrain.CreditCard.EzCreditService.EzTerminalPass = mdb.GetParam(token.iItemId, eParam.sEZCredit_TermPwd.ToString());
             // The host opens the cash drawer the screens ask for (the one on the receipt printer).
             CMdb mdbDrawer = mdb;
             token.GeneralEvent.Raised += (sEvent, sParams) =>

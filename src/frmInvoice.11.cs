@@ -460,6 +460,26 @@ namespace GarveZo
                                 i++;
                                 oHElement = webBrowser1.Document.GetElementById("ddliItemInternalKey;" + i);
                             }
+
+                            // The other fields get what LoadNewLine built them with: text fields
+                            // their key and focus handlers, the no-VAT box and the currency list
+                            // their click and double click, row 0's box and item list their click.
+                            foreach (string sName in new string[] { "tbiQty;", "tbcDiscount;", "tbcUnitPrice;", "chkNoVat;", "ddliLinesCurrency;" })
+                                for (i = 1; (oHElement = webBrowser1.Document.GetElementById(sName + i)) != null; i++)
+                                    if (sName.StartsWith("tb"))
+                                    {
+                                        oHElement.KeyPress += new HtmlElementEventHandler(e_KeyPress);
+                                        oHElement.LostFocus += new HtmlElementEventHandler(e_LostFocus);
+                                        oHElement.GotFocus += new HtmlElementEventHandler(e_GotFocus);
+                                    }
+                                    else
+                                    {
+                                        oHElement.Click += new HtmlElementEventHandler(e_Click);
+                                        oHElement.DoubleClick += new HtmlElementEventHandler(eNew_DoubleClick);
+                                    }
+                            foreach (string sId0 in new string[] { "chkNoVat;0", "ddliItemInternalKey;0" })
+                                if ((oHElement = webBrowser1.Document.GetElementById(sId0)) != null)
+                                    oHElement.Click += new HtmlElementEventHandler(e_Click);
                         }
                     }
 

@@ -270,7 +270,7 @@ namespace GarveZo
                 if (_Params.eLineDiscountType == eLineDiscountType_t.ItemPrice)
                     InVline.cDiscount = cDiscount;
                 else
-                    InVline.cDiscount = EZMisc.CMisc.DiscountPercent(InVline.cUnitPrice, (int)InVline.iQty, InVline.cDiscount);
+                    InVline.cDiscount = EZMisc.CMisc.DiscountPercent(InVline.cUnitPrice, (int)InVline.iQty, cDiscount);
                 // The form shows the original total. The N2 format uses the current culture's
                 // separators.
                 webBrowser1.Document.GetElementById("tbcPrice;" + e.ToString()).SetAttribute("value", cTotalPrice.ToString("N2"));

@@ -15,7 +15,9 @@ INSERT INTO Currencies (iItemId, iCurrencyId, sCurrencySymbol, sShortDesc, sDesc
 INSERT INTO Params (iItemId, sName, sValue) VALUES
     (0, 'cVat', '17'),
     (0, 'iCountryCurrency', '0'),
-    (1, 'cVat', '17');
+    (1, 'cVat', '17'),
+    (1, 'sEZCredit_TermId', '0880001'),
+    (1, 'sEZCredit_TermPwd', 'Tr0880001');
 
 INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('full', 1, 'מלא'),

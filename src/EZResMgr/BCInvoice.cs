@@ -134,17 +134,8 @@ namespace EZResMgr
                 dt.TableName = sTable;
                 ds.Tables.Add(dt);
             }
-            // A line prints its amount in the country's currency, VAT included, after the document's
-            // discount: its stored price (its currency, the document's VAT basis) converted.
-            DataTable dtLines = ds.Tables["InvoiceLines"];
-            DataTable dtAmounts = _mdb.ds("SELECT " + sLineAmount + " AS cLineAmount FROM InvoiceLines AS IL INNER JOIN InvoiceHeader AS IH ON IH.iItemId = IL.iItemId" +
-                " AND IH.iInvoiceInternalKey = IL.iInvoiceInternalKey WHERE IL.iItemId = @p0 AND IL.iInvoiceInternalKey = @p1 ORDER BY IL.iLineId", (int)iInvoiceItemId, iKey).Tables[0];
-            int iOrdinal = dtLines.Columns["cAmount"].Ordinal;
-            dtLines.Columns.Remove("cAmount");
-            dtLines.Columns.Add("cAmount", typeof(decimal)).SetOrdinal(iOrdinal);
-            DataView dvLines = new DataView(dtLines, "", "iLineId", DataViewRowState.CurrentRows);
-            for (int i = 0; i < dvLines.Count && i < dtAmounts.Rows.Count; i++)
-                dvLines[i]["cAmount"] = Convert.ToDecimal(dtAmounts.Rows[i]["cLineAmount"]);
+            // A line prints its stored price, as the screen showed it; the header's discount, VAT and
+            // total follow it.
             return ds;
         }
 
@@ -159,14 +150,16 @@ namespace EZResMgr
             dtHeader.Columns.Add("cAmount", typeof(decimal));
             dtHeader.Columns.Add("cVat", typeof(decimal));
             dtHeader.Columns.Add("dtCreated", typeof(DateTime));
-            dtHeader.Rows.Add((int)InvoiceType, cAmount, cVat, dtValue);
+            dtHeader.Columns.Add("cDiscount", typeof(decimal));
+            dtHeader.Columns.Add("cNikuyMasBaMakor", typeof(decimal));
+            dtHeader.Rows.Add((int)InvoiceType, cAmount, cVat, dtValue, cDiscount, cNikuyMasBaMakor);
             DataTable dtLines = ds.Tables.Add("InvoiceLines");
             dtLines.Columns.Add("sDesc");
             dtLines.Columns.Add("iQty", typeof(int));
             dtLines.Columns.Add("cAmount", typeof(decimal));
             dtLines.Columns.Add("cVat", typeof(decimal));
             foreach (CInvoiceLine Line in lstInvoiceLines ?? new List<CInvoiceLine>())
-                dtLines.Rows.Add(Line.sDesc, Line.iQty, Line.cPrice * Line.cExchangeRate, Line.cVat);
+                dtLines.Rows.Add(Line.sDesc, Line.iQty, Line.cPrice, Line.cVat);
             DataTable dtTender = ds.Tables.Add("InvoiceTender");
             dtTender.Columns.Add("iTenderId", typeof(int));
             dtTender.Columns.Add("cAmount", typeof(decimal));

@@ -1,6 +1,7 @@
 <?xml version="1.0" encoding="utf-8"?>
 <!-- The printout of a document (BCInvoice.Print): the business, the document's type, number and
-     date, its client, lines, VAT and total, and its payments by the names the screen shows
+     date, its client, lines as the screen showed them, discount, VAT and total, and its payments
+     (and the tax withheld beside them) by the names the screen shows
      (Print: the screen's names; InvoiceTender's sTenderName, sCurrencyName). -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
 <xsl:output method="html" encoding="utf-8"/>
@@ -30,6 +31,7 @@
     <tr><td><xsl:value-of select="sDesc"/></td><td><xsl:value-of select="iQty"/></td><td><xsl:value-of select="format-number(cAmount, '0.00')"/></td><td><xsl:value-of select="cVat"/></td></tr>
   </xsl:for-each>
 </table>
+<xsl:if test="InvoiceHeader/cDiscount != 0"><p>הנחה %: <xsl:value-of select="InvoiceHeader/cDiscount"/></p></xsl:if>
 <p>מע"מ: <xsl:value-of select="format-number(sum(InvoiceHeader/cVat), '0.00')"/></p>
 <p>סה"כ: <xsl:value-of select="format-number(InvoiceHeader/cAmount, '0.00')"/></p>
 <xsl:if test="InvoiceTender">
@@ -38,6 +40,9 @@
   <xsl:for-each select="InvoiceTender">
     <tr><td><xsl:value-of select="sTenderName"/></td><td><xsl:value-of select="sCurrencyName"/></td><td><xsl:value-of select="format-number(cCurrencyAmount, '0.00')"/></td></tr>
   </xsl:for-each>
+  <xsl:if test="InvoiceHeader/cNikuyMasBaMakor != 0">
+    <tr><td>ניכוי מס במקור</td><td></td><td><xsl:value-of select="format-number(InvoiceHeader/cNikuyMasBaMakor, '0.00')"/></td></tr>
+  </xsl:if>
 </table>
 </xsl:if>
 </body>

@@ -209,6 +209,10 @@ namespace GarveZo.Tests
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 // The line keeps its price as the screen shows it, before VAT.
                 Assert.Equal("117,100,100,17,1", s.mdb.ExecuteScaler("select H.cAmount||','||L.cAmount||','||L.cUnitPrice||','||H.cVat||','||H.bPriceWithNoVat from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 309"));
+                // Printed as the screen showed it: the line before VAT, then VAT and total.
+                string sPrint = System.Text.RegularExpressions.Regex.Replace(System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_309.htm")), @"\s*<[^>]+>\s*", "|");
+                foreach (string sShown in new[] { "|חדר 101||1||100.00|", "מע\"מ: 17.00", "סה\"כ: 117.00" })
+                    Assert.Contains(sShown, sPrint);
             }
             using (CScreen s = CScreen.Again(sDbFile, "frmInvoice", "credit", "309").Show())
             {
@@ -217,6 +221,28 @@ namespace GarveZo.Tests
                 Assert.Equal(new[] { "1", "100.00", "100.00", "117.00" }, new[] { s.Value("ddlVatIncluded"), s.Value("tbcUnitPrice;0"), s.Value("tbcPrice;0"), s.Value("tbcPriceAfterVat") });
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
                 Assert.Equal("3,-117,-100,-17,1", s.mdb.ExecuteScaler("select H.iInvoiceType||','||H.cAmount||','||L.cAmount||','||H.cVat||','||H.bPriceWithNoVat from InvoiceHeader H join InvoiceLines L on L.iInvoiceInternalKey = H.iInvoiceInternalKey where H.iInvoiceInternalKey = 310"));
+            }
+        }
+
+        [Fact]
+        public void CreditOfAnInvoiceReceipt_LinesKeepTheirDiscounts_TheBasesPaymentsRepaidWithTheirDetails()
+        {
+            string sDbFile;
+            using (CScreen s = new CScreen("frmInvoice").Show())
+            {
+                sDbFile = s.sDbFile;
+                Lines(s);
+                Payment(s, 0, "4", "230", "0");
+                s.Type("tbs;0;0", "12");
+                s.Type("tbs;1;0", "98765");
+                Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
+            }
+            using (CScreen s = CScreen.Again(sDbFile, "frmInvoice", "credit", "309").Show())
+            {
+                Assert.Equal("100.00,2,10.00,180.00;50.00,1,,50.00", string.Join(";", new[] { 0, 1 }.Select(n => string.Join(",", new[] { "tbcUnitPrice;", "tbiQty;", "tbcDiscount;", "tbcPrice;" }.Select(sId => s.Value(sId + n))))));
+                Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
+                Assert.Equal("3,-230", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 310"));
+                Assert.Equal("4,-230,12;98765", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount||','||sDetails, ';') from InvoiceTender where iInvoiceInternalKey = 310"));
             }
         }
 

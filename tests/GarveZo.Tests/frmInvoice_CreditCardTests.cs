@@ -141,17 +141,12 @@ namespace GarveZo.Tests
                 // company 2 (Visa), one payment, nothing charged, the masked number, expiry, the cancel's approval number.
                 Assert.Equal("2,1,0,XXXXXXXXXXXX1111,1230", string.Join(",", asDetails[0], asDetails[2], asDetails[3], asDetails[5], asDetails[6]));
                 Assert.Matches("^[0-9]{7}$", asDetails[9]);
-                // One request reached the terminal: the cancel of its last charge, no new charge.
-                Assert.Matches("^[0-9: -]+;;CancelLastTransaction;1111;50;0;1;000;" + asDetails[9] + ";" + sCharge + "\r?\n$", Journal(s).Substring(iJournal));
+                // One request reached the item's terminal: the cancel of its last charge, no new charge.
+                Assert.Matches("^[0-9: -]+;0880001;CancelLastTransaction;1111;50;0;1;000;" + asDetails[9] + ";" + sCharge + "\r?\n$", Journal(s).Substring(iJournal));
                 Assert.Contains(asDetails[9], File.ReadAllText(Path.Combine(s.Token.sDataDir, "EZreditSlip.dat")));
 
-                // The Z report checks the card line against the item's terminal's own list: the
-                // document's row alone verifies nothing; a charge there on that number does.
-                string sTerminal = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                s.mdb.Execute("INSERT INTO Params (iItemId, sName, sValue) VALUES (1, 'sEZCredit_TermId', @p0), (1, 'sEZCredit_TermPwd', 'pwd')", sTerminal);
-                Assert.Equal("0,0", Verified(s, asDetails[9]));
-                EarlierCharge(sTerminal, "Goodwill", asDetails[9]);
-                Assert.Equal("1,1", Verified(s, asDetails[9]));
+                // The Z report finds the card line in that terminal's own list: a cancel (status 2).
+                Assert.Equal("1,2", Verified(s, asDetails[9]));
             }
         }
 
@@ -218,8 +213,8 @@ namespace GarveZo.Tests
                 Assert.Equal("3,30", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount, ';') from InvoiceTender where iInvoiceInternalKey = 309"));
                 // The cancel and the refusal, each once, and never a charge.
                 string[] asSent = Journal(s).Substring(iJournal).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => string.Join(";", l.Trim().Split(';').Skip(1))).ToArray();
-                Assert.Equal(new[] { ";CancelLastTransaction;1111;30;0;1;000;" + s.Doc.GetElementById("TendercPrice;0").GetAttribute("sValidationNumber") + ";" + sCharge,
-                    ";CancelLastTransaction;4444;20;0;1;904;" }, asSent);
+                Assert.Equal(new[] { "0880001;CancelLastTransaction;1111;30;0;1;000;" + s.Doc.GetElementById("TendercPrice;0").GetAttribute("sValidationNumber") + ";" + sCharge,
+                    "0880001;CancelLastTransaction;4444;20;0;1;904;" }, asSent);
             }
         }
 

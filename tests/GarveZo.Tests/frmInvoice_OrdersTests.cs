@@ -60,6 +60,32 @@ namespace GarveZo.Tests
         }
 
         [Fact]
+        public void SwitchedFromTheReceipt_EveryFieldOfTheRebuiltLinesRecomputes()
+        {
+            using (CScreen s = new CScreen("frmInvoice", "order", "161"))
+            {
+                // The receipt's markup rebuilt the lines: quantity, discount and unit price count.
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                s.Choose("ddlInvoiceType", "2");
+                s.Type("tbiQty;1", "2");
+                Assert.Equal("1,000.00|1,520.00", s.Value("tbcPrice;1") + "|" + s.Value("tbcPrice"));
+                s.Type("tbcDiscount;2", "50");
+                Assert.Equal("60.00|1,460.00", s.Value("tbcPrice;2") + "|" + s.Value("tbcPrice"));
+                s.Type("tbcUnitPrice;1", "300");
+                Assert.Equal("600.00|1,060.00", s.Value("tbcPrice;1") + "|" + s.Value("tbcPrice"));
+            }
+            using (CScreen s = new CScreen("frmInvoice", "order", "166"))
+            {
+                // Row 0's no-VAT box: only the dinner's VAT is left.
+                CScreen.Answering(DialogResult.No, () => s.Show());
+                s.Choose("ddlInvoiceType", "2");
+                Assert.Equal("119.00", s.Value("tbcVat"));
+                s.Click("chkNoVat;0");
+                Assert.Equal("17.00", s.Value("tbcVat"));
+            }
+        }
+
+        [Fact]
         public void Client_TwoUnpaidOrders_OneInvoiceForBoth_BothPaid()
         {
             CScreen s = new CScreen("frmInvoice", "client", "162");

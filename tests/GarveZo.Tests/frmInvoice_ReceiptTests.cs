@@ -119,6 +119,9 @@ namespace GarveZo.Tests
                 Assert.Equal("", Issue(s));
                 // The receipt closes 1,800: 1,710 paid and 90 withheld.
                 Assert.Equal("1800,90", s.mdb.ExecuteScaler("select cAmount||','||cNikuyMasBaMakor from InvoiceHeader where iInvoiceInternalKey = 309"));
+                // The printout adds up: the withheld tax beside the payment.
+                string sPrint = System.Text.RegularExpressions.Regex.Replace(System.IO.File.ReadAllText(System.IO.Path.Combine(s.Token.sDataDir, "Invoice_309.htm")), @"\s*<[^>]+>\s*", "|");
+                Assert.Contains("סה\"כ: 1800.00||||אמצעי תשלום||מטבע||סכום||||מזומן||ש\"ח||1710.00||||ניכוי מס במקור||||90.00|", sPrint);
             }
         }
 

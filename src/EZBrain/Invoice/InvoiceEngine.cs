@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using EZCommon;
@@ -139,14 +140,17 @@ namespace EZBrain.Invoice
             bool bReceipt = _eType == eInvoiceType_t.Receipt;
             bool bCredit = _eType == eInvoiceType_t.CreditInvoice;
             // A credit invoice's payment area counts when its box is ticked (frmInvoice.11.cs:93).
-            bool bPayments = bReceipt || _eType == eInvoiceType_t.eInvoiceReciept || bCredit && Try(() => User.InvoiceCreadit_ShowTenderArea, false);
+            // A credit of an invoice-receipt repays the base's own payment rows (FillRecieptCredit).
+            bool bBaseTenders = bCredit && User.InvoiceCreditBasedOn > 0 && Convert.ToInt32(Data.mdb.Scalar("SELECT ifnull(max(iInvoiceType), -1) FROM InvoiceHeader" +
+                " WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1", User.InvoiceItemId, User.InvoiceCreditBasedOn)) == (int)eInvoiceType_t.eInvoiceReciept;
+            bool bPayments = bReceipt || _eType == eInvoiceType_t.eInvoiceReciept || bBaseTenders || bCredit && Try(() => User.InvoiceCreadit_ShowTenderArea, false);
             bool bLines = !bReceipt || User.ReceiptWithDetails;
 
             if (Try(() => User.UserFullName, "").Trim().Length == 0)
                 return Refuse(Word("mandatory") + " - " + Word("Client"), MessageBoxIcon.Exclamation);
             if (!bDraft && User.CashRegistrNo == -1)
                 return Refuse(Word("mandatory") + " - " + Word("POS number"), MessageBoxIcon.Exclamation);
-            if (!ReadTenders(bPayments, bDraft) || !ReadLines(!bReceipt, bLines))
+            if (!ReadTenders(bPayments, bDraft, bBaseTenders) || !ReadLines(!bReceipt, bLines))
                 return false;
 
             decimal cLines = _lstAmounts.Sum();
@@ -224,15 +228,28 @@ namespace EZBrain.Invoice
         /// The payment rows with an amount, in the country's currency. Detail fields per type:
         /// cash 1 (remark), cheque 5 (number, bank, branch, account, date), transfer 2, voucher 2
         /// (type, number); they are kept joined by ';'. A draft refuses none: it leaves out a row
-        /// it cannot read.
+        /// it cannot read. With bBaseTenders the credited base's rows are taken instead, as they
+        /// are stored (the credit negates them), each counted as charged before.
         /// </summary>
-        private bool ReadTenders(bool bPayments, bool bDraft)
+        private bool ReadTenders(bool bPayments, bool bDraft, bool bBaseTenders)
         {
             _lstTenders = new List<CInvoiceTenderLine>();
             _lstTenderRows = new List<int>();
             _lstTenderCharged = new List<bool>();
             if (!bPayments)
                 return true;
+            if (bBaseTenders)
+            {
+                foreach (DataRow dr in Data.mdb.ds("SELECT iTenderId, cAmount, sDetails, iCurrency, cExchangeRate FROM InvoiceTender WHERE iItemId = @p0 AND iInvoiceInternalKey = @p1 ORDER BY iLineId",
+                    User.InvoiceItemId, User.InvoiceCreditBasedOn).Tables[0].Rows)
+                {
+                    _lstTenders.Add(new CInvoiceTenderLine { iTenderId = Convert.ToInt32(dr["iTenderId"]), cAmount = Convert.ToDecimal(dr["cAmount"]), sDetails = Convert.ToString(dr["sDetails"]),
+                        iCurrency = Convert.ToInt16(dr["iCurrency"]), cExchangeRate = Convert.ToDecimal(dr["cExchangeRate"]) });
+                    _lstTenderRows.Add(-1);
+                    _lstTenderCharged.Add(true);
+                }
+                return true;
+            }
             List<Payment> lstPayments = Try(() => User.Payments, new List<Payment>());
             for (int iRow = 0; iRow < lstPayments.Count; iRow++)
             {
