@@ -231,18 +231,20 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen("frmInvoice").Show())
             {
                 sDbFile = s.sDbFile;
-                Lines(s);
-                Payment(s, 0, "4", "230", "0");
+                s.Type("tbsUserFullName", "ישראל ישראלי");
+                Line(s, 0, "1~1~1", "חדר 101", "2", "300", "10");
+                Line(s, 1, "1~2~2", "כרטיס לשמורה", "2", "50", "0");
+                Payment(s, 0, "4", "640", "0");
                 s.Type("tbs;0;0", "12");
                 s.Type("tbs;1;0", "98765");
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
             }
             using (CScreen s = CScreen.Again(sDbFile, "frmInvoice", "credit", "309").Show())
             {
-                Assert.Equal("100.00,2,10.00,180.00;50.00,1,,50.00", string.Join(";", new[] { 0, 1 }.Select(n => string.Join(",", new[] { "tbcUnitPrice;", "tbiQty;", "tbcDiscount;", "tbcPrice;" }.Select(sId => s.Value(sId + n))))));
+                Assert.Equal("300.00,2,10.00,540.00;50.00,2,,100.00", string.Join(";", new[] { 0, 1 }.Select(n => string.Join(",", new[] { "tbcUnitPrice;", "tbiQty;", "tbcDiscount;", "tbcPrice;" }.Select(sId => s.Value(sId + n))))));
                 Assert.Equal("", CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500)));
-                Assert.Equal("3,-230", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 310"));
-                Assert.Equal("4,-230,12;98765", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount||','||sDetails, ';') from InvoiceTender where iInvoiceInternalKey = 310"));
+                Assert.Equal("3,-640", s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount from InvoiceHeader where iInvoiceInternalKey = 310"));
+                Assert.Equal("4,-640,12;98765", s.mdb.ExecuteScaler("select group_concat(iTenderId||','||cAmount||','||sDetails, ';') from InvoiceTender where iInvoiceInternalKey = 310"));
             }
         }
 

@@ -64,7 +64,7 @@ namespace GarveZo.Tests
         {
             using (CScreen s = new CScreen("frmInvoice", "order", "161"))
             {
-                // The receipt's markup rebuilt the lines: quantity, discount and unit price count.
+                // The receipt's markup rebuilt the lines: quantity, discount, unit price and row 0's no-VAT box count.
                 CScreen.Answering(DialogResult.OK, () => s.Show());
                 s.Choose("ddlInvoiceType", "2");
                 s.Type("tbiQty;1", "2");
@@ -73,15 +73,9 @@ namespace GarveZo.Tests
                 Assert.Equal("60.00|1,460.00", s.Value("tbcPrice;2") + "|" + s.Value("tbcPrice"));
                 s.Type("tbcUnitPrice;1", "300");
                 Assert.Equal("600.00|1,060.00", s.Value("tbcPrice;1") + "|" + s.Value("tbcPrice"));
-            }
-            using (CScreen s = new CScreen("frmInvoice", "order", "166"))
-            {
-                // Row 0's no-VAT box: only the dinner's VAT is left.
-                CScreen.Answering(DialogResult.No, () => s.Show());
-                s.Choose("ddlInvoiceType", "2");
-                Assert.Equal("119.00", s.Value("tbcVat"));
+                Assert.Equal("154.02", s.Value("tbcVat"));
                 s.Click("chkNoVat;0");
-                Assert.Equal("17.00", s.Value("tbcVat"));
+                Assert.Equal("95.90", s.Value("tbcVat"));
             }
         }
 
