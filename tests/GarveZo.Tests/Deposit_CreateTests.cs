@@ -19,7 +19,7 @@ namespace GarveZo.Tests
 
         private static string Lines(CScreen s, int iDepositId)
         {
-            return s.mdb.ExecuteScaler("select group_concat(iInvoiceTenderLineId) from (select iInvoiceTenderLineId from DepositLines where iItemId = 1 and iDepositId = " + iDepositId + " order by iInvoiceTenderLineId)");
+            return System.Convert.ToString(s.mdb.Scalar("select group_concat(iInvoiceTenderLineId) from (select iInvoiceTenderLineId from DepositLines where iItemId = 1 and iDepositId = @p0 order by iInvoiceTenderLineId)", iDepositId));
         }
 
         [Fact]

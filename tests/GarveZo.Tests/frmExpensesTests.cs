@@ -191,7 +191,7 @@ namespace GarveZo.Tests
                 DataTable dt = Lines(s);
                 DataRow drParent = dt.Rows[0];
                 Assert.True((bool)drParent["bHasChilds"]);
-                DataRow[] aChilds = dt.Select("iParentLineId = " + drParent["iLineId"]);
+                DataRow[] aChilds = dt.Rows.Cast<DataRow>().Where(dr => dr["iParentLineId"].Equals(drParent["iLineId"])).ToArray();
                 Assert.True(aChilds.Length >= 9);
                 Assert.All(aChilds, dr => Assert.Equal(1, ((DateTime)dr["dtValue"]).DayOfYear));
                 Assert.Equal(10000m, Math.Round(dt.Rows.Cast<DataRow>().Sum(dr => (decimal)dr["cAmount"]), 2));

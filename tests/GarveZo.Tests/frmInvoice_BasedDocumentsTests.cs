@@ -178,8 +178,12 @@ namespace GarveZo.Tests
                 Assert.Equal("20:181:0;20:181:1", s.mdb.ExecuteScaler("select group_concat(iRefType||':'||iRefId||':'||iRefId2, ';') from InvoiceLines where iItemId = 1 and iInvoiceInternalKey = 309"));
                 Assert.Equal("309,309", s.mdb.ExecuteScaler("select group_concat(iInvoiceInternalKey) from ResMonthlyPayments where iItemId = 1 and iOrderId = 182"));
             }
+            // Opened again, the owner's charges are offered no more: only the one blank line.
             using (CScreen s = CScreen.Again(sDbFile, "frmInvoice", "owners", "182").Show())
-                Assert.Equal("", s.Value("tbsDesc;0") + s.Value("tbsDesc;1"));
+            {
+                Assert.Equal("0|||0.00", Line(s, 0));
+                Assert.Null(s.Doc.GetElementById("tbsDesc;1"));
+            }
         }
 
         [Fact]

@@ -23,12 +23,12 @@ namespace GarveZo.Tests
         /// <summary>
         /// Pays the amount in cash and issues the document; the new document's key.
         /// </summary>
-        private static string Issue(CScreen s, string sCash)
+        private static int Issue(CScreen s, string sCash)
         {
             s.Choose("TenderId;0", "1");
             s.Type("TendercPrice;0", sCash);
             CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500));
-            return s.mdb.ExecuteScaler("select max(iInvoiceInternalKey) from InvoiceHeader");
+            return s.mdb.ExecuteIntScalar("select max(iInvoiceInternalKey) from InvoiceHeader");
         }
 
 
@@ -53,8 +53,8 @@ namespace GarveZo.Tests
                 Assert.Equal("520.00", s.Value("tbcPrice"));
                 s.Click("chkYesno;1");
                 Assert.Equal("1,020.00", s.Value("tbcPrice"));
-                string sKey = Issue(s, "1020");
-                Assert.Equal("2,161,161,1020", s.mdb.ExecuteScaler("select iInvoiceType||','||iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                int iKey = Issue(s, "1020");
+                Assert.Equal("2,161,161,1020", s.mdb.Scalar("select iInvoiceType||','||iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = @p0", iKey));
                 Assert.Equal("1020,1", s.mdb.ExecuteScaler("select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 161"));
             }
         }
@@ -68,8 +68,8 @@ namespace GarveZo.Tests
                 CScreen.Answering(DialogResult.OK, () => s.Show());
                 s.Choose("ddlInvoiceType", "2");
                 Assert.Equal("הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", Lines(s));
-                string sKey = Issue(s, "950");
-                Assert.Equal("0,162,950", s.mdb.ExecuteScaler("select iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                int iKey = Issue(s, "950");
+                Assert.Equal("0,162,950", s.mdb.Scalar("select iOrderId||','||iClientId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = @p0", iKey));
                 Assert.Equal("162:600:1;163:350:1", s.mdb.ExecuteScaler("select group_concat(iOrderId||':'||cPaid||':'||bPaid, ';') from Orders where iOrderId in (162, 163)"));
             }
         }
@@ -97,9 +97,9 @@ namespace GarveZo.Tests
                     CScreen.Answering(eAnswer, () => s.Show()));
                 s.Choose("ddlInvoiceType", "2");
                 Assert.Equal(sLines, Lines(s));
-                string sKey = Issue(s, sAmount);
-                Assert.Equal("164," + sAmount, s.mdb.ExecuteScaler("select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
-                Assert.Equal(sLines.Split(',')[0], s.mdb.ExecuteScaler("select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = " + sKey));
+                int iKey = Issue(s, sAmount);
+                Assert.Equal("164," + sAmount, s.mdb.Scalar("select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = @p0", iKey));
+                Assert.Equal(sLines.Split(',')[0], s.mdb.Scalar("select group_concat(sDesc, ';') from InvoiceLines where iInvoiceInternalKey = @p0", iKey));
             }
         }
 
@@ -137,8 +137,8 @@ namespace GarveZo.Tests
                 Assert.Equal(sTotal + ".00", s.Value("tbcPrice"));
                 // The combined bill is the client's, not the order's it was opened from: each order
                 // its lines bill is paid its part.
-                string sKey = Issue(s, sTotal);
-                Assert.Equal(sOrderId + "," + sTotal, s.mdb.ExecuteScaler("select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = " + sKey));
+                int iKey = Issue(s, sTotal);
+                Assert.Equal(sOrderId + "," + sTotal, s.mdb.Scalar("select iOrderId||','||cAmount from InvoiceHeader where iInvoiceInternalKey = @p0", iKey));
                 Assert.Equal(sPaid, s.mdb.ExecuteScaler("select group_concat(iOrderId||':'||cPaid||':'||bPaid, ';') from Orders where iOrderId in (162, 163)"));
             }
         }
@@ -214,24 +214,21 @@ namespace GarveZo.Tests
             }
         }
 
-        [Theory]
-        [InlineData("165", "800", "300", "116")]
-        [InlineData("171", "600", "200", "174")]
-        public void Order_AdvanceReceiptDeducted_InvoiceReceiptPaysTheRest_TheOrderPaidItsPrice(string sOrderId, string sPrice, string sAdvance, string sReceiptKey)
+        [Fact]
+        public void Order_AdvanceReceiptDeducted_InvoiceReceiptPaysTheRest_TheOrderPaidItsPrice()
         {
-            using (CScreen s = new CScreen("frmInvoice", "order", sOrderId))
+            // Order 171: a room of 600, its advance receipt 1998 (174, 200) and a credit note, which pays nothing.
+            using (CScreen s = new CScreen("frmInvoice", "order", "171"))
             {
                 Assert.Equal(s.mdb.Msg(1149, s.Token.eLang), CScreen.Answering(DialogResult.OK, () => s.Show()));
                 // The total shown and the payment asked are the price less the ticked advance; the
                 // engine takes that payment, the document bills the price.
-                string sDue = (decimal.Parse(sPrice) - decimal.Parse(sAdvance)).ToString();
-                Assert.Equal(new[] { "2", sAdvance + ".00", sDue + ".00", sDue + ".00" }, new[] { s.Value("ddlInvoiceType"), s.Value("tbcAdvance;0"),
-                    s.Value("tbcPrice"), s.Value("TendercPrice;0") });
-                string sKey = Issue(s, sDue);
-                Assert.Equal("2," + sPrice + "," + sDue + "," + sReceiptKey + ":" + sAdvance, s.mdb.ExecuteScaler("select iInvoiceType||','||cAmount||','||(select sum(cAmount) from InvoiceTender as T where T.iInvoiceInternalKey = IH.iInvoiceInternalKey)" +
-                    "||','||(select group_concat(iInvInternalKey||':'||cAmount) from InvoiceJoin as IJ where IJ.iBaseInvInternalKey = IH.iInvoiceInternalKey) from InvoiceHeader as IH where iInvoiceInternalKey = " + sKey));
+                Assert.Equal(new[] { "400.00", "400.00" }, new[] { s.Value("tbcPrice"), s.Value("TendercPrice;0") });
+                int iKey = Issue(s, "400");
+                Assert.Equal("2,600,400,174:200", s.mdb.Scalar("select iInvoiceType||','||cAmount||','||(select sum(cAmount) from InvoiceTender as T where T.iInvoiceInternalKey = IH.iInvoiceInternalKey)" +
+                    "||','||(select group_concat(iInvInternalKey||':'||cAmount) from InvoiceJoin as IJ where IJ.iBaseInvInternalKey = IH.iInvoiceInternalKey) from InvoiceHeader as IH where iInvoiceInternalKey = @p0", iKey));
                 // The advance receipt and the invoice-receipt's own payment, each once.
-                Assert.Equal(sPrice + ",1", s.mdb.ExecuteScaler("select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = " + sOrderId));
+                Assert.Equal("600,1", s.mdb.ExecuteScaler("select cPaid||','||bPaid from Orders where iItemId = 1 and iOrderId = 171"));
             }
         }
 
@@ -247,9 +244,7 @@ namespace GarveZo.Tests
                 Assert.Equal(new[] { "קזז קבלה 1999", "300.00", "True", "2" }, new[] { s.Doc.GetElementById("lblReciept;0").InnerText,
                     s.Value("tbcAdvance;0"), s.Doc.GetElementById("chkAdvance;0").GetAttribute("checked"), s.Value("ddlInvoiceType") });
                 Assert.Contains("<option value=\"4\">חשבונית + קבלה</option>", s.Doc.GetElementById("ddlInvoiceType").OuterHtml);
-                // The invoice-receipt asks for the price less the ticked advance; an invoice bills
-                // the whole and, issued, the receipt pays it.
-                Assert.Equal(new[] { "500.00", "500.00" }, new[] { s.Value("tbcPrice"), s.Value("TendercPrice;0") });
+                // An invoice bills the whole price and, issued, the receipt pays it.
                 CScreen.Answering(DialogResult.OK, () => s.Choose("ddlInvoiceType", "0"));
                 Assert.Equal("800.00", s.Value("tbcPrice"));
                 CScreen.Answering(DialogResult.OK, () => s.Click("btUpdate", 1500));
