@@ -138,7 +138,8 @@ namespace EZBrain.Invoice
             _iResItemId = _iOrderId > 0 ? User.ResItemId : User.GGlobalsItemItemId;
             bool bReceipt = _eType == eInvoiceType_t.Receipt;
             bool bCredit = _eType == eInvoiceType_t.CreditInvoice;
-            // A credit invoice's payment area counts when its box is ticked (frmInvoice.11.cs:93).
+            // A credit invoice's payment area counts when its box is ticked, as ddl_Change shows
+            // the area (bInvoiceCreadit_ShowTenderArea).
             bool bPayments = bReceipt || _eType == eInvoiceType_t.eInvoiceReciept || bCredit && Try(() => User.InvoiceCreadit_ShowTenderArea, false);
             bool bLines = !bReceipt || User.ReceiptWithDetails;
 
@@ -177,8 +178,9 @@ namespace EZBrain.Invoice
 
             // A receipt's amount is what it closes: its payments and the tax withheld beside them.
             _cAmount = bReceipt ? cPaid + cWithheld : cTotal;
-            // A credit invoice is stored with its sign (the seed's credits, frmInvoice.20.cs:659):
-            // the amount, lines and payment lines the screen shows positive are negated.
+            // A credit invoice is stored with its sign, as the seed's credits are and as
+            // Load_Prev_Reciepts_as_Invoices reads them back: the amount, lines and payment lines
+            // the screen shows positive are negated.
             if (bCredit)
             {
                 _cAmount = -_cAmount;
@@ -301,7 +303,7 @@ namespace EZBrain.Invoice
                     User.InvoiceLineAlertDesc(iLine);
                     return Refuse(Msg(96), MessageBoxIcon.Information);
                 }
-                // The screen's rule (frmInvoice.9.cs:618): a ticked line's item must not read "0",
+                // The screen's rule (IsValidate, Msg 91): a ticked line's item must not read "0",
                 // unless its loader gave it an item the list lacks (an order's deposit line).
                 if (bCheck && sDesc.Length > 0 && Try(() => User.InvoiceLineItem(iLine), "") == "0" && User.InvoiceLineItemInternalKey(iLine) == 0)
                     return Refuse(Msg(91), MessageBoxIcon.Information);
@@ -515,11 +517,11 @@ namespace EZBrain.Invoice
                     Invoice.cVat, Invoice.cDiscount, Invoice.bPriceWithNoVat, (int)Invoice.eAttribution, Invoice.iCurrency, Invoice.cExchangeRate);
                 if (Invoice.cNikuyMasBaMakor != 0)
                     mdb.Execute("UPDATE InvoiceHeader SET cNikuyMasBaMakor = @p0 WHERE iItemId = @p1 AND iInvoiceInternalKey = @p2", Invoice.cNikuyMasBaMakor, _iItemId, iKey);
+                // Each line's price as the screen shows it (its currency, before VAT when the
+                // prices are, after its own discount, before the document's; with the document's
+                // sign), as the files read it back (frmInvoiceInvCreadit.cs); the unit price as
+                // typed and the line's discount in money over its quantity (none without a unit price).
                 for (int i = 0; i < _lstLines.Count; i++)
-                    // The line's price as the screen shows it (its currency, before VAT when the
-                    // prices are, after its own discount, before the document's; with the document's
-                    // sign), as the files read it back (frmInvoiceInvCreadit.cs); the unit price as
-                    // typed and the line's discount in money over its quantity (none without a unit price).
                     mdb.Execute("INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty," +
                         " iResItemId, iBaseDocType, iBaseDocId, cUnitPrice, cDiscount, iRefId2) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17)",
                         _iItemId, iKey, _lstLines[i].iLineId, _lstLines[i].iRefType, _lstLines[i].iRefId, _lstLines[i].sDesc, _lstLines[i].iCurrency, _lstLines[i].cExchangeRate,
