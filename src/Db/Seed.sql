@@ -375,7 +375,7 @@ INSERT INTO InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceType, iInvoiceI
     (1, 183, 9, 1, 1, 0, 182, 0, 120, 17, datetime('now', '-60 days')),
     (1, 184, 9, 2, 1, 0, 182, 0, 60, 17, datetime('now', '-60 days'));
 INSERT INTO InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, sDesc, iCurrency, cExchangeRate, cAmount, cVat, iItemInternalKey, iQty, iResItemId, cUnitPrice, cDiscount) VALUES
-    (1, 181, 1, 2, 0, 'ארוחת בוקר', 0, 1, 175.5, 17, 1, 3, 1, 65, 6.5),
+    (1, 181, 1, 2, 0, 'ארוחת בוקר', 0, 1, 175.5, 17, 1, 3, 1, 65, 19.5),
     (1, 181, 2, 2, 0, 'כרטיס לשמורה', 0, 1, 117, 17, 2, 2, 1, 58.5, 0),
     (1, 182, 1, 2, 0, 'ארוחת בוקר', 0, 1, 117, 17, 1, 2, 1, 58.5, 0),
     (1, 183, 1, 2, 0, 'ארוחת בוקר', 0, 1, 120, 17, 1, 2, 1, 60, 0),

@@ -79,6 +79,8 @@ namespace GarveZo.Tests
                 Assert.Equal(new[] { "3", "True", "אורי גולן", "ביטול חשבונית מספר 1004" },
                     new[] { s.Value("ddlInvoiceType"), s.Doc.GetElementById("ddlInvoiceType").GetAttribute("disabled"), s.Value("tbsUserFullName"), s.Value("tbsRemark") });
                 Assert.Equal("1~2~1|ביטול - ארוחת בוקר|3|175.50", Line(s, 0));
+                // The stored line discount (the whole line's money) shown as a percent of the unit price.
+                Assert.Equal(new[] { "65.00", "10.00" }, new[] { s.Value("tbcUnitPrice;0"), s.Value("tbcDiscount;0") });
                 Assert.Equal("1~2~2|ביטול - כרטיס לשמורה|2|117.00", Line(s, 1));
                 // The base's transfer, with the credit's payment area ticked.
                 Assert.Equal(new[] { "4", "292.50", "True" }, new[] { s.Value("TenderId;0"), s.Value("TendercPrice;0"), s.Doc.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") });
