@@ -142,14 +142,14 @@ namespace GarveZo
                         int i = _mdb.ExecuteIntScalar(sQuery);
                         // Convert.ToInt16 throws once the value passes 32767. The catch then
                         // returns false and nothing is inserted.
-                        iKupaId = Convert.ToInt16(i + 1);
-                        // iKupaId is already assigned at this point, so a failed insert leaves the
-                        // object carrying an id that is not stored.
+                        Int16 iNewKupaId = Convert.ToInt16(i + 1);
+                        // iKupaId is assigned only after the header insert succeeds, so a failed
+                        // insert leaves it at 0.
                         sQuery = "insert into KupaRptHeader (iItemId, iKupaId, iClerkId, dtCreated, bActive, dtRepl) VALUES " +
                             "(@iItemId, @iKupaId, @iClerkId, '@dtCreated', @bActive, '@dtRepl')";
 
                         sQuery = sQuery.Replace("@iItemId", iItemId.ToString());
-                        sQuery = sQuery.Replace("@iKupaId", iKupaId.ToString());
+                        sQuery = sQuery.Replace("@iKupaId", iNewKupaId.ToString());
                         sQuery = sQuery.Replace("@iClerkId",iClerkId.ToString());
                         sQuery = sQuery.Replace("@bActive", bActive ? "1" : "0");
                         sQuery = sQuery.Replace("@dtCreated", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -157,6 +157,7 @@ namespace GarveZo
                         bRes = _mdb.ExecuteSQL(sQuery);
                         if (bRes)
                         {
+                            iKupaId = iNewKupaId;
                             // Line ids continue from the item-wide maximum, not from a per-report
                             // one. With a max of 40, three lines get 41, 42 and 43.
                             sQuery = "select max(iLineId) from KupaRptLines where iItemId = @iItemId";
@@ -176,9 +177,12 @@ namespace GarveZo
                                 sQuery = sQuery.Replace("@iLineId", kpl.iLineId.ToString());
                                 sQuery = sQuery.Replace("@iInvoiceTenderLineId", kpl.iInvoiceTenderLineId.ToString());
                                 sQuery = sQuery.Replace("@dtRepl", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                                // bRes keeps only the last line's result, and earlier lines are
+                                // bRes becomes false if any line fails, but earlier lines are
                                 // not rolled back when a later one fails.
-                                bRes = _mdb.ExecuteSQL(sQuery);
+                                if (!_mdb.ExecuteSQL(sQuery))
+                                {
+                                    bRes = false;
+                                }
                             }
                         }
                     }
