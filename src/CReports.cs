@@ -275,10 +275,10 @@ namespace GarveZo
             bool bShowCancelOrders_Turist = false;
             bool bShowCancelOrders_Refused = false;
             int user_iClientId = 0;
-            DataSet ds = cStat2.dsIncomeDetails(eFillSource_t.Both, _Token.iItemId, _Token.iItemBranchId, sRptName, dtStart, dtEnd, eReportType, bShowCancelOrders_Manual, bShowCancelOrders_Code, bShowCancelOrders_Turist, bShowCancelOrders_Refused, user_iClientId);
+            DataSet ds = cStat2.dsIncomeDetails(eFillSource_t.Both, iItemId, _Token.iItemBranchId, sRptName, dtStart, dtEnd, eReportType, bShowCancelOrders_Manual, bShowCancelOrders_Code, bShowCancelOrders_Turist, bShowCancelOrders_Refused, user_iClientId);
 
             CStat2.cStat2_EntityType_e eIncome_GroupBy = CStat2.cStat2_EntityType_e.Order;
-            DataSet ds_GroupBy = cStat2.dsIncome_GroupBy(_Token.GetItem(_Token.iItemId), _Token.bHeadOffice, _Token.iItemId, ds.Tables[0].DefaultView, eIncome_GroupBy, 999);
+            DataSet ds_GroupBy = cStat2.dsIncome_GroupBy(_Token.GetItem(iItemId), _Token.bHeadOffice, iItemId, ds.Tables[0].DefaultView, eIncome_GroupBy, 999);
             // The temp table is cleared and refilled with the grouped orders. The invoice query in
             // part 26 reads this table, so these inserts must run before that query.
             sql = "delete from tmpIncomeDetailed_GroupBy";
