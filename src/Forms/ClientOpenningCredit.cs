@@ -185,7 +185,16 @@ namespace GarveZo.Forms
                                     Line.iOrderId = 0;
                                 }
                                 Element = webBrowser1.Document.GetElementById("tbsdtStart;" + i.ToString());
-                                Line.dtValue = Convert.ToDateTime(Element.GetAttribute("value"));
+                                try
+                                {
+                                    Line.dtValue = Convert.ToDateTime(Element.GetAttribute("value"));
+                                }
+                                catch
+                                {
+                                    // An empty or unparsable date is saved as today, the same
+                                    // default a new row starts with.
+                                    Line.dtValue = DateTime.Now;
+                                }
                                 Element = webBrowser1.Document.GetElementById("tbcInvoice;" + i.ToString());
                                 try
                                 {
