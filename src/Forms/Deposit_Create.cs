@@ -413,18 +413,18 @@ namespace GarveZo.Forms
                                                     // field set here must be set again for every row.
                                                     depositLineLine.iInvoiceTenderLineId = Convert.ToInt32(ctrl.GetAttribute("name"));
                                                     depositLineLine.iItemId = _Token.iInvoiceItemId;
-                                                    // This is reassigned on every ticked row, so after
-                                                    // the loops it holds only the result of the last Upd
-                                                    // call. The slip opens only when that result is
-                                                    // true.
-                                                    bCurrenciesSeparatedDeposits = depositLineLine.Upd();
+                                                    // This becomes false when any Upd call fails, so
+                                                    // after the loops it is true only when every Upd
+                                                    // call succeeded. The slip opens only when that
+                                                    // result is true.
+                                                    bCurrenciesSeparatedDeposits = depositLineLine.Upd() && bCurrenciesSeparatedDeposits;
                                                 }
                                             }
                                             iRecNo++;
                                         }
                                     }
                                 }
-                                // Replication starts whether or not the last Upd succeeded, and
+                                // Replication starts whether or not every Upd succeeded, and
                                 // before the slip is opened.
                                 if (_Token.eAppMode == AppMode.WithDB)
                                 {
@@ -446,12 +446,18 @@ namespace GarveZo.Forms
                             depositLine.dtDate = depositLine.dtUpdate = dt.Now();
                             depositLine.iCreatedBy = depositLine.iUpdateBy = _Token.iCurrUserId;
                             iSCMDepositId = depositLine.InsDeposit(_Token.iInvoiceItemId, _Token.iItemId, _iHPIndex);
+                            if (iSCMDepositId <= 0)
+                            {
+                                this.Cursor = Cursors.Default;
+                                break;
+                            }
                             CDepositLinesLine depositLineLine = new CDepositLinesLine(_Token, _mdb);
                             depositLineLine.iDepositId = iSCMDepositId;
-                            // Unlike the single-deposit path, this walk covers only currency
-                            // fields 0 to 3, not the ids from dsCurrencyCnt.
-                            for (int iHPIndexTenderId = 0; iHPIndexTenderId < 4; iHPIndexTenderId++)
+                            // Like the single-deposit path, this walk covers the currency
+                            // fields from dsCurrencyCnt.
+                            foreach (DataRow drCurrency in dsCurrencyCnt.Tables[0].Rows)
                             {
+                                int iHPIndexTenderId = Convert.ToInt32(drCurrency["iCurrency"]);
                                 for (int iCurrency = 1; iCurrency < 2; iCurrency++)
                                 {
                                     ctrl = webBrowser1.Document.GetElementById("chk;" + iCurrency.ToString() + ";" + iHPIndexTenderId.ToString() + ";0");
@@ -468,7 +474,7 @@ namespace GarveZo.Forms
                                                 depositLineLine.iLineId = Convert.ToInt32(ctrl.GetAttribute("name"));
                                                 depositLineLine.iInvoiceTenderLineId = Convert.ToInt32(ctrl.GetAttribute("name"));
                                                 depositLineLine.iItemId = _Token.iInvoiceItemId;
-                                                bCurrenciesSeparatedDeposits = depositLineLine.Upd();
+                                                bCurrenciesSeparatedDeposits = depositLineLine.Upd() && bCurrenciesSeparatedDeposits;
                                             }
                                         }
                                         iRecNo++;
@@ -479,10 +485,16 @@ namespace GarveZo.Forms
                             depositLine.dtDate = depositLine.dtUpdate = dt.Now();
                             depositLine.iCreatedBy = depositLine.iUpdateBy = _Token.iCurrUserId;
                             iDepositId = depositLine.InsDeposit(_Token.iInvoiceItemId, _Token.iItemId, _iHPIndex);
+                            if (iDepositId <= 0)
+                            {
+                                this.Cursor = Cursors.Default;
+                                break;
+                            }
                             depositLineLine = new CDepositLinesLine(_Token, _mdb);
                             depositLineLine.iDepositId = iDepositId;
-                            for (int iHPIndexTenderId = 0; iHPIndexTenderId < 4; iHPIndexTenderId++)
+                            foreach (DataRow drCurrency in dsCurrencyCnt.Tables[0].Rows)
                             {
+                                int iHPIndexTenderId = Convert.ToInt32(drCurrency["iCurrency"]);
                                 for (int iCurrency = 2; iCurrency < 3; iCurrency++)
                                 {
                                     ctrl = webBrowser1.Document.GetElementById("chk;" + iCurrency.ToString() + ";" + iHPIndexTenderId.ToString() + ";0");
@@ -499,7 +511,7 @@ namespace GarveZo.Forms
                                                 depositLineLine.iLineId = Convert.ToInt32(ctrl.GetAttribute("name"));
                                                 depositLineLine.iInvoiceTenderLineId = Convert.ToInt32(ctrl.GetAttribute("name"));
                                                 depositLineLine.iItemId = _Token.iInvoiceItemId;
-                                                bCurrenciesSeparatedDeposits = depositLineLine.Upd();
+                                                bCurrenciesSeparatedDeposits = depositLineLine.Upd() && bCurrenciesSeparatedDeposits;
                                             }
                                         }
                                         iRecNo++;
