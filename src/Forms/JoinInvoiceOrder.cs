@@ -98,10 +98,14 @@ namespace GarveZo.Forms
             // If either field is empty, the click does nothing and shows no message.
             if (txt_0.Text.Length > 0 && txt_1.Text.Length > 0)
             {
-                // Convert.ToInt32 throws on text that isn't a number. The live checks below use
-                // TryParse instead.
-                int InvoiceId = Convert.ToInt32(txt_0.Text);
-                OrderId = Convert.ToInt32(txt_1.Text);
+                // Text that isn't a number shows the remark and stops here. The live checks below
+                // also use TryParse.
+                int InvoiceId;
+                if (!int.TryParse(txt_0.Text, out InvoiceId) || !int.TryParse(txt_1.Text, out OrderId))
+                {
+                    lblRemark.Text = _mdb.Translate("Not Exists", _Token.eLang);
+                    return;
+                }
 
                 if (_eAddDelete == eAddDelete_e.eAdd)
                 {
