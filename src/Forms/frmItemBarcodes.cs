@@ -419,7 +419,7 @@ namespace GarveZo.Forms
                         string s = tb.GetAttribute("value");
                         if (_Token.eAppMode == AppMode.OnLine)
                         {
-                            _bUpd = _service.InsUpdItemParam(_Token.iInvoiceItemId, iKeyParam, s);
+                            _bUpd = _service.InsUpdItemParam(_Token.iInvoiceItemId, iKeyParam, s) && _bUpd;
                             b1 = true;
                         }
                         else
@@ -472,7 +472,6 @@ namespace GarveZo.Forms
                         // pass. The segment saved with a row is the one the grid was loaded with.
                         clOnLine.iSalesSegment = iSalesSegment;
 
-                        _bUpd = true;
                         // A row is saved only if its barcode, second code or profit centre differs
                         // from its loaded "name". Unchanged rows cause no write.
                         if ( tb.GetAttribute("value") != tb.GetAttribute("name") ||
@@ -480,7 +479,7 @@ namespace GarveZo.Forms
                             tb3.GetAttribute("value") != tb3.GetAttribute("name")
                              )
                         {
-                            _bUpd = clOnLine.InsUpd();
+                            _bUpd = clOnLine.InsUpd() && _bUpd;
                             // b1 records that something was written during this click, whether an
                             // account or a row.
                             b1 = true;
