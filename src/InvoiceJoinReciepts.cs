@@ -338,8 +338,7 @@ namespace GarveZo
 					{
 						BCInvJoinLine l_jl ;
 						l_ws = null;
-						// This branch builds its lines with _Token.iItemId. The other two use
-						// _Token.iInvoiceItemId.
+						// This branch builds its lines with _Token.iInvoiceItemId, as the other two do.
 						if(l_Invoices.Count > 1)
 						{
 							// The loop stops at the first Insert that returns false. Lines already
@@ -354,11 +353,11 @@ namespace GarveZo
 									{
 										l_ws = new CWebService(_Token);
 									}
-									l_jl = new CInvJoinLine_OnLine(new CDBInterface(this._mdb,l_ws),this._Token.iItemId);
+									l_jl = new CInvJoinLine_OnLine(new CDBInterface(this._mdb,l_ws),this._Token.iInvoiceItemId);
 								}
 								else
 								{
-									l_jl = new CInvJoinLine_OffLine(new CDBInterface(this._mdb,null,this._Token.Cache),this._Token.iItemId);
+									l_jl = new CInvJoinLine_OffLine(new CDBInterface(this._mdb,null,this._Token.Cache),this._Token.iInvoiceItemId);
 								}
 								l_jl.iBaseInvInternalKey = ((CInvoice)l_Invoices[i]).iInvoiceInternalKey;
 								CInvoice l_Reciept = (CInvoice)l_Reciepts[0];
