@@ -120,8 +120,8 @@ namespace GarveZo
 							// The join, exchange-rate and coupon results are only logged. A false
 							// coupon update does overwrite bStatus, so the last checked coupon
 							// decides whether printing goes ahead.
-							bStatus = InsInvoiceJoin(lstJoinLines);
-							CLogger.LogErr("Insert InvoiceJoin: " + bStatus);
+							bool bJoinIns = InsInvoiceJoin(lstJoinLines);
+							CLogger.LogErr("Insert InvoiceJoin: " + bJoinIns);
 							bool bExchangeRateUpd = Upd_Orders_cExchangeRate();
 							CLogger.LogErr("Upd_Orders_cExchangeRate: " + bExchangeRateUpd);
 							if (_lstCouponsForInvoice != null)
@@ -399,13 +399,13 @@ namespace GarveZo
 										CLogger.LogErr($"6699 10 {k}");
 									}
 									CInvoiceTenderLine cInvoiceTenderLine = list[k];
-									// Payments cleared by EMV are skipped, presumably because the
-									// terminal prints those slips itself.
+									// Slips for payments cleared by EMV are skipped, presumably because
+									// the terminal prints those slips itself.
+									string sSlipXml = cInvoiceTenderLine.sSlipXml;
 									if (cInvoiceTenderLine.ClearedByEmv)
 									{
-										continue;
+										sSlipXml = "";
 									}
-									string sSlipXml = cInvoiceTenderLine.sSlipXml;
 									if (sSlipXml.Length > 0)
 									{
 										if (bPosPrinter)
