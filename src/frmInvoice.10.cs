@@ -199,12 +199,11 @@ namespace GarveZo
                         }
                     }
 
-                    // The default is the country currency. It is replaced by the single shared
-                    // currency, or by the found currency when that differs from the country's. If
-                    // iCurrency stays -1 and the condition still holds, -1 is stored and the rate
-                    // lookup falls back to 1.
+                    // The default is the country currency. It is replaced only by a single shared
+                    // currency. If iCurrency stays -1 or the currencies differ, the country
+                    // currency is kept.
                     Invoice.iCurrency = Convert.ToInt16(_Token.iCountryCurrency);
-                    if (bAllCurrenciesAreIdentical || iCurrency != _Token.iCountryCurrency)
+                    if (bAllCurrenciesAreIdentical && iCurrency != -1)
                     {
                         Invoice.iCurrency = iCurrency;
                         try
