@@ -109,14 +109,19 @@ namespace GarveZo
                         // Handlers are attached only to row 0 here. Rows added later get theirs
                         // when they are created by LoadTenderNewLine.
                         oHElement = webBrowser1.Document.GetElementById("TenderId;0");
+                        oHElement.Click -= new HtmlElementEventHandler(e_Click);
                         oHElement.Click += new HtmlElementEventHandler(e_Click);
 
                         oHElement = webBrowser1.Document.GetElementById("TendercPrice;0");
+                        oHElement.KeyPress -= new HtmlElementEventHandler(e_KeyPress);
+                        oHElement.LostFocus -= new HtmlElementEventHandler(e_LostFocus);
+                        oHElement.GotFocus -= new HtmlElementEventHandler(e_GotFocus);
                         oHElement.KeyPress += new HtmlElementEventHandler(e_KeyPress);
                         oHElement.LostFocus += new HtmlElementEventHandler(e_LostFocus);
                         oHElement.GotFocus += new HtmlElementEventHandler(e_GotFocus);
 
                         oHElement = webBrowser1.Document.GetElementById("ddliTenderCurrency;0");
+                        oHElement.Click -= new HtmlElementEventHandler(e_Click);
                         oHElement.Click += new HtmlElementEventHandler(e_Click);
 
                         oHElement = webBrowser1.Document.GetElementById("TendercPrice;0");
