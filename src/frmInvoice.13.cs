@@ -51,8 +51,8 @@ namespace GarveZo
             sql = "select case case when IH.iResItemId is null then 0 else IH.iResItemId end when 0 then IH.iItemId else IH.iResItemId end as iResItemId, iInvoiceType, iInvoiceId, case when cDiscount is null then 0 else cDiscount end as cDiscount, case when bPriceWithNoVat is null then 0 else bPriceWithNoVat end as bPriceWithNoVat";
             sql += " , case when IH.iAttribution is null then 0 else  IH.iAttribution end as iAttribution";
             sql += " , case when IH.iOrderId is null then 0 else  IH.iOrderId end as iOrderId";
-            // The header is looked up under the invoice item id of iItemId, but the lines query
-            // further down uses the invoice item id of _GGlobals.iResItemId.
+            // The header is looked up under the invoice item id of iItemId, and the lines query
+            // further down uses the same invoice item id.
             sql += " from InvoiceHeader as IH where iItemId = " + _Token.GetItem(iItemId).iInvoiceItemId + " and iInvoiceInternalKey = " + iInvoiceInternalKey;
             ds = _mdb.ds(sql);
             dr = ds.Tables[0].Rows[0];
@@ -110,7 +110,7 @@ namespace GarveZo
 
             // Plain text substitution of @-names, not SQL parameters. Both values are integers, so
             // the text stays numeric.
-            sql = sql.Replace("@iItemId", _Token.GetItem(_GGlobals.iResItemId).iInvoiceItemId.ToString());
+            sql = sql.Replace("@iItemId", _Token.GetItem(iItemId).iInvoiceItemId.ToString());
             sql = sql.Replace("@iInvoiceInternalKey", iInvoiceInternalKey.ToString());
             ds = _mdb.ds(sql);
             // The extra checks let a null result or an empty table add no lines and go straight to
@@ -426,8 +426,8 @@ namespace GarveZo
 
         /// <summary>
         /// Copies the lines of each delivery note in _lstDelivery into one invoice and links every
-        /// line to its delivery's order id. Any exception leaves the form partly filled with no
-        /// message.
+        /// line to its delivery's order id. Any exception leaves the form partly filled and shows
+        /// its message.
         /// </summary>
         public void LoadInvoice_By_DeliveryList()
         {
@@ -569,7 +569,7 @@ namespace GarveZo
                         invLine.eTaxDealType = (eTaxDealType_t)1; //coupons and packages are fixed priced in all lines.
                         invLine.eRefType = (eRefType_t)Convert.ToInt32(dr1["iRefType"]);
                         invLine.iRefId = Convert.ToInt32(dr1["iRefId"]);
-                        invLine.iRefRoomId = Convert.ToInt16(dr1["iRefRoomId"]);
+                        invLine.iRefRoomId = dr1["iRefRoomId"] == DBNull.Value ? (short)0 : Convert.ToInt16(dr1["iRefRoomId"]);
                         invLine.iItemInternalKey = Convert.ToInt32(dr1["iItemInternalKey"]);
                         invLine.iCurrency = iCurrency;
                         invLine.cExchangeRate = cExchangeRate;
@@ -591,7 +591,7 @@ namespace GarveZo
                 catch { }
                 OnBlur("tbcPrice;0", "");
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { EZMiscForms.CMsg.Show(_Token, ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error); }
         }
 
         #endregion users
