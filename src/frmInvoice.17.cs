@@ -337,8 +337,8 @@ namespace GarveZo
                       decimal cDiscountChild = 0;
                       if (Add.cDiscount != 0)
                       {
-                        cDiscountAdult = Math.Round(Add.cMidaliaCommission * (cCalcPriceAdult / sumPrice), 2);
-                        cDiscountChild = (Add.cMidaliaCommission - cDiscountAdult);
+                        cDiscountAdult = Math.Round(Add.cDiscount * (cCalcPriceAdult / sumPrice), 2);
+                        cDiscountChild = (Add.cDiscount - cDiscountAdult);
 
                       }
 
@@ -498,7 +498,7 @@ namespace GarveZo
                           _Invoice.lstInvoiceLines.Add(IL);
 
                           LoadNewLine(++iLineCounter + 1);
-                          IL.bLineNoVat = _Client.bNoVat;
+                          IL.bLineNoVat = _Client.bNoVat || (_ResClient != null && _ResClient.bClientNoVat);
                           LoadLineGui(iLineCounter, IL);
                         }
 
