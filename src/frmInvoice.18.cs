@@ -204,7 +204,7 @@ namespace GarveZo
                                         else
                                         {
                                             s = string.Format("select iInvoiceType from InvoiceHeader where iItemId = {0} and iInvoiceInternalKey = {1}",
-                                                _GGlobals.Item.iItemId, rpL.iInvoiceInternalKey);
+                                                _GGlobals.Item.iInvoiceItemId, rpL.iInvoiceInternalKey);
                                             // For invoice type 1 the key is released only if a
                                             // type 1 document joins to it. For any other type it
                                             // is released only if a type 3 document joins to it. A
