@@ -146,7 +146,7 @@ namespace GarveZo
                                         {
                                             // In this case, the pay thwe previously inserted line conventing cancelled invoices ( not credit).
                                             s = string.Format("select iInvoiceType from InvoiceHeader where iItemId = {0} and iInvoiceInternalKey = {1}",
-                                                            _GGlobals.Item.iItemId,
+                                                            _GGlobals.Item.iInvoiceItemId,
                                                             Month.iInvoiceInternalKey);
 
                                             // Proforma headers and other headers are checked
@@ -565,7 +565,7 @@ namespace GarveZo
                                     FinalInvLine.iQty = A.iQty;
 
                                     // provent disconnection between price = qty * (unit - dicount) and unit price and discount
-                                    if (A.cPaid != 0 && _Params.m_Reservation.cDiscount > 0)
+                                    if (A.cPaid != 0 && _Params.m_Reservation.cDiscount > 0 && _Params.m_Reservation.cDiscount < 100)
                                     {
                                         decimal cPrice = (A.cPrice - A.cPrice * _Params.m_Reservation.cDiscount / 100) - A.cMidaliaCommission - A.cPaid;
                                         cPrice = cPrice / (1 - (_Params.m_Reservation.cDiscount / 100));
@@ -575,7 +575,7 @@ namespace GarveZo
                                     }
                                     else if (A.cMidaliaCommission == 0
                                         && A.cPaid == 0
-                                        && (Math.Abs((A.cUnitPrice * A.iQty) - A.cDiscount) - A.cPrice) < 1)
+                                        && Math.Abs((A.cUnitPrice * A.iQty) - A.cDiscount - A.cPrice) < 1)
                                     {
                                         // Bug number 220415 - fix5.
                                         FinalInvLine.cUnitPrice = A.cUnitPrice;
