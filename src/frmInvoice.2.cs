@@ -32,7 +32,7 @@ namespace GarveZo
             FrmGui = new CGui_FrmInvoice(this);
 
             // Errit is never changed here, so the setup block always runs and the Cancel/Close
-            // path at the end is reached only if that block is skipped.
+            // path at the end is reached only if that block is skipped or fails.
             int Errit = 0;
 
             LoadDdlInvoiceType();
@@ -151,8 +151,8 @@ namespace GarveZo
 
                 try
                 {
-                    // cVat is required; if it is missing or unreadable the error is logged and
-                    // both rates become 0.
+                    // cVat is required; if it is missing or unreadable the error is logged, the
+                    // user is told and the form closes.
                     _cVatRooms = _cVat = Convert.ToDecimal(
                         _mdb.GetParam(_GGlobals.Item.iInvoiceItemId, "cVat"));
                 }
@@ -160,6 +160,9 @@ namespace GarveZo
                 {
                     CLogger.LogErr("Must have Vat in Params.", ex);
                     _cVatRooms = _cVat = 0;
+                    CMsg.Show(_Token, "Must have Vat in Params.", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    Close();
+                    return;
                 }
 
                 try
@@ -672,10 +675,10 @@ namespace GarveZo
                 }
                 catch (Exception ex)
                 {
-                    // Any error is logged and setup stops, leaving the form open with whatever was
-                    // filled in so far.
+                    // Any error is logged, the user is told, and setup stops; the form is then
+                    // cancelled or closed below.
                     CLogger.LogErr("frmInvoice.webbrowser1_DocCompleted", ex);
-                    return;
+                    CMsg.Show(_Token, ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 finally
                 {
