@@ -717,14 +717,14 @@ namespace GarveZo
 
 
 
-                    // This also adds a matching line to the business invoice. Its price is always
-                    // negated, even for credit notes, unlike the displayed price above. iLineId -1
+                    // This also adds a matching line to the business invoice. Its price follows
+                    // the same sign rule as the displayed price above. iLineId -1
                     // marks it as a line that is not a reservation line.
                     CInvoiceLine _BrainInvLine = new CInvoiceLine();
 
                     _BrainInvLine.iResItemId = Convert.ToInt16(ds.Tables[0].Rows[i]["iResItemId"]);
                     _BrainInvLine.sDesc = sDesc;
-                    _BrainInvLine.cPrice = decimal.MinusOne * cAmount;
+                    _BrainInvLine.cPrice = eInvoiceType == eInvoiceType_t.CreditInvoice ? cAmount : decimal.MinusOne * cAmount;
                     _BrainInvLine.iCurrency = iCurrency;
                     _BrainInvLine.bIsReservationLine = false;
                     _BrainInvLine.iLineId = Convert.ToInt32(-1);
