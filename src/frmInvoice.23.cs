@@ -612,7 +612,7 @@ namespace GarveZo
                 // parameter.
                 if (_Token.iCountryCurrency > 10)
                 {
-                    string sCommnadTmp = "select sCurrencySymbol from Currencies where Invoice.iItemId = @Invoice.iItemId and iCurrencyId = @iCurrencyId";
+                    string sCommnadTmp = "select sCurrencySymbol from Currencies where iItemId = @Invoice.iItemId and iCurrencyId = @iCurrencyId";
                     sCommnadTmp = sCommnadTmp.Replace("@Invoice.iItemId", _Invoice.iItemId.ToString());
                     sCommnadTmp = sCommnadTmp.Replace("@iCurrencyId", _Token.iCountryCurrency.ToString());
                     string s1 = _mdb.ExecuteScaler(sCommnadTmp);
@@ -769,8 +769,8 @@ GROUP BY IT.iCurrency, IH.iCurrency, IH.cExchangeRate";
                     else
                     {
                         // Lines sharing the same key are merged into the first line with that key.
-                        // That first CInvoiceLine object is changed in place, so its iQty and
-                        // cPrice stay raised in Invoice.lstInvoiceLines after this call. Unit
+                        // That first CInvoiceLine object is changed in place while the lines are
+                        // written, and its iQty and cPrice are lowered back afterwards. Unit
                         // price, VAT and discount come from the first line only.
                         dic[il.sReductiuonKey].iQty += il.iQty;
                         dic[il.sReductiuonKey].cPrice += il.cPrice;
@@ -879,6 +879,15 @@ GROUP BY IT.iCurrency, IH.iCurrency, IH.cExchangeRate";
                     {
                         bDifferentVats = true;
                     }
+                }
+            }
+            for (int i1 = 0; i1 < Invoice.lstInvoiceLines.Count; i1++)
+            {
+                CInvoiceLine il = Invoice.lstInvoiceLines[i1];
+                if (il.bInclude && !dic.ContainsValue(il))
+                {
+                    dic[il.sReductiuonKey].iQty -= il.iQty;
+                    dic[il.sReductiuonKey].cPrice -= il.cPrice;
                 }
             }
             el = xmlDoc.CreateElement("bHasDifferentVats");
