@@ -447,10 +447,10 @@ namespace GarveZo
         try
         {
           // The foreign box holds a currency symbol after the number, so both the local and the
-          // reservation currency symbols are stripped before parsing. A missing reservation
-          // throws, and the catch then returns 0.
+          // reservation currency symbols are stripped before parsing. With no reservation, the
+          // invoice lines' foreign currency symbol is stripped instead.
           if (elementById != (HtmlElement) null)
-            cValue = Convert.ToDecimal(elementById.GetAttribute("value").Replace(this._Token.sCurrencySymbol, "").Replace(this._Token.GetCurrencySymbol(this._Params.m_Reservation.iCurrency), ""));
+            cValue = Convert.ToDecimal(elementById.GetAttribute("value").Replace(this._Token.sCurrencySymbol, "").Replace(this._Token.GetCurrencySymbol(this._Params.m_Reservation != null ? this._Params.m_Reservation.iCurrency : this._iInvLinesForignCurrency), ""));
         }
         catch
         {
@@ -516,7 +516,7 @@ namespace GarveZo
         Decimal cValue = 0M;
         try
         {
-          cValue = Convert.ToDecimal(elementById.GetAttribute("value").Replace(this._Token.sCurrencySymbol, "").Replace(this._Token.GetCurrencySymbol(this._Params.m_Reservation.iCurrency), ""));
+          cValue = Convert.ToDecimal(elementById.GetAttribute("value").Replace(this._Token.sCurrencySymbol, "").Replace(this._Token.GetCurrencySymbol(this._Params.m_Reservation != null ? this._Params.m_Reservation.iCurrency : this._iInvLinesForignCurrency), ""));
         }
         catch
         {
@@ -564,7 +564,7 @@ namespace GarveZo
           {
             // This call's result is unused. The next line reads the attribute again.
             elementById.GetAttribute("value");
-            cValue = Convert.ToDecimal(elementById.GetAttribute("value").Replace(this._Token.sCurrencySymbol, "").Replace(this._Token.GetCurrencySymbol(this._Params.m_Reservation.iCurrency), ""));
+            cValue = Convert.ToDecimal(elementById.GetAttribute("value").Replace(this._Token.sCurrencySymbol, "").Replace(this._Token.GetCurrencySymbol(this._Params.m_Reservation != null ? this._Params.m_Reservation.iCurrency : this._iInvLinesForignCurrency), ""));
           }
         }
         catch
