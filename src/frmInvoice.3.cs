@@ -52,8 +52,8 @@ namespace GarveZo
                         for (int i = 0; i < _lstCouponsForInvoice.Count; i++)
                         {
                             // Each element is cast to its concrete line type, so a list holding
-                            // any other type throws here. The catch below swallows that throw, and
-                            // the form opens with nothing loaded.
+                            // any other type throws here. The catch below logs and reports that
+                            // throw, and the form opens with nothing loaded.
                             EZBrain.Coupon.CCouponInvoiceLine lin = (EZBrain.Coupon.CCouponInvoiceLine)_lstCouponsForInvoice[i];
                             FrmInvoice_LineToLoad_Coupon l = new FrmInvoice_LineToLoad_Coupon();
                             l.cValue = lin.cValue;
@@ -202,13 +202,15 @@ namespace GarveZo
                                 else if (i.iType == (int)eQuestionType_t.Option)
                                 {
                                     // iOption stays 0 unless there are exactly two or three
-                                    // options. A 0 reaches Options[-1] on the next step and throws
-                                    // into the empty catch, so loading stops silently.
+                                    // options, or when the question is cancelled; loading then
+                                    // stops without a message.
                                     int iOption = 0;
                                     if (i.Options.Count == 2)
                                         iOption = CMsg.ShowOptions(this, _Token, i.Options[0].Value, i.Options[1].Value);
                                     else if (i.Options.Count == 3)
                                         iOption = CMsg.ShowOptions3(this, _Token, i.Options[0].Value, i.Options[1].Value, i.Options[2].Value);
+                                    if (iOption == 0)
+                                        return;
 
                                     CHandShakeAnswerLine oLine = new CHandShakeAnswerLine();
                                     oLine.sKey = i.sKey;
@@ -229,15 +231,17 @@ namespace GarveZo
 
                     // The loop leaves with iErr 0 after a response with no questions, or with a
                     // non-zero iErr, which is reported here. An exception anywhere in this block
-                    // is swallowed, so the user gets no message.
+                    // is logged and shown to the user by the catch below.
                     if (oRes.iErr != 0)
                     {
                         CMsg.Show(_Token, oRes.iErr.ToString() + ": " + oRes.sErr, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
                     }
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    CLogger.LogErr("frmInvoice.LoadByOpenArgs", exc);
+                    CMsg.Show(_Token, exc.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
 
@@ -746,9 +750,10 @@ namespace GarveZo
                 }
                 catch (Exception exc)
                 {
-                    // Any failure while loading is only logged. The form stays open with whatever
-                    // loaded before the failure.
+                    // Any failure while loading is logged and shown. The form stays open with
+                    // whatever loaded before the failure.
                     CLogger.LogErr("frmInvoice.DocCompleted", exc);
+                    CMsg.Show(_Token, exc.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 finally
                 {
