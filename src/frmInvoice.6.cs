@@ -901,12 +901,13 @@ namespace GarveZo
                             _lstCouponsForInvoice = IE.CouponsForInvoice == null ? null : new System.Collections.ArrayList(IE.CouponsForInvoice);
 
                             // A message is shown only when the engine failed and gave a non-empty
-                            // text. Exceptions are swallowed without any message.
+                            // text. Exceptions show their own message.
                             if ((!IE.Ok) && (IE.Message != null) && (!string.IsNullOrEmpty(IE.Message.Msg)))
                                 EZMiscForms.CMsg.Show(_Token, IE.Message.Msg, MessageBoxButtons.OK, (MessageBoxIcon)IE.Message.Icon);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            EZMiscForms.CMsg.Show(_Token, ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                         finally
                         {
