@@ -326,7 +326,7 @@ namespace GarveZo
                 }
 
                 // The user may confirm and save despite a mismatch.
-                if (!bValid && CMsg.Show(_Token, _mdb.Msg(151, _Token.eLang), MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
+                if (!bValid && CMsg.Show(_Token, _mdb.Msg(151, _Token.eLang), MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.OK)
                 {
                     bValid = true;
                 }
@@ -340,9 +340,8 @@ namespace GarveZo
 
                 if (_bTakeInAccountPrevOpenReciepts)
                 {
-                    // Each previous receipt is linked to the first closing invoice; the loop runs
-                    // over the count of closing invoices but indexes the previous receipts list.
-                    for (int i = 0; bValid && i < _lstRecieptClosingInvoices.Count; i++)
+                    // Each previous receipt is linked to the first closing invoice.
+                    for (int i = 0; bValid && _lstRecieptClosingInvoices.Count > 0 && i < _lstPrevReciepts.Count; i++)
                     {
                         jlInvCredit = _Token.eAppMode == AppMode.OnLine ? (BCInvJoinLine)new CInvJoinLine_OnLine(new CDBInterface(_mdb, _Service), _GGlobals.Item.iInvoiceItemId) : (BCInvJoinLine)new CInvJoinLine_OffLine(new CDBInterface(_mdb, null, _Token.Cache), _GGlobals.Item.iInvoiceItemId);
                         jlInvCredit.iBaseInvInternalKey = ((CInvoice)_lstRecieptClosingInvoices[0]).iInvoiceInternalKey;
