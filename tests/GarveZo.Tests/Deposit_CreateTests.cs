@@ -80,12 +80,16 @@ namespace GarveZo.Tests
         [Fact]
         public void SeparateDeposits_CashThenCheques_OnlyWhenBothTicked()
         {
-            using (CScreen s = new CScreen("Deposit_Create").Show())
+            using (CScreen s = new CScreen("Deposit_Create"))
             {
+                // Cash in a currency whose id is above 3 goes into the cash deposit too.
+                s.mdb.Execute("insert into Currencies (iItemId, iCurrencyId, sCurrencySymbol, sShortDesc, sDesc, cExchangeRate) values (1, 11, '£', 'GBP', 'GBP', 4.5)");
+                s.mdb.Execute("insert into InvoiceTender (iItemId, iInvoiceInternalKey, iLineId, iTenderId, cAmount, iCurrency, cExchangeRate, sDetails) values (1, 100, 105, 1, 50, 11, 4.5, '')");
+                s.Show();
                 List<string> lstEvents = Events(s);
                 s.Doc.GetElementById("bSeparateDeposits").SetAttribute("checked", "checked");
                 s.Click("btPrint");
-                Assert.Equal("101", Lines(s, 1));
+                Assert.Equal("101,105", Lines(s, 1));
                 Assert.Equal("102,103", Lines(s, 2));
                 Assert.Equal("2", s.mdb.ExecuteScaler("select count(*) from DepositHeader where iCreatedBy = 1 and iUpdateBy = 1 and dtUpdate = dtDate"));
                 Assert.Equal(new[] { "btShowDeposit:1", "btShowDeposit:2" }, lstEvents);

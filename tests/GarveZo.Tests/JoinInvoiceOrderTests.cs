@@ -78,6 +78,10 @@ namespace GarveZo.Tests
                 // A document that does not exist: hint, nothing joined, no message.
                 Assert.Equal("לא קיים|", Type(s, "9", "5"));
                 Assert.Equal("", Ok(s));
+                // A document number that is not a number: the hint again, nothing joined.
+                Type(s, "1a", "5");
+                Assert.Equal("", Ok(s));
+                Assert.Equal("לא קיים", Ctl(s, "lblRemark").Text);
                 // An order that does not exist.
                 Assert.Equal("|לא קיים", Type(s, "1", "7"));
                 Assert.Equal("", Ok(s));
