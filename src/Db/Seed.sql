@@ -97,7 +97,7 @@ INSERT OR IGNORE INTO Dictionary (sKey, iLang, sText) VALUES
     ('ID', 1, 'ת.ז.'),
     ('business No.', 1, 'ח.פ.'),
     ('Type', 1, 'סוג'),
-    -- the payment rows' lists and labels (frmInvoice.12.cs), which the printout names too
+    -- the payment rows' lists and labels (frmInvoice.TenderLines.cs), which the printout names too
     ('PaymentMethod', 1, 'אמצעי תשלום'),
     ('curr', 1, 'מטבע'),
     ('NIS', 1, 'ש"ח'),

@@ -38,7 +38,7 @@ namespace EZCommon
         DeliveryNote = 9,
         ServiceInvoice = 10,
         OpeningCredit = 11,
-        // frmInvoice.11's name for the receipt: its closing-invoices, withholding and details branch.
+        // ddl_Change's name for the receipt: its closing-invoices, withholding and details branch.
         eReservation = 1,
         eInvoiceType_Resevation = 12,
         eDefinite = 13,

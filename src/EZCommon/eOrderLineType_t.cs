@@ -8,7 +8,7 @@ namespace EZCommon
         Reservation = 0,
         MainLine = 0,
         Rooms = 1,
-        // The order's own lines: the receipt with details (frmInvoice.11.cs) refills the order by it.
+        // The order's own lines: the receipt with details (frmInvoice.ddl_Change.cs) refills the order by it.
         eApp = 0
     }
 }

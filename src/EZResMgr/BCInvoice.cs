@@ -173,7 +173,7 @@ namespace EZResMgr
         /// <summary>
         /// What the printout shows beside the rows, as the screen shows it: the type's name, the
         /// business name and HP number, the client, the date; each payment's method and currency by
-        /// the names of the screen's payment lists (frmInvoice.12.cs) and its amount in that currency.
+        /// the names of the screen's payment lists (frmInvoice.TenderLines.cs) and its amount in that currency.
         /// </summary>
         private void AddNames(DataSet ds, InvoiceUser User, CItem Item, int iKey)
         {

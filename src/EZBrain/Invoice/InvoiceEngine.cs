@@ -465,7 +465,7 @@ namespace EZBrain.Invoice
         /// <summary>
         /// The card typed (or swiped) into payment row iRow: type (field 0), number (5), expiry
         /// MM/YY (6), owner id (7); null when no number was typed. A masked number (a swipe's token
-        /// request) is replaced by the full one the row keeps in CCNumber, as frmInvoice.10 does.
+        /// request) is replaced by the full one the row keeps in CCNumber, as frmInvoice.FillInvoice.cs does.
         /// </summary>
         private TenderCard TypedCard(int iRow)
         {
