@@ -153,11 +153,11 @@ namespace GarveZo
                         decimal cOtherRoomsVatable = default(decimal);
                         // Exchange rates are reloaded from the page before any conversion.
                         Fill_Params_LstExchangeRate();
-                        bool bDdlVatIncluded = false;
+                        bool bPriceWithNoVat = false;
                         htmlElement = webBrowser1.Document.GetElementById("ddlVatIncluded");
                         if (htmlElement != null)
                         {
-                            bDdlVatIncluded = htmlElement.GetAttribute("value") == "1";
+                            bPriceWithNoVat = htmlElement.GetAttribute("value") == "1";
                         }
                         bool bRatesOk = true;
                         // tbcPrice with no row part, or an unparsable one, only recomputes totals
@@ -315,7 +315,7 @@ namespace GarveZo
                             decimal cVatOfRooms;
                             decimal cVatTotal;
                             decimal cBeforeVat;
-                            if (!bDdlVatIncluded)
+                            if (!bPriceWithNoVat)
                             {
                                 // With both rates at 100 the whole vatable amount is treated as
                                 // VAT instead of using the gross-extraction formula.
