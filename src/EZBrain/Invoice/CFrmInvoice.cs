@@ -18,27 +18,27 @@ namespace EZBrain.Invoice
         }
         public CFrmInvoiceResponse Get(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
         public CFrmInvoiceResponse Get(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4, List<int> p5)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
         public CFrmInvoiceResponse Get(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4, int p5)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
         public CFrmInvoiceResponse Get_DownPaymentOnly(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
         public CFrmInvoiceResponse Get_Inv100Vat(eFrmInvoice_SecondaryLoadingType_t p0, eInvoiceType_t p1, eBill_Type_t p2, short p3, int p4)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
         public CFrmInvoiceResponse GetLikeAngular(CFrmInvoiceRequest p0)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
     }
 }

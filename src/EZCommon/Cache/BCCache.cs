@@ -15,12 +15,12 @@ namespace EZCommon.Cache
     {
         public bxOrders Get(int iItemId, int iOrderId, int iLineId)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
 
         public void MarkDirty(int iItemId, int iOrderId, int iLineId, System.DateTime dtStart)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
     }
 
@@ -28,7 +28,7 @@ namespace EZCommon.Cache
     {
         public void MarkDirty(int iItemId, int iOrderId, int iLineId)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
     }
 
@@ -36,7 +36,7 @@ namespace EZCommon.Cache
     {
         public void MarkDirty_Orders(int iItemId, int iOrderId, int iLineId, System.DateTime dtStart, int iStatus, int iClientId, bool bPaid, int iRoomStatus, int iFlag, int iAgentId)
         {
-            throw new System.NotImplementedException(); // GEN-TODO
+            throw new System.NotImplementedException();
         }
     }
 }
