@@ -31,7 +31,7 @@ namespace GarveZo
     private void Spoiler_ShowHide(string sId, bool bShow)
     {
       HtmlElement elementById = this.webBrowser1.Document.GetElementById(sId);
-      if (!(elementById != (HtmlElement) null))
+      if (elementById == null)
         return;
       if (bShow)
       {
@@ -225,7 +225,7 @@ namespace GarveZo
       get
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("bVat100");
-        return !(elementById != (HtmlElement) null) ? false : elementById.GetAttribute("checked") == true.ToString();
+        return elementById == null ? false : elementById.GetAttribute("checked") == true.ToString();
       }
     }
 
@@ -338,7 +338,7 @@ namespace GarveZo
       set
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcPriceBeforeDiscount");
-        if (!(elementById != (HtmlElement) null))
+        if (elementById == null)
           return;
         // Zero is shown as an empty box rather than "0.00".
         string str = value == new Decimal() ? "" : value.ToString("N2");
@@ -351,7 +351,7 @@ namespace GarveZo
       set
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcPriceAfterDiscount");
-        if (!(elementById != (HtmlElement) null))
+        if (elementById == null)
           return;
         string str = value == new Decimal() ? "" : value.ToString("N2");
         elementById.SetAttribute("value", str);
@@ -364,7 +364,7 @@ namespace GarveZo
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcDiscount");
         Decimal cValue = 0M;
-        if (elementById != (HtmlElement) null)
+        if (elementById != null)
         {
           try
           {
@@ -379,7 +379,7 @@ namespace GarveZo
       set
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcDiscount");
-        if (elementById != (HtmlElement) null)
+        if (elementById != null)
         {
           string str = value.ToString("N2");
           elementById.SetAttribute("value", str);
@@ -409,13 +409,13 @@ namespace GarveZo
       set
       {
         HtmlElement elementById1 = this.webBrowser1.Document.GetElementById("tbcPriceBeforeVat");
-        if (elementById1 != (HtmlElement) null)
+        if (elementById1 != null)
         {
           string str = value == new Decimal() ? "" : value.ToString("N2");
           elementById1.SetAttribute("value", str);
         }
         HtmlElement elementById2 = this.webBrowser1.Document.GetElementById("tbcPriceBeforeVat_Forign");
-        if (!(elementById2 != (HtmlElement) null))
+        if (elementById2 == null)
           return;
         // The foreign-currency box stays empty when the value is zero or the rate is 1. This
         // covers lines in the local currency and a missing or unreadable rate field. Example:
@@ -423,7 +423,7 @@ namespace GarveZo
         Decimal cExchangeRate = Decimal.One;
         short iinvLinesForignCurrency = this._iInvLinesForignCurrency;
         short iCountryCurrency = this._Token.iCountryCurrency;
-        if ((int) iinvLinesForignCurrency != (int) iCountryCurrency)
+        if (iinvLinesForignCurrency != iCountryCurrency)
         {
           try
           {
@@ -449,7 +449,7 @@ namespace GarveZo
           // The foreign box holds a currency symbol after the number, so both the local and the
           // reservation currency symbols are stripped before parsing. With no reservation, the
           // invoice lines' foreign currency symbol is stripped instead.
-          if (elementById != (HtmlElement) null)
+          if (elementById != null)
             cValue = Convert.ToDecimal(elementById.GetAttribute("value").Replace(this._Token.sCurrencySymbol, "").Replace(this._Token.GetCurrencySymbol(this._Params.m_Reservation != null ? this._Params.m_Reservation.iCurrency : this._iInvLinesForignCurrency), ""));
         }
         catch
@@ -465,7 +465,7 @@ namespace GarveZo
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcVat");
         Decimal cValue = 0M;
-        if (elementById != (HtmlElement) null)
+        if (elementById != null)
         {
           try
           {
@@ -480,20 +480,20 @@ namespace GarveZo
       set
       {
         HtmlElement elementById1 = this.webBrowser1.Document.GetElementById("tbcVat");
-        if (elementById1 != (HtmlElement) null)
+        if (elementById1 != null)
         {
           string str = value.ToString("N2");
           elementById1.SetAttribute("value", str);
         }
         HtmlElement elementById2 = this.webBrowser1.Document.GetElementById("tbcVat_Forign");
-        if (!(elementById2 != (HtmlElement) null))
+        if (elementById2 == null)
           return;
         // Same conversion as the before-VAT total. Unlike that one, the local VAT box shows 0 as
         // "0.00".
         Decimal cExchangeRate = Decimal.One;
         short iinvLinesForignCurrency = this._iInvLinesForignCurrency;
         short iCountryCurrency = this._Token.iCountryCurrency;
-        if ((int) iinvLinesForignCurrency != (int) iCountryCurrency)
+        if (iinvLinesForignCurrency != iCountryCurrency)
         {
           try
           {
@@ -526,18 +526,18 @@ namespace GarveZo
       set
       {
         HtmlElement elementById1 = this.webBrowser1.Document.GetElementById("tbcPriceAfterVat");
-        if (elementById1 != (HtmlElement) null)
+        if (elementById1 != null)
         {
           string str = value == new Decimal() ? "" : value.ToString("N2");
           elementById1.SetAttribute("value", str);
         }
         HtmlElement elementById2 = this.webBrowser1.Document.GetElementById("tbcPriceAfterVat_Forign");
-        if (!(elementById2 != (HtmlElement) null))
+        if (elementById2 == null)
           return;
         Decimal cExchangeRate = Decimal.One;
         short iinvLinesForignCurrency = this._iInvLinesForignCurrency;
         short iCountryCurrency = this._Token.iCountryCurrency;
-        if ((int) iinvLinesForignCurrency != (int) iCountryCurrency)
+        if (iinvLinesForignCurrency != iCountryCurrency)
         {
           try
           {
@@ -560,7 +560,7 @@ namespace GarveZo
         Decimal cValue = 0M;
         try
         {
-          if (elementById != (HtmlElement) null)
+          if (elementById != null)
           {
             // This call's result is unused. The next line reads the attribute again.
             elementById.GetAttribute("value");
@@ -584,10 +584,10 @@ namespace GarveZo
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("ddliLinesCurrency;0");
         short iCountryCurrency = this._Token.iCountryCurrency;
         int index = 0;
-        while (elementById != (HtmlElement) null)
+        while (elementById != null)
         {
           elementById = this.webBrowser1.Document.GetElementById("ddliLinesCurrency;" + index.ToString());
-          if (elementById != (HtmlElement) null)
+          if (elementById != null)
           {
             short iCurrency = this._Token.iCountryCurrency;
             try
@@ -597,7 +597,7 @@ namespace GarveZo
             catch
             {
             }
-            if ((int) iCurrency != (int) this._Token.iCountryCurrency)
+            if (iCurrency != this._Token.iCountryCurrency)
               return iCurrency;
           }
           ++index;
@@ -609,20 +609,20 @@ namespace GarveZo
     public void ShowResDiscountColumn()
     {
       HtmlElement elementById = this.webBrowser1.Document.GetElementById("tdResDiscountCol");
-      if (elementById != (HtmlElement) null)
+      if (elementById != null)
         this.webBrowser1.Document.InvokeScript("Show", new string[1]{ elementById.Id });
       int index = 0;
       while (index < this.FrmGui.Lines.Count)
       {
         elementById = this.webBrowser1.Document.GetElementById("InvoiceLineCell9;" + index.ToString());
-        if (elementById != (HtmlElement) null)
+        if (elementById != null)
           this.webBrowser1.Document.InvokeScript("Show", new string[1]{ elementById.Id });
         ++index;
       }
       // Cell 9 is also shown for the row after the last line, which is the extra row in the lines
       // table.
       elementById = this.webBrowser1.Document.GetElementById("InvoiceLineCell9;" + this.FrmGui.Lines.Count.ToString());
-      if (!(elementById != (HtmlElement) null))
+      if (elementById == null)
         return;
       this.webBrowser1.Document.InvokeScript("Show", new string[1]{ elementById.Id });
     }
@@ -768,7 +768,7 @@ namespace GarveZo
         int index = 0;
         // Tender rows are read from index 0 until TenderId;n is missing. A value that cannot be
         // parsed becomes 0.
-        while (elementById1 != (HtmlElement) null)
+        while (elementById1 != null)
         {
           int paymentType = 0;
           try
@@ -811,7 +811,7 @@ namespace GarveZo
 
     public Decimal GetExchangeRate(int Currency)
     {
-      return this._Params.lstExchangeRates.GetExchangeRate((int) Currency);
+      return this._Params.lstExchangeRates.GetExchangeRate(Currency);
     }
 
     public List<Payment> Payments
@@ -823,10 +823,10 @@ namespace GarveZo
         int index = 0;
         // Row 0 is read twice: first as the loop guard, then inside the loop. Reading stops at the
         // first index with no currency dropdown.
-        while (elementById1 != (HtmlElement) null)
+        while (elementById1 != null)
         {
           elementById1 = this.webBrowser1.Document.GetElementById("ddliTenderCurrency;" + index.ToString());
-          if (elementById1 != (HtmlElement) null)
+          if (elementById1 != null)
           {
             // This conversion is not guarded, so a non-numeric currency value throws out of the
             // getter.
@@ -906,7 +906,7 @@ namespace GarveZo
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcPrice");
         // Falls back to the after-VAT total when the form has no tbcPrice box. This is parsed
         // without stripping the currency symbol.
-        if (elementById == (HtmlElement) null)
+        if (elementById == null)
           elementById = this.webBrowser1.Document.GetElementById("tbcPriceAfterVat");
         return Convert.ToDecimal(elementById.GetAttribute("value"));
       }
