@@ -249,7 +249,7 @@ namespace GarveZo
                 invLine.cPrice = cAmount;
                 invLine.bIsReservationLine = false;
                 // -1 makes this a new line rather than one tied to an existing line id.
-                invLine.iLineId = Convert.ToInt32(-1);
+                invLine.iLineId = -1;
                 invLine.bInclude = true;
                 invLine.eTaxBaseDocType = (eTaxBaseDocType_t)Convert.ToInt16(ds.Tables[0].Rows[i]["iBaseDocType"]);
                 invLine.iBaseDocId = Convert.ToInt32(ds.Tables[0].Rows[i]["iBaseDocId"]);
@@ -560,7 +560,7 @@ namespace GarveZo
                         invLine.cUnitPrice = invLine.cPrice / (decimal)invLine.iQty;
 
                         invLine.bIsReservationLine = false;
-                        invLine.iLineId = Convert.ToInt32(-1);
+                        invLine.iLineId = -1;
                         invLine.bInclude = true;
                         invLine.eTaxBaseDocType = eTaxBaseDocType_t.Invoice;
                         // Each line's base document is the delivery's order id, with type Invoice,

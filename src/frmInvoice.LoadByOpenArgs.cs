@@ -22,7 +22,7 @@ namespace GarveZo
         /// </summary>
         private void LoadByOpenArgs()
         {
-            var oEl = (HtmlElement)null;
+            HtmlElement oEl = null;
             var sSql = string.Empty;
             eFrmInvoice_OpenParamType_t eLoadType = eFrmInvoice_OpenParamType_t.Default;
             // Reservation item 102 takes the request/response path through CFrmInvoice. Every

@@ -413,7 +413,7 @@ namespace GarveZo
 
                         // The base document type 100, the order id and the International deal type
                         // are set only in barcode mode.
-                        _CGui_InvLine.eTaxBaseDocType = (eTaxBaseDocType_t)100;
+                        _CGui_InvLine.eTaxBaseDocType = eTaxBaseDocType_t.Order;
                         _CGui_InvLine.iBaseDocId = OrderKey.iOrderId;
                         _CGui_InvLine.eTaxDealType = eTaxDealType_t.International;
 
@@ -727,10 +727,10 @@ namespace GarveZo
                     _BrainInvLine.cPrice = eInvoiceType == eInvoiceType_t.CreditInvoice ? cAmount : decimal.MinusOne * cAmount;
                     _BrainInvLine.iCurrency = iCurrency;
                     _BrainInvLine.bIsReservationLine = false;
-                    _BrainInvLine.iLineId = Convert.ToInt32(-1);
+                    _BrainInvLine.iLineId = -1;
                     _BrainInvLine.bInclude = true;
 
-                    _BrainInvLine.eTaxBaseDocType = (eTaxBaseDocType_t)100;
+                    _BrainInvLine.eTaxBaseDocType = eTaxBaseDocType_t.Order;
                     _BrainInvLine.iBaseDocId = OrderKey.iOrderId;
                     _BrainInvLine.eTaxDealType = eTaxDealType_t.International;
                     

@@ -116,7 +116,7 @@ namespace GarveZo
 				CInvoiceLine.cPrice = cValue;
 				CInvoiceLine.bIsReservationLine = false;
 				// A line id of -1 marks a line that is not yet stored.
-				CInvoiceLine.iLineId = System.Convert.ToInt32(-1);
+				CInvoiceLine.iLineId = -1;
 				CInvoiceLine.bInclude = true;
 				CInvoiceLine.eTaxBaseDocType = eTaxBaseDocType_t.BaseOn_oInvoice;
 				CInvoiceLine.iBaseDocId = li.iOrderId;
