@@ -71,15 +71,15 @@ namespace GarveZo
         {
             // This is the active total expressed in iCurrency. Lines in another currency are
             // divided by cExchangeRate.
-            decimal num = new decimal();
+            decimal cActiveTotal = decimal.Zero;
             foreach (CGui_InvLine line in this.FrmGui.Lines.lst.Values)
             {
                 // Lines that are zero, negative or inactive are switched off here, so the second
-                // pass only touches lines that made up num. Any active line therefore means num >
-                // 0.
+                // pass only touches lines that made up cActiveTotal. Any active line therefore
+                // means cActiveTotal > 0.
                 if ((line.cPrice > decimal.Zero) && line.bActive)
                 {
-                    num = num + (line.cPrice /
+                    cActiveTotal = cActiveTotal + (line.cPrice /
                                  ((line.iCurrency == iCurrency)
                                      ? decimal.One
                                      : cExchangeRate));
@@ -96,15 +96,15 @@ namespace GarveZo
                 {
                     if (line2.iCurrency == iCurrency)
                     {
-                        // For example, with lines of 100 and 300 and a cBalance of 200, num is
-                        // 400, so the lines become 50 and 150.
-                        line2.cPrice = (line2.cPrice/num)*cBalance;
+                        // For example, with lines of 100 and 300 and a cBalance of 200,
+                        // cActiveTotal is 400, so the lines become 50 and 150.
+                        line2.cPrice = (line2.cPrice/cActiveTotal)*cBalance;
                     }
                     else
                     {
                         // A foreign line is converted into iCurrency, scaled, then converted back.
-                        // For example, 360 at a rate of 3.6 counts as 100 toward num.
-                        line2.cPrice = (((line2.cPrice/cExchangeRate)/num)*
+                        // For example, 360 at a rate of 3.6 counts as 100 toward cActiveTotal.
+                        line2.cPrice = (((line2.cPrice/cExchangeRate)/cActiveTotal)*
                                          cBalance)*cExchangeRate;
                     }
                     // The unit price is re-derived from the new total so that qty × unit matches
@@ -122,7 +122,7 @@ namespace GarveZo
         /// </summary>
         private bool Load_Inv100Vat(COrderKey OrderKey)
         {
-            bool flag = true;
+            bool bRes = true;
             try
             {
                 HtmlElement element = this.webBrowser1.Document.GetElementById("bVat100");
@@ -173,8 +173,8 @@ namespace GarveZo
                 }
                 // The counter moves first, so the new line's index is the updated iLineCounter,
                 // while LoadNewLine is given one more than that.
-                int num3 =++this.iLineCounter;
-                this.LoadNewLine(num3 + 1);
+                int iNewLine =++this.iLineCounter;
+                this.LoadNewLine(iNewLine + 1);
                 CGui_InvLine line = this.FrmGui.Lines[this.iLineCounter];
                 line.bActive = true;
                 line.sDesc = this._Token.Dictionary.Translate("VAT",
@@ -224,12 +224,12 @@ namespace GarveZo
                 line.iRefId = 0;
                 line.iItemInternalKey = iExtraId;
                 line.eInvLineType = eInvLineType_t.None;
-                return flag;
+                return bRes;
             }
             catch
             {
-                flag = false;
-                return flag;
+                bRes = false;
+                return bRes;
             }
         }
 
@@ -239,7 +239,7 @@ namespace GarveZo
         /// </summary>
         private bool Load_DownPaymentOnly(COrderKey OrderKey)
         {
-            bool flag = true;
+            bool bRes = true;
             try
             {
                 HtmlElement element;
@@ -296,8 +296,8 @@ namespace GarveZo
                 }
                 // The counter order matches Load_Inv100Vat: increment first, then pass one more
                 // than the new value.
-                int num5 =++this.iLineCounter;
-                this.LoadNewLine(num5 + 1);
+                int iNewLine =++this.iLineCounter;
+                this.LoadNewLine(iNewLine + 1);
                 CGui_InvLine line = this.FrmGui.Lines[this.iLineCounter];
                 line.bActive = true;
                 line.sDesc = this._Token.Dictionary.Translate("deposit",
@@ -347,9 +347,9 @@ namespace GarveZo
             }
             catch (Exception)
             {
-                flag = false;
+                bRes = false;
             }
-            return flag;
+            return bRes;
         }
 
         /// <summary>
@@ -358,21 +358,21 @@ namespace GarveZo
         /// </summary>
         private bool LoadInvoiceLines_ByRes_2(List<CInvoiceLine> Lines)
         {
-            bool flag = true;
+            bool bRes = true;
             try
             {
                 foreach (CInvoiceLine line in Lines)
                 {
-                    int num3 = ++this.iLineCounter;
-                    this.LoadNewLine(num3 + 1);
+                    int iNewLine = ++this.iLineCounter;
+                    this.LoadNewLine(iNewLine + 1);
                     this.LoadLineGui(this.iLineCounter, line);
                 }
             }
             catch
             {
-                flag = false;
+                bRes = false;
             }
-            return flag;
+            return bRes;
         }
     }
 }
