@@ -633,32 +633,30 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 			EZCommon.CLogger.LogErr("fEZCredit.sSlipXml.Length > 0");
 		}
 
-		string content = string.Empty;
 		try
 		{
-			content = Slip;
-			string path = this._Token.sDataDir + "CCSlips\\";
-			if (!System.IO.Directory.Exists(path))
+			string sDir = this._Token.sDataDir + "CCSlips\\";
+			if (!System.IO.Directory.Exists(sDir))
 			{
-				System.IO.Directory.CreateDirectory(path);
+				System.IO.Directory.CreateDirectory(sDir);
 			}
 
 			// The file name has date and time with '/' and ':' replaced, because those characters
 			// are illegal in Windows file names. A numeric suffix (_1, _2, ...) is added when
 			// several slips are saved within the same second.
-			string path2 = path + "EZreditSlip_" + System.DateTime.Now.ToShortDateString().Replace("/", ".") + "_" + System.DateTime.Now.ToLongTimeString().Replace(":", ".");
-			string text = path2 + ".dat";
-			int num = 1;
-			while (System.IO.File.Exists(text))
+			string sFileBase = sDir + "EZreditSlip_" + System.DateTime.Now.ToShortDateString().Replace("/", ".") + "_" + System.DateTime.Now.ToLongTimeString().Replace(":", ".");
+			string sFile = sFileBase + ".dat";
+			int iSuffix = 1;
+			while (System.IO.File.Exists(sFile))
 			{
-				text = path2 + "_" + num + ".dat";
-				num++;
+				sFile = sFileBase + "_" + iSuffix + ".dat";
+				iSuffix++;
 			}
 
 			try
 			{
-				using System.IO.StreamWriter streamWriter = System.IO.File.CreateText(text);
-				streamWriter.Write(content);
+				using System.IO.StreamWriter streamWriter = System.IO.File.CreateText(sFile);
+				streamWriter.Write(Slip);
 				streamWriter.Flush();
 				streamWriter.Close();
 			}
@@ -668,11 +666,11 @@ public partial class frmInvoice : System.Windows.Forms.Form, EZBrain.Invoice.Inv
 
 			// The latest slip is also written to a fixed file, which is overwritten each time.
 			// Write failures in either copy are swallowed, so a lost slip is silent.
-			text = _Token.sDataDir + "EZreditSlip.dat";
+			sFile = _Token.sDataDir + "EZreditSlip.dat";
 			try
 			{
-				using System.IO.StreamWriter streamWriter2 = System.IO.File.CreateText(text);
-				streamWriter2.Write(content);
+				using System.IO.StreamWriter streamWriter2 = System.IO.File.CreateText(sFile);
+				streamWriter2.Write(Slip);
 				streamWriter2.Flush();
 				streamWriter2.Close();
 			}

@@ -810,14 +810,14 @@ namespace GarveZo
                 {
                     // The row for the last line's checkbox is ticked and locked. The row is found
                     // by the line count, as "chkYesno;" + count.
-                    var num = 0;
+                    var iLines = 0;
                     if (oNewInvoiceData != null)
-                        num = oNewInvoiceData.Lines.Count;
+                        iLines = oNewInvoiceData.Lines.Count;
                     else
-                        num = _Invoice.lstInvoiceLines.Count;
-                    if (num > 0)
+                        iLines = _Invoice.lstInvoiceLines.Count;
+                    if (iLines > 0)
                     {
-                        var oHE_TBLchkYesno = webBrowser1.Document.GetElementById("chkYesno;" + num);
+                        var oHE_TBLchkYesno = webBrowser1.Document.GetElementById("chkYesno;" + iLines);
                         if (oHE_TBLchkYesno != null)
                         {
                             oHE_TBLchkYesno.SetAttribute("checked", "checked");
