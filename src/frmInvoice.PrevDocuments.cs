@@ -207,7 +207,7 @@ namespace GarveZo
                     }
                     catch
                     {
-                        cAmount = new decimal();
+                        cAmount = decimal.Zero;
                     }
 
                     try
@@ -224,7 +224,7 @@ namespace GarveZo
                     }
                     catch
                     {
-                        cVat = new decimal();
+                        cVat = decimal.Zero;
                     }
 
                     bool bThisVatIncluded = false;
@@ -551,7 +551,7 @@ namespace GarveZo
                     }
                     catch
                     {
-                        cAmount = new decimal();
+                        cAmount = decimal.Zero;
                     }
 
                     try
@@ -568,7 +568,7 @@ namespace GarveZo
                     }
                     catch
                     {
-                        cVat = new decimal();
+                        cVat = decimal.Zero;
                     }
 
                     int iInvoiceId;
@@ -813,7 +813,7 @@ namespace GarveZo
                     }
                     catch
                     {
-                        cAmount = new decimal();
+                        cAmount = decimal.Zero;
                     }
 
                     _CPrevReciept = new CPrevReciept();

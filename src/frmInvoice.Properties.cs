@@ -90,7 +90,7 @@ namespace GarveZo
           {
             ccard.sAouthorizationNo = string.Empty;
             ccard.dtAouthorization = new DateTime(2001, 1, 1);
-            ccard.cAouthorization = new Decimal();
+            ccard.cAouthorization = Decimal.Zero;
           }
           selection.Add(ccard);
         }
@@ -203,7 +203,7 @@ namespace GarveZo
         CLogger.LogErr("frmOrders.ToCreditCards", ex);
       }
       // Null is returned only after a load or transform error has been logged.
-      return (string) null;
+      return null;
     }
 
     public Decimal _cVat
@@ -341,7 +341,7 @@ namespace GarveZo
         if (elementById == null)
           return;
         // Zero is shown as an empty box rather than "0.00".
-        string str = value == new Decimal() ? "" : value.ToString("N2");
+        string str = value == Decimal.Zero ? "" : value.ToString("N2");
         elementById.SetAttribute("value", str);
       }
     }
@@ -353,7 +353,7 @@ namespace GarveZo
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcPriceAfterDiscount");
         if (elementById == null)
           return;
-        string str = value == new Decimal() ? "" : value.ToString("N2");
+        string str = value == Decimal.Zero ? "" : value.ToString("N2");
         elementById.SetAttribute("value", str);
       }
     }
@@ -411,7 +411,7 @@ namespace GarveZo
         HtmlElement elementById1 = this.webBrowser1.Document.GetElementById("tbcPriceBeforeVat");
         if (elementById1 != null)
         {
-          string str = value == new Decimal() ? "" : value.ToString("N2");
+          string str = value == Decimal.Zero ? "" : value.ToString("N2");
           elementById1.SetAttribute("value", str);
         }
         HtmlElement elementById2 = this.webBrowser1.Document.GetElementById("tbcPriceBeforeVat_Forign");
@@ -433,7 +433,7 @@ namespace GarveZo
           {
           }
         }
-        string str1 = value == new Decimal() || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
+        string str1 = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
         elementById2.SetAttribute("value", str1);
       }
     }
@@ -503,7 +503,7 @@ namespace GarveZo
           {
           }
         }
-        string str1 = value == new Decimal() || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
+        string str1 = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
         elementById2.SetAttribute("value", str1);
       }
     }
@@ -528,7 +528,7 @@ namespace GarveZo
         HtmlElement elementById1 = this.webBrowser1.Document.GetElementById("tbcPriceAfterVat");
         if (elementById1 != null)
         {
-          string str = value == new Decimal() ? "" : value.ToString("N2");
+          string str = value == Decimal.Zero ? "" : value.ToString("N2");
           elementById1.SetAttribute("value", str);
         }
         HtmlElement elementById2 = this.webBrowser1.Document.GetElementById("tbcPriceAfterVat_Forign");
@@ -547,7 +547,7 @@ namespace GarveZo
           {
           }
         }
-        string str1 = value == new Decimal() || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
+        string str1 = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
         elementById2.SetAttribute("value", str1);
       }
     }
@@ -562,8 +562,6 @@ namespace GarveZo
         {
           if (elementById != null)
           {
-            // This call's result is unused. The next line reads the attribute again.
-            elementById.GetAttribute("value");
             cValue = Convert.ToDecimal(elementById.GetAttribute("value").Replace(this._Token.sCurrencySymbol, "").Replace(this._Token.GetCurrencySymbol(this._Params.m_Reservation != null ? this._Params.m_Reservation.iCurrency : this._iInvLinesForignCurrency), ""));
           }
         }
