@@ -182,11 +182,10 @@ namespace GarveZo
         string file = XslFactory.XmlXslPath(this._Token, this._mdb, this._Token.eLang, "CreditCard.xsl");
         compiledTransform.Load(file);
         StringWriter t2 = new StringWriter(new StringBuilder());
-        compiledTransform.Transform((IXPathNavigable) contents, (XsltArgumentList) null, (TextWriter) t2);
-        string str = t2.ToString();
+        compiledTransform.Transform(contents, null, t2);
         // The generated markup calls bt_Click, so the call is redirected to the host form through
         // window.external.
-        string source = str.Replace("bt_Click(", "window.external.bt_Click(");
+        string source = t2.ToString().Replace("bt_Click(", "window.external.bt_Click(");
         string newValue = source.Replace("Images/", this._Token.sImagesDir);
         if (this._Token.eLang != eLang_t.Eng)
         {
@@ -267,18 +266,18 @@ namespace GarveZo
     private void Set_lblsAdvancePayment()
     {
       HtmlElement elementById = this.webBrowser1.Document.GetElementById("lblsAdvancePayment");
-      string str;
+      string sText;
       // The rooms rate is shown in brackets only when it differs from the general rate, e.g. "VAT
       // 17%(rooms 0%)".
       if (this._cVat == this._cVatRooms)
       {
-        str = ((BCDictionary) (CDictionary) (object) this._Token.Dictionary).Translate("VAT", this._Token.eLang) + " " + this._cVat.ToString() + "%";
+        sText = this._Token.Dictionary.Translate("VAT", this._Token.eLang) + " " + this._cVat.ToString() + "%";
       }
       else
       {
-        str = ((BCDictionary) (CDictionary) (object) this._Token.Dictionary).Translate("VAT", this._Token.eLang) + " " + this._cVat.ToString() + "%(" + ((BCDictionary) (CDictionary) (object) this._Token.Dictionary).Translate("rooms", this._Token.eLang) + " " + this._cVatRooms.ToString() + "%)";
+        sText = this._Token.Dictionary.Translate("VAT", this._Token.eLang) + " " + this._cVat.ToString() + "%(" + this._Token.Dictionary.Translate("rooms", this._Token.eLang) + " " + this._cVatRooms.ToString() + "%)";
       }
-      elementById.InnerText = str;
+      elementById.InnerText = sText;
     }
 
     private short iCashRegistrNo
@@ -317,7 +316,7 @@ namespace GarveZo
             int index2 = 0;
             while (index2 < 5)
             {
-              this.webBrowser1.Document.InvokeScript("AddOption", new string[3]{ elementById.Id.ToString(), index2.ToString() + " - " + ((BCDictionary) (CDictionary) (object) this._Token.Dictionary).Translate("POS number", this._Token.eLang), index2.ToString() });
+              this.webBrowser1.Document.InvokeScript("AddOption", new string[3]{ elementById.Id.ToString(), index2.ToString() + " - " + this._Token.Dictionary.Translate("POS number", this._Token.eLang), index2.ToString() });
               ++index2;
             }
           }
@@ -328,7 +327,7 @@ namespace GarveZo
         // so the requested number is always selectable.
         if (elementById.GetAttribute("value") != "")
           return;
-        this.webBrowser1.Document.InvokeScript("AddOption", new string[3]{ elementById.Id.ToString(), value.ToString() + " - " + ((BCDictionary) (CDictionary) (object) this._Token.Dictionary).Translate("POS number", this._Token.eLang), value.ToString() });
+        this.webBrowser1.Document.InvokeScript("AddOption", new string[3]{ elementById.Id.ToString(), value.ToString() + " - " + this._Token.Dictionary.Translate("POS number", this._Token.eLang), value.ToString() });
         elementById.SetAttribute("value", value.ToString());
       }
     }
@@ -341,8 +340,8 @@ namespace GarveZo
         if (elementById == null)
           return;
         // Zero is shown as an empty box rather than "0.00".
-        string str = value == Decimal.Zero ? "" : value.ToString("N2");
-        elementById.SetAttribute("value", str);
+        string sValue = value == Decimal.Zero ? "" : value.ToString("N2");
+        elementById.SetAttribute("value", sValue);
       }
     }
 
@@ -353,8 +352,8 @@ namespace GarveZo
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcPriceAfterDiscount");
         if (elementById == null)
           return;
-        string str = value == Decimal.Zero ? "" : value.ToString("N2");
-        elementById.SetAttribute("value", str);
+        string sValue = value == Decimal.Zero ? "" : value.ToString("N2");
+        elementById.SetAttribute("value", sValue);
       }
     }
 
@@ -381,8 +380,8 @@ namespace GarveZo
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("tbcDiscount");
         if (elementById != null)
         {
-          string str = value.ToString("N2");
-          elementById.SetAttribute("value", str);
+          string sValue = value.ToString("N2");
+          elementById.SetAttribute("value", sValue);
         }
         HtmlElement genericElement = this.webBrowser1.Document.GetElementById("DiscountArea");
         // The discount area is shown only for a positive discount. Zero or a negative value hides
@@ -411,8 +410,8 @@ namespace GarveZo
         HtmlElement elementById1 = this.webBrowser1.Document.GetElementById("tbcPriceBeforeVat");
         if (elementById1 != null)
         {
-          string str = value == Decimal.Zero ? "" : value.ToString("N2");
-          elementById1.SetAttribute("value", str);
+          string sValue = value == Decimal.Zero ? "" : value.ToString("N2");
+          elementById1.SetAttribute("value", sValue);
         }
         HtmlElement elementById2 = this.webBrowser1.Document.GetElementById("tbcPriceBeforeVat_Forign");
         if (elementById2 == null)
@@ -433,8 +432,8 @@ namespace GarveZo
           {
           }
         }
-        string str1 = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
-        elementById2.SetAttribute("value", str1);
+        string sForeign = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
+        elementById2.SetAttribute("value", sForeign);
       }
     }
 
@@ -482,8 +481,8 @@ namespace GarveZo
         HtmlElement elementById1 = this.webBrowser1.Document.GetElementById("tbcVat");
         if (elementById1 != null)
         {
-          string str = value.ToString("N2");
-          elementById1.SetAttribute("value", str);
+          string sValue = value.ToString("N2");
+          elementById1.SetAttribute("value", sValue);
         }
         HtmlElement elementById2 = this.webBrowser1.Document.GetElementById("tbcVat_Forign");
         if (elementById2 == null)
@@ -503,8 +502,8 @@ namespace GarveZo
           {
           }
         }
-        string str1 = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
-        elementById2.SetAttribute("value", str1);
+        string sForeign = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
+        elementById2.SetAttribute("value", sForeign);
       }
     }
 
@@ -528,8 +527,8 @@ namespace GarveZo
         HtmlElement elementById1 = this.webBrowser1.Document.GetElementById("tbcPriceAfterVat");
         if (elementById1 != null)
         {
-          string str = value == Decimal.Zero ? "" : value.ToString("N2");
-          elementById1.SetAttribute("value", str);
+          string sValue = value == Decimal.Zero ? "" : value.ToString("N2");
+          elementById1.SetAttribute("value", sValue);
         }
         HtmlElement elementById2 = this.webBrowser1.Document.GetElementById("tbcPriceAfterVat_Forign");
         if (elementById2 == null)
@@ -547,8 +546,8 @@ namespace GarveZo
           {
           }
         }
-        string str1 = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
-        elementById2.SetAttribute("value", str1);
+        string sForeign = value == Decimal.Zero || cExchangeRate == Decimal.One ? "" : (value / cExchangeRate).ToString("N2") + this._Token.GetCurrencySymbol(iinvLinesForignCurrency);
+        elementById2.SetAttribute("value", sForeign);
       }
     }
 
@@ -838,7 +837,7 @@ namespace GarveZo
             catch
             {
             }
-            string str = elementById1.GetAttribute("CreditDetails");
+            string sCreditDetails = elementById1.GetAttribute("CreditDetails");
             elementById1 = this.webBrowser1.Document.GetElementById("TenderId;" + index.ToString());
             int PaymentType = 0;
             try
@@ -854,7 +853,7 @@ namespace GarveZo
               Type = PaymentType,
               Currency = (short) Currency,
               Amount = cAmount,
-              Credit = string.IsNullOrEmpty(str) ? (CreditTrans) null : new CreditTrans()
+              Credit = string.IsNullOrEmpty(sCreditDetails) ? null : new CreditTrans()
             });
           }
           ++index;
