@@ -47,74 +47,74 @@ namespace GarveZo
 					{
 						htmlElement1.SetAttribute("dir", "ltr");
 					}
-					string str = "";
+					string sIdPrefix = "";
 					switch (j)
 					{
 						case 0:
 						{
 							item = this.webBrowser1.Document.CreateElement("INPUT");
-							str = "chkYesno;";
+							sIdPrefix = "chkYesno;";
 							item.SetAttribute("type", "checkbox");
 							break;
 						}
 						case 1:
 						{
 							item = this.webBrowser1.Document.CreateElement("INPUT");
-							str = "tbsDesc;";
+							sIdPrefix = "tbsDesc;";
 							item.SetAttribute("type", "text");
 							break;
 						}
 						case 2:
 						{
 							item = this.webBrowser1.Document.CreateElement("INPUT");
-							str = "tbcPrice;";
+							sIdPrefix = "tbcPrice;";
 							item.SetAttribute("type", "text");
 							break;
 						}
 						case 3:
 						{
 							item = this.webBrowser1.Document.CreateElement("SELECT");
-							str = "ddliLinesCurrency;";
+							sIdPrefix = "ddliLinesCurrency;";
 							break;
 						}
 						case 4:
 						{
 							item = this.webBrowser1.Document.CreateElement("INPUT");
-							str = "chkNoVat;";
+							sIdPrefix = "chkNoVat;";
 							item.SetAttribute("type", "checkbox");
 							break;
 						}
 						case 5:
 						{
 							item = this.webBrowser1.Document.CreateElement("SELECT");
-							str = "ddliItemInternalKey;";
+							sIdPrefix = "ddliItemInternalKey;";
 							break;
 						}
 						case 6:
 						{
 							item = this.webBrowser1.Document.CreateElement("INPUT");
-							str = "tbiQty;";
+							sIdPrefix = "tbiQty;";
 							item.SetAttribute("type", "text");
 							break;
 						}
 						case 7:
 						{
 							item = this.webBrowser1.Document.CreateElement("INPUT");
-							str = "tbcDiscount;";
+							sIdPrefix = "tbcDiscount;";
 							item.SetAttribute("type", "text");
 							break;
 						}
 						case 8:
 						{
 							item = this.webBrowser1.Document.CreateElement("INPUT");
-							str = "tbcUnitPrice;";
+							sIdPrefix = "tbcUnitPrice;";
 							item.SetAttribute("type", "text");
 							break;
 						}
 						case 9:
 						{
 							item = this.webBrowser1.Document.CreateElement("INPUT");
-							str = "tbcResDiscount;";
+							sIdPrefix = "tbcResDiscount;";
 							item.SetAttribute("type", "text");
 							item.SetAttribute("disabled", "disabled");
 							break;
@@ -122,21 +122,21 @@ namespace GarveZo
 					}
 					// Ids keep the form "prefix;row", for example "tbcPrice;3"; the click and key
 					// handlers split on ';' to recover both parts.
-					item.SetAttribute("id", string.Concat(str, i.ToString()));
-					elementById = this.webBrowser1.Document.GetElementById(string.Concat(str, "0"));
+					item.SetAttribute("id", string.Concat(sIdPrefix, i.ToString()));
+					elementById = this.webBrowser1.Document.GetElementById(string.Concat(sIdPrefix, "0"));
 					// A field with no row-0 counterpart is never styled, wired or added to its
 					// cell.
 					if (elementById != null)
 					{
 						item.SetAttribute("classname", elementById.GetAttribute("classname"));
 						item.Style = elementById.Style;
-						if (str == "tbsDesc;")
+						if (sIdPrefix == "tbsDesc;")
 						{
 							item.Style = "width:98%;";
 						}
-						else if ((str == "tbcPrice;" ? false : str != "tbcDiscount;"))
+						else if ((sIdPrefix == "tbcPrice;" ? false : sIdPrefix != "tbcDiscount;"))
 						{
-							if (str == "ddliItemInternalKey;")
+							if (sIdPrefix == "ddliItemInternalKey;")
 							{
 								item.Style = "width:116px;";
 							}
@@ -154,7 +154,7 @@ namespace GarveZo
 						item.SetAttribute("style", elementById.GetAttribute("style"));
 						item.SetAttribute("size", elementById.GetAttribute("size"));
 						item.SetAttribute("maxlength", elementById.GetAttribute("maxlength"));
-						if (str != "tbsDesc;")
+						if (sIdPrefix != "tbsDesc;")
 						{
 							item.SetAttribute("name", elementById.GetAttribute("name"));
 						}
@@ -166,7 +166,7 @@ namespace GarveZo
 						}
 						// Text fields refresh the line on losing focus or on Enter; checkboxes and
 						// lists refresh on click.
-						switch (str)
+						switch (sIdPrefix)
 						{
 							case "tbsDesc;":
 							case "tbcPrice;":
@@ -193,7 +193,7 @@ namespace GarveZo
 						htmlElement1.AppendChild(item);
 						// The per-line no-VAT box follows the document-level "chkbNoVat" box; it
 						// can only be changed while that box is checked.
-						if (str == "chkNoVat;")
+						if (sIdPrefix == "chkNoVat;")
 						{
 							if (this.webBrowser1.Document.GetElementById("chkbNoVat").GetAttribute("checked") != true.ToString())
 							{
@@ -215,24 +215,24 @@ namespace GarveZo
 				item = this.webBrowser1.Document.GetElementById(string.Concat("ddliItemInternalKey;", i.ToString()));
 				if (this._aItemsList == null)
 				{
-					short num = 0;
+					short iItemId = 0;
 					// A positive order id takes the reservation item; otherwise a branch takes the
 					// global item, and head office gets 0 with a notice.
 					if (this._GGlobals.iOrderId <= 0)
 					{
 						if (!this._Token.bHeadOffice)
 						{
-							num = this._GGlobals.Item.iItemId;
+							iItemId = this._GGlobals.Item.iItemId;
 						}
 						else
 						{
-							num = 0;
-							string str3 = string.Concat(this._Token.Dictionary.Translate("Note", this._Token.eLang), "! ", this._Token.Dictionary.Translate("HeadOffice", this._Token.eLang));
-							EZMiscForms.CMsg.Show(this._Token, str3, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							iItemId = 0;
+							string sMsg = string.Concat(this._Token.Dictionary.Translate("Note", this._Token.eLang), "! ", this._Token.Dictionary.Translate("HeadOffice", this._Token.eLang));
+							EZMiscForms.CMsg.Show(this._Token, sMsg, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 							if (this._Params.bNoItemsMix)
 							{
-								str3 = this._mdb.Msg(155, this._Token.eLang);
-								EZMiscForms.CMsg.Show(this._Token, str3, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+								sMsg = this._mdb.Msg(155, this._Token.eLang);
+								EZMiscForms.CMsg.Show(this._Token, sMsg, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 								// The form closes when item mixing is not allowed, but the row
 								// setup below still runs.
 								base.Close();
@@ -241,9 +241,9 @@ namespace GarveZo
 					}
 					else
 					{
-						num = this._GGlobals.iResItemId;
+						iItemId = this._GGlobals.iResItemId;
 					}
-					this.LoadBarcodeList(num);
+					this.LoadBarcodeList(iItemId);
 				}
 				this.webBrowser1.Document.InvokeScript("AddOption", new string[] { item.Id.ToString(), string.Concat(this._Token.Dictionary.Translate("select", this._Token.eLang), " ", this._Token.Dictionary.Translate("item", this._Token.eLang)), "0" });
 				item.SetAttribute("NeedFill", true.ToString());
@@ -275,35 +275,35 @@ namespace GarveZo
 			HtmlElement htmlElement;
 			string id = ((HtmlElement)sender).Id;
 			// Row controls have ids like "ddliItemInternalKey;2"; part [1] is the row number.
-			string[] strArrays = id.Split(Convert.ToChar(";"));
-			int num;
-			string attribute;
-			if (strArrays[0] == "ddliItemInternalKey")
+			string[] asId = id.Split(Convert.ToChar(";"));
+			int iRow;
+			string sValue;
+			if (asId[0] == "ddliItemInternalKey")
 			{
 				htmlElement = (HtmlElement)sender;
 				// Keeps the selected value while the options are added, with "undefined" or empty
 				// taken as 0, then restores it so the first click does not reset the choice.
 				if (htmlElement.GetAttribute("NeedFill") == true.ToString())
 				{
-					attribute = htmlElement.GetAttribute("value");
-					if (attribute == "" || attribute == "undefined")
+					sValue = htmlElement.GetAttribute("value");
+					if (sValue == "" || sValue == "undefined")
 					{
-						attribute = "0";
+						sValue = "0";
 					}
 					this.webBrowser1.Document.InvokeScript("AddOption", new string[] { htmlElement.Id.ToString(), string.Concat(this._Token.Dictionary.Translate("select", this._Token.eLang), " ", this._Token.Dictionary.Translate("item", this._Token.eLang)), "0" });
 					for (int i = 0; i < this._aItemsList.Count; i++)
 					{
 						this.webBrowser1.Document.InvokeScript("AddOption", new string[] { htmlElement.Id.ToString(), ((EZdb.CSimpleItem)this._aItemsList[i]).sDesc, ((EZdb.CSimpleItem)this._aItemsList[i]).sBarcode });
 					}
-					htmlElement.SetAttribute("value", attribute);
+					htmlElement.SetAttribute("value", sValue);
 					htmlElement.SetAttribute("NeedFill", false.ToString());
 				}
-				num = Convert.ToInt32(strArrays[1]);
-				attribute = htmlElement.GetAttribute("value");
-				htmlElement = this.webBrowser1.Document.GetElementById(string.Concat("chkYesno;", num.ToString()));
+				iRow = Convert.ToInt32(asId[1]);
+				sValue = htmlElement.GetAttribute("value");
+				htmlElement = this.webBrowser1.Document.GetElementById(string.Concat("chkYesno;", iRow.ToString()));
 				// With no item chosen (empty or "0") the line's include box is cleared and the
 				// line refreshed; otherwise the box is checked.
-				if (attribute == "" || attribute == "0")
+				if (sValue == "" || sValue == "0")
 				{
 					htmlElement.SetAttribute("checked", "");
 					this.OnBlur(htmlElement.Id, "");
@@ -315,26 +315,26 @@ namespace GarveZo
 			}
 			// An item list also falls through to the value-versus-name check below, which triggers
 			// ddl_Change.
-			if (strArrays[0] == "chkYesno")
+			if (asId[0] == "chkYesno")
 			{
 				this.OnBlur(id, "");
 				return;
 			}
-			if (strArrays[0] == "chkNoVat")
+			if (asId[0] == "chkNoVat")
 			{
 				// Every no-VAT box refreshes through row 0's include box, whatever row was
 				// clicked.
 				this.OnBlur("chkYesno;0", "");
 				return;
 			}
-			attribute = this.webBrowser1.Document.GetElementById(((HtmlElement)sender).Id).GetAttribute("value");
-			string attribute1 = this.webBrowser1.Document.GetElementById(((HtmlElement)sender).Id).GetAttribute("name");
-			// The "name" attribute holds the last value handled, so ddl_Change runs only when the
+			sValue = this.webBrowser1.Document.GetElementById(((HtmlElement)sender).Id).GetAttribute("value");
+			string sName = this.webBrowser1.Document.GetElementById(((HtmlElement)sender).Id).GetAttribute("name");
+			// The "name" sValue holds the last value handled, so ddl_Change runs only when the
 			// selection really changed.
-			if (attribute != attribute1)
+			if (sValue != sName)
 			{
 				this.ddl_Change(((HtmlElement)sender).Id);
-				this.webBrowser1.Document.GetElementById(((HtmlElement)sender).Id).SetAttribute("name", attribute);
+				this.webBrowser1.Document.GetElementById(((HtmlElement)sender).Id).SetAttribute("name", sValue);
 			}
 		}
 
@@ -350,24 +350,24 @@ namespace GarveZo
 
 		private void e_KeyPress(object sender, HtmlElementEventArgs e)
 		{
-			string[] strArrays = ((HtmlElement)sender).Id.Split(Convert.ToChar(";"));
+			string[] asId = ((HtmlElement)sender).Id.Split(Convert.ToChar(";"));
 			string name = ((HtmlElement)sender).Name;
 			// The check covers both row fields and other amount fields such as "TendercPrice" and
 			// the "cCCPayment" name.
-			if ((strArrays[0] == "tbcPrice" || strArrays[0] == "tbcUnitPrice" || strArrays[0] == "tbcDiscount" || strArrays[0] == "TendercPrice" || name == "cCCPayment" ? true : strArrays[0] == "tbiQty"))
+			if ((asId[0] == "tbcPrice" || asId[0] == "tbcUnitPrice" || asId[0] == "tbcDiscount" || asId[0] == "TendercPrice" || name == "cCCPayment" ? true : asId[0] == "tbiQty"))
 			{
-				string attribute = ((HtmlElement)sender).GetAttribute("value");
+				string sValue = ((HtmlElement)sender).GetAttribute("value");
 				// Allowed keys are digits 48-57, Enter (13), and at most one each of '.' (46), ','
 				// (44) and '-' (45); for example "1.5" blocks a second '.'.
 				if (e.KeyPressedCode < 48 || e.KeyPressedCode > 57)
 				{
-					if (e.KeyPressedCode != 46 || attribute.IndexOf(".") != -1)
+					if (e.KeyPressedCode != 46 || sValue.IndexOf(".") != -1)
 					{
-						if (e.KeyPressedCode != 44 || attribute.IndexOf(",") != -1)
+						if (e.KeyPressedCode != 44 || sValue.IndexOf(",") != -1)
 						{
 							if (e.KeyPressedCode != 13)
 							{
-								if (e.KeyPressedCode != 45 || attribute.IndexOf("-") != -1)
+								if (e.KeyPressedCode != 45 || sValue.IndexOf("-") != -1)
 								{
 									e.ReturnValue = false;
 								}
