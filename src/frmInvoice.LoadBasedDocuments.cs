@@ -395,7 +395,7 @@ namespace GarveZo
                 line.sDesc = sDesc;
                 line.cPrice = co.cValue;
                 line.bActive = true;
-                line.bNoVat = cVat > 0 ? false : true;
+                line.bNoVat = cVat <= 0;
                 line.iQty = (short)co.iQty;
                 // Unit price is value divided by quantity; for example, 300 for 3 gives 100. A
                 // quantity of 0 throws DivideByZeroException.

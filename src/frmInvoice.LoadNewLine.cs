@@ -43,7 +43,7 @@ namespace GarveZo
 					htmlElement1.SetAttribute("align", "center");
 					// Numeric cells (price, discount, unit price, discount result) stay
 					// left-to-right even when the page direction is right-to-left.
-					if ((j == 2 || j == 7 || j == 8 ? true : j == 9))
+					if (j == 2 || j == 7 || j == 8 || j == 9)
 					{
 						htmlElement1.SetAttribute("dir", "ltr");
 					}
@@ -134,7 +134,7 @@ namespace GarveZo
 						{
 							item.Style = "width:98%;";
 						}
-						else if ((sIdPrefix == "tbcPrice;" ? false : sIdPrefix != "tbcDiscount;"))
+						else if (sIdPrefix != "tbcPrice;" && sIdPrefix != "tbcDiscount;")
 						{
 							if (sIdPrefix == "ddliItemInternalKey;")
 							{
@@ -354,7 +354,7 @@ namespace GarveZo
 			string name = ((HtmlElement)sender).Name;
 			// The check covers both row fields and other amount fields such as "TendercPrice" and
 			// the "cCCPayment" name.
-			if ((asId[0] == "tbcPrice" || asId[0] == "tbcUnitPrice" || asId[0] == "tbcDiscount" || asId[0] == "TendercPrice" || name == "cCCPayment" ? true : asId[0] == "tbiQty"))
+			if (asId[0] == "tbcPrice" || asId[0] == "tbcUnitPrice" || asId[0] == "tbcDiscount" || asId[0] == "TendercPrice" || name == "cCCPayment" || asId[0] == "tbiQty")
 			{
 				string sValue = ((HtmlElement)sender).GetAttribute("value");
 				// Allowed keys are digits 48-57, Enter (13), and at most one each of '.' (46), ','

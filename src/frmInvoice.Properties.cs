@@ -224,7 +224,7 @@ namespace GarveZo
       get
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("bVat100");
-        return elementById == null ? false : elementById.GetAttribute("checked") == true.ToString();
+        return elementById != null && elementById.GetAttribute("checked") == true.ToString();
       }
     }
 
