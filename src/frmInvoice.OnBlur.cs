@@ -427,9 +427,8 @@ namespace GarveZo
                         }
                         else
                         {
-                            string text4 = this._mdb.Msg(84, this._Token.eLang);
                             HtmlElement htmlElement4 = this.webBrowser1.Document.GetElementById("lblRemark");
-                            htmlElement4.InnerText = text4;
+                            htmlElement4.InnerText = this._mdb.Msg(84, this._Token.eLang);
                             this._cPriceAfterDiscount = 0m;
                             this._cPriceBeforeDiscount = 0m;
                             this._cTotal_PriceBeforeVat = 0m;
@@ -658,13 +657,11 @@ namespace GarveZo
                 case "tbcExchangeRate":
                     if (_GGlobals.iOrderId > 0)
                     {
-                        string text2 = "";
                         // The reservation balance is recalculated only when the exchange rates
                         // actually changed, and only when an order is open.
-                        string text3 = _Params.lstExchangeRates.ToString();
+                        string sRatesBefore = _Params.lstExchangeRates.ToString();
                         Fill_Params_LstExchangeRate();
-                        text2 = _Params.lstExchangeRates.ToString();
-                        if (text3 != text2)
+                        if (sRatesBefore != _Params.lstExchangeRates.ToString())
                         {
                             COrderKey order = new COrderKey
                             {

@@ -285,15 +285,15 @@ namespace GarveZo
       get
       {
         HtmlElement elementById = this.webBrowser1.Document.GetElementById("ddliCashRegistrNo");
-        short num = 0;
+        short iNo = 0;
         try
         {
-          num = Convert.ToInt16(elementById.GetAttribute("value"));
+          iNo = Convert.ToInt16(elementById.GetAttribute("value"));
         }
         catch
         {
         }
-        return num;
+        return iNo;
       }
       set
       {
