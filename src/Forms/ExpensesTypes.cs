@@ -173,7 +173,6 @@ namespace GarveZo.Forms
                             theEl = webBrowser1.Document.GetElementById("tbcPartiality;" + index.ToString());
                             try
                             {
-                                string str = theEl.GetAttribute("value");
                                 // Values outside (0, 100] become 100, so "150" or "0" give 100.
                                 // Text that does not parse gives 0, and that includes the dash
                                 // placeholder.
