@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data.SqlClient;
 using System.Data;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Resources;
 using EZCommon;
@@ -268,9 +269,9 @@ namespace GarveZo
 						ArrayList lstLines = new ArrayList();
 						// Splits the rest of the net amount into yearly slices of cAmountPerYear,
 						// the last slice taking whatever remains. With net 1000 and first year
-						// 167.67 at 200 per year this yields 200, 200, 200, 200, 32.33. If
-						// cAmountPerYear is zero while the net is positive, the loop never ends.
-						while(cAmount < _cAmountNoVat)
+						// 167.67 at 200 per year this yields 200, 200, 200, 200, 32.33. A zero
+						// cAmountPerYear (no depreciation rate) yields no slices.
+						while(cAmount < _cAmountNoVat && cAmountPerYear > 0)
 						{
 							if(_cAmountNoVat - cAmount > cAmountPerYear)
 							{
@@ -300,10 +301,10 @@ namespace GarveZo
 								oLine.iItemId = iItemId; oLine.iHPIndex = iHPIndex;
 								_lstChilds.lstExpenseLines.Add(oLine);
 							}
-							// Setting iExpenseId on a child runs the type lookup; its CalcLine
-							// does not recurse because the child has a nonzero parent id, or an
-							// input amount still zero on a new child.
-							oLine.iExpenseId = iExpenseId;
+							// The child takes the type id alone: its setter would recalculate a
+							// reused child, which under a parent not yet saved (line id 0) has
+							// parent id 0 too and would build slices of its own.
+							oLine._iExpenseId = iExpenseId;
 							// Child i is dated 1 January of the value year plus i+1. The
 							// "01/01/yyyy" text is parsed with the current culture.
 							oLine._dtCreated = Convert.ToDateTime("01/01/" + ((i + 1) + dtValue.Year));
@@ -326,7 +327,8 @@ namespace GarveZo
 				sSQL = _sSQLDel;
 				sSQL = sSQL.Replace("@iItemId", iItemId.ToString());
 				sSQL = sSQL.Replace("@iLineId", iLineId.ToString());
-				bRetVal = _mdb.ExecuteSQL(sSQL);
+				// A line never saved (id 0) has no row; its id would match every top-level line.
+				if(iLineId > 0) bRetVal = _mdb.ExecuteSQL(sSQL);
 			}
 			else if(iLineId > 0)
 			{
@@ -345,6 +347,10 @@ namespace GarveZo
 					sSQL = _sSQL_Upd;
 				else
 				{
+					// An empty new line is not written and keeps its id, so that a later save,
+					// once it has an amount, still inserts it.
+					if(this.cInputAmount == 0)
+						return true;
 					// The new line id is the item's current maximum plus one; if the query fails
 					// or returns null, numbering starts at 1.
 					sSQL = "select max(iLineId) from tblExpenses where iItemId = " + iItemId;
@@ -353,10 +359,6 @@ namespace GarveZo
 					sSQL = _sSQL_Ins;
 					bIns = true;
 				}
-				// An empty new line is not written, yet it still received an id above and reports
-				// success.
-				if(this.cInputAmount == 0 && bIns == true)
-					return true;
 				sSQL = sSQL.Replace("@iItemId", iItemId.ToString());
 				sSQL = sSQL.Replace("@iLineId", iLineId.ToString());
 				sSQL = sSQL.Replace("@iHPIndex", iHPIndex.ToString());
@@ -366,12 +368,11 @@ namespace GarveZo
 				sSQL = sSQL.Replace("@iExpenseId", Math.Abs(this.iExpenseId).ToString());
 				sSQL = sSQL.Replace("@dtCreated", _dtCreated.ToString("yyyy-MM-dd"));
 				sSQL = sSQL.Replace("@dtValue", _dtValue.ToString("yyyy-MM-dd"));
-				// Decimals are written with ToString under the current culture, so the SQL text
-				// depends on the decimal separator.
-				sSQL = sSQL.Replace("@cInputAmount", _cInputAmount.ToString());
-				sSQL = sSQL.Replace("@cAmountNoVat", _cAmountNoVat.ToString());
-				sSQL = sSQL.Replace("@cVat", _cVat.ToString());
-				sSQL = sSQL.Replace("@cAmount", _cAmount.ToString());
+				// Decimals are written with a point whatever the current culture.
+				sSQL = sSQL.Replace("@cInputAmount", _cInputAmount.ToString(CultureInfo.InvariantCulture));
+				sSQL = sSQL.Replace("@cAmountNoVat", _cAmountNoVat.ToString(CultureInfo.InvariantCulture));
+				sSQL = sSQL.Replace("@cVat", _cVat.ToString(CultureInfo.InvariantCulture));
+				sSQL = sSQL.Replace("@cAmount", _cAmount.ToString(CultureInfo.InvariantCulture));
 				sSQL = sSQL.Replace("@bHasChilds", _bHasChild ? "1" : "0");
 				sSQL = sSQL.Replace("@dtNow", dt.Now().ToString("yyyy-MM-dd HH:mm:ss"));
 				bRetVal = _mdb.ExecuteSQL(sSQL);

@@ -1,6 +1,9 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -343,6 +346,45 @@ namespace GarveZo.Tests
                 Assert.Equal(new DateTime(2026, 1, 1), aChilds[0].dtValue);
                 Assert.Equal(new DateTime(2035, 1, 1), aChilds[9].dtValue);
                 Assert.Equal(10000m, Math.Round(l.cAmount + aChilds.Sum(c => c.cAmount), 2));
+                // A new date recalculates the parent alone: its children build no slices of their own.
+                l.dtValue = new DateTime(2025, 7, 2);
+                Assert.All(aChilds, c => Assert.Null(c._lstChilds));
+                // Without a depreciation rate there are no yearly slices, and no hang.
+                s.mdb.Execute("UPDATE ExpensesTypes SET cDepreciation = NULL WHERE iExpenseId = 3");
+                Task<CExpenseLine> tLine = Task.Run(() => Line(s, 3, 11700, new DateTime(2025, 7, 1)));
+                Assert.True(tLine.Wait(5000));
+                Assert.Equal(0m, tLine.Result.cAmount);
+            }
+        }
+
+        // ---- the rules of InsUpd and Delete ----------------------------------------------
+
+        [Fact]
+        public void InsUpd_EmptyNewLineWrittenOnceItHasAnAmount_AmountsWithAPoint_UnsavedLineDeletesNothing()
+        {
+            using (CScreen s = new CScreen())
+            {
+                AddLine(s, 1, 1, new DateTime(2025, 3, 1), 100, 100, 0);
+                CultureInfo ciBefore = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    CExpenseLine l = new CExpenseLine(s.mdb, 17) { iItemId = 1 };
+                    l.iExpenseId = 1;
+                    l.dtValue = new DateTime(2025, 3, 10);
+                    // Saved before its amount: nothing is written and the line stays new.
+                    Assert.True(l.InsUpd());
+                    Assert.Equal(1, Lines(s).Rows.Count);
+                    l.cInputAmount = 1170.5m;
+                    Assert.True(l.InsUpd());
+                    Assert.Equal(1170.5m, (decimal)Lines(s).Rows[1]["cInputAmount"]);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = ciBefore;
+                }
+                Assert.False(new CExpenseLine(s.mdb, 17) { iItemId = 1 }.Delete());
+                Assert.Equal(2, Lines(s).Rows.Count);
             }
         }
     }
