@@ -218,7 +218,7 @@ namespace GarveZo
 
                             sbRpt.Append("<Room>");
                             sbRpt.Append("<iSubItemId>");sbRpt.Append(iLoopSubItem.ToString());sbRpt.Append("</iSubItemId>");
-                            sbRpt.Append("<sSubItemName>");sbRpt.Append(iLoopSubItem > 0 ? _mdb.SubItemName(iLoopSubItem) : "");sbRpt.Append("</sSubItemName>");
+                            sbRpt.Append("<sSubItemName>");sbRpt.Append(iLoopSubItem > 0 ? CStr.ParseXmlCompitible(_mdb.SubItemName(iLoopSubItem)) : "");sbRpt.Append("</sSubItemName>");
                             sbRpt.Append("<Income>");
                             // Copies every income row for this room; after the last row the lookup
                             // throws and the id becomes 0, which ends both loops.
@@ -272,7 +272,6 @@ namespace GarveZo
                                 sbRpt.Append("<cExchangeRate>"); sbRpt.Append(dvIncome[iRowIncome]["cExchangeRate"].ToString()); sbRpt.Append("</cExchangeRate>");
                                 sbRpt.Append("<cAmount>"); sbRpt.Append(dvIncome[iRowIncome]["cAmount"].ToString()); sbRpt.Append("</cAmount>");
                                 sbRpt.Append("<cAmountNoVat>"); sbRpt.Append(dvIncome[iRowIncome]["cAmountNoVat"].ToString()); sbRpt.Append("</cAmountNoVat>");
-                                sbRpt.Append("<dtInvoice>"); sbRpt.Append(dvIncome[iRowIncome]["dtInvoice"].ToString()); sbRpt.Append("</dtInvoice>");
                                 sbRpt.Append("");
                                 sbRpt.Append("");
                                 sbRpt.Append("</Table>");

@@ -112,10 +112,14 @@ namespace GarveZo.Tests
             using (CScreen s = new CScreen())
             {
                 Seed(s.mdb);
+                s.mdb.Execute("UPDATE SubItems SET sName = 'חדר 101 & מרפסת' WHERE iSubItemId = 1");
                 XmlDocument xd = new XmlDocument();
                 xd.LoadXml(CLocalMdb.XmlRptBySubItem(false, s.mdb, 1, "RptInExRoom", "r", dtMarch, dtMarch.AddMonths(1), 0));
                 XmlNodeList rooms = xd.SelectNodes("/NewDataSet/Room");
                 Assert.Equal(new[] { "1", "2", "3" }, rooms.Cast<XmlNode>().Select(n => n["iSubItemId"].InnerText));
+                // A room with income only keeps its name's ampersand; each income row has one date.
+                Assert.Equal("חדר 101 & מרפסת", rooms[0]["sSubItemName"].InnerText);
+                Assert.Single(rooms[1].SelectNodes("Income/Table/dtInvoice"));
                 Assert.Equal("501", rooms[0].SelectSingleNode("Income/Table/iInvoiceId").InnerText);
                 Assert.Null(rooms[0]["Expenses"]);
                 Assert.Equal("502", rooms[1].SelectSingleNode("Income/Table/iInvoiceId").InnerText);
