@@ -136,10 +136,8 @@ namespace GarveZo
                 eRefType_t AddType = 0;
                 decimal cPrice = decimal.Zero;
                 iCurrency = this._Params.m_Reservation.iCurrency;
-                // The iExtraId == 0 test ends the loop after the first non-coupon sub item, so
-                // only that sub item's VAT is added.
+                // Every non-coupon sub item's VAT is added; the first one supplies iExtraId.
                 for (int i = 0;
-                    (iExtraId == 0) &&
                     (i < this._Params.m_Reservation.lstSubItems.Count); i++)
                 {
                     CSubItem item = this._Params.m_Reservation.lstSubItems[i];

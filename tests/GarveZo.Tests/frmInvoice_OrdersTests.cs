@@ -143,6 +143,21 @@ namespace GarveZo.Tests
             }
         }
 
+        [Fact]
+        public void AgentOrderBeforeVat_TwoRooms_YesTheVatOfBoth()
+        {
+            CScreen s0 = new CScreen();
+            // A second room, 300, on order 166: the VAT line is 17% of 600 + 300 + 100.
+            s0.mdb.Execute("INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iRoomId, iClientId, dtStart, dtEnd, iLineStatus, iStatus, cPrice)" +
+                " VALUES (1, 1663, 166, 0, 2, 0, 166, date('now', '-2 days'), date('now', '-2 days'), 1, 1, 300)");
+            using (CScreen s = CScreen.Again(s0.sDbFile, "frmInvoice", "order", "166"))
+            {
+                CScreen.Answering(DialogResult.OK, () => s.Show());
+                s.Choose("ddlInvoiceType", "2");
+                Assert.Equal("מע\"מ,170.00", Lines(s));
+            }
+        }
+
         [Theory]
         [InlineData(DialogResult.OK, "הזמנה 162 - חדר 101,600.00;הזמנה 163 - חדר 102,350.00", "950", "0", "162:600:1;163:350:1")]
         [InlineData(DialogResult.No, "חדר 102,350.00", "350", "163", "162:0:0;163:350:1")]
