@@ -252,9 +252,9 @@ namespace GarveZo
                 if (Convert.ToInt32(tDS.Tables[0].Rows[i]["iRefId"]) > 0)
                     if (Convert.ToInt32(tDS.Tables[0].Rows[i]["iRefType"]) == (int)eRefType_t.Reservation || Convert.ToInt32(tDS.Tables[0].Rows[i]["iRefType"]) == (int)eRefType_t.ReservationTC)
                     {
-                        // element1 here is whatever element was last fetched: the item dropdown or
-                        // the exchange-rate field. The name is tagged only once, because IndexOf
-                        // guards against adding the tag twice.
+                        // The line's description box is tagged, as LoadNewLine expects. The name is
+                        // tagged only once, because IndexOf guards against adding the tag twice.
+                        element1 = webBrowser1.Document.GetElementById("tbsDesc;" + e.ToString());
                         String m_NameText = element1.GetAttribute("name");
                         if (m_NameText.IndexOf("IsFromReservation") == -1)
                             m_NameText = m_NameText + ";IsFromReservation";

@@ -100,6 +100,8 @@ namespace GarveZo.Tests
                 Assert.Equal(s.mdb.Msg(114, s.Token.eLang) + ";" + s.mdb.Msg(92, s.Token.eLang),
                     Answering(() => { s.Doc.GetElementById("ddlInvoiceType").RaiseEvent("onchange"); CScreen.Pump(() => false, 1000); }));
                 Assert.Equal("1~1~1|ביטול - חדר 101|1|700.00", Line(s, 0));
+                // The room line's description is marked as from the reservation.
+                Assert.Contains("IsFromReservation", s.Doc.GetElementById("tbsDesc;0").GetAttribute("name"));
                 Assert.Equal("", Issue(s));
                 Assert.Equal(new[] { "3,3002,-700,168", "ביטול - חדר 101,1,-700", "168:309" }, Issued(s));
             }
