@@ -631,7 +631,7 @@ namespace GarveZo.MyClasses
                 {
                     if (val.Length > 3)
                     {
-                        Convert.ToInt16(val[3]);
+                        retOval = Convert.ToInt16(val[3]);
                     }
                 }
                 catch
