@@ -34,6 +34,7 @@ namespace GarveZo.Reports
         private SplitContainer splitContainer1;
         private WebBrowser webBrowser_Header;
         private WebBrowser webBrowser1;
+        private int _iPagesLoaded = 0;
 
         #endregion
 
@@ -71,8 +72,9 @@ namespace GarveZo.Reports
                 sHTML = sHTML.Replace("Css\\", _Token.sCssDir);
                 sHTML = sHTML.Replace("Default.css", _Token.eLang == eLang_t.Hebrew ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
                 this.webBrowser1.DocumentText = sHTML;
-                // Only the body browser's completion is handled. That handler fills the header
+                // Both browsers' completions are handled. The last of the two fills the header
                 // fields and then runs the first report.
+                this.webBrowser_Header.DocumentCompleted += webBrowser1_DocumentCompleted;
                 this.webBrowser1.DocumentCompleted += webBrowser1_DocumentCompleted;
             }
             catch (Exception Exc)
@@ -101,6 +103,8 @@ namespace GarveZo.Reports
         /// </summary>
         void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
+            if (++_iPagesLoaded < 2)
+                return;
             HtmlElement he = webBrowser_Header.Document.GetElementById("tbdtStart");
             he.SetAttribute("value", (System.DateTime.Now.ToShortDateString()));
             he = webBrowser_Header.Document.GetElementById("tbdtEnd");
